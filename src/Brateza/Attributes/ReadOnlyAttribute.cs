@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Brateza.Attributes {
+	/// <summary>
+	/// ReadOnly PropertyAttribute
+	/// </summary>
+	public class ReadOnlyAttribute : PropertyAttribute {
+	} 
+
+}

@@ -1,0 +1,285 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using LitJson;
+using Brateza.Web.Data;
+using UnityEngine;
+
+namespace Brateza.Web
+{
+    public class CacheManager
+    {
+        /// <summary>
+        /// Orders entries by Url with culture-sensitive string.Compare; the list must stay sorted
+        /// by this comparer for BinarySearch.
+        /// </summary>
+        class CacheEntryComp : IComparer<CacheEntry>
+        {
+            public int Compare(CacheEntry x, CacheEntry y)
+            {
+                return string.Compare(x.Url, y.Url);
+            }
+        }
+
+        private static readonly string CACHE_INVENTORY_LIST;
+        private static readonly string INVENTORY_DIRECTORY;
+        private static readonly string TOO_LONG_PATH_DIRECTORY;
+
+        private static List<CacheEntry> cacheEntrys = new List<CacheEntry>();
+        private static readonly List<WWW> pendingToUpdate = new List<WWW>();
+
+        static CacheManager()
+        {
+            CACHE_INVENTORY_LIST = string.Format("{0}/Library/inventoryList.csv", Application.persistentDataPath);
+            INVENTORY_DIRECTORY = string.Format("{0}/Library/File/", Application.persistentDataPath);
+            TOO_LONG_PATH_DIRECTORY = "TooLong";
+            
+            string folder = Path.GetDirectoryName(CACHE_INVENTORY_LIST);
+            if (!Directory.Exists(folder))
+            {
+                Directory.CreateDirectory(folder);
+            }
+            // A missing or unreadable index file is swallowed, leaving the cache empty rather than
+            // failing type initialization.
+            try
+            {
+                LoadInventoryFile();
+            }
+            catch (Exception)
+            {
+            }
+            // An empty index file makes the JSON reader return null, so the list is recreated.
+            if (cacheEntrys == null)
+            {
+                cacheEntrys = new List<CacheEntry>();
+            }
+        }
+
+        public void UpdateCache(WWW www)
+        {
+            // Only requests already placed in pendingToUpdate are written to the cache; any other
+            // WWW is ignored.
+            if (pendingToUpdate.IndexOf(www) != -1)
+            {
+                RegisterCache(www.url, www.bytes);
+            }
+        }
+
+        public static WWW GetCache(string url, bool ignoreVersion)
+        {
+            int rtn = -1;
+            if (ignoreVersion || Exist(url))
+            {
+                rtn = IndexOf(url);
+            }            
+            if (rtn >= 0)
+            {
+                CacheEntry ce = cacheEntrys[rtn];
+                // CachePath comes from Uri.LocalPath and starts with a slash, giving a doubled
+                // separator that the file URL tolerates.
+                string wwwLoc = string.Format("file:///{0}/{1}", INVENTORY_DIRECTORY, ce.CachePath);
+                WWW www = new WWW(wwwLoc);
+                return www;
+            }
+
+            return null;
+        }
+
+        public static void UnregisterCache(string[] urls)
+        {
+            for (int i = 0; i < urls.Length; i++)
+            {
+                int index = IndexOf(urls[i]);
+                if (index >= 0)
+                {
+                    CacheEntry info = cacheEntrys[index];
+
+                    // The count never goes below zero, so repeated unregistering of one URL stays
+                    // at zero.
+                    if (info.ReferenceCount != 0)
+                    {
+                        info.ReferenceCount -= 1;
+                    }
+                }
+            }
+
+            // Entries whose count has reached zero lose their file and index slot here.
+            GC();
+        }
+
+        public static bool RegisterCache(string url, byte[] datas)
+        {
+            Uri u = new Uri(url);
+
+            CacheEntry entry = new CacheEntry();
+            entry.Url = u.LocalPath;
+            entry.CachePath = u.LocalPath;
+            entry.Version = u.Query;
+
+            // Only Url is compared, so a second URL with the same path but a different query finds
+            // the existing entry instead of adding a duplicate.
+            int index = IndexOf(entry);
+            if (index < 0)
+            {
+                try
+                {
+                    CacheContent(datas, entry);
+
+                    entry.ReferenceCount += 1;
+
+                    // BinarySearch returned the bitwise complement of the insertion point, so
+                    // ~index keeps cacheEntrys sorted by Url, which every later IndexOf relies on.
+                    cacheEntrys.Insert(~index, entry);                    
+                    UpdateCacheInventory();
+                    return true;
+                }
+                catch (Exception exc)
+                {
+                    Debug.LogError(exc.Message);
+                    // External darta access issues.
+                }
+            }
+            else
+            {
+                CacheEntry oldEntry = cacheEntrys[index];
+                // Versions are the raw query strings compared ordinally, so "?v=10" sorts below
+                // "?v=9"; only a greater string replaces the stored file.
+                if (string.Compare(entry.Version, oldEntry.Version) > 0)
+                {
+                    CacheContent(datas, entry);       
+
+                    entry.ReferenceCount += 1;
+                    // The replacement entry starts with a count of one, so references counted on
+                    // the old entry are dropped.
+                    cacheEntrys[index] = entry;
+
+                    UpdateCacheInventory();
+                }
+            }
+            return false;
+        }
+
+        public static bool Exist(string url)
+        {
+            int index = IndexOf(url);
+            if (index >= 0)
+            {
+                Uri u = new Uri(url);
+                CacheEntry ce = cacheEntrys[index];
+                // An entry counts as present only when its stored version is not older than the
+                // requested query; with ignoreVersion, GetCache skips this check.
+                return string.Compare(u.Query, ce.Version) <= 0;
+            }
+            return false;
+        }
+
+        public static void UpdateCacheInventoryStock(string[] urls)
+        {
+            // Every count is reset first, so after this call an entry's count equals how many
+            // times its path appears in urls; unlisted entries are removed by GC.
+            for (int i = 0; i < cacheEntrys.Count; i++)
+            {
+                cacheEntrys[i].ReferenceCount = 0;
+            }
+
+            for (int i = 0; i < urls.Length; i++)
+            {
+                int index = IndexOf(urls[i]);
+                if (index >= 0)
+                {
+                    cacheEntrys[index].ReferenceCount += 1;
+                }
+            }
+            GC();
+            UpdateCacheInventory();
+        }
+
+        private static int IndexOf(string url)
+        {
+            CacheEntry target = new CacheEntry();
+            Uri u = new Uri(url);
+            target.Url = u.LocalPath;
+            
+            int index = IndexOf(target);
+            return index;
+        }
+
+        private static int IndexOf(CacheEntry entry)
+        {
+            int index = cacheEntrys.BinarySearch(entry, new CacheEntryComp());
+            
+            return index;
+        }
+
+        private static void UpdateCacheInventory()
+        {
+            // The whole index is rewritten as JSON on each change, despite the .csv name.
+            using (StreamWriter sw = new StreamWriter(CACHE_INVENTORY_LIST))
+            {
+                sw.Write(JsonMapper.ToJson(cacheEntrys));
+            }
+        }
+
+        private static void GC()
+        {
+            for (int i = 0; i < cacheEntrys.Count; i++)
+            {
+                CacheEntry entry = cacheEntrys[i];
+                if (entry == null)
+                {
+                    // Decrementing i re-reads the slot that the removal shifted down, so no entry
+                    // is skipped.
+                    cacheEntrys.RemoveAt(i--);
+                    continue;
+                }
+
+                if (entry.ReferenceCount <= 0)
+                {
+                    string file = string.Format("{0}{1}", INVENTORY_DIRECTORY, entry.CachePath);
+                    if (File.Exists(file))
+                    {
+                        File.Delete(file);
+                    }
+                    cacheEntrys.RemoveAt(i--);
+                }
+            }
+        }
+
+        private static void LoadInventoryFile()
+        {
+            // OpenOrCreate makes an empty index file on first run.
+            using (FileStream fs = new FileStream(CACHE_INVENTORY_LIST, FileMode.OpenOrCreate))
+            {
+                using (StreamReader sr = new StreamReader(fs))
+                {
+                    cacheEntrys = JsonMapper.ToObject<List<CacheEntry>>(sr.ReadToEnd());
+                }
+            }
+        }
+
+        private static void CacheContent(byte[] datas, CacheEntry entry)
+        {
+            string file = string.Format("{0}/{1}", INVENTORY_DIRECTORY, entry.CachePath);
+            
+            // Chek file path length
+            if (file.Length > 255)
+            {
+                string name = string.Format("{0}_{1}.toolong", DateTime.Now.Ticks, datas.GetHashCode().ToString("X"));
+                entry.CachePath = string.Format("{0}/{1}", TOO_LONG_PATH_DIRECTORY, name);
+                file = string.Format("{0}/{1}", INVENTORY_DIRECTORY, entry.CachePath);
+            }
+
+            // The URL path may contain subfolders, so each file's directory is created on demand.
+            string folder = Path.GetDirectoryName(file);
+            if (!Directory.Exists(folder))
+            {
+                Directory.CreateDirectory(folder);
+            }
+
+            using (FileStream fs = new FileStream(file, FileMode.Create))
+            {
+                fs.Write(datas, 0, datas.Length);
+            }
+        }
+    }
+}

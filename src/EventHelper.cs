@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class EventHelper
+{
+    /// <summary>
+    /// 获取点击按钮
+    /// </summary>
+    /// <returns></returns>
+    public static Transform GetClickButton()
+    {
+        // Valid only inside an NGUI event callback; outside one current is null and this returns
+        // null.
+        UIEventTrigger eventTriger=UIEventTrigger.current;
+        if (null==eventTriger)
+        {
+            return null;
+        }
+        return eventTriger.transform;
+    }
+}
