@@ -1,6 +1,5 @@
 using UnityEngine;
 using Brateza.Helper;
-using AdvanceMath;
 
 /// <summary>
 /// Floor-plan minimap: draws walls and door frames into a render texture, tracks the viewer with a

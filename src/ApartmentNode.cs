@@ -1,8 +1,5 @@
 using UnityEngine;
-using AdvanceMath;
-using AdvanceMath.Geometry2D;
 using ApartmentTools.Shape;
-using ApartmentTools.Dots;
 
 public class ApartmentNode : MonoBehaviour{
 	/// <summary>

@@ -1,10 +1,5 @@
 using UnityEngine;
-using ApartmentTools.BindingSystem;
-using ApartmentTools.IO;
 using ApartmentTools.Helper;
-using ApartmentTools.CrossComponent;
-using ApartmentTools.DataFramework;
-using ApartmentTools.CustomizeComponent;
 
 
 using ApartmentTools.Shape;

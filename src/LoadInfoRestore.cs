@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using ApartmentTools.Lock;
-using ApartmentTools.BindingSystem;
 using ApartmentTools.Node;
 
 /// <summary>

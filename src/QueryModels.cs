@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using fastJSON;
 
 [System.Serializable]
 public class QueryModels

@@ -1,13 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using LitJson;
 using UnityEngine;
 using Brateza;
 using Brateza.Log;
 using Brateza.Web;
 using ApartmentTools.Lightmap;
-using Brateza.Melmelio;
 using Brateza.Melmelio.Model;
 
 public class SceneMeshLoader: MonoBehaviour

@@ -6,6 +6,7 @@ using Brateza.Melmelio.Enum;
 using Brateza.Web;
 using Brateza.Melmelio.Model;
 using Brateza.UI.Core;
+using Zaldaren.Cache;
 
 
 /// <summary>

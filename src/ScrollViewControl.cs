@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Brateza.UI.Core;
-using Brateza.UI.View;
 
 public class ScrollViewControl : MonoBehaviour
 {

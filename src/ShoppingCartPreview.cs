@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Brateza.Melmelio.Manager;
 using Brateza.Melmelio.Model;
 using Brateza.Helper;
 using Brateza.Web;

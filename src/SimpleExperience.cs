@@ -5,14 +5,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Text.RegularExpressions;
-using UnityEngine.SceneManagement;
-using Assets.Server;
 using Brateza.Web;
 using Brateza.UI.Core;
 using Brateza.UI.Model;
 using Brateza.Helper;
 using System.Runtime.CompilerServices;
 using Brateza.Extension;
+using Zaldaren.Cache;
 
 
 public class SimpleExperience :
@@ -134,6 +133,11 @@ public class SimpleExperience :
 
         escaped_jsonString_Start = string.Empty;
         runtimePreference = RunTimePreference.Instance;
+        string savedServer = PlayerPrefs.GetString(AppConstant.Test_SeverDefault);
+        if (!string.IsNullOrEmpty(savedServer))
+        {
+            SimpleWebManager.SERVER_DEFAULT = savedServer;
+        }
         runtimePreference.serverPageBase = SimpleWebManager.SERVER_DEFAULT;
         SimpleWebManager.onUpdateServerDefault += () =>
         {
@@ -157,7 +161,7 @@ public class SimpleExperience :
 
         if (string.IsNullOrEmpty(PlayerPrefs.GetString("App_NewComer")))
         {
-            UIViewManager.Instance.GoTo<UIView_AppStart>("App_NewComer", push: false); 
+            UIViewManager.Instance.GoTo<UIView_AppStart>("App_NewComer", destroyOldView: false); 
         }
     }
 
@@ -244,7 +248,7 @@ public class SimpleExperience :
                         {
                             main.Close();
                         }
-                        UIViewManager.Instance.GoTo<UIView_Main>(push: false);
+                        UIViewManager.Instance.GoTo<UIView_Main>(destroyOldView: false);
                     }
 
                     else

@@ -62,7 +62,7 @@ public class Tools_UpdateCubemap : IDisposable {
             cameraGO.SetActive(true);
             // 调整面适应对象的大小
             int minDimSize = 1;//根据包围盒大小减小贴图尺寸
-            MyBound bound = Utils.findMinMaxRecursive(cubemapGO.transform, cubemapGO.transform.localToWorldMatrix,/*includeDisabled*/true,includeTerrain: false);
+            MyBound bound = Utils.findMinMaxRecursive(cubemapGO.transform, cubemapGO.transform.localToWorldMatrix, skipDisabled: false);
             // Smaller objects get lower-resolution faces: the bounding diagonal selects a divisor,
             // e.g. size 0.3 gives 128 / 8 = 16 pixels per face.
             float size = bound.Size().magnitude;

@@ -125,7 +125,7 @@ public class UIView_AppStart : UIView
             pageIndexCirclePre.gameObject.SetActive(false);
             pageIndexSolid.localPosition = GetTipPos(0);
 
-            yield return StartCoroutine(DownloadManager.Instance.StartTasks(
+            yield return StartCoroutine(Singleton<DownloadManager>.Instance.StartTasks(
                 loadUrls, (w, i) =>
                 {
                     // A null goTutorial means the view was destroyed during the download.

@@ -76,11 +76,11 @@ public class UIView_House : Brateza.UI.Model.UIView
             if (splitIdx > 0)
             {
                 string s1 = txt.Substring(0, splitIdx);
-                mainMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(s1, ',');
+                mainMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(s1, new[] { ',' });
                 ItemNumInMainMap = mainMapInfo.Length - IndexLastCoord;
                 
                 string s2 = txt.Substring(splitIdx + splitToken.Length);
-                detailMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(s2, ',');
+                detailMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(s2, new[] { ',' });
             }
         }
 
@@ -255,7 +255,7 @@ public class UIView_House : Brateza.UI.Model.UIView
         int curTick = ++tick;
 
         string loadURL = basicInfo.GetMainMapUrl();
-        yield return StartCoroutine(Singleton<DownloadManager>.Instance.StartTasks(new string[] { loadURL }, (w, i) =>
+        yield return StartCoroutine(Singleton<DownloadManager>.Instance.StartTasks(new string[] { loadURL }, (w, taskIndex) =>
         {
             if (w != null && curTick == tick)
             {

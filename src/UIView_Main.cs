@@ -1,11 +1,4 @@
 using AppModels;
-using Brateza.Math;
-using Brateza.Collections;
-using Brateza.Collections.Generic;
-using Brateza.Collections.Generic.Pool;
-using Brateza.CodeMacros;
-using Brateza.Concurrent;
-using Brateza.Extension.LifeCycle;
 using Brateza.Extension.Unity;
 using Brateza.Globalization;
 using Brateza.UI.Core;
@@ -13,8 +6,6 @@ using Brateza.UI.Model;
 using Brateza.Web;
 using Brateza.Melmelio.Enum;
 using Brateza.Melmelio.Model;
-using LitJson;
-using Serialization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,7 +101,7 @@ public class UIView_Main : UIView
         apartmentMap.onFPSPosChange += () => {
             Transform fpsRoomTrans = simpleExperience.GetFPSRoom();
             var showSpecialRooms = simpleExperience.ShowRoomsTrans;
-            simpleExperience.ShowSpecialRoom(fpsRoomTrans, showChildren: true, closeSiblindGO: true, includeSelf: false);
+            simpleExperience.ShowSpecialRoom(fpsRoomTrans, showOutWall: true, showOtherRoomsApartment: true, enfornceFlag: false);
             if (showSpecialRooms != simpleExperience.ShowRoomsTrans)
             {
                 EnableProgressBar();
@@ -322,7 +313,7 @@ public class UIView_Main : UIView
         if (!shouldDetectFurniture) return;
 
         FurnitureDataWrapper wrapper = null;
-        var hitTrans = Tool_Misc.GetHitFurnitureTrans(mainCamera, Input.mousePosition, out wrapper);
+        var hitTrans = Tool_Misc.GetHitFurnitureTrans(mainCamera, Input.mousePosition, ref wrapper);
         // Only full models that are not hard decorations can be selected. Anything else clears the
         // selection.
         if ((wrapper != null) && (wrapper.fData.Completemodel) && !wrapper.fData.isHardDecorative)
@@ -424,7 +415,7 @@ public class UIView_Main : UIView
         Ray ray = mainCamera.ScreenPointToRay(fingerPos);
 
         // The current door is passed back in, and enterPos is filled for the later OpenDoor call.
-        Transform closeDoor = simpleExperience.GetLookAtJointDoor(FPSTrans.position, ray, out enterPos, joinDoorLookAt);
+        Transform closeDoor = simpleExperience.GetLookAtJointDoor(FPSTrans.position, ray, ref enterPos, joinDoorLookAt);
         if (closeDoor != null)
         {
             if (joinDoorLookAt != closeDoor)

@@ -1,22 +1,12 @@
 using AppModels;
-using Brateza.Math;
-using Brateza.Collections;
-using Brateza.Collections.Generic;
-using Brateza.Collections.Generic.Pool;
-using Brateza.CodeMacros;
-using Brateza.Concurrent;
-using Brateza.Extension.LifeCycle;
 using Brateza.Extension.Unity;
 using Brateza.UI.Core;
 using Brateza.UI.Model;
 using Brateza.Web;
 using Brateza.Melmelio.Model;
-using LitJson;
-using Serialization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 

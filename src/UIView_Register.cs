@@ -135,18 +135,18 @@ public class UIView_Register : UIView {
         string verification = verificationInput.value.Trim();
 
         SimpleWebManager.Register(
-            caller: this
-            , username: account
-            , password: passwd
-            , identifyCode: verification
-            , onRegisterSuccess: txt => 
+            coroutineBehaviour: this
+            , account: account
+            , psw: passwd
+            , verification: verification
+            , onSuccess: txt => 
                 {
                     SetRegisterState(false);
                     Debug.Log("success");
                     // Written after SetRegisterState, so the success text replaces the idle label.
                     lblRegister.text = "注册成功";
                 }            
-            , onRegisterErrorFeedback: txt =>
+            , onFail: txt =>
                 {
                     SetRegisterState(false);
                     Debug.Log("error");
@@ -155,12 +155,12 @@ public class UIView_Register : UIView {
                     var jsonModel = JsonMapper.ToObject<JsonModel<string>>(txt);
                     AnalyseRegisterError(jsonModel.Data);
                 }
-            , onDataInfoError: () => 
+            , onException: () => 
                 {
                     SetRegisterState(false);
                     UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的注册信息出错");
                 }
-            , onRequestError: () =>
+            , onDisconnect: () =>
                 {
                     SetRegisterState(false);
                     UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败");
@@ -193,23 +193,23 @@ public class UIView_Register : UIView {
         goSend.SetActive(false);
 
         SimpleWebManager.SendVerification(this, phoneOrEmail, isEmail,
-            onRequestSuccess: () =>
+            onSuccess: () =>
             {
                 Debug.Log("success");
                 timeForNextSend = 60;
                 lblVerificationTip.gameObject.SetActive(true);
                 UpdateVerificationTip();
-            }, onRequestError: () =>
+            }, onFail: () =>
             {
                 Debug.Log("error");
                 goSend.SetActive(true);                
                 lblErrorTipVerification.text = "发送验证码失败";
                 EnableErrorTip(goErrorTipVerification);
-            }, onGetDataInfoError: () =>
+            }, onException: () =>
             {
                 goSend.SetActive(true);
                 UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的信息出错");
-            }, onConnectError: () =>
+            }, onDisconnect: () =>
          {
              goSend.SetActive(true);
              UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败");

@@ -2,9 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 using Brateza.UI.Model;
 using Brateza.UI.Core;
-using Brateza.Melmelio.Serializer;
 using Brateza.Melmelio.Model;
 using LitJson;
+using Zaldaren.Cache;
 
 /// <summary>
 /// Lists design schemes page by page; a page is fetched when the scroll view first shows an item

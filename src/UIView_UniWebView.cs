@@ -1,9 +1,7 @@
 using System;
 using Brateza.UI.Model;
 using UnityEngine;
-using Brateza.Melmelio.Serializer;
 using Brateza.Melmelio.Model;
-using LitJson;
 
 /// <summary>
 /// Hosts a UniWebView for the order page; links using the custom scheme come back as messages

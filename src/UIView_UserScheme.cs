@@ -3,6 +3,7 @@ using Brateza.Melmelio.Model;
 using Brateza.UI.Core;
 using Brateza.UI.Model;
 using UnityEngine;
+using Zaldaren.Cache;
 
 /// <summary>
 /// Paged grid of scheme previews, PageSize per page, fed from one of two index-keyed dictionaries

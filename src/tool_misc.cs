@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
 using Brateza.Web;
-using InteMatrixExpansions;
 using UnityEngine;
 using Brateza.Melmelio.Model;
-using Brateza.Melmelio.ThirdParty;
 using LitJson;
 
 public static class Tool_Misc_Static

@@ -75,6 +75,25 @@ namespace ApartmentTools
             return true;
         }
 
+        public bool GetOneMainDoorEnterPos(ref Vector3 doorCenterPos, ref Vector3 doorInnerDir)
+        {
+            // A door with no room behind it leads out of the apartment; its wall normal points
+            // into this room.
+            foreach (DoorInfo doorInfo in room.doorInfoList)
+            {
+                if (doorInfo.otherRoomName != null)
+                    continue;
+
+                FurnitureBase door = doorInfo.door;
+                doorCenterPos = new Vector3(door.FurVerCenter.x, door.OriginGO.transform.position.y, door.FurVerCenter.y);
+                Vector2 dir = door.FurnRotation.normalized;
+                doorInnerDir = new Vector3(dir.x, 0, dir.y);
+                return true;
+            }
+
+            return false;
+        }
+
         public Transform[] GetRelativeRoomTransform()
         {
             return room.GetRelativeRoomTransArray();

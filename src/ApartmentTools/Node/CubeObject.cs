@@ -1,5 +1,4 @@
 using UnityEngine;
-using AdvanceMath;
 
 namespace ApartmentTools.Node
 {

@@ -1,9 +1,5 @@
-using AdvanceMath;
-using ApartmentTools.BindingSystem;
-using ApartmentTools.CustomizeComponent;
 using ApartmentTools.Helper;
 using ApartmentTools.Shape;
-using ApartmentTools.Shape.Test;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

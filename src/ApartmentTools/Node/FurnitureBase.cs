@@ -1,8 +1,5 @@
-using AdvanceMath;
-using ApartmentTools.BindingSystem;
 using ApartmentTools.Helper;
 using ApartmentTools.Shape;
-using ApartmentTools.Shape.Debug;
 using ApartmentTools.Shape.Internal;
 
 using System.Linq;

@@ -196,11 +196,11 @@ namespace ApartmentTools.Shape
 
             for (int i = 0; i < listCnt; i++)
             {
-                // j starts at 1, so the first polygon is never removed; a polygon may also be
-                // tested against itself, and only a Contains result removes it.
+                // j starts at 1, so the first polygon is never removed; a polygon is not tested
+                // against itself, and only a Contains result removes it.
                 for (int j = 1; j < listCnt; j++)
                 {
-                    if (boundingPolygonList[i].Contains(boundingPolygonList[j]) == ContainmentType.Contains)
+                    if (i != j && boundingPolygonList[i].Contains(boundingPolygonList[j]) == ContainmentType.Contains)
                     {
                         removeIndex.Add(j);
                     }

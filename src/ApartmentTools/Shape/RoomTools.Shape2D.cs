@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using AdvanceMath;
 using ApartmentTools;
 using ApartmentTools.Helper;
 

@@ -23,6 +23,13 @@ namespace Brateza.Extension {
 		}
 
 		/// <summary>
+		/// 将查询字符串 a=1&b=2 解析为字典
+		/// </summary>
+		public static Dictionary<string , string> ToDict( this string str ) {
+			return ToDict( str , new[] { '&' } , new[] { '=' } );
+		}
+
+		/// <summary>
 		/// 将键值对字符串解析为字典
 		/// </summary>
 		public static Dictionary<string , string> ToDict( this string str , char[] pairSeparator , char[] keyValueSeparator ) {

@@ -19,7 +19,7 @@ namespace Brateza.Helper
         /// <summary>
         /// parentTrans是带有一个子类Rooms的对象
         /// </summary>
-        public static Transform GetRoomsTransform(Transform parentTrans)
+        public static Transform GetRoomsTransform(this Transform parentTrans)
         {
             Transform roomsTransform = null;
             if (null != parentTrans)
@@ -173,7 +173,7 @@ namespace Brateza.Helper
         /// Gets the room area.
         /// </summary>
         /// <param name="roomTrans">Room transform.</param>
-        public static float GetRoomArea(Transform roomTrans)
+        public static float GetRoomArea(this Transform roomTrans)
         {
             float roomArea = 0f;
             Transform floorTrans = roomTrans.Find("Floor");

@@ -1,7 +1,6 @@
 using System;
 using Brateza;
 using Brateza.Log;
-using Brateza.Web.Enum;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

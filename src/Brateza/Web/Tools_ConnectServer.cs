@@ -6,7 +6,6 @@ namespace Brateza.Web
     using Brateza;
     using Brateza.Web;
     using Brateza.Web.Enum;
-    using Garvotra.Core;
     using UnityEngine;
 
     public class Tools_ConnectServer

@@ -5,6 +5,7 @@ using System.Text;
 using Brateza.Melmelio.Model;
 using Brateza.Melmelio.Enum;
 using Brateza.Web.data;
+using Brateza.Web.Enum;
 using LitJson;
 using UnityEngine;
 
@@ -290,9 +291,9 @@ namespace Brateza.Web {
 				WebManager.KEY_ATTRIBUTE_ID,
 				productAttributeID
 			}, null, delegate(ServerPageInOut pageInOut) {
-				// Only a WWW response is parsed and passed on; any other response type is dropped
+				// Only a successful response is parsed and passed on; a failed one is dropped
 				// without a callback.
-				if(pageInOut.ResponseType == ResponseType.WWW) {
+				if(pageInOut.ResponseType == ServerResponse.Success) {
 					JsonModel<object> jsonModel = JsonMapper.ToObject<JsonModel<object>>(pageInOut.result);
 					if(jsonModel.IsError) {
 						// An error with the "nologin" message opens the login page. Any other

@@ -11,7 +11,6 @@ namespace Zaldaren.Cache
     using Brateza.Melmelio.Model;
     using LitJson;
     using UnityEngine;
-    using Brateza.Util;
 
     /// <summary>
     /// Keeps the on-disk cache of scenes: one .scene JSON file per scene under
@@ -549,7 +548,7 @@ namespace Zaldaren.Cache
                     delegate (byte[] bytes, int i) {
                         if (bytes != null) {
                             loaderBase.ProcessApartmentSecondFile(bytes);
-                            sceneUrlList.Add(loaderBase.GetApartmentFileURL());
+                            sceneUrlList.Add(loaderBase.GetApartmentFileURL(false));
                         }
                     }));
                 

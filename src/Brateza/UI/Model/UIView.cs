@@ -2,7 +2,6 @@ using System;
 using Brateza;
 using UnityEngine;
 using Brateza.UI.Core;
-using Brateza.Message;
 namespace Brateza.UI.Model
 {
     /// <summary>

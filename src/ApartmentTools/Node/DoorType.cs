@@ -1,0 +1,10 @@
+namespace ApartmentTools.Node
+{
+    /// <summary>
+    /// Kind of door.
+    /// </summary>
+    public enum DoorType
+    {
+        None
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Told by SceneMeshLoader how a scene load goes.
+/// </summary>
+public interface SceneMeshLoadingListener
+{
+    void StartLoading();
+
+    void NotifyProgress(float progress);
+
+    void PostProcessApartment(Transform apartmentExport);
+
+    void SetInitialPostion();
+
+    void GetFurnitureDatas(object datas);
+
+    void DoneLoading();
+}

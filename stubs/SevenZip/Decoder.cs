@@ -1,0 +1,40 @@
+// Stand-in for the LZMA SDK for C# (SevenZip.Compression.LZMA.Decoder): decodes a raw LZMA
+// stream given its 5 property bytes; the coding is done by SharpCompress.
+using System.IO;
+
+namespace SevenZip.Compression.LZMA
+{
+    public class Decoder
+    {
+        private readonly SharpCompress.Compressors.LZMA.Decoder decoder = new SharpCompress.Compressors.LZMA.Decoder();
+
+        public void SetDecoderProperties(byte[] properties)
+        {
+            decoder.SetDecoderProperties(properties);
+        }
+
+        public void Code(Stream inStream, Stream outStream, long inSize, long outSize, ICodeProgress progress)
+        {
+            if (outSize == 0)
+            {
+                return;
+            }
+            decoder.Code(inStream, outStream, inSize, outSize, progress == null ? null : new ProgressAdapter(progress));
+        }
+
+        private sealed class ProgressAdapter : SharpCompress.Compressors.LZMA.ICodeProgress
+        {
+            private readonly ICodeProgress progress;
+
+            public ProgressAdapter(ICodeProgress progress)
+            {
+                this.progress = progress;
+            }
+
+            public void SetProgress(long inSize, long outSize)
+            {
+                progress.SetProgress(inSize, outSize);
+            }
+        }
+    }
+}

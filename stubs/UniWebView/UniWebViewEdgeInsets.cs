@@ -1,0 +1,16 @@
+// Stand-in for UniWebView 2 UniWebViewEdgeInsets: the web view's margins from the screen edges, in points.
+public class UniWebViewEdgeInsets
+{
+    public int top;
+    public int left;
+    public int bottom;
+    public int right;
+
+    public UniWebViewEdgeInsets(int aTop, int aLeft, int aBottom, int aRight)
+    {
+        top = aTop;
+        left = aLeft;
+        bottom = aBottom;
+        right = aRight;
+    }
+}

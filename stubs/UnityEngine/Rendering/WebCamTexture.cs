@@ -1,0 +1,124 @@
+// Stand-in for UnityEngine.WebCamTexture and WebCamDevice (Unity 4 API), headless: the camera device is not rebuilt; the one camera shows the image file named by the environment variable UNITY_WEBCAM_IMAGE, and there is no camera when it is unset or the file is missing.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public struct WebCamDevice
+    {
+        internal string deviceName;
+
+        public string name
+        {
+            get { return deviceName; }
+        }
+    }
+
+    public sealed class WebCamTexture : Texture
+    {
+        private const string ImageVariable = "UNITY_WEBCAM_IMAGE";
+
+        private readonly string device;
+        private bool playing;
+        private int w = 16;
+        private int h = 16;
+        private byte[] frame;
+
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
+        {
+            device = deviceName;
+        }
+
+        public static WebCamDevice[] devices
+        {
+            get
+            {
+                string path = ImagePath();
+                if (path == null)
+                {
+                    return new WebCamDevice[0];
+                }
+                WebCamDevice camera = new WebCamDevice();
+                camera.deviceName = Path.GetFileName(path);
+                return new WebCamDevice[] { camera };
+            }
+        }
+
+        public override int width
+        {
+            get { return w; }
+        }
+
+        public override int height
+        {
+            get { return h; }
+        }
+
+        public bool isPlaying
+        {
+            get { return playing; }
+        }
+
+        public void Play()
+        {
+            string path = ImagePath();
+            if (path == null || (!string.IsNullOrEmpty(device) && device != Path.GetFileName(path)))
+            {
+                Debug.LogError("Could not start graph");
+                return;
+            }
+            int width, height;
+            byte[] rgba;
+            bool isJpg;
+            byte[] data;
+            try
+            {
+                data = File.ReadAllBytes(path);
+            }
+            catch (Exception)
+            {
+                data = null;
+            }
+            if (!ImageCodec.Decode(data, out width, out height, out rgba, out isJpg))
+            {
+                Debug.LogError("Could not start graph");
+                return;
+            }
+            w = width;
+            h = height;
+            frame = rgba;
+            playing = true;
+        }
+
+        public void Pause()
+        {
+            playing = false;
+        }
+
+        public void Stop()
+        {
+            playing = false;
+        }
+
+        public Color32[] GetPixels32()
+        {
+            Color32[] colors = new Color32[w * h];
+            if (frame == null)
+            {
+                return colors;
+            }
+            for (int p = 0; p < colors.Length; p++)
+            {
+                int i = p * 4;
+                colors[p] = new Color32(frame[i], frame[i + 1], frame[i + 2], frame[i + 3]);
+            }
+            return colors;
+        }
+
+        private static string ImagePath()
+        {
+            string path = Environment.GetEnvironmentVariable(ImageVariable);
+            return !string.IsNullOrEmpty(path) && File.Exists(path) ? path : null;
+        }
+    }
+}
