@@ -23,6 +23,11 @@ namespace ShopServer
                 Environment.Exit(2);
             }
 
+            Build(port).Run();
+        }
+
+        public static WebApplication Build(int port)
+        {
             ShopData data = ShopData.Load(Path.Combine(AppContext.BaseDirectory, "data"));
 
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
@@ -41,8 +46,7 @@ namespace ShopServer
             Tutorials.Map(app, data);
 
             app.MapFallback("{*path}", () => Results.NotFound());
-
-            app.Run();
+            return app;
         }
 
         // The client joins "http://host:port/" with paths that start with '/', so "//app/..." arrives.

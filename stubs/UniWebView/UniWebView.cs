@@ -81,10 +81,13 @@ public class UniWebView : MonoBehaviour
             return;
         }
 
-        Uri target;
+        Uri target = null;
         Uri page;
-        if (!Uri.TryCreate(link, UriKind.Absolute, out target)
-            && currentUrl != null && Uri.TryCreate(currentUrl, UriKind.Absolute, out page))
+        if (HasScheme(link))
+        {
+            Uri.TryCreate(link, UriKind.Absolute, out target);
+        }
+        else if (currentUrl != null && Uri.TryCreate(currentUrl, UriKind.Absolute, out page))
         {
             Uri.TryCreate(page, link, out target);
         }
@@ -241,7 +244,7 @@ public class UniWebView : MonoBehaviour
                             {
                                 return new PageResult { message = location.OriginalString };
                             }
-                            uri = location.IsAbsoluteUri ? location : new Uri(uri, location);
+                            uri = HasScheme(location.OriginalString) ? location : new Uri(uri, location.OriginalString);
                             continue;
                         }
 
@@ -256,6 +259,11 @@ public class UniWebView : MonoBehaviour
         {
             return new PageResult { error = e.Message };
         }
+    }
+
+    private static bool HasScheme(string link)
+    {
+        return Regex.IsMatch(link, @"^[A-Za-z][A-Za-z0-9+.\-]*:");
     }
 
     private static bool IsAddedScheme(string link, HashSet<string> schemesNow)

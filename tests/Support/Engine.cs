@@ -1,0 +1,41 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the player loop for a test, sleeping a little each frame so downloads can finish.
+    /// </summary>
+    public static class Engine
+    {
+        public const float FrameTime = 1f / 30f;
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.Frame(FrameTime);
+            }
+        }
+
+        public static bool RunUntil(Func<bool> done, float timeoutSeconds = 15f)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.Elapsed.TotalSeconds > timeoutSeconds)
+                {
+                    return false;
+                }
+                EngineLoop.Frame(FrameTime);
+                Thread.Sleep(2);
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
+
+namespace Tests
+{
+    /// <summary>
+    /// The shop's server stand-in, started in the test process on a free loopback port.
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        public readonly int Port;
+        public readonly string BaseUrl;
+        readonly WebApplication app;
+
+        public ServerFixture()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = string.Format("http://127.0.0.1:{0}/", Port);
+            app = ShopServer.Program.Build(Port);
+            app.StartAsync().GetAwaiter().GetResult();
+        }
+
+        public void Dispose()
+        {
+            app.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+}
