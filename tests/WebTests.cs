@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Brateza.Web;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    using Assert = Xunit.Assert;
+
+    public class WebTests : IDisposable
+    {
+        sealed class Listener : IDisposable
+        {
+            public readonly string Url;
+            public readonly ConcurrentQueue<string> Paths = new ConcurrentQueue<string>();
+            readonly HttpListener http = new HttpListener();
+
+            public Listener(Func<HttpListenerRequest, byte[], byte[]> answer)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                Url = string.Format("http://127.0.0.1:{0}/", ((IPEndPoint)probe.LocalEndpoint).Port);
+                probe.Stop();
+                http.Prefixes.Add(Url);
+                http.Start();
+                Task.Run(() =>
+                {
+                    while (http.IsListening)
+                    {
+                        HttpListenerContext ctx;
+                        try { ctx = http.GetContext(); } catch (Exception) { return; }
+                        MemoryStream body = new MemoryStream();
+                        ctx.Request.InputStream.CopyTo(body);
+                        Paths.Enqueue(ctx.Request.Url.AbsolutePath);
+                        byte[] reply = answer(ctx.Request, body.ToArray());
+                        ctx.Response.StatusCode = reply == null ? 500 : 200;
+                        ctx.Response.OutputStream.Write(reply ?? new byte[0], 0, reply == null ? 0 : reply.Length);
+                        ctx.Response.Close();
+                    }
+                });
+            }
+
+            public void Dispose()
+            {
+                http.Close();
+            }
+        }
+
+        readonly bool hadDownloadManager = Singleton<DownloadManager>.IsExist;
+
+        public void Dispose()
+        {
+            if (!hadDownloadManager && Singleton<DownloadManager>.IsExist)
+            {
+                UnityEngine.Object.DestroyImmediate(Singleton<DownloadManager>.Instance.gameObject);
+            }
+        }
+
+        [Fact]
+        public void DownloadManagerFetchesAllAndRetriesAFailure()
+        {
+            int failed = 0;
+            using (Listener server = new Listener((request, body) =>
+                request.Url.AbsolutePath == "/c" && failed++ == 0 ? null : Encoding.UTF8.GetBytes("got" + request.Url.AbsolutePath)))
+            {
+                string[] names = { "a", "b", "c", "d", "e", "f" };
+                string[] got = new string[names.Length];
+                DownloadManager manager = Singleton<DownloadManager>.Instance;
+                manager.StartCoroutine(manager.StartTasks(names.Select(n => server.Url + n).ToArray(),
+                    (DownloadManager.DownloadComplete)((w, i) => got[i] = w == null ? "null" : w.text)));
+                Assert.True(Engine.RunUntil(() => got.All(g => g != null)));
+                Assert.Equal(names.Select(n => "got/" + n), got);
+                Assert.Equal(2, server.Paths.Count(p => p == "/c"));
+            }
+        }
+
+        [Fact]
+        public void DownloadManagerGivesNullForEmptyOrSpacedUrls()
+        {
+            using (Listener server = new Listener((request, body) => Encoding.UTF8.GetBytes("ok")))
+            {
+                byte[][] got = new byte[3][];
+                int calls = 0;
+                DownloadManager manager = Singleton<DownloadManager>.Instance;
+                manager.StartCoroutine(manager.StartTasks(new[] { "", server.Url + "a b", server.Url + "a" }, (b, i) =>
+                {
+                    got[i] = b;
+                    calls++;
+                }));
+                Assert.True(Engine.RunUntil(() => calls == 3));
+                Assert.Null(got[0]);
+                Assert.Null(got[1]);
+                Assert.Equal("ok", Encoding.UTF8.GetString(got[2]));
+                Assert.Equal(new[] { "/a" }, server.Paths);
+            }
+        }
+
+        [Fact]
+        public void CacheManagerRegistersAndCollectsFiles()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "tb-cache-" + Guid.NewGuid().ToString("N"));
+            string previous = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
+            try
+            {
+                string plan = "http://shop.test/cache/plan.bin";
+                string chair = "http://shop.test/cache/items/chair.bin";
+                Assert.True(CacheManager.RegisterCache(plan + "?v=1", new byte[] { 1, 2 }));
+                Assert.True(CacheManager.RegisterCache(chair, new byte[] { 9 }));
+                Assert.True(CacheManager.Exist(plan + "?v=1"));
+                Assert.False(CacheManager.Exist(plan + "?v=2"));
+                Assert.False(CacheManager.RegisterCache(plan + "?v=2", new byte[] { 3 }));
+                Assert.True(CacheManager.Exist(plan + "?v=2"));
+
+                Func<string, string> cachedFile = url => CacheManager.GetCache(url, true).url.Substring("file://".Length);
+                string planFile = cachedFile(plan), chairFile = cachedFile(chair);
+                Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(planFile));
+                WWW cached = CacheManager.GetCache(plan + "?v=2", false);
+                Assert.True(Engine.RunUntil(() => cached.isDone));
+                Assert.Equal(new byte[] { 3 }, cached.bytes);
+
+                CacheManager.UpdateCacheInventoryStock(new[] { plan });
+                Assert.False(File.Exists(chairFile));
+                Assert.Null(CacheManager.GetCache(chair, true));
+                Assert.True(File.Exists(planFile));
+                CacheManager.UnregisterCache(new[] { plan });
+                Assert.False(File.Exists(planFile));
+                Assert.False(CacheManager.Exist(plan));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", previous);
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void PlUploadSendsTheFileInChunks()
+        {
+            byte[] data = new byte[2500];
+            new System.Random(5).NextBytes(data);
+            string file = Path.Combine(Path.GetTempPath(), "tb-plan-" + Guid.NewGuid().ToString("N") + ".dat");
+            File.WriteAllBytes(file, data);
+            List<Dictionary<string, string>> posts = new List<Dictionary<string, string>>();
+            int failed = 0;
+            using (Listener server = new Listener((request, body) =>
+            {
+                string delimiter = "\r\n--" + request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1] + "\r\n";
+                Dictionary<string, string> fields = new Dictionary<string, string>();
+                foreach (string part in Encoding.Latin1.GetString(body).Split(new[] { delimiter }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    int split = part.IndexOf("\r\n\r\n");
+                    fields[Regex.Match(part, "name=\"([^\"]*)\"").Groups[1].Value] = part.Substring(split + 4);
+                }
+                if (fields["chunk"] == "1" && failed++ == 0)
+                {
+                    return null;
+                }
+                lock (posts)
+                {
+                    posts.Add(fields);
+                }
+                return Encoding.UTF8.GetBytes("{\"result\":null}");
+            }))
+            {
+                try
+                {
+                    PlUploadClient.FormFile form = new PlUploadClient.FormFile(file);
+                    Assert.True(PlUploadClient.UploadFile(server.Url + "upload", form, 1024));
+                    Assert.True(form.Success);
+                    Assert.Equal(4, server.Paths.Count);
+                    Assert.Equal(new[] { "0", "1", "2" }, posts.Select(p => p["chunk"]));
+                    Assert.All(posts, p => Assert.Equal(Path.GetFileName(file), p["name"]));
+                    Assert.All(posts, p => Assert.Equal("3", p["chunks"]));
+                    Assert.Equal(data, Encoding.Latin1.GetBytes(string.Concat(posts.Select(p => p["file"]))));
+
+                    PlUploadClient.FormFile missing = new PlUploadClient.FormFile(file + ".none");
+                    Assert.False(PlUploadClient.UploadFile(server.Url + "upload", missing));
+                    Assert.Equal("FileNotExist", missing.Result);
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+    }
+}
