@@ -1,0 +1,411 @@
+// Stands in for the Unity player (host): the device's touch screen and keys, one command a line, applied between frames.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Brateza.UI.Core;
+using Brateza.UI.Model;
+using UnityEngine;
+
+namespace UnityPlayer
+{
+    public class TouchScreen
+    {
+        const string ViewGroupsPath = "/" + PlayerScene.GeneralHudName + "/UI";
+        static readonly string[] viewGroupNames = { "Views", "HUD" };
+        const float LongTapSeconds = 1f;
+
+        readonly TextWriter output;
+        readonly float frameTime;
+        readonly Queue<Action> upcoming = new Queue<Action>();
+
+        public bool quit;
+
+        public TouchScreen(TextWriter output, float frameTime)
+        {
+            this.output = output;
+            this.frameTime = frameTime;
+        }
+
+        /// <summary>
+        /// True while a command still has frames to run (wait, key, long tap, pinch).
+        /// </summary>
+        public bool Busy
+        {
+            get { return upcoming.Count > 0; }
+        }
+
+        /// <summary>
+        /// Applies what a multi-frame command does in the next frame; call once before each frame.
+        /// </summary>
+        public void BeforeFrame()
+        {
+            if (upcoming.Count > 0)
+            {
+                upcoming.Dequeue()();
+            }
+        }
+
+        public void Run(string line)
+        {
+            string trimmed = line.Trim();
+            if (trimmed.Length == 0)
+            {
+                return;
+            }
+            int space = trimmed.IndexOfAny(new[] { ' ', '\t' });
+            string command = space < 0 ? trimmed : trimmed.Substring(0, space);
+            string rest = space < 0 ? string.Empty : trimmed.Substring(space + 1).Trim();
+            try
+            {
+                switch (command)
+                {
+                    case "click":
+                        Click(rest);
+                        break;
+                    case "type":
+                        TypeText(rest);
+                        break;
+                    case "toggle":
+                        Toggle(rest);
+                        break;
+                    case "key":
+                        Key(rest);
+                        break;
+                    case "tap":
+                        Tap(rest);
+                        break;
+                    case "longtap":
+                        LongTap(rest);
+                        break;
+                    case "pinch":
+                        Pinch(rest);
+                        break;
+                    case "web":
+                        Web(rest);
+                        break;
+                    case "open":
+                        Open(rest);
+                        break;
+                    case "wait":
+                        Wait(rest);
+                        break;
+                    case "show":
+                        Show();
+                        break;
+                    case "quit":
+                        quit = true;
+                        break;
+                    default:
+                        Error("unknown command: " + command);
+                        break;
+                }
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        void Click(string path)
+        {
+            GameObject go = FindObject(path);
+            if (go == null)
+            {
+                Error("click: not found: " + path);
+            }
+            else if (!UICamera.Click(go))
+            {
+                Error("click: not clickable: " + path);
+            }
+        }
+
+        void TypeText(string args)
+        {
+            string path;
+            string text;
+            if (args.StartsWith("\"", StringComparison.Ordinal) && args.IndexOf('"', 1) > 0)
+            {
+                int end = args.IndexOf('"', 1);
+                path = args.Substring(1, end - 1);
+                text = args.Substring(end + 1).TrimStart();
+            }
+            else
+            {
+                int space = args.IndexOfAny(new[] { ' ', '\t' });
+                path = space < 0 ? args : args.Substring(0, space);
+                text = space < 0 ? string.Empty : args.Substring(space + 1).TrimStart();
+            }
+            GameObject go = FindObject(path);
+            UIInput input = go == null ? null : go.GetComponent<UIInput>();
+            if (input == null)
+            {
+                Error("type: no input at: " + path);
+                return;
+            }
+            input.value = text;
+        }
+
+        void Toggle(string path)
+        {
+            GameObject go = FindObject(path);
+            UIToggle toggle = go == null ? null : go.GetComponent<UIToggle>();
+            if (toggle == null)
+            {
+                Error("toggle: no toggle at: " + path);
+                return;
+            }
+            toggle.value = !toggle.value;
+        }
+
+        void Key(string name)
+        {
+            KeyCode key;
+            if (!Enum.TryParse(name, true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
+            {
+                Error("key: unknown key: " + name);
+                return;
+            }
+            Input.SetKeyDown(key);
+            upcoming.Enqueue(() => Input.SetKeyUp(key));
+        }
+
+        void Tap(string args)
+        {
+            Vector2 position;
+            if (!ParsePoint(args, out position))
+            {
+                Error("tap: expected x y");
+                return;
+            }
+            Input.SetMousePosition(position);
+            EasyTouch.FireTouchStart(position);
+        }
+
+        void LongTap(string args)
+        {
+            Vector2 position;
+            if (!ParsePoint(args, out position))
+            {
+                Error("longtap: expected x y");
+                return;
+            }
+            Input.SetMousePosition(position);
+            EasyTouch.FireTouchStart(position);
+            int frames = Mathf.CeilToInt(LongTapSeconds / frameTime);
+            upcoming.Enqueue(() => EasyTouch.FireLongTapStart(position, frameTime));
+            for (int i = 2; i <= frames; i++)
+            {
+                float held = i * frameTime;
+                upcoming.Enqueue(() => EasyTouch.FireLongTap(position, held));
+            }
+            upcoming.Enqueue(() => EasyTouch.FireLongTapEnd(position, frames * frameTime));
+        }
+
+        void Pinch(string args)
+        {
+            float delta;
+            if (!float.TryParse(args, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out delta))
+            {
+                Error("pinch: expected a distance");
+                return;
+            }
+            EasyTouch.FireTouchStart2Fingers();
+            EasyTouch.FirePinch(delta);
+            upcoming.Enqueue(() => EasyTouch.FireTouchUp2Fingers());
+        }
+
+        void Web(string url)
+        {
+            UniWebView webView = UnityEngine.Object.FindObjectsOfType<UniWebView>().LastOrDefault(w => w.isShown);
+            if (webView == null)
+            {
+                Error("web: no web view is shown");
+                return;
+            }
+            webView.Navigate(url);
+        }
+
+        void Open(string className)
+        {
+            Type viewType = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => a.GetTypes())
+                .FirstOrDefault(t => t.Name == className && typeof(UIView).IsAssignableFrom(t) && !t.IsAbstract);
+            if (viewType == null)
+            {
+                Error("open: no view class: " + className);
+                return;
+            }
+            MethodInfo goTo = typeof(UIViewManager).GetMethod("GoTo").MakeGenericMethod(viewType);
+            goTo.Invoke(UIViewManager.Instance, new object[] { null, true });
+        }
+
+        void Wait(string args)
+        {
+            float seconds;
+            if (!float.TryParse(args, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) || seconds < 0f)
+            {
+                Error("wait: expected seconds");
+                return;
+            }
+            int frames = Mathf.CeilToInt(seconds / frameTime);
+            for (int i = 1; i < frames; i++)
+            {
+                upcoming.Enqueue(() => { });
+            }
+        }
+
+        void Show()
+        {
+            List<UIView> views = OpenViews();
+            if (views.Count == 0)
+            {
+                output.WriteLine("no view open");
+            }
+            foreach (UIView view in views)
+            {
+                output.WriteLine("view {0} ({1})", view.name, view.transform.parent.name);
+                ShowChildren(view.transform, view.name);
+            }
+            output.Flush();
+        }
+
+        void ShowChildren(Transform parent, string parentPath)
+        {
+            foreach (Transform child in parent)
+            {
+                if (!child.gameObject.activeSelf)
+                {
+                    continue;
+                }
+                string path = parentPath + "/" + child.name;
+                output.WriteLine("  {0}{1}", path, Describe(child.gameObject));
+                ShowChildren(child, path);
+            }
+        }
+
+        static string Describe(GameObject go)
+        {
+            string text = string.Empty;
+            UILabel label = go.GetComponent<UILabel>();
+            if (label != null)
+            {
+                text += string.Format(" label=\"{0}\"", label.text);
+            }
+            UIInput input = go.GetComponent<UIInput>();
+            if (input != null)
+            {
+                text += string.Format(" input=\"{0}\"", input.value);
+            }
+            UIToggle toggle = go.GetComponent<UIToggle>();
+            if (toggle != null)
+            {
+                text += string.Format(" toggle={0}", toggle.value ? "on" : "off");
+            }
+            UniWebView webView = go.GetComponent<UniWebView>();
+            if (webView != null)
+            {
+                text += string.Format(" web url=\"{0}\" title=\"{1}\" {2}", webView.currentUrl, webView.pageTitle, webView.isShown ? "shown" : "hidden");
+            }
+            return text;
+        }
+
+        static List<UIView> OpenViews()
+        {
+            List<UIView> views = new List<UIView>();
+            GameObject groups = GameObject.Find(ViewGroupsPath);
+            if (groups == null)
+            {
+                return views;
+            }
+            foreach (string groupName in viewGroupNames)
+            {
+                Transform group = groups.transform.Find(groupName);
+                if (group == null)
+                {
+                    continue;
+                }
+                foreach (Transform child in group)
+                {
+                    UIView view = child.GetComponent<UIView>();
+                    if (view != null && child.gameObject.activeSelf)
+                    {
+                        views.Add(view);
+                    }
+                }
+            }
+            return views;
+        }
+
+        /// <summary>
+        /// An absolute path from a scene root, or a path relative to the open views (starting with
+        /// the view's name or inside it), else any active object on that path.
+        /// </summary>
+        static GameObject FindObject(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return null;
+            }
+            if (!path.StartsWith("/", StringComparison.Ordinal))
+            {
+                foreach (UIView view in Enumerable.Reverse(OpenViews()))
+                {
+                    Transform found = view.transform.parent.Find(path) ?? view.transform.Find(path);
+                    if (found != null)
+                    {
+                        return found.gameObject;
+                    }
+                }
+            }
+            GameObject go = GameObject.Find(path);
+            if (go != null)
+            {
+                return go;
+            }
+            string[] parts = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (path.StartsWith("/", StringComparison.Ordinal) && parts.Length > 0)
+            {
+                foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+                {
+                    if (t.parent == null && t.name == parts[0])
+                    {
+                        Transform found = parts.Length == 1 ? t : t.Find(string.Join("/", parts.Skip(1)));
+                        if (found != null)
+                        {
+                            return found.gameObject;
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+
+        static bool ParsePoint(string args, out Vector2 position)
+        {
+            position = Vector2.zero;
+            string[] parts = args.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            float x;
+            float y;
+            if (parts.Length != 2
+                || !float.TryParse(parts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x)
+                || !float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y))
+            {
+                return false;
+            }
+            position = new Vector2(x, y);
+            return true;
+        }
+
+        void Error(string message)
+        {
+            output.WriteLine("error: " + message);
+            output.Flush();
+        }
+    }
+}
