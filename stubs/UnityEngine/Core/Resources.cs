@@ -111,7 +111,7 @@ namespace UnityEngine
             }
             else if (extension == ".mat")
             {
-                asset = ReadMaterial(file);
+                asset = ReadMaterial(File.ReadAllText(file));
             }
             if (asset != null)
             {
@@ -120,10 +120,10 @@ namespace UnityEngine
             return asset;
         }
 
-        static Material ReadMaterial(string file)
+        internal static Material ReadMaterial(string text)
         {
             Material material = null;
-            foreach (string line in File.ReadAllLines(file))
+            foreach (string line in text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] words = line.Split(new[] { ' ', '\t' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length < 2)

@@ -252,7 +252,7 @@ namespace UnityEngine
             }
             else if (type == typeof(Material))
             {
-                asset = ReadMaterial(entry.data);
+                asset = Resources.ReadMaterial(Encoding.UTF8.GetString(entry.data));
             }
             else
             {
@@ -263,35 +263,6 @@ namespace UnityEngine
                 asset.name = entry.assetName;
             }
             return asset;
-        }
-
-        private static Material ReadMaterial(byte[] data)
-        {
-            Material material = null;
-            string text = Encoding.UTF8.GetString(data);
-            foreach (string line in text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] words = line.Split(new[] { ' ', '\t' }, 2, StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length < 2)
-                {
-                    continue;
-                }
-                if (words[0] == "shader")
-                {
-                    material = new Material(Shader.Find(words[1].Trim()));
-                }
-                else if (words[0] == "color" && material != null)
-                {
-                    string[] parts = words[1].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    float[] c = new float[parts.Length];
-                    for (int i = 0; i < parts.Length; i++)
-                    {
-                        c[i] = float.Parse(parts[i], CultureInfo.InvariantCulture);
-                    }
-                    material.color = new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1f);
-                }
-            }
-            return material;
         }
     }
 }
