@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using ApartmentTools;
+using Brateza.Helper;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    using Assert = Xunit.Assert;
+
+    public class ApartmentTests
+    {
+        static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
+        }
+
+        [Fact]
+        public void RoomManagerGroupsTheRoomsThroughTheJointDoor()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                RoomManager rooms = new RoomManager();
+                rooms.Initialize(apt.Rooms);
+                Assert.True(rooms.IsHealthy);
+                Assert.Equal(new[] { apt.Living, apt.Bedroom }, rooms.subRooms);
+                Assert.Equal(new[] { apt.Bedroom, apt.Living }, rooms.FindRoomGroup(apt.Living).OrderBy(r => r.name));
+                Assert.Same(rooms.FindRoomGroup(apt.Living), rooms.FindRoomGroup(apt.Bedroom));
+                Assert.Equal(new[] { apt.JointDoor.gameObject, apt.MainDoor.gameObject }, rooms.roomDoors[0]);
+                Assert.Equal(new[] { apt.JointDoor.gameObject }, rooms.roomDoors[1]);
+
+                DoorManager doors = new DoorManager(apt.Rooms, rooms);
+                Assert.Equal(new[] { apt.JointDoor }, doors.GetAllJointDoorsTrans());
+                Assert.Equal(new[] { apt.JointDoor }, doors.GetJointDoorsTrans(new[] { apt.Bedroom }));
+
+                Vector3 centre = Vector3.zero, inward = Vector3.zero;
+                Assert.True(rooms.GetOneMainDoorEnterPos(ref centre, ref inward));
+                Near(new Vector3(2, 0, 0), centre);
+                Near(Vector3.forward, inward);
+            }
+        }
+
+        [Fact]
+        public void ApartmentInfoGivesGroupsAndDoorsAndSwitchingMovesTheDoor()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                string joint = "/ApartmentExport/Apartment/Rooms/Livingroom/Doorframe/door_joint";
+                ApartmentInfo info = new ApartmentInfo
+                {
+                    Separator = "__",
+                    RoomGroups = new[] { "Livingroom__Bedroom__" },
+                    Windows = new[] { new string[0], new string[0] },
+                    Doors = new[] { new[] { joint, "/ApartmentExport/Apartment/Rooms/Livingroom/Doorframe/gone" }, new[] { joint } }
+                };
+                RoomManager rooms = new RoomManager();
+                rooms.Initialize(apt.Rooms, info);
+                Assert.Equal(new[] { apt.Living, apt.Bedroom }, rooms.FindRoomGroup(apt.Bedroom));
+                Assert.Null(rooms.roomDoors[0][1]);
+                Assert.Equal(new[] { apt.JointDoor }, new DoorManager(apt.Rooms, rooms).GetAllJointDoorsTrans());
+
+                rooms.SwitchToRoomGroup(new[] { apt.Bedroom });
+                Assert.Same(apt.Bedroom, apt.JointDoor.parent.parent);
+                Assert.Equal("Doorframe", apt.JointDoor.parent.name);
+                Near(new Vector3(4, 0, 2), apt.JointDoor.position);
+            }
+        }
+
+        [Fact]
+        public void DetectRoomFindsTheFloorUnderAPoint()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                Func<float, bool, Transform> detect = (x, inactive) => RoomHelper.DetectRoom(new Ray(new Vector3(x, 1, 2), Vector3.down), "Floor", true, inactive);
+                Assert.Same(apt.Living, detect(1, true));
+                Assert.Same(apt.Bedroom, detect(6, true));
+                Assert.Null(detect(9, true));
+
+                GameObject floor = apt.Bedroom.Find("Floor/floor").gameObject;
+                floor.SetActive(false);
+                Assert.Same(apt.Bedroom, detect(6, true));
+                Assert.False(floor.activeSelf);
+                Assert.Null(detect(6, false));
+            }
+        }
+
+        [Fact]
+        public void AClosedJointDoorKeepsTheRoomsApart()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                Transform leaf = GameObject.CreatePrimitive(PrimitiveType.Cube).transform;
+                leaf.parent = apt.Living.Find("Furnitures");
+                leaf.position = new Vector3(4, 1, 2);
+                leaf.localScale = new Vector3(0.05f, 2, 1);
+                RoomManager rooms = new RoomManager();
+                rooms.Initialize(apt.Rooms);
+                Assert.Equal(new[] { apt.Living }, rooms.FindRoomGroup(apt.Living));
+                Assert.Equal(new[] { apt.Bedroom }, rooms.FindRoomGroup(apt.Bedroom));
+                Assert.Equal(new[] { apt.JointDoor }, new DoorManager(apt.Rooms, rooms).GetAllJointDoorsTrans());
+            }
+        }
+    }
+}
