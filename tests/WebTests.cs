@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -26,10 +25,7 @@ namespace Tests
 
             public Listener(Func<HttpListenerRequest, byte[], byte[]> answer)
             {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                Url = string.Format("http://127.0.0.1:{0}/", ((IPEndPoint)probe.LocalEndpoint).Port);
-                probe.Stop();
+                Url = string.Format("http://127.0.0.1:{0}/", ServerFixture.FreePort());
                 http.Prefixes.Add(Url);
                 http.Start();
                 Task.Run(() =>

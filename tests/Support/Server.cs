@@ -16,13 +16,19 @@ namespace Tests
 
         public ServerFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = FreePort();
             BaseUrl = string.Format("http://127.0.0.1:{0}/", Port);
             app = ShopServer.Program.Build(Port);
             app.StartAsync().GetAwaiter().GetResult();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public void Dispose()
