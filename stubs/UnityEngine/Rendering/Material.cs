@@ -84,12 +84,6 @@ namespace UnityEngine
             vectors[propertyName] = vector;
         }
 
-        public Vector4 GetVector(string propertyName)
-        {
-            Vector4 v;
-            return vectors.TryGetValue(propertyName, out v) ? v : Vector4.zero;
-        }
-
         public void SetFloat(string propertyName, float value)
         {
             floats[propertyName] = value;
