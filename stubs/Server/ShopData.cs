@@ -1,4 +1,5 @@
 // Stands in for the shop's backend: the data files under data/ and the reply wrapper the client parses.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -30,6 +31,78 @@ namespace ShopServer
         public string Version { get; set; }
     }
 
+    public class ProductAttribute
+    {
+        public string AttributeType { get; set; }
+
+        public string ID { get; set; }
+
+        public string Lable { get; set; }
+    }
+
+    /// <summary>
+    /// A product of the shop, under the JSON names of the client's FurnitureData.
+    /// </summary>
+    public class Product
+    {
+        public string ID { get; set; }
+
+        public string brand { get; set; }
+
+        public string type { get; set; }
+
+        public string prefabName { get; set; }
+
+        public int Version { get; set; }
+
+        public bool Saleable { get; set; }
+
+        public bool Completemodel { get; set; }
+
+        public decimal price { get; set; }
+
+        public decimal actualPrice { get; set; }
+
+        public string Title { get; set; }
+
+        public string StyleName { get; set; }
+
+        public string Size { get; set; }
+
+        public Dictionary<string, string> chineseAttributes { get; set; }
+
+        public Dictionary<string, List<ProductAttribute>> attributeTemplates { get; set; }
+
+        public List<ProductAttribute> attributes { get; set; }
+
+        public string Path
+        {
+            get { return string.Format("{0}/{1}/{2}", brand, type, prefabName); }
+        }
+    }
+
+    public class CartItem
+    {
+        public string CartId { get; set; }
+
+        public string ProductId { get; set; }
+
+        public string AttributeIds { get; set; }
+
+        public int Quantity { get; set; }
+    }
+
+    public class ShopAccount
+    {
+        public string Account { get; set; }
+
+        public string Password { get; set; }
+
+        public string Token { get; set; }
+
+        public List<CartItem> Cart { get; set; }
+    }
+
     public class JsonModel<T>
     {
         public bool IsError { get; set; }
@@ -59,6 +132,16 @@ namespace ShopServer
 
         public List<Tutorial> Tutorials { get; private set; }
 
+        public List<Product> Products { get; private set; }
+
+        public List<ShopAccount> Accounts { get; private set; }
+
+        /// <summary>
+        /// The shopping carts, one per key that an account or the guest holds; kept in memory.
+        /// Lock on it while reading or changing a cart.
+        /// </summary>
+        public Dictionary<string, List<CartItem>> Carts { get; private set; }
+
         public static ShopData Load(string folder)
         {
             ShopData data = new ShopData();
@@ -66,12 +149,46 @@ namespace ShopServer
             data.Site = Read<Site>(folder, "site.json");
             data.Schemes = Read<List<Scheme>>(folder, "schemes.json");
             data.Tutorials = Read<List<Tutorial>>(folder, "tutorials.json");
+            data.Products = Read<List<Product>>(folder, "products.json");
+            data.Accounts = Read<List<ShopAccount>>(folder, "accounts.json");
+            data.Carts = new Dictionary<string, List<CartItem>>();
+            data.Carts[data.Site.GuestToken] = new List<CartItem>();
+            foreach (ShopAccount account in data.Accounts)
+            {
+                data.Carts[account.Token] = new List<CartItem>(account.Cart ?? new List<CartItem>());
+            }
             return data;
         }
 
         public Tutorial FindTutorial(string type)
         {
             return Tutorials.Find(t => t.Type == type);
+        }
+
+        public Product FindProduct(string id)
+        {
+            return Products.Find(p => p.ID == id);
+        }
+
+        public Product FindProduct(string brand, string type, string prefabName)
+        {
+            return Products.Find(p => string.Equals(p.brand, brand, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(p.type, type, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(p.prefabName, prefabName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public ShopAccount FindAccount(string account)
+        {
+            return Accounts.Find(a => string.Equals(a.Account, account, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The cart of a key that an account or the guest holds, else null (the caller is not logged in).
+        /// </summary>
+        public List<CartItem> FindCart(string key)
+        {
+            List<CartItem> cart;
+            return key != null && Carts.TryGetValue(key, out cart) ? cart : null;
         }
 
         static T Read<T>(string folder, string file)
