@@ -300,6 +300,15 @@ public class CaptureSceneAndBlur : MonoBehaviour
 	
 	public static bool ByteArrayToFile(string _FileName, byte[] _ByteArray)
 	{
-		return true;
+		try
+		{
+			System.IO.File.WriteAllBytes(_FileName, _ByteArray);
+			return true;
+		}
+		catch (System.Exception e)
+		{
+			ImageProcess.ExceptionDetails(e);
+			return false;
+		}
 	}
 }

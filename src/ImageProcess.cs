@@ -201,9 +201,7 @@ public static class ImageProcess {
 	{
         Matrix3x3 m = new Matrix3x3(3);
 		m.SetAll (1);
-		// Nine weights of 1 divided by 4 brighten the result to roughly 2.25 times the average
-		// rather than a plain mean.
-		m.Factor = 4f;
+		m.Factor = 9f;
 		m.Offset = 0;
 
 		return Convolution3 (t, m);
@@ -519,11 +517,9 @@ public static class ImageProcess {
 			tempColor = tColors[i];
 			a = tempColor.a;
 			
-			// Random.Range with float bounds returns a value in [-amount, amount + 1], so the
-			// noise leans towards brighter values.
-			r = tempColor.r + Random.Range(-amount, amount + 1);
-			g = tempColor.g + Random.Range(-amount, amount + 1);
-			b = tempColor.b + Random.Range(-amount, amount + 1);
+			r = tempColor.r + Random.Range(-amount, amount);
+			g = tempColor.g + Random.Range(-amount, amount);
+			b = tempColor.b + Random.Range(-amount, amount);
 			
 			if (r > 255)
 				r = 255;
@@ -744,9 +740,8 @@ public static class ImageProcess {
         for (int i = 0; i < tColors.Length; i++)
 		{
 			Color c = tColors[i];
-			// The table values are 0..255 but Color expects 0..1, so any non-zero entry saturates
-			// the channel after SetPixels; channel values above 1 give an index past 255.
-			tColors[i] = new Color(redGamma[(int)(c.r * 255)], greenGamma[(int)(c.g * 255)], blueGamma[(int)(c.b * 255)], c.a);
+			// Channel values above 1 give an index past 255.
+			tColors[i] = new Color(redGamma[(int)(c.r * 255)] / 255f, greenGamma[(int)(c.g * 255)] / 255f, blueGamma[(int)(c.b * 255)] / 255f, c.a);
 		}
 
 		temp.SetPixels (tColors);
@@ -800,8 +795,7 @@ public static class ImageProcess {
 				colorMatrix[2,1] = t.GetPixel(x+2,y+1);
 				colorMatrix[2,2] = t.GetPixel(x+2,y+2);
 				
-				// Alpha comes from the window centre but is divided by 256 below as if it were on
-				// a 0..255 scale, so the output alpha is always at most 1/256.
+				// Alpha comes from the window centre.
 				a = colorMatrix[1,1].a;
 				r = ((((colorMatrix[0,0].r * 256 * m.matrix[0, 0]) + 
 				      (colorMatrix[1,0].r * 256 * m.matrix[1, 0]) + 
@@ -848,7 +842,7 @@ public static class ImageProcess {
 				else if (b > 255)
 					b = 255;			
 				
-				temp.SetPixel(x, y, new Color(r/256, g/256, b/256, a/256));
+				temp.SetPixel(x, y, new Color(r/256, g/256, b/256, a));
 			}
 		}
 		

@@ -1332,7 +1332,7 @@ public class Utils : MonoBehaviour
         IAsyncResult result = tcpClient.BeginConnect(host, port, null, null);
         // Waits at most 400 ms for a listener on host:port. The proxy is installed for all
         // WebRequests only if the connection succeeds, otherwise the default is left unchanged.
-        bool success = result.AsyncWaitHandle.WaitOne(400);
+        bool success = result.AsyncWaitHandle.WaitOne(400) && tcpClient.Connected;
         if (success)
         {
             if (needFeedback)

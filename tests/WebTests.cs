@@ -17,7 +17,7 @@ namespace Tests
 
     public class WebTests : IDisposable
     {
-        sealed class Listener : IDisposable
+        internal sealed class Listener : IDisposable
         {
             public readonly string Url;
             public readonly ConcurrentQueue<string> Paths = new ConcurrentQueue<string>();

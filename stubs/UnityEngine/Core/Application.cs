@@ -67,6 +67,7 @@ namespace UnityEngine
         {
             string path = Path.IsPathRooted(filename) ? filename : Path.Combine(persistentDataPath, filename);
             var shot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+            shot.Fill(new Rect(0, 0, Screen.width, Screen.height), 0, 0, Camera.screenColor);
             File.WriteAllBytes(path, shot.EncodeToPNG());
         }
 

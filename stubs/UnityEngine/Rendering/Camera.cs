@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera (Unity 4 API), headless: real projection math (WorldToScreenPoint, ScreenPointToRay, ViewportPointToRay) over Screen or the target texture; rendering draws nothing.
+// Stand-in for UnityEngine.Camera (Unity 4 API), headless: real projection math (WorldToScreenPoint, ScreenPointToRay, ViewportPointToRay) over Screen or the target texture; rendering draws nothing but the clear colour.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,6 +14,7 @@ namespace UnityEngine
         private int cameraCullingMask = -1;
         private Rect cameraRect = new Rect(0f, 0f, 1f, 1f);
         private RenderTexture cameraTarget;
+        private Color cameraBackground = new Color(0.192f, 0.302f, 0.475f, 0.02f);
 
         public static Camera main
         {
@@ -105,6 +106,28 @@ namespace UnityEngine
             set { cameraRect = value; }
         }
 
+        public Color backgroundColor
+        {
+            get { return cameraBackground; }
+            set { cameraBackground = value; }
+        }
+
+        internal static Color screenColor
+        {
+            get
+            {
+                Color color = Color.black;
+                foreach (Camera camera in allCameras)
+                {
+                    if (camera.cameraTarget == null)
+                    {
+                        color = camera.cameraBackground;
+                    }
+                }
+                return color;
+            }
+        }
+
         public RenderTexture targetTexture
         {
             get { return cameraTarget; }
@@ -184,6 +207,7 @@ namespace UnityEngine
             if (cameraTarget != null)
             {
                 cameraTarget.MarkDrawn();
+                cameraTarget.content = cameraBackground;
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RenderTexture (Unity 4 API), headless: a render target that keeps its size, format and created state; nothing is drawn into it.
+// Stand-in for UnityEngine.RenderTexture (Unity 4 API), headless: a render target that keeps its size, format and created state; a camera's render only clears it to the camera's colour.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,6 +13,7 @@ namespace UnityEngine
         private readonly int depthBits;
         private readonly RenderTextureFormat textureFormat;
         private bool created;
+        internal Color content = Color.black;
 
         public RenderTexture(int width, int height, int depth)
             : this(width, height, depth, RenderTextureFormat.ARGB32)

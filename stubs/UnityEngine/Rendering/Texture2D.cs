@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture2D (Unity 4 API), headless: a real RGBA pixel array, rows from the bottom up; PNG/JPG through StbImageSharp/StbImageWriteSharp; reading the screen reads a frame where nothing was drawn.
+// Stand-in for UnityEngine.Texture2D (Unity 4 API), headless: a real RGBA pixel array, rows from the bottom up; PNG/JPG through StbImageSharp/StbImageWriteSharp; reading the screen or a render texture reads a frame where nothing was drawn but the cameras' clear colour.
 using System;
 using System.IO;
 
@@ -134,6 +134,11 @@ namespace UnityEngine
 
         public void ReadPixels(Rect source, int destX, int destY)
         {
+            Fill(source, destX, destY, RenderTexture.active != null ? RenderTexture.active.content : Camera.screenColor);
+        }
+
+        internal void Fill(Rect source, int destX, int destY, Color color)
+        {
             int rw = (int)source.width;
             int rh = (int)source.height;
             for (int y = 0; y < rh; y++)
@@ -150,7 +155,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    Store(PixelIndex(tx, ty), 0, 0, 0, 255);
+                    Store(PixelIndex(tx, ty), ToByte(color.r), ToByte(color.g), ToByte(color.b), ToByte(color.a));
                 }
             }
         }

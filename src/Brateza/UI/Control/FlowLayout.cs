@@ -319,7 +319,7 @@ namespace Brateza.UI.Control
 
                         if (null != separatorPrefab)
                         {
-                            if (nSepIndex < lastRowUsedSeparatorNum)
+                            if (nSepIndex < lastRowUsedSeparatorNum && count % nColumns != nColumns - 1)
                             {
                                 Transform separator = separatorGroupTrans.GetChild(nSepIndex);
                                 // A separator sits half a cell to the right of its item, on the

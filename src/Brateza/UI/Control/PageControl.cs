@@ -159,7 +159,7 @@ namespace Brateza.UI.Control
 
         public void Jump(int page)
         {
-            if (pageIndex != page && page >= this.StartIndex && page < GetPageCount() && null != this.PageRequired)
+            if (pageIndex != page && page >= this.StartIndex && page <= GetPageCount() && null != this.PageRequired)
             {
                 PageRequired(page, pageSize, (data) =>
                 {
