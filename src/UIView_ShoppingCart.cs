@@ -72,6 +72,7 @@ public class UIView_ShoppingCart : UIView
 				{
 					ShoppingCartPreview tmpPreview = trans.GetComponent<ShoppingCartPreview>();
 					tmpPreview.shoppingCart = infoDict[idx];
+					tmpPreview.SetSelectUI(!unSelectShoppingCart.Contains(infoDict[idx]));
 				}
 				else
 				{
@@ -229,7 +230,7 @@ public class UIView_ShoppingCart : UIView
 		int requestTick = BeginNextRequest();
 		// Page size -1 asks for every cart item in one request.
 		int pagesize = -1; //全部
-		SimpleWebManager.GetShoppingCartList(this, UserInfo.Inst.credentialToken, PageSize.ToString(), pagesize.ToString(), (unityCart)=>
+		SimpleWebManager.GetShoppingCartList(this, UserInfo.Inst.credentialToken, pagesize.ToString(), pageIndex.ToString(), (unityCart)=>
 		{
 			OnResponse(requestTick);
 
@@ -248,8 +249,8 @@ public class UIView_ShoppingCart : UIView
 
 				if (isInitControl)
 				{
-					scrollViewControl.Init(PageSize, PageSize, itemCount, GetItemsCache);
 					scrollViewControl.onShowItem += ShowItem;
+					scrollViewControl.Init(PageSize, PageSize, itemCount, GetItemsCache);
 					goGettingPageInfoTip.SetActive(false);
 				}
 

@@ -148,6 +148,11 @@ namespace UnityPlayer
                 Error("type: no input at: " + path);
                 return;
             }
+            if (!input.enabled)
+            {
+                Error("type: input is locked: " + path);
+                return;
+            }
             input.value = text;
         }
 
@@ -277,16 +282,31 @@ namespace UnityPlayer
 
         void ShowChildren(Transform parent, string parentPath)
         {
+            HashSet<string> shown = new HashSet<string>();
             foreach (Transform child in parent)
             {
-                if (!child.gameObject.activeSelf)
+                if (!child.gameObject.activeSelf || !shown.Add(child.name))
                 {
                     continue;
                 }
-                string path = parentPath + "/" + child.name;
-                output.WriteLine("  {0}{1}", path, Describe(child.gameObject));
-                ShowChildren(child, path);
+                List<Transform> rows = Rows(parent, child.name);
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    string path = parentPath + "/" + child.name + (rows.Count > 1 ? "#" + (i + 1) : string.Empty);
+                    output.WriteLine("  {0}{1}", path, Describe(rows[i].gameObject));
+                    ShowChildren(rows[i], path);
+                }
             }
+        }
+
+        /// <summary>
+        /// The active children of that name (the rows of a list), in the order they stand on the
+        /// screen: top to bottom, then left to right.
+        /// </summary>
+        static List<Transform> Rows(Transform parent, string name)
+        {
+            return parent.Cast<Transform>().Where(t => t.name == name && t.gameObject.activeSelf)
+                .OrderBy(t => -t.localPosition.y).ThenBy(t => t.localPosition.x).ToList();
         }
 
         static string Describe(GameObject go)
@@ -344,13 +364,27 @@ namespace UnityPlayer
 
         /// <summary>
         /// An absolute path from a scene root, or a path relative to the open views (starting with
-        /// the view's name or inside it), else any active object on that path.
+        /// the view's name or inside it), else any active object on that path; "name#2" is the
+        /// second of the rows of that name.
         /// </summary>
         static GameObject FindObject(string path)
         {
             if (string.IsNullOrEmpty(path))
             {
                 return null;
+            }
+            int mark = path.IndexOf('#');
+            if (mark > 0)
+            {
+                int slash = path.LastIndexOf('/', mark);
+                int end = path.IndexOf('/', mark);
+                int number;
+                int.TryParse(path.Substring(mark + 1, (end < 0 ? path.Length : end) - mark - 1), out number);
+                GameObject parent = slash < 0 ? null : FindObject(path.Substring(0, slash));
+                List<Transform> rows = parent == null ? new List<Transform>() : Rows(parent.transform, path.Substring(slash + 1, mark - slash - 1));
+                Transform row = number >= 1 && number <= rows.Count ? rows[number - 1] : null;
+                Transform found = row == null || end < 0 ? row : row.Find(path.Substring(end + 1));
+                return found == null ? null : found.gameObject;
             }
             if (!path.StartsWith("/", StringComparison.Ordinal))
             {

@@ -63,7 +63,7 @@ namespace ShopServer
             body.AppendFormat("<li><a href=\"{0}\">{1}</a></li>\n", attribute, WebUtility.HtmlEncode(text));
         }
 
-        static IResult Page(string title, string body)
+        internal static IResult Page(string title, string body)
         {
             string html = string.Format("<!DOCTYPE html>\n<html>\n<head>\n<meta charset=\"utf-8\">\n<title>{0}</title>\n</head>\n<body>\n<h1>{0}</h1>\n{1}</body>\n</html>\n",
                 WebUtility.HtmlEncode(title), body);

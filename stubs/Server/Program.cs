@@ -44,6 +44,7 @@ namespace ShopServer
 
             Pages.Map(app, data);
             Tutorials.Map(app, data);
+            Carts.Map(app, data);
 
             app.MapFallback("{*path}", () => Results.NotFound());
             return app;

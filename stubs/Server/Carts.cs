@@ -1,0 +1,222 @@
+// Stands in for the shop's backend: the native cart screen's requests (list, quantity, delete, save for checkout), the confirmed-order page and the product thumbnails.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace ShopServer
+{
+    public class UnityShoppingCart
+    {
+        public string CartId { get; set; }
+
+        public Product FurnitureData { get; set; }
+
+        public decimal Price { get; set; }
+
+        public int Quantity { get; set; }
+    }
+
+    public class UnityCart
+    {
+        public List<UnityShoppingCart> CartList { get; set; }
+
+        public int TotalCount { get; set; }
+
+        public decimal TotalPrice { get; set; }
+
+        public int CartCount { get; set; }
+    }
+
+    public class UnityCartReturnResult
+    {
+        public int Count { get; set; }
+
+        public int GoodsTotalCount { get; set; }
+
+        public decimal GoodsTotalPrice { get; set; }
+
+        public int CurrGoodsTotalCount { get; set; }
+
+        public decimal CurrGoodsTotalPrice { get; set; }
+    }
+
+    /// <summary>
+    /// Cart items saved for checkout under a verify code, as they were when saved.
+    /// </summary>
+    public class SavedRequest
+    {
+        public string Key { get; set; }
+
+        public List<UnityShoppingCart> Items { get; set; }
+    }
+
+    public static class Carts
+    {
+        public const string PreviewRoot = "/preview";
+        const string Success = "success";
+        const string NoLogin = "nologin";
+        const string PlaceholderImage = "preview.png";
+
+        public static void Map(WebApplication app, ShopData data)
+        {
+            Dictionary<string, SavedRequest> saved = new Dictionary<string, SavedRequest>();
+            app.MapPost("/Unity/Unity/UnityShoppingCart", (HttpRequest request) => ShoppingCart(request, data));
+            app.MapPost("/Unity/Unity/UpdateCartQuantity", (HttpRequest request) => UpdateCartQuantity(request, data));
+            app.MapPost("/Unity/Unity/DeleteShoppingCart", (HttpRequest request) => DeleteShoppingCart(request, data));
+            app.MapPost("/Unity/Unity/SaveUnityRequest", (HttpRequest request) => SaveUnityRequest(request, data, saved));
+            app.MapGet("/Unity/Unity/UnityConfirmedOrder", (HttpRequest request) => ConfirmedOrder(request, data, saved));
+            app.MapGet(PreviewRoot + "/{brand}/{type}/{prefab}_0.png", (string brand, string type, string prefab) => GetPreview(brand, type, prefab, data));
+        }
+
+        static async Task<IResult> ShoppingCart(HttpRequest request, ShopData data)
+        {
+            IFormCollection form = await ReadForm(request);
+            int pageSize;
+            int pageIndex;
+            int.TryParse(form["pageSize"], out pageSize);
+            int.TryParse(form["pageIndex"], out pageIndex);
+            lock (data.Carts)
+            {
+                List<CartItem> cart = data.FindCart(form["key"]);
+                if (cart == null)
+                {
+                    return Results.Json(JsonModel<UnityCart>.Error(NoLogin));
+                }
+                List<UnityShoppingCart> lines = cart.Select(item => Line(item, data)).ToList();
+                UnityCart reply = new UnityCart
+                {
+                    CartList = pageSize < 1 ? lines : lines.Skip(pageIndex * pageSize).Take(pageSize).ToList(),
+                    TotalCount = lines.Sum(l => l.Quantity),
+                    TotalPrice = lines.Sum(l => l.Quantity * l.Price),
+                    CartCount = cart.Count
+                };
+                return Results.Json(JsonModel<UnityCart>.Ok(reply));
+            }
+        }
+
+        static async Task<IResult> UpdateCartQuantity(HttpRequest request, ShopData data)
+        {
+            IFormCollection form = await ReadForm(request);
+            int quantity;
+            lock (data.Carts)
+            {
+                List<CartItem> cart = data.FindCart(form["key"]);
+                if (cart == null)
+                {
+                    return Results.Json(JsonModel<UnityCartReturnResult>.Error(NoLogin));
+                }
+                CartItem item = cart.Find(i => i.CartId == form["cartId"]);
+                if (item == null || !int.TryParse(form["quantity"], out quantity) || quantity < 1)
+                {
+                    return Results.Json(JsonModel<UnityCartReturnResult>.Error(string.Format("no cart item '{0}' for quantity '{1}'", form["cartId"], form["quantity"])));
+                }
+                item.Quantity = quantity;
+                return Results.Json(Changed(cart, item, data));
+            }
+        }
+
+        static async Task<IResult> DeleteShoppingCart(HttpRequest request, ShopData data)
+        {
+            IFormCollection form = await ReadForm(request);
+            string[] cartIds = form["cartIds"].ToString().Split(',');
+            lock (data.Carts)
+            {
+                List<CartItem> cart = data.FindCart(form["key"]);
+                if (cart == null)
+                {
+                    return Results.Json(JsonModel<UnityCartReturnResult>.Error(NoLogin));
+                }
+                cart.RemoveAll(i => cartIds.Contains(i.CartId));
+                return Results.Json(Changed(cart, null, data));
+            }
+        }
+
+        static async Task<IResult> SaveUnityRequest(HttpRequest request, ShopData data, Dictionary<string, SavedRequest> saved)
+        {
+            IFormCollection form = await ReadForm(request);
+            string key = form["key"];
+            string[] cartIds = form["cart_id"].ToString().Split(',');
+            lock (data.Carts)
+            {
+                List<CartItem> cart = data.FindCart(key);
+                if (cart == null)
+                {
+                    return Results.Json(JsonModel<string>.Error(NoLogin));
+                }
+                List<CartItem> items = cartIds.Select(id => cart.Find(i => i.CartId == id)).ToList();
+                if (items.Contains(null))
+                {
+                    return Results.Json(JsonModel<string>.Error(string.Format("not all of '{0}' are in the cart", form["cart_id"])));
+                }
+                string verifyCode = Guid.NewGuid().ToString("N");
+                saved[verifyCode] = new SavedRequest { Key = key, Items = items.Select(item => Line(item, data)).ToList() };
+                return Results.Json(JsonModel<string>.Ok(verifyCode));
+            }
+        }
+
+        static IResult ConfirmedOrder(HttpRequest request, ShopData data, Dictionary<string, SavedRequest> saved)
+        {
+            SavedRequest order;
+            lock (data.Carts)
+            {
+                if (!saved.TryGetValue(request.Query["verifycode"].ToString(), out order) || order.Key != request.Query["key"])
+                {
+                    return Pages.Page(data.Site.Title + " - Order not found", "<p>No order is saved under this verify code.</p>\n");
+                }
+            }
+            StringBuilder body = new StringBuilder();
+            body.Append("<ul>\n");
+            foreach (UnityShoppingCart line in order.Items)
+            {
+                body.AppendFormat("<li>{0} ({1}): {2} x ￥{3} = ￥{4}</li>\n", WebUtility.HtmlEncode(line.FurnitureData.Title),
+                    WebUtility.HtmlEncode(line.FurnitureData.brand), line.Quantity, line.Price, line.Quantity * line.Price);
+            }
+            body.AppendFormat("</ul>\n<p>Total: {0} items, ￥{1}</p>\n", order.Items.Sum(l => l.Quantity), order.Items.Sum(l => l.Quantity * l.Price));
+            return Pages.Page(data.Site.Title + " - Confirm order", body.ToString());
+        }
+
+        static IResult GetPreview(string brand, string type, string prefab, ShopData data)
+        {
+            if (data.FindProduct(brand, type, prefab) == null)
+            {
+                return Results.NotFound();
+            }
+            return Results.File(Path.Combine(data.Folder, PlaceholderImage), "image/png");
+        }
+
+        static UnityShoppingCart Line(CartItem item, ShopData data)
+        {
+            Product product = data.FindProduct(item.ProductId);
+            return new UnityShoppingCart { CartId = item.CartId, FurnitureData = product, Price = product.actualPrice, Quantity = item.Quantity };
+        }
+
+        // The totals of the whole cart after a change, and those of the changed item if there is one.
+        static JsonModel<UnityCartReturnResult> Changed(List<CartItem> cart, CartItem item, ShopData data)
+        {
+            List<UnityShoppingCart> lines = cart.Select(i => Line(i, data)).ToList();
+            UnityCartReturnResult result = new UnityCartReturnResult
+            {
+                Count = cart.Count,
+                GoodsTotalCount = lines.Sum(l => l.Quantity),
+                GoodsTotalPrice = lines.Sum(l => l.Quantity * l.Price)
+            };
+            if (item != null)
+            {
+                result.CurrGoodsTotalCount = item.Quantity;
+                result.CurrGoodsTotalPrice = item.Quantity * data.FindProduct(item.ProductId).actualPrice;
+            }
+            return new JsonModel<UnityCartReturnResult> { IsError = false, Data = result, Message = Success };
+        }
+
+        static async Task<IFormCollection> ReadForm(HttpRequest request)
+        {
+            return request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+        }
+    }
+}
