@@ -58,7 +58,7 @@ public class UIView_Login : Brateza.UI.Model.UIView
     {
         if (GUI.Button(new Rect(0, 0, 100, 30), "Config"))
         {
-            UIViewManager.Instance.GoTo<UIView_TestConfig>();
+            UIViewManager.Instance.GoTo<UIView_TestConfig>(destroyOldView: false);
         }
     }
 
@@ -103,12 +103,12 @@ public class UIView_Login : Brateza.UI.Model.UIView
         {
             if (!isLogining)
             {
-                UIViewManager.Instance.GoTo<UIView_Register>();
+                UIViewManager.Instance.GoTo<UIView_Register>(destroyOldView: false);
             }
         }
         else if (t == btnGoToQRScanner)
         {
-            UIViewManager.Instance.GoTo<UIView_QRScanner>();
+            UIViewManager.Instance.GoTo<UIView_QRScanner>(destroyOldView: false);
         }
     }
 
@@ -153,7 +153,7 @@ public class UIView_Login : Brateza.UI.Model.UIView
             JsonModel<UnityLoginModel> loginRes = JsonMapper.ToObject<JsonModel<UnityLoginModel>>(loginMsg);
             UnityLoginModel loginModel = loginRes.Data;
             UserInfo.Inst.credentialToken = loginModel.key;
-            UIViewManager.Instance.GoTo<UIView_House>();
+            UIViewManager.Instance.GoTo<UIView_House>(destroyOldView: false);
         },
         (failMsg) =>
         {
@@ -166,14 +166,14 @@ public class UIView_Login : Brateza.UI.Model.UIView
         () =>
         {
             SetLoginState(false);
-            UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的登录信息出错");
+            UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的登录信息出错", destroyOldView: false);
         },
         () =>
         {
             SetLoginState(false);
             ClearPwdSetting();
 
-            UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败");
+            UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败", destroyOldView: false);
         });
     }
 

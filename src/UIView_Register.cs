@@ -158,12 +158,12 @@ public class UIView_Register : UIView {
             , onException: () => 
                 {
                     SetRegisterState(false);
-                    UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的注册信息出错");
+                    UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的注册信息出错", destroyOldView: false);
                 }
             , onDisconnect: () =>
                 {
                     SetRegisterState(false);
-                    UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败");
+                    UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败", destroyOldView: false);
                 });
     }
 
@@ -208,11 +208,11 @@ public class UIView_Register : UIView {
             }, onException: () =>
             {
                 goSend.SetActive(true);
-                UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的信息出错");
+                UIViewManager.Instance.GoTo<UIView_Tip>("连上服务器，但服务器反馈的信息出错", destroyOldView: false);
             }, onDisconnect: () =>
          {
              goSend.SetActive(true);
-             UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败");
+             UIViewManager.Instance.GoTo<UIView_Tip>("连接服务器失败", destroyOldView: false);
          });
     }
 

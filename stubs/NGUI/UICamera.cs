@@ -1,4 +1,4 @@
-// Stand-in for NGUI 3 UICamera, headless: the UI camera, the current touch, and the host's click entry point UICamera.Click.
+// Stand-in for NGUI 3 UICamera, headless: the UI camera, the current touch, and the host's entry points UICamera.Click and UICamera.Drag.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -72,6 +72,62 @@ public class UICamera : MonoBehaviour
             go.AddComponent<UIEventTrigger>();
         }
 
+        Touch(go, () => go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver));
+        return true;
+    }
+
+    /// <summary>
+    /// The widget under a screen point, as NGUI finds it: the first collider that a UI camera's ray
+    /// hits becomes hoveredObject.
+    /// </summary>
+    public static bool Raycast(Vector3 inPos)
+    {
+        foreach (UICamera uiCam in list)
+        {
+            Camera cam = uiCam.GetComponent<Camera>();
+            RaycastHit hit;
+            if (cam != null && Physics.Raycast(cam.ScreenPointToRay(inPos), out hit, cam.farClipPlane - cam.nearClipPlane, cam.cullingMask))
+            {
+                hoveredObject = hit.collider.gameObject;
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// A drag over go as NGUI delivers it: OnDrag(delta) is sent to go's components (SpinWithMouse
+    /// turns its model). The prefabs' UIDragScrollView passed a drag that no script takes to the
+    /// scroll view holding the widget; the stand-in's views are flat, so such a widget moves by
+    /// the delta as that scroll view would.
+    /// </summary>
+    public static bool Drag(GameObject go, Vector2 delta)
+    {
+        if (go == null || !go.activeInHierarchy)
+        {
+            return false;
+        }
+
+        Touch(go, () =>
+        {
+            bool received = false;
+            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            {
+                received |= mb.ReceiveMessage("OnDrag", delta);
+            }
+            if (!received)
+            {
+                go.transform.localPosition += new Vector3(delta.x, delta.y, 0f);
+            }
+        });
+        return true;
+    }
+
+    /// <summary>
+    /// Runs what a touch on go does with currentTouch set to it, as NGUI does while it notifies.
+    /// </summary>
+    private static void Touch(GameObject go, System.Action notify)
+    {
         MouseOrTouch previous = currentTouch;
         MouseOrTouch touch = new MouseOrTouch();
         touch.current = go;
@@ -79,12 +135,11 @@ public class UICamera : MonoBehaviour
         currentTouch = touch;
         try
         {
-            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+            notify();
         }
         finally
         {
             currentTouch = previous;
         }
-        return true;
     }
 }

@@ -10,6 +10,16 @@ namespace UnityPlayer
     {
         public const string GeneralHudName = "General HUD";
         public const string MainCameraTag = "MainCamera";
+        const string ViewPrefabFolder = "UI/ViewPage/";
+        static readonly string[] tweenedTips =
+        {
+            "UIView_Login/errorTipAccount",
+            "UIView_Login/errorTipPwd",
+            "UIView_Register/goErrorTipAccount",
+            "UIView_Register/goErrorTipPwd",
+            "UIView_Register/goErrorTipVerification",
+        };
+        static readonly string[] passwordInputs = { "UIView_Login/passwdInput", "UIView_Register/passwdInput" };
 
         /// <summary>
         /// Builds the scene's objects, wires the fields that the editor's inspector set, then
@@ -18,6 +28,7 @@ namespace UnityPlayer
         /// </summary>
         public static SimpleExperience Build()
         {
+            CompletePrefabs();
             List<GameObject> roots = new List<GameObject>();
 
             GameObject hud = NewRoot(GeneralHudName, roots);
@@ -87,6 +98,37 @@ namespace UnityPlayer
                 }
             }
             return experience;
+        }
+
+        /// <summary>
+        /// Sets what the editor set in the view prefabs and no field of their scripts names, as
+        /// Resources builds a view from its fields: the error tips carry a tweener, the password
+        /// inputs hide their text, the QR scanner shows the camera in a texture.
+        /// </summary>
+        static void CompletePrefabs()
+        {
+            foreach (string tip in tweenedTips)
+            {
+                PrefabPart(tip).AddComponent<UITweener>();
+            }
+            foreach (string input in passwordInputs)
+            {
+                PrefabPart(input).GetComponent<UIInput>().inputType = UIInput.InputType.Password;
+            }
+            GameObject cameraPreview = new GameObject("cameraPreview");
+            cameraPreview.AddComponent<UITexture>();
+            cameraPreview.transform.parent = ViewPrefab("UIView_QRScanner").transform;
+        }
+
+        static GameObject PrefabPart(string path)
+        {
+            int slash = path.IndexOf('/');
+            return ViewPrefab(path.Substring(0, slash)).transform.Find(path.Substring(slash + 1)).gameObject;
+        }
+
+        static GameObject ViewPrefab(string viewClass)
+        {
+            return (GameObject)Resources.Load(ViewPrefabFolder + viewClass);
         }
 
         static GameObject NewRoot(string name, List<GameObject> roots)

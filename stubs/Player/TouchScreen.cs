@@ -82,6 +82,15 @@ namespace UnityPlayer
                     case "pinch":
                         Pinch(rest);
                         break;
+                    case "drag":
+                        Drag(rest);
+                        break;
+                    case "gui":
+                        PressGuiButton(rest);
+                        break;
+                    case "pick":
+                        Pick(rest);
+                        break;
                     case "web":
                         Web(rest);
                         break;
@@ -162,10 +171,27 @@ namespace UnityPlayer
             UIToggle toggle = go == null ? null : go.GetComponent<UIToggle>();
             if (toggle == null)
             {
-                Error("toggle: no toggle at: " + path);
+                ToggleBoundProperty(path);
                 return;
             }
             toggle.value = !toggle.value;
+        }
+
+        /// <summary>
+        /// A toggle that the prefab bound to a bool property of its view (UIView_Login/PwdHideState).
+        /// </summary>
+        void ToggleBoundProperty(string path)
+        {
+            int slash = path.LastIndexOf('/');
+            GameObject owner = slash > 0 ? FindObject(path.Substring(0, slash)) : null;
+            UIView view = owner == null ? null : owner.GetComponent<UIView>();
+            PropertyInfo bound = view == null ? null : view.GetType().GetProperty(path.Substring(slash + 1), BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+            if (bound == null || bound.PropertyType != typeof(bool) || !bound.CanWrite)
+            {
+                Error("toggle: no toggle at: " + path);
+                return;
+            }
+            bound.SetValue(view, !(bool)bound.GetValue(view));
         }
 
         void Key(string name)
@@ -225,6 +251,54 @@ namespace UnityPlayer
             upcoming.Enqueue(() => EasyTouch.FireTouchUp2Fingers());
         }
 
+        void Drag(string args)
+        {
+            string[] parts = args.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            Vector2 delta;
+            Vector2 position;
+            if (parts.Length < 3 || !ParsePoint(string.Join(" ", parts.Skip(parts.Length - 2)), out delta))
+            {
+                Error("drag: expected <path> dx dy, or x y dx dy");
+                return;
+            }
+            string over = string.Join(" ", parts.Take(parts.Length - 2));
+            GameObject go;
+            if (parts.Length == 4 && ParsePoint(over, out position))
+            {
+                go = UICamera.Raycast(position) ? UICamera.hoveredObject : null;
+            }
+            else
+            {
+                go = FindObject(over);
+            }
+            if (!UICamera.Drag(go, delta))
+            {
+                Error("drag: nothing to drag at: " + over);
+            }
+        }
+
+        void PressGuiButton(string text)
+        {
+            if (!GUI.Press(text))
+            {
+                Error("gui: no button: " + text);
+            }
+        }
+
+        void Pick(string args)
+        {
+            int space = args.LastIndexOfAny(new[] { ' ', '\t' });
+            GameObject go = space < 0 ? null : FindObject(args.Substring(0, space).TrimEnd());
+            UIPopupList popup = go == null ? null : go.GetComponent<UIPopupList>();
+            string item = args.Substring(space + 1);
+            if (popup == null || !popup.items.Contains(item))
+            {
+                Error("pick: no popup list with that item: " + args);
+                return;
+            }
+            popup.value = item;
+        }
+
         void Web(string url)
         {
             UniWebView webView = UnityEngine.Object.FindObjectsOfType<UniWebView>().LastOrDefault(w => w.isShown);
@@ -277,6 +351,14 @@ namespace UnityPlayer
                 output.WriteLine("view {0} ({1})", view.name, view.transform.parent.name);
                 ShowChildren(view.transform, view.name);
             }
+            foreach (string text in GUI.drawnButtons)
+            {
+                output.WriteLine("gui button \"{0}\"", text);
+            }
+            foreach (string text in GUI.drawnLabels)
+            {
+                output.WriteLine("gui label \"{0}\"", text);
+            }
             output.Flush();
         }
 
@@ -326,6 +408,11 @@ namespace UnityPlayer
             if (toggle != null)
             {
                 text += string.Format(" toggle={0}", toggle.value ? "on" : "off");
+            }
+            UIPopupList popup = go.GetComponent<UIPopupList>();
+            if (popup != null)
+            {
+                text += string.Format(" popup=\"{0}\" items: {1}", popup.value, string.Join(" ", popup.items));
             }
             UniWebView webView = go.GetComponent<UniWebView>();
             if (webView != null)

@@ -45,6 +45,7 @@ namespace ShopServer
             Pages.Map(app, data);
             Tutorials.Map(app, data);
             Carts.Map(app, data);
+            Accounts.Map(app, data);
 
             app.MapFallback("{*path}", () => Results.NotFound());
             return app;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop, headless: the host calls Frame once a frame (Start, Update, coroutines, LateUpdate, end of frame, destroy queue).
+// Stand-in for the Unity player loop, headless: the host calls Frame once a frame (Start, Update, coroutines, LateUpdate, OnGUI, end of frame, destroy queue).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -49,6 +49,8 @@ namespace UnityEngine
             RunInvokes();
             ResumeCoroutines(false);
             SendToRunning(frameBehaviours, "LateUpdate");
+            SendToRunning(behaviours.ToArray(), "OnGUI");
+            GUI.EndPass();
             inEndOfFrame = true;
             ResumeCoroutines(true);
             inEndOfFrame = false;
@@ -78,6 +80,7 @@ namespace UnityEngine
             inEndOfFrame = false;
             Time.Reset();
             Input.Reset();
+            GUI.Reset();
             Application.Reset();
             Resources.Reset();
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WebCamTexture and WebCamDevice (Unity 4 API), headless: the camera device is not rebuilt; the one camera shows the image file named by the environment variable UNITY_WEBCAM_IMAGE, and there is no camera when it is unset or the file is missing.
+// Stand-in for UnityEngine.WebCamTexture and WebCamDevice (Unity 4 API), headless: the camera device is not rebuilt; the one camera shows the image file named by the environment variable UNITY_WEBCAM_IMAGE as it is when a frame is read, and there is no camera when it is unset or the file is missing.
 using System;
 using System.IO;
 
@@ -61,11 +61,52 @@ namespace UnityEngine
 
         public void Play()
         {
+            playing = Capture();
+            if (!playing)
+            {
+                Debug.LogError("Could not start graph");
+            }
+        }
+
+        public void Pause()
+        {
+            playing = false;
+        }
+
+        public void Stop()
+        {
+            playing = false;
+        }
+
+        public Color32[] GetPixels32()
+        {
+            if (playing)
+            {
+                Capture();
+            }
+            Color32[] colors = new Color32[w * h];
+            if (frame == null)
+            {
+                return colors;
+            }
+            for (int p = 0; p < colors.Length; p++)
+            {
+                int i = p * 4;
+                colors[p] = new Color32(frame[i], frame[i + 1], frame[i + 2], frame[i + 3]);
+            }
+            return colors;
+        }
+
+        /// <summary>
+        /// Takes the image file as it is now for the camera's frame; false, keeping the last frame,
+        /// when it can't be read.
+        /// </summary>
+        private bool Capture()
+        {
             string path = ImagePath();
             if (path == null || (!string.IsNullOrEmpty(device) && device != Path.GetFileName(path)))
             {
-                Debug.LogError("Could not start graph");
-                return;
+                return false;
             }
             int width, height;
             byte[] rgba;
@@ -81,38 +122,12 @@ namespace UnityEngine
             }
             if (!ImageCodec.Decode(data, out width, out height, out rgba, out isJpg))
             {
-                Debug.LogError("Could not start graph");
-                return;
+                return false;
             }
             w = width;
             h = height;
             frame = rgba;
-            playing = true;
-        }
-
-        public void Pause()
-        {
-            playing = false;
-        }
-
-        public void Stop()
-        {
-            playing = false;
-        }
-
-        public Color32[] GetPixels32()
-        {
-            Color32[] colors = new Color32[w * h];
-            if (frame == null)
-            {
-                return colors;
-            }
-            for (int p = 0; p < colors.Length; p++)
-            {
-                int i = p * 4;
-                colors[p] = new Color32(frame[i], frame[i + 1], frame[i + 2], frame[i + 3]);
-            }
-            return colors;
+            return true;
         }
 
         private static string ImagePath()
