@@ -35,7 +35,7 @@ namespace ShopServer
 
         static async Task<IResult> Login(HttpRequest request, ShopData data)
         {
-            IFormCollection form = await ReadForm(request);
+            IFormCollection form = await Program.ReadForm(request);
             ShopAccount account;
             lock (data.Accounts)
             {
@@ -58,7 +58,7 @@ namespace ShopServer
         /// </summary>
         static async Task<IResult> SendRegisterCode(HttpRequest request, string field, Dictionary<string, string> codes)
         {
-            IFormCollection form = await ReadForm(request);
+            IFormCollection form = await Program.ReadForm(request);
             string address = form[field].ToString().Trim();
             if (address.Length == 0)
             {
@@ -75,7 +75,7 @@ namespace ShopServer
 
         static async Task<IResult> Register(HttpRequest request, ShopData data, Dictionary<string, string> codes)
         {
-            IFormCollection form = await ReadForm(request);
+            IFormCollection form = await Program.ReadForm(request);
             string name = form["myname"].ToString().Trim();
             string password = form["password"].ToString();
             string sent;
@@ -109,11 +109,6 @@ namespace ShopServer
                 codes.Remove(name);
             }
             return Results.Json(JsonModel<string>.Ok(string.Empty));
-        }
-
-        static async Task<IFormCollection> ReadForm(HttpRequest request)
-        {
-            return request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace ShopServer
 
         static async Task<IResult> ShoppingCart(HttpRequest request, ShopData data)
         {
-            IFormCollection form = await ReadForm(request);
+            IFormCollection form = await Program.ReadForm(request);
             int pageSize;
             int pageIndex;
             int.TryParse(form["pageSize"], out pageSize);
@@ -102,7 +102,7 @@ namespace ShopServer
 
         static async Task<IResult> UpdateCartQuantity(HttpRequest request, ShopData data)
         {
-            IFormCollection form = await ReadForm(request);
+            IFormCollection form = await Program.ReadForm(request);
             int quantity;
             lock (data.Carts)
             {
@@ -123,7 +123,7 @@ namespace ShopServer
 
         static async Task<IResult> DeleteShoppingCart(HttpRequest request, ShopData data)
         {
-            IFormCollection form = await ReadForm(request);
+            IFormCollection form = await Program.ReadForm(request);
             string[] cartIds = form["cartIds"].ToString().Split(',');
             lock (data.Carts)
             {
@@ -139,7 +139,7 @@ namespace ShopServer
 
         static async Task<IResult> SaveUnityRequest(HttpRequest request, ShopData data, Dictionary<string, SavedRequest> saved)
         {
-            IFormCollection form = await ReadForm(request);
+            IFormCollection form = await Program.ReadForm(request);
             string key = form["key"];
             string[] cartIds = form["cart_id"].ToString().Split(',');
             lock (data.Carts)
@@ -212,11 +212,6 @@ namespace ShopServer
                 result.CurrGoodsTotalPrice = item.Quantity * data.FindProduct(item.ProductId).actualPrice;
             }
             return new JsonModel<UnityCartReturnResult> { IsError = false, Data = result, Message = Success };
-        }
-
-        static async Task<IFormCollection> ReadForm(HttpRequest request)
-        {
-            return request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
         }
     }
 }

@@ -74,5 +74,13 @@ namespace ShopServer
         {
             return string.Format("{0}://{1}", request.Scheme, request.Host.Value);
         }
+
+        /// <summary>
+        /// The request's form fields; none when it sends no form.
+        /// </summary>
+        public static async Task<IFormCollection> ReadForm(HttpRequest request)
+        {
+            return request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+        }
     }
 }
