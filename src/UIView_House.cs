@@ -393,7 +393,7 @@ public class UIView_House : Brateza.UI.Model.UIView
         {
             UserInfo.Inst.selectedHouse = locateHouseDict[t];
             // 进入户型方案
-            UIViewManager.Instance.GoTo<UIView_Scheme>();
+            UIViewManager.Instance.GoTo<UIView_Scheme>(destroyOldView: false);
         }
         else if (t == btnGoBackMainMap)
         {

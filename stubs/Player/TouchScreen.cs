@@ -15,6 +15,7 @@ namespace UnityPlayer
         const string ViewGroupsPath = "/" + PlayerScene.GeneralHudName + "/UI";
         static readonly string[] viewGroupNames = { "Views", "HUD" };
         const float LongTapSeconds = 1f;
+        const float ScrollSeconds = 0.5f;
 
         readonly TextWriter output;
         readonly float frameTime;
@@ -29,7 +30,7 @@ namespace UnityPlayer
         }
 
         /// <summary>
-        /// True while a command still has frames to run (wait, key, long tap, pinch).
+        /// True while a command still has frames to run (wait, key, long tap, pinch, scroll).
         /// </summary>
         public bool Busy
         {
@@ -93,6 +94,9 @@ namespace UnityPlayer
                         break;
                     case "web":
                         Web(rest);
+                        break;
+                    case "scroll":
+                        Scroll(rest);
                         break;
                     case "open":
                         Open(rest);
@@ -310,6 +314,26 @@ namespace UnityPlayer
             webView.Navigate(url);
         }
 
+        void Scroll(string args)
+        {
+            int space = args.LastIndexOfAny(new[] { ' ', '\t' });
+            GameObject go = space < 0 ? null : FindObject(args.Substring(0, space).TrimEnd());
+            UIScrollBar bar = go == null ? null : go.GetComponent<UIScrollBar>();
+            float value;
+            if (bar == null || !float.TryParse(args.Substring(space + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+            {
+                Error("scroll: expected a scroll bar and a value from 0 to 1");
+                return;
+            }
+            float from = bar.value;
+            int frames = Mathf.CeilToInt(ScrollSeconds / frameTime);
+            for (int i = 1; i <= frames; i++)
+            {
+                float step = Mathf.Lerp(from, value, (float)i / frames);
+                upcoming.Enqueue(() => bar.value = step);
+            }
+        }
+
         void Open(string className)
         {
             Type viewType = AppDomain.CurrentDomain.GetAssemblies()
@@ -413,6 +437,15 @@ namespace UnityPlayer
             if (popup != null)
             {
                 text += string.Format(" popup=\"{0}\" items: {1}", popup.value, string.Join(" ", popup.items));
+            }
+            UITexture texture = go.GetComponent<UITexture>();
+            if (texture != null && texture.mainTexture != null)
+            {
+                text += string.Format(" texture={0}x{1}", texture.mainTexture.width, texture.mainTexture.height);
+            }
+            if (go.transform.localScale != Vector3.one)
+            {
+                text += string.Format(System.Globalization.CultureInfo.InvariantCulture, " scale={0:0.##}", go.transform.localScale.x);
             }
             UniWebView webView = go.GetComponent<UniWebView>();
             if (webView != null)

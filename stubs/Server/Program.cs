@@ -46,6 +46,8 @@ namespace ShopServer
             Tutorials.Map(app, data);
             Carts.Map(app, data);
             Accounts.Map(app, data);
+            Maps.Map(app, data);
+            SchemeLists.Map(app, data);
 
             app.MapFallback("{*path}", () => Results.NotFound());
             return app;

@@ -20,6 +20,23 @@ namespace ShopServer
         public string SceneName { get; set; }
 
         public int ArrangeStep { get; set; }
+
+        public string House { get; set; }
+
+        public string Designer { get; set; }
+
+        public string StyleName { get; set; }
+
+        public DateTime CreateTime { get; set; }
+
+        public string ApartmentType { get; set; }
+
+        public string Size { get; set; }
+
+        /// <summary>
+        /// The account whose own scheme this is; null for a designer's scheme.
+        /// </summary>
+        public string Owner { get; set; }
     }
 
     public class Tutorial

@@ -9,7 +9,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public static class Resources
+    public static partial class Resources
     {
         const string ViewPrefabFolder = "UI/ViewPage/";
         static readonly string[] textExtensions = { ".txt", ".bytes", ".json", ".csv", ".xml" };
@@ -155,6 +155,7 @@ namespace UnityEngine
             }
             GameObject root = GameObject.NewAsset(className);
             Populate(root.AddComponent(type), new HashSet<Type>());
+            ApplyEditorLayout(root.GetComponent(type));
             return root;
         }
 

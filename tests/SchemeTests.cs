@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Brateza.UI.Core;
+using Brateza.UI.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    using Assert = Xunit.Assert;
+
+    /// <summary>
+    /// The estate map, a building's houses, the scheme lists and the Back paths between them,
+    /// against the server stand-in's map.csv (buildings 1-3; building 1 has four houses, the first
+    /// 1-101 with six designer schemes) and schemes (two of them anna's own).
+    /// </summary>
+    [Collection("Scene")]
+    public class SchemeTests : IDisposable
+    {
+        const string Anna = "a7f3c9e1d2b84f60";
+        const string Ben = "b04e6a1f9c3d7e25";
+
+        readonly SceneFixture scene;
+
+        public SchemeTests(SceneFixture scene)
+        {
+            this.scene = scene;
+        }
+
+        public void Dispose()
+        {
+            UIViewManager.Instance.CleanUp();
+            foreach (UIView view in UnityEngine.Object.FindObjectsOfType<UIView>())
+            {
+                view.Close();
+            }
+            Engine.Frames(1);
+        }
+
+        static List<Transform> Shown(Transform parent)
+        {
+            List<Transform> shown = new List<Transform>();
+            foreach (Transform child in parent)
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    shown.Add(child);
+                }
+            }
+            return shown;
+        }
+
+        static List<SchemePreview> Cards(ScrollViewControl list)
+        {
+            return Shown(list.itemParent).Select(t => t.GetComponent<SchemePreview>()).Where(p => p != null && p.unityScheme != null).ToList();
+        }
+
+        static UIView_House OpenMap()
+        {
+            UIView_House house = UIViewManager.Instance.GoTo<UIView_House>();
+            Assert.True(Engine.RunUntil(() => Shown(house.uiTextureMainMap.transform).Count == 3));
+            return house;
+        }
+
+        static UIView_Scheme OpenSchemes(string houseId)
+        {
+            UserInfo.Inst.selectedHouse = houseId;
+            UIView_Scheme schemes = UIViewManager.Instance.GoTo<UIView_Scheme>();
+            Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == 4));
+            return schemes;
+        }
+
+        [Fact]
+        public void EstateMapShowsALabelledMarkerPerBuildingAndPinchZoomsBetweenOneAndSix()
+        {
+            UIView_House house = OpenMap();
+
+            Assert.False(house.goLoadingTip.activeSelf);
+            Assert.Equal(new[] { "1", "2", "3" }, Shown(house.uiTextureMainMap.transform).Select(t => t.GetComponentInChildren<UILabel>().text));
+            Assert.Equal(1000, house.uiTextureMainMap.mainTexture.width);
+
+            EasyTouch.FireTouchStart2Fingers();
+            EasyTouch.FirePinch(60f);
+            Assert.Equal(3f, house.uiTextureMainMap.transform.localScale.x, 3);
+            EasyTouch.FirePinch(1000f);
+            Assert.Equal(6f, house.uiTextureMainMap.transform.localScale.x);
+            EasyTouch.FirePinch(-1000f);
+            Assert.Equal(1f, house.uiTextureMainMap.transform.localScale.x);
+        }
+
+        [Fact]
+        public void BuildingShowsItsTitleAndHouseAreasAndAHouseOpensItsSchemesOverTheMap()
+        {
+            UIView_House house = OpenMap();
+            Transform detail = house.uiTextureDetailMap.transform;
+
+            Assert.True(UICamera.Click(house.uiTextureMainMap.transform.Find("2").gameObject));
+            Assert.True(Engine.RunUntil(() => Shown(detail).Count == 2));
+            Assert.Equal("锦园 2栋", house.lblBuildingName.text);
+            Assert.False(house.uiTextureMainMap.gameObject.activeSelf);
+            Assert.Equal(240, Shown(detail)[0].GetComponent<UIWidget>().width);
+
+            Assert.True(UICamera.Click(house.btnGoBackMainMap.gameObject));
+            Assert.True(house.uiTextureMainMap.gameObject.activeSelf);
+            Assert.False(detail.gameObject.activeSelf);
+
+            Assert.True(UICamera.Click(house.uiTextureMainMap.transform.Find("1").gameObject));
+            Assert.True(Engine.RunUntil(() => Shown(detail).Count == 4));
+            Assert.True(UICamera.Click(Shown(detail)[0].gameObject));
+            UIView_Scheme schemes = UnityEngine.Object.FindObjectOfType<UIView_Scheme>();
+            Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == 4));
+            Assert.Contains("Nordic living room", Cards(schemes.scrollViewControl).Select(p => p.lblSceneName_Designer.text));
+            Assert.False(house.Visible);
+            Assert.True(house);
+        }
+
+        [Fact]
+        public void SchemeListShowsFourCardsWithImagesAndLoadsTheNextPageOnceWhenScrolledToTheEnd()
+        {
+            UIView_Scheme schemes = OpenSchemes("1-101");
+            ScrollViewControl list = schemes.scrollViewControl;
+
+            SchemePreview nordic = Cards(list).Single(p => p.lblSceneName_Designer.text == "Nordic living room");
+            Assert.Equal("Lena Berg", nordic.lblDesigner.text);
+            Assert.Equal("Nordic", nordic.lblStyle.text);
+            Assert.True(Engine.RunUntil(() => Cards(list).All(p => p.texturePreview.mainTexture != null && !p.goLoadingTip.activeSelf)));
+            Assert.Equal(600, nordic.texturePreview.mainTexture.width);
+            Assert.False(schemes.goLoading.activeSelf);
+
+            TextWriter console = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                list.scrollBar.value = 0.5f;
+                Assert.True(schemes.goLoading.activeSelf);
+                list.scrollBar.value = 0.75f;
+                Assert.True(Engine.RunUntil(() => !schemes.goLoading.activeSelf));
+                foreach (float value in new[] { 1f, 0f, 1f })
+                {
+                    list.scrollBar.value = value;
+                    Engine.Frames(1);
+                }
+            }
+            finally
+            {
+                Console.SetError(console);
+            }
+            Assert.Equal(6, Cards(list).Select(p => p.unityScheme.SceneId).Distinct().Count());
+            Assert.Single(log.ToString().Split('\n'), line => line.StartsWith("[Log]") && line.Contains("GetPolyScheme"));
+        }
+
+        [Fact]
+        public void TappingACardHighlightsItAloneAndStoresItsSceneAndArrangeStep()
+        {
+            UIView_Scheme schemes = OpenSchemes("1-101");
+            List<SchemePreview> cards = Cards(schemes.scrollViewControl);
+
+            Assert.True(UICamera.Click(cards[0].transChoose.gameObject));
+            Assert.True(cards[0].goMask.activeSelf);
+            Assert.True(UICamera.Click(cards[1].transChoose.gameObject));
+            Assert.False(cards[0].goMask.activeSelf);
+            Assert.True(cards[1].goMask.activeSelf);
+            Assert.Equal(cards[1].unityScheme.SceneId, UserInfo.Inst.selectedScheme);
+            Assert.Equal("0", UserInfo.Inst.selectedSchemeArrageStep);
+        }
+
+        [Fact]
+        public void MySchemesListsTheAccountsOwnSchemesAndTheHouseButtonSwitchesBack()
+        {
+            UserInfo.Inst.credentialToken = Anna;
+            UIView_House house = OpenMap();
+
+            Assert.True(UICamera.Click(house.btnGoUserSchemePage.gameObject));
+            UIView_UserScheme mine = UnityEngine.Object.FindObjectOfType<UIView_UserScheme>();
+            Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 2));
+            SchemePreview family = Cards(mine.scrollViewControl).Single(p => p.lblSceneName_User.text == "Family apartment, arranging");
+            Assert.Equal("2 rooms, 1 hall", family.lblApartmentType.text);
+            Assert.Equal("86 m²", family.lblArea.text);
+            Assert.Equal(new DateTime(2015, 6, 18, 10, 30, 0).ToString(), family.lblCreateTime.text);
+            Assert.False(mine.goNoContentTip.activeSelf);
+
+            Assert.True(UICamera.Click(mine.btnGoHousePage.gameObject));
+            UIView_House back = UnityEngine.Object.FindObjectOfType<UIView_House>();
+            Assert.True(back && back.Visible);
+        }
+
+        [Fact]
+        public void MySchemesOfAnAccountWithoutSchemesShowsTheNoContentTip()
+        {
+            UserInfo.Inst.credentialToken = Ben;
+            UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>();
+
+            Assert.True(Engine.RunUntil(() => mine.goNoContentTip.activeSelf));
+            Assert.False(mine.goLoading.activeSelf);
+            Assert.Empty(Cards(mine.scrollViewControl));
+        }
+
+        [Fact]
+        public void SchemesBackReturnsToTheMapAndTheMapsAndMySchemesBackReturnToLogin()
+        {
+            UIView_Login login = UIViewManager.Instance.GoTo<UIView_Login>();
+            UIView_House house = UIViewManager.Instance.GoTo<UIView_House>(null, false);
+            UserInfo.Inst.selectedHouse = "1-101";
+            UIView_Scheme schemes = UIViewManager.Instance.GoTo<UIView_Scheme>(null, false);
+
+            Assert.True(UICamera.Click(schemes.btnGoBack.gameObject));
+            Engine.Frames(1);
+            Assert.True(house.Visible);
+            Assert.True(UICamera.Click(house.btnGoBack.gameObject));
+            Engine.Frames(1);
+            Assert.True(login.Visible);
+            Assert.False(house);
+
+            UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>(null, false);
+            Assert.True(UICamera.Click(mine.btnGoBack.gameObject));
+            Engine.Frames(1);
+            Assert.True(login.Visible);
+            Assert.False(mine);
+        }
+
+        [Fact]
+        public void MapCsvLocksABuildingsHouseSectionAndNoneForABuildingWithoutOne()
+        {
+            string csv = new HttpClient().GetStringAsync(scene.Server.BaseUrl + "map/map.csv").Result;
+            UIView_House.MapBasicInfo map = new UIView_House.MapBasicInfo();
+            map.Init(csv);
+
+            Assert.Equal(3, map.ItemNumInMainMap);
+            Assert.Equal("3", map.GetItemBuildingIndexName(2));
+            Assert.Equal(new Vector3(100, -120), map.GetCoordInMainMap(0)[0]);
+            Assert.True(map.LockDetailMap("2"));
+            Assert.Equal(2, map.ItemNumInLockDetaiMap);
+            Assert.Equal("2-102", map.GetHouseIDInLockDetialMap(1));
+            Assert.Equal(new Vector3(560, -180), map.GetCoordInLockDetialMap(1)[1]);
+            Assert.False(map.LockDetailMap("4"));
+
+            UIView_House.MapBasicInfo unsplit = new UIView_House.MapBasicInfo();
+            unsplit.Init(csv.Replace("************", string.Empty));
+            Assert.Equal(0, unsplit.ItemNumInMainMap);
+        }
+    }
+}
