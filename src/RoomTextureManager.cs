@@ -636,6 +636,8 @@ public class RoomTextureManager : MonoBehaviour
 
         Tool_Misc.DumpMemory("UnloadUnusedAssets");
 
+        if (onTextureLoading != null)
+            onTextureLoading(1f, LoadingOptions.Textures);
         if (onTextureLoadEnd != null)
             onTextureLoadEnd();
         Tool_Misc.DumpMemory("Done");

@@ -148,7 +148,7 @@ public class UIView_Main : UIView
                 // 新手导引
                 if (string.IsNullOrEmpty(PlayerPrefs.GetString("Unity_Tutorial_NewComer")))
                 {
-                    UIViewManager.Instance.GoTo<UIView_AppStart>("Unity_Tutorial_NewComer");
+                    UIViewManager.Instance.GoTo<UIView_AppStart>("Unity_Tutorial_NewComer", destroyOldView: false);
                 }
             });
         }

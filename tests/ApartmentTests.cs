@@ -17,10 +17,11 @@ namespace Tests
         }
 
         [Fact]
-        public void RoomManagerGroupsTheRoomsThroughTheJointDoor()
+        public void RoomManagerGroupsTheRoomsThroughAnOpenJointDoor()
         {
             using (Apartment apt = new Apartment())
             {
+                apt.OpenJointDoor();
                 RoomManager rooms = new RoomManager();
                 rooms.Initialize(apt.Rooms);
                 Assert.True(rooms.IsHealthy);
@@ -36,7 +37,7 @@ namespace Tests
 
                 Vector3 centre = Vector3.zero, inward = Vector3.zero;
                 Assert.True(rooms.GetOneMainDoorEnterPos(ref centre, ref inward));
-                Near(new Vector3(2, 0, 0), centre);
+                Near(new Vector3(-2, 0, -2), centre);
                 Near(Vector3.forward, inward);
             }
         }
@@ -63,7 +64,7 @@ namespace Tests
                 rooms.SwitchToRoomGroup(new[] { apt.Bedroom });
                 Assert.Same(apt.Bedroom, apt.JointDoor.parent.parent);
                 Assert.Equal("Doorframe", apt.JointDoor.parent.name);
-                Near(new Vector3(4, 0, 2), apt.JointDoor.position);
+                Near(Vector3.zero, apt.JointDoor.position);
             }
         }
 
@@ -72,16 +73,16 @@ namespace Tests
         {
             using (Apartment apt = new Apartment())
             {
-                Func<float, bool, Transform> detect = (x, inactive) => RoomHelper.DetectRoom(new Ray(new Vector3(x, 1, 2), Vector3.down), "Floor", true, inactive);
-                Assert.Same(apt.Living, detect(1, true));
-                Assert.Same(apt.Bedroom, detect(6, true));
-                Assert.Null(detect(9, true));
+                Func<float, bool, Transform> detect = (x, inactive) => RoomHelper.DetectRoom(new Ray(new Vector3(x, 1, 1), Vector3.down), "Floor", true, inactive);
+                Assert.Same(apt.Living, detect(-3, true));
+                Assert.Same(apt.Bedroom, detect(2, true));
+                Assert.Null(detect(5, true));
 
                 GameObject floor = apt.Bedroom.Find("Floor/floor").gameObject;
                 floor.SetActive(false);
-                Assert.Same(apt.Bedroom, detect(6, true));
+                Assert.Same(apt.Bedroom, detect(2, true));
                 Assert.False(floor.activeSelf);
-                Assert.Null(detect(6, false));
+                Assert.Null(detect(2, false));
             }
         }
 
@@ -90,10 +91,6 @@ namespace Tests
         {
             using (Apartment apt = new Apartment())
             {
-                Transform leaf = GameObject.CreatePrimitive(PrimitiveType.Cube).transform;
-                leaf.parent = apt.Living.Find("Furnitures");
-                leaf.position = new Vector3(4, 1, 2);
-                leaf.localScale = new Vector3(0.05f, 2, 1);
                 RoomManager rooms = new RoomManager();
                 rooms.Initialize(apt.Rooms);
                 Assert.Equal(new[] { apt.Living }, rooms.FindRoomGroup(apt.Living));

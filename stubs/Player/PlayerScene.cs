@@ -20,6 +20,12 @@ namespace UnityPlayer
             "UIView_Register/goErrorTipVerification",
         };
         static readonly string[] passwordInputs = { "UIView_Login/passwdInput", "UIView_Register/passwdInput" };
+        public const int ProgressBarWidth = 600;
+
+        /// <summary>
+        /// The UI hangs far above the apartments, so no ray from the UI camera meets the rooms.
+        /// </summary>
+        public static readonly Vector3 HudPosition = new Vector3(0f, 1000f, 0f);
 
         /// <summary>
         /// Builds the scene's objects, wires the fields that the editor's inspector set, then
@@ -29,10 +35,12 @@ namespace UnityPlayer
         public static SimpleExperience Build()
         {
             CompletePrefabs();
+            ViewPrefabs.Prepare();
             List<GameObject> roots = new List<GameObject>();
 
             GameObject hud = NewRoot(GeneralHudName, roots);
             hud.layer = InteConstants.UILayer;
+            hud.transform.position = HudPosition;
             hud.AddComponent<UIRoot>();
             hud.AddComponent<UIPanel>();
             hud.transform.localScale = Vector3.one * (2f / UIHelper.perfectScreenHeight);
@@ -50,6 +58,13 @@ namespace UnityPlayer
             GameObject ui = NewChild("UI", hud);
             NewChild("HUD", ui);
             NewChild("Views", ui);
+            ProgressBarHandler progress = NewChild("ProgressBar", ui).AddComponent<ProgressBarHandler>();
+            progress.Container = NewChild("Container", progress.gameObject);
+            progress.Container.SetActive(false);
+            progress.label = NewChild("label", progress.Container).AddComponent<UILabel>();
+            progress.background = NewChild("background", progress.Container).AddComponent<UISprite>();
+            progress.background.width = ProgressBarWidth;
+            progress.foreground = NewChild("foreground", progress.Container).AddComponent<UISprite>();
 
             GameObject fps = NewRoot("FPS", roots);
             fps.transform.position = new Vector3(0f, 1.6f, 0f);

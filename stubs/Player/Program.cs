@@ -1,6 +1,7 @@
 // Stands in for the Unity player (host): starts the scene, runs frames at about 30 per second and feeds standard input to the touch screen.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using System.Threading;
@@ -13,6 +14,12 @@ namespace UnityPlayer
         public const float FrameTime = 1f / 30f;
         const float SettleSeconds = 1f;
         const double MaxLagSeconds = 0.25;
+        static readonly Dictionary<string, NetworkReachability> connections = new Dictionary<string, NetworkReachability>
+        {
+            { "lan", NetworkReachability.ReachableViaLocalAreaNetwork },
+            { "mobile", NetworkReachability.ReachableViaCarrierDataNetwork },
+            { "none", NetworkReachability.NotReachable }
+        };
 
         public static int Main(string[] args)
         {
@@ -24,9 +31,13 @@ namespace UnityPlayer
                 {
                     PlayerPrefs.SetString(AppConstant.Test_SeverDefault, args[++i]);
                 }
+                else if (args[i] == "--connection" && i + 1 < args.Length && connections.ContainsKey(args[i + 1]))
+                {
+                    Application.internetReachability = connections[args[++i]];
+                }
                 else
                 {
-                    Console.Error.WriteLine("usage: Player [--server <url>]");
+                    Console.Error.WriteLine("usage: Player [--server <url>] [--connection lan|mobile|none]");
                     return 2;
                 }
             }

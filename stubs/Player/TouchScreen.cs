@@ -20,6 +20,7 @@ namespace UnityPlayer
         readonly TextWriter output;
         readonly float frameTime;
         readonly Queue<Action> upcoming = new Queue<Action>();
+        readonly Joysticks joysticks;
 
         public bool quit;
 
@@ -27,6 +28,7 @@ namespace UnityPlayer
         {
             this.output = output;
             this.frameTime = frameTime;
+            joysticks = new Joysticks(frameTime);
         }
 
         /// <summary>
@@ -46,6 +48,7 @@ namespace UnityPlayer
             {
                 upcoming.Dequeue()();
             }
+            joysticks.BeforeFrame();
         }
 
         public void Run(string line)
@@ -92,6 +95,14 @@ namespace UnityPlayer
                     case "pick":
                         Pick(rest);
                         break;
+                    case "walk":
+                    case "look":
+                        string failed = command == "walk" ? joysticks.Walk(rest) : joysticks.Look(rest);
+                        if (failed != null)
+                        {
+                            Error(command + ": " + failed);
+                        }
+                        break;
                     case "web":
                         Web(rest);
                         break;
@@ -125,8 +136,16 @@ namespace UnityPlayer
             }
         }
 
-        void Click(string path)
+        void Click(string args)
         {
+            string path = args;
+            Vector2 point;
+            int split = args.LastIndexOf(' ', Math.Max(0, args.LastIndexOf(' ') - 1));
+            if (split > 0 && ParsePoint(args.Substring(split + 1), out point))
+            {
+                path = args.Substring(0, split).Trim();
+                Input.SetMousePosition(point);
+            }
             GameObject go = FindObject(path);
             if (go == null)
             {
@@ -374,6 +393,10 @@ namespace UnityPlayer
             {
                 output.WriteLine("view {0} ({1})", view.name, view.transform.parent.name);
                 ShowChildren(view.transform, view.name);
+                if (view is UIView_Main)
+                {
+                    SceneReport.Write(output);
+                }
             }
             foreach (string text in GUI.drawnButtons)
             {

@@ -48,6 +48,7 @@ namespace ShopServer
             Accounts.Map(app, data);
             Maps.Map(app, data);
             SchemeLists.Map(app, data);
+            Scenes.Map(app, data);
 
             app.MapFallback("{*path}", () => Results.NotFound());
             return app;

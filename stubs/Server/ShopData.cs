@@ -37,6 +37,36 @@ namespace ShopServer
         /// The account whose own scheme this is; null for a designer's scheme.
         /// </summary>
         public string Owner { get; set; }
+
+        public int SceneType { get; set; }
+
+        public int RoomType { get; set; }
+
+        public string Apartment { get; set; }
+
+        public int ApartmentVersion { get; set; }
+
+        public int ArrangeVersion { get; set; }
+
+        public string OriginalStyle { get; set; }
+
+        public string SpecialRoom { get; set; }
+
+        public bool HasStyleTemplate { get; set; }
+
+        public string RequestId { get; set; }
+
+        public int WebplayerVersion { get; set; }
+
+        public int OrphanVersion { get; set; }
+
+        public double TextureResizeRatio { get; set; }
+
+        public bool DisplayFurnitureTexture { get; set; }
+
+        public bool DisplayRoomTexture { get; set; }
+
+        public bool IsRealtimeCubemap { get; set; }
     }
 
     public class Tutorial

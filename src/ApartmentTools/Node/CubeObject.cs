@@ -115,7 +115,7 @@ namespace ApartmentTools.Node
         {
             float area = 0;
             Vector3 normal = Vector3.zero;
-            MeshFilter[] mfs = trans.GetComponentsInChildren<MeshFilter>();
+            MeshFilter[] mfs = trans.GetComponentsInChildren<MeshFilter>(true);
             for (int i = 0; i < mfs.Length; i++)
             {
                 Transform tr = mfs[i].transform;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application, SystemInfo and Profiler (Unity 4 API), headless: reports an Android device; the host reads quitRequested.
+// Stand-in for UnityEngine.Application, SystemInfo and Profiler (Unity 4 API), headless: reports an Android device; the host reads quitRequested and sets the connection type.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -24,10 +24,7 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static NetworkReachability internetReachability
-        {
-            get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
-        }
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static string persistentDataPath
         {

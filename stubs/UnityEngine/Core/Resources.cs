@@ -146,9 +146,7 @@ namespace UnityEngine
 
         static GameObject BuildFromScript(string className)
         {
-            Type type = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(LoadableTypes)
-                .FirstOrDefault(t => t.Name == className && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract);
+            Type type = FindScript(className);
             if (type == null)
             {
                 return null;
@@ -157,6 +155,13 @@ namespace UnityEngine
             Populate(root.AddComponent(type), new HashSet<Type>());
             ApplyEditorLayout(root.GetComponent(type));
             return root;
+        }
+
+        internal static Type FindScript(string className)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(LoadableTypes)
+                .FirstOrDefault(t => t.Name == className && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract);
         }
 
         static IEnumerable<Type> LoadableTypes(Assembly assembly)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AssetBundle (Unity 4 API), headless: Unity's bundle format is not rebuilt; a bundle is a zip whose entries are the assets under the names the code asks for (.png/.jpg a Texture2D, .prefab a blank placeholder GameObject asset, .mat a Material in the Resources format "shader <name>" / "color r g b [a]", .shader/.shd a Shader, .cubemap a Cubemap, anything else (.txt/.bytes/.csv/.json) a TextAsset); the entry named "main.*", else the first, is mainAsset.
+// Stand-in for UnityEngine.AssetBundle (Unity 4 API), headless: Unity's bundle format is not rebuilt; a bundle is a zip whose entries are the assets under the names the code asks for (.png/.jpg a Texture2D, .prefab a GameObject read by PrefabReader, .mat a Material in the Resources format "shader <name>" / "color r g b [a]", .shader/.shd a Shader, .cubemap a Cubemap, anything else (.txt/.bytes/.csv/.json) a TextAsset); the entry named "main.*", else the first, is mainAsset.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -248,7 +248,7 @@ namespace UnityEngine
             }
             else if (type == typeof(GameObject))
             {
-                asset = GameObject.NewAsset(entry.assetName);
+                asset = PrefabReader.Read(entry.assetName, entry.data);
             }
             else if (type == typeof(Material))
             {
