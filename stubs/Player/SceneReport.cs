@@ -42,12 +42,20 @@ namespace UnityPlayer
 
         static string Point(Vector3 p)
         {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", p.x, p.y, p.z);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", Round(p.x, 2), Round(p.y, 2), Round(p.z, 2));
         }
 
         static float Degrees(float angle)
         {
-            return ((angle + 180f) % 360f + 360f) % 360f - 180f;
+            return Round(((angle + 180f) % 360f + 360f) % 360f - 180f, 0);
+        }
+
+        /// <summary>
+        /// Rounded, with no negative zero.
+        /// </summary>
+        static float Round(float value, int digits)
+        {
+            return (float)System.Math.Round(value, digits) + 0f;
         }
     }
 }

@@ -100,7 +100,7 @@ namespace ShopServer
                 Shape(Node("floor", Node("Floor", room)), Quad(a, d, c, b), floor, true);
                 Transform ceiling = Node("ceiling", Node("Ceiling", room));
                 ceiling.gameObject.tag = "Ceiling";
-                Shape(ceiling, Quad(a + up, b + up, c + up, d + up), wall, false);
+                Shape(ceiling, Quad(a + up, b + up, c + up, d + up), wall, true);
                 Transform walls = Node("Wall", room);
                 Vector3[] corners = { a, b, c, d, a };
                 for (int side = 0; side < 4; side++)
