@@ -23,6 +23,12 @@ namespace UnityPlayer
         public const int ProgressBarWidth = 600;
 
         /// <summary>
+        /// The mini-map's texture in UI pixels, a quad with a collider (on the default layer, in
+        /// front of the UI plane) whose texture coordinates the map reads where it is tapped.
+        /// </summary>
+        const int MapSize = 256;
+
+        /// <summary>
         /// The UI hangs far above the apartments, so no ray from the UI camera meets the rooms.
         /// </summary>
         public static readonly Vector3 HudPosition = new Vector3(0f, 1000f, 0f);
@@ -35,7 +41,6 @@ namespace UnityPlayer
         public static SimpleExperience Build()
         {
             CompletePrefabs();
-            ViewPrefabs.Prepare();
             List<GameObject> roots = new List<GameObject>();
 
             GameObject hud = NewRoot(GeneralHudName, roots);
@@ -133,6 +138,19 @@ namespace UnityPlayer
             GameObject cameraPreview = new GameObject("cameraPreview");
             cameraPreview.AddComponent<UITexture>();
             cameraPreview.transform.parent = ViewPrefab("UIView_QRScanner").transform;
+
+            GameObject map = PrefabPart("UIView_Main/apartmentMap/goBigMap/transMapTexture");
+            map.transform.localPosition = new Vector3(0f, 0f, -1f);
+            UITexture texture = map.GetComponent<UITexture>();
+            texture.width = texture.height = MapSize;
+            float half = MapSize / 2f;
+            Mesh quad = new Mesh();
+            quad.vertices = new[] { new Vector3(-half, -half, 0f), new Vector3(-half, half, 0f), new Vector3(half, half, 0f), new Vector3(half, -half, 0f) };
+            quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+            quad.uv = new[] { Vector2.zero, new Vector2(0f, 1f), Vector2.one, new Vector2(1f, 0f) };
+            quad.RecalculateBounds();
+            map.AddComponent<MeshFilter>().sharedMesh = quad;
+            map.AddComponent<MeshCollider>().sharedMesh = quad;
         }
 
         static GameObject PrefabPart(string path)

@@ -52,7 +52,7 @@ namespace ShopServer
 
         static async Task<IResult> RuntimeParam(HttpRequest request, ShopData data)
         {
-            IFormCollection form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+            IFormCollection form = await Program.ReadForm(request);
             string sceneId = form["sceneId"].ToString();
             Scheme s = data.Schemes.Find(x => x.SceneId == sceneId);
             if (s == null)
@@ -97,7 +97,7 @@ namespace ShopServer
 
         static async Task<IResult> ProductBasicInfo(HttpRequest request, ShopData data)
         {
-            IFormCollection form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+            IFormCollection form = await Program.ReadForm(request);
             var found = form["queryInfos"].ToString().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(q => q.Split('/'))
                 .Where(q => q.Length == 3)

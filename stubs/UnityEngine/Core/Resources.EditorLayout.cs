@@ -9,7 +9,8 @@ namespace UnityEngine
         /// <summary>
         /// View class, field, the field whose object it sits under (null: the view), active at
         /// start, a component the editor gave it. Templates that the code clones and then shows
-        /// start hidden.
+        /// start hidden, and so do parts that the code only shows on a condition. A field of a
+        /// part's own script is named after the part's: "apartmentMap.goBigMap".
         /// </summary>
         static readonly object[][] editorLayout =
         {
@@ -20,6 +21,21 @@ namespace UnityEngine
             new object[] { "UIView_Scheme", "schemePreviewPre", null, false, null },
             new object[] { "UIView_UserScheme", "schemePreviewPre", null, false, null },
             new object[] { "UIView_UserScheme", "goNoContentTip", null, false, null },
+            new object[] { "UIView_Main", "goAllowUseMobileNetTip", null, false, null },
+            new object[] { "UIView_Main", "btnAllowMobileNet", "goAllowUseMobileNetTip", true, null },
+            new object[] { "UIView_Main", "btnRejectMobileNet", "goAllowUseMobileNetTip", true, null },
+            new object[] { "UIView_Main", "btnOpenDoor", null, false, null },
+            new object[] { "UIView_Main", "warningAreaGo", null, false, null },
+            new object[] { "UIView_Main", "warningLabel", "warningAreaGo", true, null },
+            new object[] { "UIView_Main", "transPreEnterDetail", null, false, null },
+            new object[] { "UIView_Main", "btnArrange", "goMainMenusRoot", true, null },
+            new object[] { "UIView_Main", "btnRender", "goMainMenusRoot", true, null },
+            new object[] { "UIView_Main", "pinchHandler.pinchUI", "pinchHandler", false, null },
+            new object[] { "UIView_Main", "apartmentMap", null, false, null },
+            new object[] { "UIView_Main", "apartmentMap.goBigMap", "apartmentMap", false, null },
+            new object[] { "UIView_Main", "apartmentMap.transMapTexture", "apartmentMap.goBigMap", true, typeof(UITexture) },
+            new object[] { "UIView_Main", "apartmentMap.btnClose", "apartmentMap.goBigMap", true, null },
+            new object[] { "UIView_Main", "apartmentMap.transMark", "apartmentMap.transMapTexture", true, null },
         };
 
         static void ApplyEditorLayout(Component view)
@@ -45,7 +61,11 @@ namespace UnityEngine
 
         static GameObject FieldObject(Component view, string field)
         {
-            object value = view.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(view);
+            object value = view;
+            foreach (string name in field.Split('.'))
+            {
+                value = value.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(value);
+            }
             Component component = value as Component;
             return component != null ? component.gameObject : (GameObject)value;
         }
