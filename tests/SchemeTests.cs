@@ -3,19 +3,23 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using Brateza.Melmelio.Model;
 using Brateza.UI.Core;
 using Brateza.UI.Model;
+using Brateza.Web;
 using UnityEngine;
 using Xunit;
+using Zaldaren.Cache;
 
 namespace Tests
 {
     using Assert = Xunit.Assert;
 
     /// <summary>
-    /// The estate map, a building's houses, the scheme lists and the Back paths between them,
-    /// against the server stand-in's map.csv (buildings 1-3; building 1 has four houses, the first
-    /// 1-101 with six designer schemes) and schemes (two of them anna's own).
+    /// The estate map, a building's houses, the scheme lists, downloads for offline use and the
+    /// Back paths between them, against the server stand-in's map.csv (buildings 1-3; building 1
+    /// has four houses, the first 1-101 with six designer schemes) and schemes (two of them
+    /// anna's own; all of the sample apartment, 1002 with its own arrangement file).
     /// </summary>
     [Collection("Scene")]
     public class SchemeTests : IDisposable
@@ -32,6 +36,10 @@ namespace Tests
 
         public void Dispose()
         {
+            foreach (SceneInfo cached in SceneManager.GetAllCacheScene(true))
+            {
+                SceneManager.DeleteCacheScene(cached.ID);
+            }
             UIViewManager.Instance.CleanUp();
             foreach (UIView view in UnityEngine.Object.FindObjectsOfType<UIView>())
             {
@@ -71,6 +79,63 @@ namespace Tests
             UIView_Scheme schemes = UIViewManager.Instance.GoTo<UIView_Scheme>();
             Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == 4));
             return schemes;
+        }
+
+        static Transform Part(SchemePreview card, string name)
+        {
+            return card.transform.Find(name);
+        }
+
+        static string Logged(Action run)
+        {
+            TextWriter console = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetError(console);
+            }
+            return log.ToString();
+        }
+
+        /// <summary>
+        /// Downloads the schemes of house 1-101 one after another from their cards' download buttons.
+        /// </summary>
+        static UIView_Scheme Download(params string[] sceneIds)
+        {
+            UIView_Scheme schemes = OpenSchemes("1-101");
+            foreach (string id in sceneIds)
+            {
+                SchemePreview card = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == id);
+                Assert.True(UICamera.Click(Part(card, "btnDownLoad").gameObject));
+                Assert.True(Engine.RunUntil(() => Part(card, "goDownloadedSpt").gameObject.activeSelf));
+            }
+            return schemes;
+        }
+
+        static UIView_UserScheme OpenDownloaded()
+        {
+            UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>();
+            Assert.True(UICamera.Click(mine.btnShowCache.gameObject));
+            return mine;
+        }
+
+        /// <summary>
+        /// The file that the cache holds for a file of the server's, null when it holds none.
+        /// </summary>
+        string CachedFile(string path)
+        {
+            WWW cached = CacheManager.GetCache(scene.Server.BaseUrl + path, true);
+            return cached == null ? null : cached.url.Substring("file://".Length);
+        }
+
+        static string SceneFile(string name)
+        {
+            return Path.Combine(Application.persistentDataPath, "Library/CacheScene", name);
         }
 
         [Fact]
@@ -130,10 +195,7 @@ namespace Tests
             Assert.Equal(600, nordic.texturePreview.mainTexture.width);
             Assert.False(schemes.goLoading.activeSelf);
 
-            TextWriter console = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
+            string log = Logged(() =>
             {
                 list.scrollBar.value = 0.5f;
                 Assert.True(schemes.goLoading.activeSelf);
@@ -144,13 +206,9 @@ namespace Tests
                     list.scrollBar.value = value;
                     Engine.Frames(1);
                 }
-            }
-            finally
-            {
-                Console.SetError(console);
-            }
+            });
             Assert.Equal(6, Cards(list).Select(p => p.unityScheme.SceneId).Distinct().Count());
-            Assert.Single(log.ToString().Split('\n'), line => line.StartsWith("[Log]") && line.Contains("GetPolyScheme"));
+            Assert.Single(log.Split('\n'), line => line.StartsWith("[Log]") && line.Contains("GetPolyScheme"));
         }
 
         [Fact]
@@ -220,6 +278,97 @@ namespace Tests
             Engine.Frames(1);
             Assert.True(login.Visible);
             Assert.False(mine);
+        }
+
+        [Fact]
+        public void DownloadRunsOnceToTheDownloadedMarkAndCachesTheSceneAndItsFiles()
+        {
+            UIView_Scheme schemes = OpenSchemes("1-101");
+            SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
+            string log = Logged(() =>
+            {
+                Assert.True(UICamera.Click(Part(nordic, "btnDownLoad").gameObject));
+                Engine.Frames(1);
+                Assert.True(UICamera.Click(Part(nordic, "btnDownLoad").gameObject));
+                Assert.True(Engine.RunUntil(() => Part(nordic, "goDownloadedSpt").gameObject.activeSelf));
+            });
+
+            Assert.Single(log.Split('\n'), line => line.StartsWith("[Log]") && line.Contains("Unityruntimeparam"));
+            Assert.Equal("100%", nordic.DownloadPercentage.text);
+            Assert.False(nordic.UIDownloading.activeSelf);
+            Assert.False(Part(nordic, "btnDownLoad").gameObject.activeSelf);
+            Assert.True(File.Exists(SceneFile("1001.scene")));
+            Assert.True(File.Exists(SceneFile("preference.json")));
+            Assert.All(new[] { "arrange/sample/info.json", "arrange/sample/autoResult.arrange", "apartment/sample/roughcast.second", "arrange/sample/android/Bedroom.lightmap",
+                "furniture/Aurel/Sofa/Sofa_Oslo.first", "furniture/Aurel/Sofa/Sofa_Oslo.json", "furniture/Mirell/texture/Bed_Bergen.png" },
+                path => Assert.True(File.Exists(CachedFile(path)), path));
+        }
+
+        [Fact]
+        public void CacheButtonListsTheDownloadedSchemesWithTheirNamesAndImages()
+        {
+            Download("1001");
+            UIView_UserScheme mine = OpenDownloaded();
+
+            Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 1 && Cards(mine.scrollViewControl)[0].texturePreview.mainTexture != null));
+            SchemePreview card = Cards(mine.scrollViewControl)[0];
+            Assert.Equal("Nordic living room", card.lblSceneName_Designer.text);
+            Assert.Equal("Lena Berg", card.lblDesigner.text);
+            Assert.Equal(600, card.texturePreview.mainTexture.width);
+            Assert.True(Part(card, "btnClear").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void HoldingClearForFiveSecondsDeletesTheDownloadAndCancellingKeepsIt()
+        {
+            Download("1001");
+            UIView_UserScheme mine = OpenDownloaded();
+            SchemePreview card = Cards(mine.scrollViewControl).Single();
+
+            Assert.True(UICamera.Click(Part(card, "btnClear").gameObject));
+            Engine.Frames(120);
+            Assert.True(UICamera.Click(Part(card, "btnCancelClear").gameObject));
+            Engine.Frames(60);
+            Assert.True(File.Exists(SceneFile("1001.scene")));
+            Assert.Single(Cards(mine.scrollViewControl));
+
+            Assert.True(UICamera.Click(Part(card, "btnClear").gameObject));
+            Engine.Frames(140);
+            Assert.True(File.Exists(SceneFile("1001.scene")));
+            Engine.Frames(10);
+            Assert.False(File.Exists(SceneFile("1001.scene")));
+            Assert.Empty(Cards(mine.scrollViewControl));
+        }
+
+        [Fact]
+        public void DeletingADownloadKeepsTheCachedFilesThatAnotherDownloadUses()
+        {
+            Download("1001", "1002");
+            string autoResult = CachedFile("arrange/sample/autoResult.arrange"), roughcast = CachedFile("arrange/sample/roughcast.arrange");
+            string sofa = CachedFile("furniture/Aurel/Sofa/Sofa_Oslo.second");
+
+            SceneManager.DeleteCacheScene("1001");
+            Assert.False(File.Exists(autoResult));
+            Assert.True(File.Exists(roughcast));
+            Assert.True(File.Exists(sofa));
+
+            SceneManager.DeleteCacheScene("1002");
+            Assert.False(File.Exists(roughcast));
+            Assert.False(File.Exists(sofa));
+        }
+
+        [Fact]
+        public void EnteringADownloadedSchemeStartsItsSceneFromTheCachedParameters()
+        {
+            UIView_Scheme schemes = Download("1002", "1001");
+            SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
+
+            Assert.True(UICamera.Click(nordic.transChoose.gameObject));
+            Assert.True(UICamera.Click(Part(nordic, "btnGoScene").gameObject));
+            UIView_Main main = UnityEngine.Object.FindObjectOfType<UIView_Main>();
+            Assert.True(Engine.RunUntil(() => main.goMainMenusRoot.activeSelf));
+            Assert.Equal("1001", scene.Experience.currentScene.ID);
+            Assert.Equal(scene.Server.BaseUrl + "scheme/1001_600x600.png", scene.Experience.currentScene.PreviewUrl);
         }
 
         [Fact]

@@ -421,7 +421,7 @@ namespace UnityPlayer
                 List<Transform> rows = Rows(parent, child.name);
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    string path = parentPath + "/" + child.name + (rows.Count > 1 ? "#" + (i + 1) : string.Empty);
+                    string path = parentPath + "/" + child.name + (parent.Cast<Transform>().Count(t => t.name == child.name) > 1 ? "#" + (i + 1) : string.Empty);
                     output.WriteLine("  {0}{1}", path, Describe(rows[i].gameObject));
                     ShowChildren(rows[i], path);
                 }
@@ -465,6 +465,11 @@ namespace UnityPlayer
             if (texture != null && texture.mainTexture != null)
             {
                 text += string.Format(" texture={0}x{1}", texture.mainTexture.width, texture.mainTexture.height);
+            }
+            UIBasicSprite sprite = go.GetComponent<UIBasicSprite>();
+            if (sprite != null && sprite.fillAmount < 1f)
+            {
+                text += string.Format(System.Globalization.CultureInfo.InvariantCulture, " fill={0:0.##}", sprite.fillAmount);
             }
             if (go.transform.localScale != Vector3.one)
             {

@@ -1,7 +1,11 @@
-// Stands in for the shop's export tools: the .first/.second model files that Tools_ModelImporter reads, written from a scene graph, in the LZMA envelope of SevenZipHelper; asset bundles in the zip form that the engine stand-in reads.
+// Stands in for the shop's export tools: the .first/.second model files that Tools_ModelImporter reads, written from a scene graph, in the LZMA envelope of SevenZipHelper, and a piece's .json; asset bundles in the zip form that the engine stand-in reads.
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using Brateza.Melmelio.Model;
+using LitJson;
 using UnityEngine;
 
 namespace ShopServer
@@ -96,6 +100,18 @@ namespace ShopServer
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// A piece's .json: the names of its materials' main textures and its size.
+        /// </summary>
+        public static byte[] WriteJson(Transform root, Vector3 size)
+        {
+            FSFilesJsonInfo info = new FSFilesJsonInfo();
+            info.TextureFileNames = root.GetComponentsInChildren<MeshRenderer>().Where(r => r.sharedMaterial.mainTexture != null)
+                .Select(r => r.sharedMaterial.mainTexture.name).Distinct().ToList();
+            info.StoreBoundSize(size.x, size.y, size.z);
+            return Encoding.UTF8.GetBytes(JsonMapper.ToJson(info));
         }
 
         public static byte[] Pack(System.Action<BinaryWriter> write)

@@ -166,7 +166,9 @@ namespace ShopServer
             Vector3 half = new Vector3(plan.Size[0], 0, plan.Size[2]) / 2;
             Mesh box = Box(-half, half + Vector3.up * plan.Size[1]);
             Transform model = Node(InteConstants.FURNITURE_MODEL_NODE, piece.transform);
-            Shape(Node("body", Node(InteConstants.FURNITURE_MESH, model)), box, Paint(path[2], Colour(plan.Color)), false);
+            Material paint = Paint(path[2], Colour(plan.Color));
+            paint.mainTexture = new Texture2D(4, 4) { name = path[2] };
+            Shape(Node("body", Node(InteConstants.FURNITURE_MESH, model)), box, paint, false);
             Transform collider = Node(InteConstants.FURNITURE_COLLIDER, model);
             collider.gameObject.AddComponent<MeshFilter>().sharedMesh = box;
             collider.gameObject.AddComponent<MeshCollider>().sharedMesh = box;
@@ -176,7 +178,8 @@ namespace ShopServer
         /// <summary>
         /// Every file of the apartment, by its path under the server's root: apartment/{name}/
         /// (model files), arrange/{name}/ (info, both arrangements, a lightmap per room group),
-        /// addi/android/ (shader, cubemap and light cookie packs), furniture/{brand}/android/{type}/.
+        /// addi/android/ (shader, cubemap and light cookie packs), furniture/{brand}/android/{type}/ (bundles),
+        /// furniture/{brand}/{type}/ (model files and .json) and furniture/{brand}/texture/.
         /// </summary>
         public static Dictionary<string, byte[]> WriteFiles(ApartmentPlan plan)
         {
@@ -192,6 +195,11 @@ namespace ShopServer
                 {
                     GameObject piece = BuildPiece(p);
                     FurnitureMarker marker = piece.GetComponent<FurnitureMarker>();
+                    string model = "furniture/" + marker.brand + "/" + marker.type + "/" + marker.prefabName;
+                    files[model + InteConstants.FIRST_FILE_EXT] = ModelFiles.WriteFirst(piece.transform);
+                    files[model + InteConstants.SECOND_FILE_EXT] = ModelFiles.WriteSecond(piece.transform);
+                    files[model + InteConstants.JSON_FILE_EXT] = ModelFiles.WriteJson(piece.transform, new Vector3(p.Size[0], p.Size[1], p.Size[2]));
+                    files["furniture/" + marker.brand + "/texture/" + marker.prefabName + InteConstants.PNG_EXTENSION] = Png(Color.white);
                     files["furniture/" + marker.brand + "/android/" + marker.type + "/" + marker.prefabName + ".unity3d"] =
                         ModelFiles.Bundle(Asset("main.prefab", Encoding.UTF8.GetBytes(PrefabJson(piece, p))));
                     Transform room = rooms.Cast<Transform>().First(r => r.Find("Floor/floor").GetComponent<MeshCollider>()

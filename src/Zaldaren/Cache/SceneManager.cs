@@ -274,6 +274,7 @@ namespace Zaldaren.Cache
                 model.ModelPath = path;
                 model.ResourceURLs = urls;
                 sceneCacheList.Add(model);
+                sceneList.Add(sceneInfo);
             }
             path = string.Format("{0}/{1}", UnityEngine.Application.persistentDataPath, model.ModelPath);
             string folder = System.IO.Path.GetDirectoryName(path);
