@@ -86,22 +86,6 @@ namespace Tests
             return card.transform.Find(name);
         }
 
-        static string Logged(Action run)
-        {
-            TextWriter console = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetError(console);
-            }
-            return log.ToString();
-        }
-
         /// <summary>
         /// Downloads the schemes of house 1-101 one after another from their cards' download buttons.
         /// </summary>
@@ -195,7 +179,7 @@ namespace Tests
             Assert.Equal(600, nordic.texturePreview.mainTexture.width);
             Assert.False(schemes.goLoading.activeSelf);
 
-            string log = Logged(() =>
+            string log = ToolTests.Logged(() =>
             {
                 list.scrollBar.value = 0.5f;
                 Assert.True(schemes.goLoading.activeSelf);
@@ -285,7 +269,7 @@ namespace Tests
         {
             UIView_Scheme schemes = OpenSchemes("1-101");
             SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
-            string log = Logged(() =>
+            string log = ToolTests.Logged(() =>
             {
                 Assert.True(UICamera.Click(Part(nordic, "btnDownLoad").gameObject));
                 Engine.Frames(1);

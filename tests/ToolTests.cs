@@ -50,7 +50,7 @@ namespace Tests
             return go;
         }
 
-        static string Logged(Action action)
+        internal static string Logged(Action action)
         {
             TextWriter console = Console.Error;
             StringWriter log = new StringWriter();
