@@ -57,6 +57,7 @@ public class FurnitureReplacer : MonoBehaviour
 	{
 		db = RunTimePreference.Instance;
 		myTransform = transform;
+		textrueUrl_facadeMaterials = new Dictionary<string, List<FacadeMaterial>>();
 		// Children stay hidden while loading and are shown again only if the load yields no model.
 		UIHelper.ActiveChildren(myTransform, false);
 		StartCoroutine(loadU3dModel());
@@ -118,6 +119,8 @@ public class FurnitureReplacer : MonoBehaviour
 						}
 					}
 				}
+				if (AfterFileLoad != null)
+					AfterFileLoad(newObject, EventArgs.Empty);
 			}
 
 			// Destroy is deferred to the end of the frame, so the lines below still run and this

@@ -343,7 +343,7 @@ public class UIView_Main : UIView
         if (gesture.actionTime > 0.6f && selectedFur != null)
         {
             var furnitureData = selectedFur.GetComponent<FurnitureDataWrapper>().fData;
-            UIViewManager.Instance.GoTo<UIView_FurnitureDetail>(furnitureData);
+            UIViewManager.Instance.GoTo<UIView_FurnitureDetail>(furnitureData, destroyOldView: false);
         }
     }
 

@@ -21,6 +21,10 @@ namespace UnityPlayer
                 output.WriteLine("  scene rooms shown: {0}", string.Join(" ", (experience.ShowRoomsTrans ?? new Transform[0]).Where(r => r).Select(r => r.name)));
                 output.WriteLine("  scene furniture active: {0}", string.Join(" ", Object.FindObjectsOfType<FurnitureDataWrapper>()
                     .Where(w => w.gameObject.activeInHierarchy).Select(w => w.fData.ToString()).OrderBy(s => s)));
+                if (CameraScript.highlightObject)
+                {
+                    output.WriteLine("  scene furniture highlighted: {0}", CameraScript.highlightObject.GetComponent<FurnitureDataWrapper>().fData);
+                }
                 Light[] lights = apartment.GetComponentsInChildren<Light>(true);
                 output.WriteLine("  scene lights on: {0} of {1}", lights.Count(l => l.enabled && l.gameObject.activeInHierarchy), lights.Length);
                 output.WriteLine("  scene lightmaps: {0}", string.Join(" ", (LightmapSettings.lightmaps ?? new LightmapData[0])
@@ -45,7 +49,7 @@ namespace UnityPlayer
             return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", Round(p.x, 2), Round(p.y, 2), Round(p.z, 2));
         }
 
-        static float Degrees(float angle)
+        internal static float Degrees(float angle)
         {
             return Round(((angle + 180f) % 360f + 360f) % 360f - 180f, 0);
         }

@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Brateza.UI.Core;
 using Brateza.UI.Model;
 using UnityEngine;
@@ -397,6 +399,10 @@ namespace UnityPlayer
                 {
                     SceneReport.Write(output);
                 }
+                else if (view is UIView_FurnitureDetail)
+                {
+                    DetailReport.Write(output, (UIView_FurnitureDetail)view);
+                }
             }
             foreach (string text in GUI.drawnButtons)
             {
@@ -479,6 +485,8 @@ namespace UnityPlayer
             if (webView != null)
             {
                 text += string.Format(" web url=\"{0}\" title=\"{1}\" {2}", webView.currentUrl, webView.pageTitle, webView.isShown ? "shown" : "hidden");
+                text += string.Concat(Regex.Matches(webView.pageHtml ?? string.Empty, @"<(p|li)>([^<]*)</\1>").Cast<Match>()
+                    .Select(m => string.Format(" \"{0}\"", WebUtility.HtmlDecode(m.Groups[2].Value))));
             }
             return text;
         }
@@ -538,7 +546,8 @@ namespace UnityPlayer
             {
                 foreach (UIView view in Enumerable.Reverse(OpenViews()))
                 {
-                    Transform found = view.transform.parent.Find(path) ?? view.transform.Find(path);
+                    string inside = path.StartsWith(view.name + "/", StringComparison.Ordinal) ? path.Substring(view.name.Length + 1) : path;
+                    Transform found = view.transform.Find(inside);
                     if (found != null)
                     {
                         return found.gameObject;

@@ -170,15 +170,23 @@ namespace ShopServer
                     return Pages.Page(data.Site.Title + " - Order not found", "<p>No order is saved under this verify code.</p>\n");
                 }
             }
+            return Pages.Page(data.Site.Title + " - Confirm order", ItemList(order.Items));
+        }
+
+        /// <summary>
+        /// Cart lines as a page lists them: name, brand, quantity and price, then the totals.
+        /// </summary>
+        internal static string ItemList(List<UnityShoppingCart> lines)
+        {
             StringBuilder body = new StringBuilder();
             body.Append("<ul>\n");
-            foreach (UnityShoppingCart line in order.Items)
+            foreach (UnityShoppingCart line in lines)
             {
                 body.AppendFormat("<li>{0} ({1}): {2} x ￥{3} = ￥{4}</li>\n", WebUtility.HtmlEncode(line.FurnitureData.Title),
                     WebUtility.HtmlEncode(line.FurnitureData.brand), line.Quantity, line.Price, line.Quantity * line.Price);
             }
-            body.AppendFormat("</ul>\n<p>Total: {0} items, ￥{1}</p>\n", order.Items.Sum(l => l.Quantity), order.Items.Sum(l => l.Quantity * l.Price));
-            return Pages.Page(data.Site.Title + " - Confirm order", body.ToString());
+            body.AppendFormat("</ul>\n<p>Total: {0} items, ￥{1}</p>\n", lines.Sum(l => l.Quantity), lines.Sum(l => l.Quantity * l.Price));
+            return body.ToString();
         }
 
         static IResult GetPreview(string brand, string type, string prefab, ShopData data)
@@ -190,7 +198,7 @@ namespace ShopServer
             return Results.File(Path.Combine(data.Folder, PlaceholderImage), "image/png");
         }
 
-        static UnityShoppingCart Line(CartItem item, ShopData data)
+        internal static UnityShoppingCart Line(CartItem item, ShopData data)
         {
             Product product = data.FindProduct(item.ProductId);
             return new UnityShoppingCart { CartId = item.CartId, FurnitureData = product, Price = product.actualPrice, Quantity = item.Quantity };

@@ -1,5 +1,7 @@
 // Stands in for the shop's backend: the web pages shown in the app's web view, with intedesign:// links back to the app.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
@@ -44,6 +46,11 @@ namespace ShopServer
         static IResult ShoppingCartPage(HttpRequest request, ShopData data)
         {
             StringBuilder body = new StringBuilder();
+            lock (data.Carts)
+            {
+                List<CartItem> cart = data.FindCart(data.ClientKey);
+                body.Append(cart == null ? "<p>Not signed in.</p>\n" : Carts.ItemList(cart.Select(item => Carts.Line(item, data)).ToList()));
+            }
             body.Append("<ul>\n");
             AppendLink(body, RedirectLink(request, HomePath), "Home");
             body.Append("</ul>\n");

@@ -49,6 +49,7 @@ namespace ShopServer
             Maps.Map(app, data);
             SchemeLists.Map(app, data);
             Scenes.Map(app, data);
+            FurnitureDetails.Map(app, data);
 
             app.MapFallback("{*path}", () => Results.NotFound());
             return app;

@@ -178,7 +178,8 @@ namespace ShopServer
         /// <summary>
         /// Every file of the apartment, by its path under the server's root: apartment/{name}/
         /// (model files), arrange/{name}/ (info, both arrangements, a lightmap per room group),
-        /// addi/android/ (shader, cubemap and light cookie packs), furniture/{brand}/android/{type}/ (bundles),
+        /// addi/android/ (shader, cubemap and light cookie packs), furniture/{brand}/android/{type}/ (the
+        /// scene's bundles), furniture/{brand}/ (the same as the detail view's bundles),
         /// furniture/{brand}/{type}/ (model files and .json) and furniture/{brand}/texture/.
         /// </summary>
         public static Dictionary<string, byte[]> WriteFiles(ApartmentPlan plan)
@@ -200,8 +201,9 @@ namespace ShopServer
                     files[model + InteConstants.SECOND_FILE_EXT] = ModelFiles.WriteSecond(piece.transform);
                     files[model + InteConstants.JSON_FILE_EXT] = ModelFiles.WriteJson(piece.transform, new Vector3(p.Size[0], p.Size[1], p.Size[2]));
                     files["furniture/" + marker.brand + "/texture/" + marker.prefabName + InteConstants.PNG_EXTENSION] = Png(Color.white);
-                    files["furniture/" + marker.brand + "/android/" + marker.type + "/" + marker.prefabName + ".unity3d"] =
-                        ModelFiles.Bundle(Asset("main.prefab", Encoding.UTF8.GetBytes(PrefabJson(piece, p))));
+                    byte[] bundle = ModelFiles.Bundle(Asset("main.prefab", Encoding.UTF8.GetBytes(PrefabJson(piece, p))));
+                    files["furniture/" + marker.brand + "/android/" + marker.type + "/" + marker.prefabName + ".unity3d"] = bundle;
+                    files["furniture/" + marker.brand + "/" + marker.prefabName + ".bundle"] = bundle;
                     Transform room = rooms.Cast<Transform>().First(r => r.Find("Floor/floor").GetComponent<MeshCollider>()
                         .Raycast(new Ray(new Vector3(p.Position[0], 1f, p.Position[2]), Vector3.down), out RaycastHit hit, 2f));
                     piece.transform.parent = room.Find(InteConstants.FURNITURES_NODE);

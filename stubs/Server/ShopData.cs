@@ -189,6 +189,12 @@ namespace ShopServer
         /// </summary>
         public Dictionary<string, List<CartItem>> Carts { get; private set; }
 
+        /// <summary>
+        /// The key that the client sent last with a request of the furniture detail view, at first
+        /// the guest's, whose key the pages' links hand out; the web cart page lists its cart.
+        /// </summary>
+        public string ClientKey { get; set; }
+
         public static ShopData Load(string folder)
         {
             ShopData data = new ShopData();
@@ -200,6 +206,7 @@ namespace ShopServer
             data.Accounts = Read<List<ShopAccount>>(folder, "accounts.json");
             data.Carts = new Dictionary<string, List<CartItem>>();
             data.Carts[data.Site.GuestToken] = new List<CartItem>();
+            data.ClientKey = data.Site.GuestToken;
             foreach (ShopAccount account in data.Accounts)
             {
                 data.Carts[account.Token] = new List<CartItem>(account.Cart ?? new List<CartItem>());

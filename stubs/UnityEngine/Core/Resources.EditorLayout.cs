@@ -38,6 +38,14 @@ namespace UnityEngine
             new object[] { "UIView_Main", "apartmentMap.transMapTexture", "apartmentMap.goBigMap", true, typeof(UITexture) },
             new object[] { "UIView_Main", "apartmentMap.btnClose", "apartmentMap.goBigMap", true, null },
             new object[] { "UIView_Main", "apartmentMap.transMark", "apartmentMap.transMapTexture", true, null },
+            new object[] { "UIView_FurnitureDetail", "furniturePreviewPre", null, false, null },
+            new object[] { "UIView_FurnitureDetail", "attributeItemPreviewPre", null, false, null },
+            new object[] { "UIView_FurnitureDetail", "goShoppingCartNum", null, false, null },
+            new object[] { "UIView_FurnitureDetail", "lblShoppingCartNum", "goShoppingCartNum", true, null },
+            new object[] { "UIView_FurnitureDetail", "lblName", "goInfo", true, null },
+            new object[] { "UIView_FurnitureDetail", "lblBrand", "goInfo", true, null },
+            new object[] { "UIView_FurnitureDetail", "lblPrice", "goInfo", true, null },
+            new object[] { "UIView_FurnitureDetail", "itemsParent", "goInfo", true, null },
         };
 
         static void ApplyEditorLayout(Component view)
