@@ -40,6 +40,7 @@ namespace UnityEngine
             new object[] { "UIView_Main", "apartmentMap.transMark", "apartmentMap.transMapTexture", true, null },
             new object[] { "UIView_FurnitureDetail", "furniturePreviewPre", null, false, null },
             new object[] { "UIView_FurnitureDetail", "attributeItemPreviewPre", null, false, null },
+            new object[] { "UIView_FurnitureDetail", "btnAddShoppingCart", null, true, typeof(BoxCollider) },
             new object[] { "UIView_FurnitureDetail", "goShoppingCartNum", null, false, null },
             new object[] { "UIView_FurnitureDetail", "lblShoppingCartNum", "goShoppingCartNum", true, null },
             new object[] { "UIView_FurnitureDetail", "lblName", "goInfo", true, null },
