@@ -25,9 +25,7 @@ public class Tools_HideWalls : MonoBehaviour {
 				} else if ( roomChild.name.Equals( "Wall" ) ) {
 					int wallChildCount = roomChild.childCount;
 					for ( int k = 0; k < wallChildCount; k++ ) {
-						// Looked up by name across the whole scene, so a wall piece whose name is
-						// shared elsewhere may resolve to another object.
-						GameObject wall = GameObject.Find( roomChild.GetChild( k ).name );
+						GameObject wall = roomChild.GetChild( k ).gameObject;
 						bool isWallRayed = false;	// 墙是否为射线可照射的
 						// Showing always shows every wall piece; only hiding decides per piece by
 						// raycast.
@@ -37,7 +35,7 @@ public class Tools_HideWalls : MonoBehaviour {
 							isWallRayed = isWallRayCast( wall );
 						}
 
-						Utils.setRendererState( roomChild.GetChild( k ).name, isWallRayed );
+						Utils.setRendererState( wall, isWallRayed );
 					}
 				}
 			}

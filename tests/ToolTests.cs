@@ -11,6 +11,7 @@ using Brateza.Melmelio.Model;
 using Brateza.UI.Control;
 using Brateza.Web;
 using Brateza.Web.Enum;
+using ShopServer;
 using UnityEngine;
 using Xunit;
 
@@ -23,6 +24,7 @@ namespace Tests
         readonly string folder = Path.Combine(Path.GetTempPath(), "tt-tools-" + Guid.NewGuid().ToString("N"));
         readonly List<GameObject> made = new List<GameObject>();
         readonly bool hadDownloadManager = Singleton<DownloadManager>.IsExist;
+        readonly bool pngTextures = SceneMeshLoaderBase.isPNGExt;
 
         public ToolTests()
         {
@@ -37,6 +39,7 @@ namespace Tests
                 UnityEngine.Object.DestroyImmediate(Singleton<DownloadManager>.Instance.gameObject);
             }
             Directory.Delete(folder, true);
+            SceneMeshLoaderBase.isPNGExt = pngTextures;
         }
 
         GameObject Make(string name, Transform parent = null)
@@ -398,6 +401,116 @@ namespace Tests
             }
             Assert.Contains("Application.ExternalCall Apply3DExperience(tok, apt3, scene7, history)",
                 Logged(() => WebManager.Apply3DExperience("tok", "scene7", "apt3", true)));
+        }
+
+        [Fact]
+        public void ModelLoaderBaseLoadsAPiecesFilesIntoObjectsWithMeshesAndMaterials()
+        {
+            GameObject piece = SampleApartment.BuildPiece(new FurniturePlan { Piece = "B/Sofa/S1", Size = new[] { 1f, 0.5f, 0.8f }, Color = new[] { 0.5f, 0.25f, 0.75f, 1f } });
+            piece.transform.Find("Model/mesh/body").renderer.sharedMaterial.mainTexture = new Texture2D(1, 1) { name = "fabric" };
+            byte[] first = ModelFiles.WriteFirst(piece.transform), second = ModelFiles.WriteSecond(piece.transform);
+            UnityEngine.Object.DestroyImmediate(piece);
+            SceneMeshLoaderBase.isPNGExt = false;
+
+            ModelLoaderBase loader = new ModelLoaderBase(new[] { "B/Sofa/S1" }, "?v2");
+            loader.PrepareFurnitureFirstFileLoader();
+            Assert.Equal(new[] { "B/Sofa/S1.first?v2" }, loader.furnitureLoader);
+            loader.ProcessFurnitureFirstFile((LoadInfo)first, 0);
+            GameObject model = loader.LoadedGameObject[0];
+            made.Add(model);
+            Assert.Equal("B/Sofa/S1", model.GetComponent<FurnitureMarker>().ToString());
+            Transform body = model.transform.Find("Model/mesh/body");
+            Mesh mesh = body.GetComponent<MeshFilter>().sharedMesh;
+            Assert.Equal(new Bounds(new Vector3(0, 0.25f, 0), new Vector3(1, 0.5f, 0.8f)), mesh.bounds);
+            Assert.Same(mesh, model.transform.Find("Model/collider").GetComponent<MeshCollider>().sharedMesh);
+
+            loader.PrepareFurnitureSecondFileLoader();
+            Assert.Equal("B/Sofa/S1.second?v2", loader.furnitureLoader[0]);
+            loader.ProcessFurnitureSecondFile((LoadInfo)second, 0);
+            Assert.Equal(8, mesh.normals.Length);
+            loader.PrepareTextureLoader();
+            Assert.Equal(new[] { "B/texture/android/fabric.unity3d" }, loader.pendingToLoadTextureArray);
+            Texture2D fabric = new Texture2D(2, 2);
+            loader.ProcessTexture((LoadInfo)ModelFiles.Bundle(new KeyValuePair<string, byte[]>("main.png", fabric.EncodeToPNG())), 0);
+            Material material = body.renderer.sharedMaterial;
+            Assert.Equal(new Color(0.5f, 0.25f, 0.75f, 1f), material.color);
+            Assert.Equal(2, material.mainTexture.width);
+        }
+
+        [Fact]
+        public void DoorAndWindowFramesAreMappedToTheWallTheySitIn()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                foreach (Transform door in new[] { apt.JointDoor, apt.MainDoor })
+                {
+                    SampleApartment.Node("mesh", door).gameObject.AddComponent<MeshFilter>().sharedMesh = door.Find("collider").GetComponent<MeshFilter>().sharedMesh;
+                }
+                Transform window = SampleApartment.Node("window_1", SampleApartment.Node("WindowFrame", apt.Bedroom));
+                window.position = new Vector3(4, 0, 0);
+                SampleApartment.Node("DetectPlane", window).gameObject.AddComponent<MeshFilter>().sharedMesh =
+                    SampleApartment.Quad(new Vector3(-0.1f, 1, -0.5f), new Vector3(-0.1f, 1, 0.5f), new Vector3(0.1f, 1, 0.5f), new Vector3(0.1f, 1, -0.5f));
+                Func<Transform, string[]> frames = room => Tools_MoveNode.GetDictWall2DoorWindowFrame(room)
+                    .Select(p => p.Key.parent.parent.name + "/" + p.Key.name + ": " + string.Join(", ", p.Value.Select(t => t.name))).ToArray();
+                Assert.Equal(new[] { "Livingroom/wall_3: door_joint", "Livingroom/wall_1: door_main" }, frames(apt.Living));
+                Assert.Equal(new[] { "Bedroom/wall_4: door_joint", "Bedroom/wall_2: window_1" }, frames(apt.Bedroom));
+            }
+        }
+
+        [Fact]
+        public void HidingTheApartmentPartsHidesTheOuterWallAndTheWallsBetweenRooms()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                Renderer outer = SampleApartment.Shape(SampleApartment.Node("OuterWall", apt.Living), new Mesh(), null, false);
+                Renderer[] walls = apt.Rooms.GetComponentsInChildren<Transform>().Where(t => t.parent.name == "Wall").Select(t => t.renderer).ToArray();
+                Tools_HideWalls.showHideApartmentParts(false);
+                Assert.False(outer.enabled);
+                Assert.Equal(new[] { "Livingroom/wall_3", "Livingroom/wall_4", "Bedroom/wall_4", "Bedroom/wall_5" },
+                    walls.Where(r => !r.enabled).Select(r => r.transform.parent.parent.name + "/" + r.name));
+                Tools_HideWalls.showHideApartmentParts(true);
+                Assert.True(outer.enabled);
+                Assert.All(walls, r => Assert.True(r.enabled));
+            }
+        }
+    }
+
+    [Collection("Scene")]
+    public class ToolSceneTests
+    {
+        readonly SceneFixture scene;
+
+        public ToolSceneTests(SceneFixture scene)
+        {
+            this.scene = scene;
+        }
+
+        [Fact]
+        public void SceneMeshLoaderTellsTheSimpleListenerTheApartmentsRoot()
+        {
+            GameObject go = new GameObject("Loader");
+            try
+            {
+                Transform root = null;
+                SceneMeshLoader loader = go.AddComponent<SceneMeshLoader>();
+                loader.notifier = new SimpleSceneMeshLoaderListener { onPostProccesApartment = t => root = t };
+                string server = scene.Server.BaseUrl;
+                loader.apartmentFileBase = server + "apartment/sample/";
+                loader.arrangeFileBase = server + "arrange/sample/";
+                loader.arrangeFileName = InteConstants.AUTO_BAKED_RESULT;
+                loader.addiUnityFileBase = server + "addi/";
+                loader.furnitureBasePath = server + "furniture/";
+                loader.designFileBase = server + "design/";
+                loader.textureResizeRatio = -1f;
+                Assert.True(Engine.RunUntil(() => loader == null));
+                Assert.Same(GameObject.Find(InteConstants.ROOT_IN_SCENE).transform, root);
+                Assert.NotNull(root.Find("Apartment/Rooms/Bedroom/Floor/floor").GetComponent<MeshCollider>());
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(go);
+                RoomTextureManager.CleanUp(GameObject.Find(InteConstants.ROOT_IN_SCENE));
+            }
         }
     }
 }
