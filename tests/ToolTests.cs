@@ -407,7 +407,6 @@ namespace Tests
         public void ModelLoaderBaseLoadsAPiecesFilesIntoObjectsWithMeshesAndMaterials()
         {
             GameObject piece = SampleApartment.BuildPiece(new FurniturePlan { Piece = "B/Sofa/S1", Size = new[] { 1f, 0.5f, 0.8f }, Color = new[] { 0.5f, 0.25f, 0.75f, 1f } });
-            piece.transform.Find("Model/mesh/body").renderer.sharedMaterial.mainTexture = new Texture2D(1, 1) { name = "fabric" };
             byte[] first = ModelFiles.WriteFirst(piece.transform), second = ModelFiles.WriteSecond(piece.transform);
             UnityEngine.Object.DestroyImmediate(piece);
             SceneMeshLoaderBase.isPNGExt = false;
@@ -429,7 +428,7 @@ namespace Tests
             loader.ProcessFurnitureSecondFile((LoadInfo)second, 0);
             Assert.Equal(8, mesh.normals.Length);
             loader.PrepareTextureLoader();
-            Assert.Equal(new[] { "B/texture/android/fabric.unity3d" }, loader.pendingToLoadTextureArray);
+            Assert.Equal(new[] { "B/texture/android/S1.unity3d" }, loader.pendingToLoadTextureArray);
             Texture2D fabric = new Texture2D(2, 2);
             loader.ProcessTexture((LoadInfo)ModelFiles.Bundle(new KeyValuePair<string, byte[]>("main.png", fabric.EncodeToPNG())), 0);
             Material material = body.renderer.sharedMaterial;
