@@ -19,22 +19,7 @@ namespace SevenZip.Compression.LZMA
             {
                 return;
             }
-            decoder.Code(inStream, outStream, inSize, outSize, progress == null ? null : new ProgressAdapter(progress));
-        }
-
-        private sealed class ProgressAdapter : SharpCompress.Compressors.LZMA.ICodeProgress
-        {
-            private readonly ICodeProgress progress;
-
-            public ProgressAdapter(ICodeProgress progress)
-            {
-                this.progress = progress;
-            }
-
-            public void SetProgress(long inSize, long outSize)
-            {
-                progress.SetProgress(inSize, outSize);
-            }
+            decoder.Code(inStream, outStream, inSize, outSize, null);
         }
     }
 }

@@ -24,7 +24,6 @@ namespace SevenZip.Compression.LZMA
 
         public void Code(Stream inStream, Stream outStream, long inSize, long outSize, ICodeProgress progress)
         {
-            long outStart = outStream.CanSeek ? outStream.Position : 0;
             long processed = 0;
             byte[] buffer = new byte[BufferSize];
             using (LzmaStream lzma = new LzmaStream(properties, false, outStream))
@@ -39,15 +38,7 @@ namespace SevenZip.Compression.LZMA
                     }
                     lzma.Write(buffer, 0, read);
                     processed += read;
-                    if (progress != null)
-                    {
-                        progress.SetProgress(processed, outStream.CanSeek ? outStream.Position - outStart : -1);
-                    }
                 }
-            }
-            if (progress != null)
-            {
-                progress.SetProgress(processed, outStream.CanSeek ? outStream.Position - outStart : -1);
             }
         }
     }
