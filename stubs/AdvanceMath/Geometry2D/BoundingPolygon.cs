@@ -226,17 +226,8 @@ namespace AdvanceMath.Geometry2D
 
         private static double SegmentDistanceSq(double ax, double ay, double bx, double by, double px, double py)
         {
-            double dx = bx - ax;
-            double dy = by - ay;
-            double lengthSq = dx * dx + dy * dy;
-            double t = 0;
-            if (lengthSq > 0)
-            {
-                t = Math.Max(0, Math.Min(1, ((px - ax) * dx + (py - ay) * dy) / lengthSq));
-            }
-            double ex = px - (ax + t * dx);
-            double ey = py - (ay + t * dy);
-            return ex * ex + ey * ey;
+            double closestX, closestY;
+            return LineSegment.DistanceSq(ax, ay, bx, by, px, py, out closestX, out closestY);
         }
     }
 }
