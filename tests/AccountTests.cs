@@ -35,12 +35,7 @@ namespace Tests
 
         public void Dispose()
         {
-            UIViewManager.Instance.CleanUp();
-            foreach (UIView view in Object.FindObjectsOfType<UIView>())
-            {
-                view.Close();
-            }
-            Engine.Frames(1);
+            SceneFixture.CloseViews(1);
             SimpleWebManager.SERVER_DEFAULT = scene.Server.BaseUrl;
             PlayerPrefs.SetString(AppConstant.Test_SeverDefault, scene.Server.BaseUrl);
         }

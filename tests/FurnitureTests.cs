@@ -38,19 +38,9 @@ namespace Tests
 
         public void Dispose()
         {
-            CloseAll();
+            SceneFixture.CloseViews(2);
             SimpleWebManager.SERVER_DEFAULT = previousServer;
             server.Dispose();
-        }
-
-        static void CloseAll()
-        {
-            UIViewManager.Instance.CleanUp();
-            foreach (UIView view in Object.FindObjectsOfType<UIView>())
-            {
-                view.Close();
-            }
-            Engine.Frames(2);
         }
 
         /// <summary>
@@ -332,7 +322,7 @@ namespace Tests
             AddToCart(detail, "1");
             AddToCart(detail, "2");
 
-            CloseAll();
+            SceneFixture.CloseViews(2);
             OpenScene("nobody");
             detail = LongPress("Sofa_Oslo");
             ClickAdd(detail);

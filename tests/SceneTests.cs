@@ -33,12 +33,7 @@ namespace Tests
         public void Dispose()
         {
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            UIViewManager.Instance.CleanUp();
-            foreach (UIView view in Object.FindObjectsOfType<UIView>())
-            {
-                view.Close();
-            }
-            Engine.Frames(2);
+            SceneFixture.CloseViews(2);
         }
 
         static ProgressBarHandler Progress

@@ -40,12 +40,7 @@ namespace Tests
             {
                 SceneManager.DeleteCacheScene(cached.ID);
             }
-            UIViewManager.Instance.CleanUp();
-            foreach (UIView view in UnityEngine.Object.FindObjectsOfType<UIView>())
-            {
-                view.Close();
-            }
-            Engine.Frames(1);
+            SceneFixture.CloseViews(1);
         }
 
         static List<Transform> Shown(Transform parent)

@@ -36,6 +36,19 @@ namespace Tests
             Server.Dispose();
             Directory.Delete(folder, true);
         }
+
+        /// <summary>
+        /// Clears the view stack, closes every view still open and runs the frames their closing takes.
+        /// </summary>
+        public static void CloseViews(int frames)
+        {
+            UIViewManager.Instance.CleanUp();
+            foreach (UIView view in UnityEngine.Object.FindObjectsOfType<UIView>())
+            {
+                view.Close();
+            }
+            Engine.Frames(frames);
+        }
     }
 
     [CollectionDefinition("Scene")]
