@@ -14,6 +14,7 @@ using ZXing.Common;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
     using Object = UnityEngine.Object;
 
@@ -50,11 +51,6 @@ namespace Tests
             T view = null;
             Assert.True(Engine.RunUntil(() => (view = Object.FindObjectOfType<T>()) != null && view.Visible));
             return view;
-        }
-
-        static void Click(Transform button)
-        {
-            Assert.True(UICamera.Click(button.gameObject));
         }
 
         static void LogIn(UIView_Login login, string account, string password)

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     /// <summary>
@@ -75,11 +76,6 @@ namespace Tests
                 return web != null && web.pageHtml != null && web.currentUrl.Contains("UnityConfirmedOrder");
             }));
             return web;
-        }
-
-        static void Click(Transform button)
-        {
-            Assert.True(UICamera.Click(button.gameObject));
         }
 
         static void Totals(UIView_ShoppingCart cart, string count, string price)

@@ -13,6 +13,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     /// <summary>
@@ -108,11 +109,6 @@ namespace Tests
         static AttributeItemPreivew[] Rows(UIView_FurnitureDetail detail)
         {
             return detail.itemsParent.GetComponentsInChildren<AttributeItemPreivew>().OrderBy(r => -r.transform.localPosition.y).ToArray();
-        }
-
-        static void Click(Transform button)
-        {
-            Assert.True(UICamera.Click(button.gameObject));
         }
 
         static UniWebView ShownPage(string title)

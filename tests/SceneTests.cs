@@ -11,6 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     /// <summary>
@@ -81,11 +82,6 @@ namespace Tests
             Click(main.btnGoBackPageScheme);
             Engine.Frames(3);
             web = Object.FindObjectOfType<UIView_UniWebView>().GetComponentInChildren<UniWebView>();
-        }
-
-        static void Click(Transform button)
-        {
-            Assert.True(UICamera.Click(button.gameObject));
         }
 
         static Transform[] ActiveFurniture()

@@ -13,6 +13,7 @@ using Zaldaren.Cache;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     /// <summary>
@@ -90,7 +91,7 @@ namespace Tests
             foreach (string id in sceneIds)
             {
                 SchemePreview card = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == id);
-                Assert.True(UICamera.Click(Part(card, "btnDownLoad").gameObject));
+                Click(Part(card, "btnDownLoad"));
                 Assert.True(Engine.RunUntil(() => Part(card, "goDownloadedSpt").gameObject.activeSelf));
             }
             return schemes;
@@ -99,7 +100,7 @@ namespace Tests
         static UIView_UserScheme OpenDownloaded()
         {
             UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>();
-            Assert.True(UICamera.Click(mine.btnShowCache.gameObject));
+            Click(mine.btnShowCache);
             return mine;
         }
 
@@ -141,19 +142,19 @@ namespace Tests
             UIView_House house = OpenMap();
             Transform detail = house.uiTextureDetailMap.transform;
 
-            Assert.True(UICamera.Click(house.uiTextureMainMap.transform.Find("2").gameObject));
+            Click(house.uiTextureMainMap.transform.Find("2"));
             Assert.True(Engine.RunUntil(() => Shown(detail).Count == 2));
             Assert.Equal("锦园 2栋", house.lblBuildingName.text);
             Assert.False(house.uiTextureMainMap.gameObject.activeSelf);
             Assert.Equal(240, Shown(detail)[0].GetComponent<UIWidget>().width);
 
-            Assert.True(UICamera.Click(house.btnGoBackMainMap.gameObject));
+            Click(house.btnGoBackMainMap);
             Assert.True(house.uiTextureMainMap.gameObject.activeSelf);
             Assert.False(detail.gameObject.activeSelf);
 
-            Assert.True(UICamera.Click(house.uiTextureMainMap.transform.Find("1").gameObject));
+            Click(house.uiTextureMainMap.transform.Find("1"));
             Assert.True(Engine.RunUntil(() => Shown(detail).Count == 4));
-            Assert.True(UICamera.Click(Shown(detail)[0].gameObject));
+            Click(Shown(detail)[0]);
             UIView_Scheme schemes = UnityEngine.Object.FindObjectOfType<UIView_Scheme>();
             Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == 4));
             Assert.Contains("Nordic living room", Cards(schemes.scrollViewControl).Select(p => p.lblSceneName_Designer.text));
@@ -196,9 +197,9 @@ namespace Tests
             UIView_Scheme schemes = OpenSchemes("1-101");
             List<SchemePreview> cards = Cards(schemes.scrollViewControl);
 
-            Assert.True(UICamera.Click(cards[0].transChoose.gameObject));
+            Click(cards[0].transChoose);
             Assert.True(cards[0].goMask.activeSelf);
-            Assert.True(UICamera.Click(cards[1].transChoose.gameObject));
+            Click(cards[1].transChoose);
             Assert.False(cards[0].goMask.activeSelf);
             Assert.True(cards[1].goMask.activeSelf);
             Assert.Equal(cards[1].unityScheme.SceneId, UserInfo.Inst.selectedScheme);
@@ -211,7 +212,7 @@ namespace Tests
             UserInfo.Inst.credentialToken = Anna;
             UIView_House house = OpenMap();
 
-            Assert.True(UICamera.Click(house.btnGoUserSchemePage.gameObject));
+            Click(house.btnGoUserSchemePage);
             UIView_UserScheme mine = UnityEngine.Object.FindObjectOfType<UIView_UserScheme>();
             Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 2));
             SchemePreview family = Cards(mine.scrollViewControl).Single(p => p.lblSceneName_User.text == "Family apartment, arranging");
@@ -220,7 +221,7 @@ namespace Tests
             Assert.Equal(new DateTime(2015, 6, 18, 10, 30, 0).ToString(), family.lblCreateTime.text);
             Assert.False(mine.goNoContentTip.activeSelf);
 
-            Assert.True(UICamera.Click(mine.btnGoHousePage.gameObject));
+            Click(mine.btnGoHousePage);
             UIView_House back = UnityEngine.Object.FindObjectOfType<UIView_House>();
             Assert.True(back && back.Visible);
         }
@@ -244,16 +245,16 @@ namespace Tests
             UserInfo.Inst.selectedHouse = "1-101";
             UIView_Scheme schemes = UIViewManager.Instance.GoTo<UIView_Scheme>(null, false);
 
-            Assert.True(UICamera.Click(schemes.btnGoBack.gameObject));
+            Click(schemes.btnGoBack);
             Engine.Frames(1);
             Assert.True(house.Visible);
-            Assert.True(UICamera.Click(house.btnGoBack.gameObject));
+            Click(house.btnGoBack);
             Engine.Frames(1);
             Assert.True(login.Visible);
             Assert.False(house);
 
             UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>(null, false);
-            Assert.True(UICamera.Click(mine.btnGoBack.gameObject));
+            Click(mine.btnGoBack);
             Engine.Frames(1);
             Assert.True(login.Visible);
             Assert.False(mine);
@@ -266,9 +267,9 @@ namespace Tests
             SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
             string log = ToolTests.Logged(() =>
             {
-                Assert.True(UICamera.Click(Part(nordic, "btnDownLoad").gameObject));
+                Click(Part(nordic, "btnDownLoad"));
                 Engine.Frames(1);
-                Assert.True(UICamera.Click(Part(nordic, "btnDownLoad").gameObject));
+                Click(Part(nordic, "btnDownLoad"));
                 Assert.True(Engine.RunUntil(() => Part(nordic, "goDownloadedSpt").gameObject.activeSelf));
             });
 
@@ -304,14 +305,14 @@ namespace Tests
             UIView_UserScheme mine = OpenDownloaded();
             SchemePreview card = Cards(mine.scrollViewControl).Single();
 
-            Assert.True(UICamera.Click(Part(card, "btnClear").gameObject));
+            Click(Part(card, "btnClear"));
             Engine.Frames(120);
-            Assert.True(UICamera.Click(Part(card, "btnCancelClear").gameObject));
+            Click(Part(card, "btnCancelClear"));
             Engine.Frames(60);
             Assert.True(File.Exists(SceneFile("1001.scene")));
             Assert.Single(Cards(mine.scrollViewControl));
 
-            Assert.True(UICamera.Click(Part(card, "btnClear").gameObject));
+            Click(Part(card, "btnClear"));
             Engine.Frames(140);
             Assert.True(File.Exists(SceneFile("1001.scene")));
             Engine.Frames(10);
@@ -342,8 +343,8 @@ namespace Tests
             UIView_Scheme schemes = Download("1002", "1001");
             SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
 
-            Assert.True(UICamera.Click(nordic.transChoose.gameObject));
-            Assert.True(UICamera.Click(Part(nordic, "btnGoScene").gameObject));
+            Click(nordic.transChoose);
+            Click(Part(nordic, "btnGoScene"));
             UIView_Main main = UnityEngine.Object.FindObjectOfType<UIView_Main>();
             Assert.True(Engine.RunUntil(() => main.goMainMenusRoot.activeSelf));
             Assert.Equal("1001", scene.Experience.currentScene.ID);

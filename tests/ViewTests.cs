@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     /// <summary>
@@ -172,9 +173,9 @@ namespace Tests
             UIView_Tip tip = Open<UIView_Tip>("Saved");
             Assert.Equal("Saved", tip.lblTip.text);
 
-            Assert.True(UICamera.Click(tip.lblTip.gameObject));
+            Click(tip.lblTip);
             Assert.True(tip.Visible);
-            Assert.True(UICamera.Click(tip.btnGoBack.gameObject));
+            Click(tip.btnGoBack);
             Engine.Frames(1);
             Assert.False(tip);
         }
