@@ -66,19 +66,12 @@ namespace Tests
         static Match SendCode(UIView_Register register, string address)
         {
             register.accountInput.value = address;
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
+            string log = Logged(() =>
             {
                 Click(register.btnSendVerification);
                 Assert.True(Engine.RunUntil(() => register.lblVerificationTip.text == "重新发送（60）"));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return Regex.Match(log.ToString(), "register code for " + Regex.Escape(address) + @" \((\w+)\): (\d+)");
+            }, standardOutput: true);
+            return Regex.Match(log, "register code for " + Regex.Escape(address) + @" \((\w+)\): (\d+)");
         }
 
         static UIView_Register OpenRegister()

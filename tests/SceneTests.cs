@@ -364,10 +364,7 @@ namespace Tests
         [Fact]
         public void UnknownSceneLeavesTheViewWaitingAndALinkWithoutKeyOpensNothing()
         {
-            TextWriter console = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
+            string log = Logged(() =>
             {
                 UIView_Main main = Tap(Link("9999"));
                 Engine.Frames(60);
@@ -377,13 +374,9 @@ namespace Tests
 
                 web.Navigate(Link("1001", string.Empty));
                 Engine.Frames(2);
-            }
-            finally
-            {
-                Console.SetError(console);
-            }
-            Assert.DoesNotContain("[Exception]", log.ToString());
-            Assert.Contains("Key not found.", log.ToString());
+            });
+            Assert.DoesNotContain("[Exception]", log);
+            Assert.Contains("Key not found.", log);
             Assert.Null(Object.FindObjectOfType<UIView_Main>());
         }
     }

@@ -175,7 +175,7 @@ namespace Tests
             Assert.Equal(600, nordic.texturePreview.mainTexture.width);
             Assert.False(schemes.goLoading.activeSelf);
 
-            string log = ToolTests.Logged(() =>
+            string log = Logged(() =>
             {
                 list.scrollBar.value = 0.5f;
                 Assert.True(schemes.goLoading.activeSelf);
@@ -265,7 +265,7 @@ namespace Tests
         {
             UIView_Scheme schemes = OpenSchemes("1-101");
             SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
-            string log = ToolTests.Logged(() =>
+            string log = Logged(() =>
             {
                 Click(Part(nordic, "btnDownLoad"));
                 Engine.Frames(1);

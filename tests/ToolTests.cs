@@ -17,6 +17,7 @@ using Xunit;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     public class ToolTests : IDisposable
@@ -51,22 +52,6 @@ namespace Tests
                 made.Add(go);
             }
             return go;
-        }
-
-        internal static string Logged(Action action)
-        {
-            TextWriter console = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetError(console);
-            }
-            return log.ToString();
         }
 
         static void Near(Color expected, Color actual, float tolerance = 1.5f / 255)

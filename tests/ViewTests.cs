@@ -191,19 +191,12 @@ namespace Tests
             Engine.Frames(1);
             Assert.Equal("abc", UserInfo.Inst.credentialToken);
 
-            TextWriter console = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
+            string log = Logged(() =>
             {
                 web.Navigate(link);
                 Engine.Frames(1);
-            }
-            finally
-            {
-                Console.SetError(console);
-            }
-            Assert.Contains("fail to process url " + link, log.ToString());
+            });
+            Assert.Contains("fail to process url " + link, log);
             Assert.Equal("abc", UserInfo.Inst.credentialToken);
         }
     }
