@@ -45,8 +45,7 @@ namespace Tests
 
         T Open<T>(string key) where T : UIView
         {
-            UIView_UniWebView web = UIViewManager.Instance.GoTo<UIView_UniWebView>(server.BaseUrl + "app/homepage/index");
-            web.GetComponentInChildren<UniWebView>().Navigate("intedesign://127.0.0.1/UpdateCredential?KEY=" + key);
+            server.OpenHomePage().GetComponentInChildren<UniWebView>().Navigate(server.SchemeLink("UpdateCredential?KEY=" + key));
             Engine.Frames(1);
             Assert.Equal(key, UserInfo.Inst.credentialToken);
             return UIViewManager.Instance.GoTo<T>();

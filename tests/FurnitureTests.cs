@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Brateza.Melmelio.Model;
-using Brateza.UI.Core;
 using Brateza.UI.Model;
 using UnityEngine;
 using UnityPlayer;
@@ -50,8 +49,7 @@ namespace Tests
         /// </summary>
         UIView_Main OpenScene(string key)
         {
-            UniWebView web = UIViewManager.Instance.GoTo<UIView_UniWebView>(server.BaseUrl + "app/homepage/index").GetComponentInChildren<UniWebView>();
-            web.Navigate(string.Format("intedesign://127.0.0.1:{0}/Unity/Wapbrowser/Unityruntimeparam?SCENEID=1001&ARRANGESTEP=0&KEY={1}", server.Port, key));
+            server.OpenHomePage().GetComponentInChildren<UniWebView>().Navigate(server.SceneLink("1001", key));
             Engine.Frames(1);
             UIView_Main main = Object.FindObjectOfType<UIView_Main>();
             ProgressBarHandler progress = Object.FindObjectOfType<ProgressBarHandler>();

@@ -28,7 +28,7 @@ namespace Tests
         {
             this.scene = scene;
             PlayerPrefs.SetString("Unity_Tutorial_NewComer", "NONEW");
-            web = UIViewManager.Instance.GoTo<UIView_UniWebView>(scene.Server.BaseUrl + "app/homepage/index").GetComponentInChildren<UniWebView>();
+            web = scene.Server.OpenHomePage().GetComponentInChildren<UniWebView>();
         }
 
         public void Dispose()
@@ -53,14 +53,9 @@ namespace Tests
             Assert.True(Mathf.Abs(((actual - expected) % 360f + 540f) % 360f - 180f) < 0.01f, actual.ToString());
         }
 
-        string Link(string sceneId, string key = "&KEY=guest0001")
+        UIView_Main Tap(string sceneId)
         {
-            return string.Format("intedesign://127.0.0.1:{0}/Unity/Wapbrowser/Unityruntimeparam?SCENEID={1}&ARRANGESTEP=0{2}", scene.Server.Port, sceneId, key);
-        }
-
-        UIView_Main Tap(string link)
-        {
-            web.Navigate(link);
+            web.Navigate(scene.Server.SceneLink(sceneId, "guest0001"));
             Engine.Frames(1);
             return Object.FindObjectOfType<UIView_Main>();
         }
@@ -72,7 +67,7 @@ namespace Tests
 
         UIView_Main Open(string sceneId)
         {
-            UIView_Main main = Tap(Link(sceneId));
+            UIView_Main main = Tap(sceneId);
             Assert.True(Engine.RunUntil(() => Loaded(main)));
             return main;
         }
@@ -97,7 +92,7 @@ namespace Tests
         [Fact]
         public void LinkLoadsTheApartmentWithOnlyTheFirstRoomGroupFurnished()
         {
-            UIView_Main main = Tap(Link("1001"));
+            UIView_Main main = Tap("1001");
             int highest = 0;
             Assert.True(Engine.RunUntil(() =>
             {
@@ -123,7 +118,7 @@ namespace Tests
             Transform apartment = scene.Experience.CurExportApartment;
             web = UIViewManager.Instance.SwitchTo<UIView_UniWebView>().GetComponentInChildren<UniWebView>();
 
-            UIView_Main second = Tap(Link("1002"));
+            UIView_Main second = Tap("1002");
             Assert.True(Engine.RunUntil(() => Loaded(second)));
             Assert.False(first);
             Assert.False(apartment);
@@ -135,7 +130,7 @@ namespace Tests
         public void TutorialOpensOverTheFirstSceneAndSkipReturnsToTheLoadedScene()
         {
             PlayerPrefs.SetString("Unity_Tutorial_NewComer", string.Empty);
-            UIView_Main main = Tap(Link("1001"));
+            UIView_Main main = Tap("1001");
             UIView_AppStart tutorial = null;
             Assert.True(Engine.RunUntil(() => (tutorial = Object.FindObjectOfType<UIView_AppStart>()) != null && ActiveFurniture().Length > 0));
             Assert.False(main.Visible);
@@ -151,7 +146,7 @@ namespace Tests
         public void OnMobileDataLoadingWaitsForAllowAndRejectGoesBackHome()
         {
             Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
-            UIView_Main main = Tap(Link("1001"));
+            UIView_Main main = Tap("1001");
             Engine.Frames(30);
             Assert.True(main.goAllowUseMobileNetTip.activeSelf);
             Click(main.btnRejectMobileNet);
@@ -159,7 +154,7 @@ namespace Tests
             Assert.False(main);
             Assert.True(web.isShown);
 
-            main = Tap(Link("1001"));
+            main = Tap("1001");
             Engine.Frames(30);
             Assert.Null(GameObject.Find("/ApartmentExport"));
             Click(main.btnAllowMobileNet);
@@ -366,13 +361,13 @@ namespace Tests
         {
             string log = Logged(() =>
             {
-                UIView_Main main = Tap(Link("9999"));
+                UIView_Main main = Tap("9999");
                 Engine.Frames(60);
                 Assert.True(main.Visible && main.LoadingSceneTip.activeSelf);
                 Assert.False(scene.Experience.CurExportApartment);
                 Leave(main);
 
-                web.Navigate(Link("1001", string.Empty));
+                web.Navigate(scene.Server.SceneLink("1001", null));
                 Engine.Frames(2);
             });
             Assert.DoesNotContain("[Exception]", log);

@@ -93,7 +93,7 @@ namespace Tests
         public void RedirectLinkLoadsItsTarget()
         {
             string target = server.BaseUrl + "app/shoppingcart/index";
-            string link = string.Format("intedesign://127.0.0.1:{0}/Redirect?TARGET={1}", server.Port, Uri.EscapeDataString(target));
+            string link = server.SchemeLink("Redirect?TARGET=" + Uri.EscapeDataString(target));
 
             string[] lines = RunPlayer("click UIView_AppStart/btnSkip", "wait 0.5", "web " + link, "wait 1.5", "show");
 

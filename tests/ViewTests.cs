@@ -183,9 +183,10 @@ namespace Tests
         [Fact]
         public void CredentialLinkFromWebPageSetsTokenAndLinkWithoutQueryChangesNothing()
         {
-            UIView_UniWebView view = Open<UIView_UniWebView>(scene.Server.BaseUrl + "app/homepage/index");
+            UIView_UniWebView view = scene.Server.OpenHomePage();
+            opened.Add(view);
             UniWebView web = view.GetComponentInChildren<UniWebView>();
-            string link = string.Format("intedesign://127.0.0.1:{0}/UpdateCredential", scene.Server.Port);
+            string link = scene.Server.SchemeLink("UpdateCredential");
 
             web.Navigate(link + "?KEY=abc");
             Engine.Frames(1);
