@@ -64,8 +64,7 @@ namespace Tests
             screen.Run(command + string.Concat(values.Select(v => " " + v.ToString(CultureInfo.InvariantCulture))));
             while (screen.Busy)
             {
-                screen.BeforeFrame();
-                EngineLoop.Frame(Engine.FrameTime);
+                Engine.Frames(1, screen);
             }
         }
 

@@ -179,28 +179,20 @@ namespace Tests
         {
             UIView_Main main = Open("1001");
             TouchScreen screen = new TouchScreen(TextWriter.Null, Engine.FrameTime);
-            Action<int> frames = count =>
-            {
-                for (int i = 0; i < count; i++)
-                {
-                    screen.BeforeFrame();
-                    EngineLoop.Frame(Engine.FrameTime);
-                }
-            };
 
             screen.Run("walk 1");
             screen.Run("pinch 50");
-            frames(30);
+            Engine.Frames(30, screen);
             Assert.Equal(60f, scene.Experience.mainCamera.fieldOfView);
             Assert.False(main.pinchHandler.isPinching);
             NearXZ(-1.5f, 0, Viewer.position);
 
             screen.Run("look -90 20");
-            frames(40);
+            Engine.Frames(40, screen);
             Angle(0f, Joysticks.TurnPath, e => e.y);
             Angle(20f, Joysticks.TiltPath, e => e.x);
             screen.Run("walk 0.5 1");
-            frames(30);
+            Engine.Frames(30, screen);
             NearXZ(-0.5f, 0.5f, Viewer.position);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
+using UnityPlayer;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,10 +16,17 @@ namespace Tests
     {
         public const float FrameTime = 1f / 30f;
 
-        public static void Frames(int count)
+        /// <summary>
+        /// Runs count frames; with a touch screen, its commands move the fingers before each frame.
+        /// </summary>
+        public static void Frames(int count, TouchScreen screen = null)
         {
             for (int i = 0; i < count; i++)
             {
+                if (screen != null)
+                {
+                    screen.BeforeFrame();
+                }
                 EngineLoop.Frame(FrameTime);
             }
         }
