@@ -18,7 +18,8 @@ namespace Tests
     /// <summary>
     /// The furniture jobs in the sample apartment's Livingroom, the viewer turned to the sofa:
     /// select, details by long press, carousel, model, attributes, info panel, product page, cart.
-    /// Each test has its own server, so its carts start as the data holds them.
+    /// They use the scene's server, but for the tests that add to the guest cart: these start
+    /// one of their own, so that the cart starts as the data holds it.
     /// </summary>
     [Collection("Scene")]
     public class FurnitureTests : IDisposable
@@ -26,7 +27,7 @@ namespace Tests
         const string Guest = "guest0001";
 
         readonly SceneFixture scene;
-        readonly ServerFixture server = new ServerFixture();
+        ServerFixture cartServer;
         readonly string previousServer = SimpleWebManager.SERVER_DEFAULT;
         readonly TouchScreen screen = new TouchScreen(TextWriter.Null, Engine.FrameTime);
 
@@ -40,7 +41,15 @@ namespace Tests
         {
             SceneFixture.CloseViews(2);
             SimpleWebManager.SERVER_DEFAULT = previousServer;
-            server.Dispose();
+            if (cartServer != null)
+            {
+                cartServer.Dispose();
+            }
+        }
+
+        ServerFixture Server
+        {
+            get { return cartServer ?? scene.Server; }
         }
 
         /// <summary>
@@ -49,7 +58,7 @@ namespace Tests
         /// </summary>
         UIView_Main OpenScene(string key)
         {
-            server.OpenHomePage().GetComponentInChildren<UniWebView>().Navigate(server.SceneLink("1001", key));
+            Server.OpenHomePage().GetComponentInChildren<UniWebView>().Navigate(Server.SceneLink("1001", key));
             Engine.Frames(1);
             UIView_Main main = Object.FindObjectOfType<UIView_Main>();
             ProgressBarHandler progress = Object.FindObjectOfType<ProgressBarHandler>();
@@ -252,7 +261,7 @@ namespace Tests
         [Fact]
         public void AnErrorReplyKeepsTheAttributesAndStillCompletes()
         {
-            SimpleWebManager.SERVER_DEFAULT = server.BaseUrl;
+            SimpleWebManager.SERVER_DEFAULT = Server.BaseUrl;
             FurnitureData data = new FurnitureData { ID = "no-such-product", prefabName = "Sofa_Oslo", Saleable = true };
             data.chineseAttributes["名称"] = "旧";
             bool completed = false;
@@ -309,6 +318,7 @@ namespace Tests
         [Fact]
         public void AddToCartRaisesTheBadgeWithTheGuestKeyAndAnUnknownKeyOpensTheLoginPage()
         {
+            cartServer = new ServerFixture();
             OpenScene(Guest);
             UIView_FurnitureDetail detail = LongPress("Sofa_Oslo");
             Assert.False(detail.goShoppingCartNum.activeSelf);
@@ -326,6 +336,7 @@ namespace Tests
         [Fact]
         public void SeeCartOpensTheWebCartListingWhatWasAdded()
         {
+            cartServer = new ServerFixture();
             OpenScene(Guest);
             UIView_FurnitureDetail detail = LongPress("Sofa_Oslo");
             AddToCart(detail, "1");
