@@ -7,15 +7,11 @@ using Xunit;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     public class ApartmentTests
     {
-        static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
-        }
-
         [Fact]
         public void RoomManagerGroupsTheRoomsThroughAnOpenJointDoor()
         {

@@ -12,6 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
+    using static Checks;
     using Assert = Xunit.Assert;
 
     public class SceneFileTests : IDisposable
@@ -24,11 +25,6 @@ namespace Tests
         public void Dispose()
         {
             RoomsPossessions.ClearAllPossessions();
-        }
-
-        static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
         }
 
         static SceneMeshLoaderBase Loader()

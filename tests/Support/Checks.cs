@@ -37,5 +37,13 @@ namespace Tests
             }
             return log.ToString();
         }
+
+        /// <summary>
+        /// Asserts that the two points lie within a millimetre of each other.
+        /// </summary>
+        public static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
+        }
     }
 }
