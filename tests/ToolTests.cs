@@ -24,7 +24,7 @@ namespace Tests
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "tt-tools-" + Guid.NewGuid().ToString("N"));
         readonly List<GameObject> made = new List<GameObject>();
-        readonly bool hadDownloadManager = Singleton<DownloadManager>.IsExist;
+        readonly DownloadManagerScope downloads = new DownloadManagerScope();
         readonly bool pngTextures = SceneMeshLoaderBase.isPNGExt;
 
         public ToolTests()
@@ -35,10 +35,7 @@ namespace Tests
         public void Dispose()
         {
             made.ForEach(UnityEngine.Object.DestroyImmediate);
-            if (!hadDownloadManager && Singleton<DownloadManager>.IsExist)
-            {
-                UnityEngine.Object.DestroyImmediate(Singleton<DownloadManager>.Instance.gameObject);
-            }
+            downloads.Dispose();
             Directory.Delete(folder, true);
             SceneMeshLoaderBase.isPNGExt = pngTextures;
         }

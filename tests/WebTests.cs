@@ -51,14 +51,11 @@ namespace Tests
             }
         }
 
-        readonly bool hadDownloadManager = Singleton<DownloadManager>.IsExist;
+        readonly DownloadManagerScope downloads = new DownloadManagerScope();
 
         public void Dispose()
         {
-            if (!hadDownloadManager && Singleton<DownloadManager>.IsExist)
-            {
-                UnityEngine.Object.DestroyImmediate(Singleton<DownloadManager>.Instance.gameObject);
-            }
+            downloads.Dispose();
         }
 
         [Fact]

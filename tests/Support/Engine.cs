@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using Brateza.Web;
 using UnityEngine;
 using UnityPlayer;
 using Xunit;
@@ -44,6 +45,22 @@ namespace Tests
                 Thread.Sleep(2);
             }
             return true;
+        }
+    }
+
+    /// <summary>
+    /// Notes whether the download manager exists; Dispose destroys the one that the test made.
+    /// </summary>
+    public sealed class DownloadManagerScope : IDisposable
+    {
+        readonly bool existed = Singleton<DownloadManager>.IsExist;
+
+        public void Dispose()
+        {
+            if (!existed && Singleton<DownloadManager>.IsExist)
+            {
+                UnityEngine.Object.DestroyImmediate(Singleton<DownloadManager>.Instance.gameObject);
+            }
         }
     }
 }
