@@ -66,7 +66,7 @@ namespace ShopServer
         /// </summary>
         static async Task<IResult> GetPage(HttpRequest request, ShopData data)
         {
-            IFormCollection form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+            IFormCollection form = await Program.ReadForm(request);
             string keyword = form["keyword"].ToString();
             int pageSize;
             int pageIndex;
@@ -87,7 +87,7 @@ namespace ShopServer
 
         static async Task<IResult> GetUserSchemes(HttpRequest request, ShopData data)
         {
-            IFormCollection form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
+            IFormCollection form = await Program.ReadForm(request);
             string key = form["key"].ToString();
             ShopAccount account = data.Accounts.Find(a => a.Token == key);
             if (account == null && key != data.Site.GuestToken)

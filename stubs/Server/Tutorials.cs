@@ -28,12 +28,8 @@ namespace ShopServer
 
         static async Task<IResult> GetAppTutorial(HttpRequest request, ShopData data)
         {
-            string type = string.Empty;
-            if (request.HasFormContentType)
-            {
-                IFormCollection form = await request.ReadFormAsync();
-                type = form["type"].ToString();
-            }
+            IFormCollection form = await Program.ReadForm(request);
+            string type = form["type"].ToString();
 
             Tutorial tutorial = data.FindTutorial(type);
             if (tutorial == null)
