@@ -22,8 +22,6 @@ namespace ShopServer
 
     public static class Accounts
     {
-        const string FailMessage = "fail";
-
         public static void Map(WebApplication app, ShopData data)
         {
             Dictionary<string, string> codes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -118,7 +116,7 @@ namespace ShopServer
         static IResult Fail(string field, string message)
         {
             List<KeyMsg> errors = new List<KeyMsg> { new KeyMsg { key = field, msg = message } };
-            return Results.Json(new JsonModel<string> { IsError = true, Data = JsonSerializer.Serialize(errors), Message = FailMessage });
+            return Results.Json(new JsonModel<string> { IsError = true, Data = JsonSerializer.Serialize(errors), Message = SimpleWebManager.FEED_BACK_FAIL });
         }
     }
 }

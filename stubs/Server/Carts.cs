@@ -60,7 +60,6 @@ namespace ShopServer
     {
         public const string PreviewRoot = "/preview";
         const string Success = "success";
-        const string NoLogin = "nologin";
         const string PlaceholderImage = "preview.png";
 
         public static void Map(WebApplication app, ShopData data)
@@ -81,13 +80,8 @@ namespace ShopServer
             int pageIndex;
             int.TryParse(form["pageSize"], out pageSize);
             int.TryParse(form["pageIndex"], out pageIndex);
-            lock (data.Carts)
+            return WithCart<UnityCart>(data, form["key"], cart =>
             {
-                List<CartItem> cart = data.FindCart(form["key"]);
-                if (cart == null)
-                {
-                    return Results.Json(JsonModel<UnityCart>.Error(NoLogin));
-                }
                 List<UnityShoppingCart> lines = cart.Select(item => Line(item, data)).ToList();
                 UnityCart reply = new UnityCart
                 {
@@ -97,20 +91,15 @@ namespace ShopServer
                     CartCount = cart.Count
                 };
                 return Results.Json(JsonModel<UnityCart>.Ok(reply));
-            }
+            });
         }
 
         static async Task<IResult> UpdateCartQuantity(HttpRequest request, ShopData data)
         {
             IFormCollection form = await Program.ReadForm(request);
-            int quantity;
-            lock (data.Carts)
+            return WithCart<UnityCartReturnResult>(data, form["key"], cart =>
             {
-                List<CartItem> cart = data.FindCart(form["key"]);
-                if (cart == null)
-                {
-                    return Results.Json(JsonModel<UnityCartReturnResult>.Error(NoLogin));
-                }
+                int quantity;
                 CartItem item = cart.Find(i => i.CartId == form["cartId"]);
                 if (item == null || !int.TryParse(form["quantity"], out quantity) || quantity < 1)
                 {
@@ -118,23 +107,18 @@ namespace ShopServer
                 }
                 item.Quantity = quantity;
                 return Results.Json(Changed(cart, item, data));
-            }
+            });
         }
 
         static async Task<IResult> DeleteShoppingCart(HttpRequest request, ShopData data)
         {
             IFormCollection form = await Program.ReadForm(request);
             string[] cartIds = form["cartIds"].ToString().Split(',');
-            lock (data.Carts)
+            return WithCart<UnityCartReturnResult>(data, form["key"], cart =>
             {
-                List<CartItem> cart = data.FindCart(form["key"]);
-                if (cart == null)
-                {
-                    return Results.Json(JsonModel<UnityCartReturnResult>.Error(NoLogin));
-                }
                 cart.RemoveAll(i => cartIds.Contains(i.CartId));
                 return Results.Json(Changed(cart, null, data));
-            }
+            });
         }
 
         static async Task<IResult> SaveUnityRequest(HttpRequest request, ShopData data, Dictionary<string, SavedRequest> saved)
@@ -142,13 +126,8 @@ namespace ShopServer
             IFormCollection form = await Program.ReadForm(request);
             string key = form["key"];
             string[] cartIds = form["cart_id"].ToString().Split(',');
-            lock (data.Carts)
+            return WithCart<string>(data, key, cart =>
             {
-                List<CartItem> cart = data.FindCart(key);
-                if (cart == null)
-                {
-                    return Results.Json(JsonModel<string>.Error(NoLogin));
-                }
                 List<CartItem> items = cartIds.Select(id => cart.Find(i => i.CartId == id)).ToList();
                 if (items.Contains(null))
                 {
@@ -157,6 +136,19 @@ namespace ShopServer
                 string verifyCode = Guid.NewGuid().ToString("N");
                 saved[verifyCode] = new SavedRequest { Key = key, Items = items.Select(item => Line(item, data)).ToList() };
                 return Results.Json(JsonModel<string>.Ok(verifyCode));
+            });
+        }
+
+        /// <summary>
+        /// The reply made from the cart of the key, under the carts' lock; for a key that holds no
+        /// cart, the error whose message makes the client open the login page.
+        /// </summary>
+        internal static IResult WithCart<T>(ShopData data, string key, Func<List<CartItem>, IResult> reply)
+        {
+            lock (data.Carts)
+            {
+                List<CartItem> cart = data.FindCart(key);
+                return cart == null ? Results.Json(JsonModel<T>.Error(SimpleWebManager.FEED_BACK_NEED_LOGIN)) : reply(cart);
             }
         }
 

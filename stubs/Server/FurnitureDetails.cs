@@ -13,7 +13,6 @@ namespace ShopServer
     {
         public const string ProductPath = "/App/Product/Details";
         public const string LoginPath = "/app/loginauth/login";
-        const string NoLogin = "nologin";
         const string Exist = "exist";
 
         public static void Map(WebApplication app, ShopData data)
@@ -51,13 +50,8 @@ namespace ShopServer
             IFormCollection form = await ReadForm(request, data);
             string productId = form["ProductId"];
             string attributeIds = form["ProductAttributeId"];
-            lock (data.Carts)
+            return Carts.WithCart<object>(data, form["key"], cart =>
             {
-                List<CartItem> cart = data.FindCart(form["key"]);
-                if (cart == null)
-                {
-                    return Results.Json(JsonModel<object>.Error(NoLogin));
-                }
                 if (data.FindProduct(productId) == null)
                 {
                     return Results.Json(JsonModel<object>.Error(string.Format("no product '{0}'", productId)));
@@ -70,22 +64,17 @@ namespace ShopServer
                 }
                 item.Quantity++;
                 return Results.Json(JsonModel<object>.Ok(new { }));
-            }
+            });
         }
 
         static async Task<IResult> FindProIsExistCart(HttpRequest request, ShopData data)
         {
             IFormCollection form = await ReadForm(request, data);
-            lock (data.Carts)
+            return Carts.WithCart<int>(data, form["key"], cart =>
             {
-                List<CartItem> cart = data.FindCart(form["key"]);
-                if (cart == null)
-                {
-                    return Results.Json(JsonModel<int>.Error(NoLogin));
-                }
                 int count = cart.Where(i => i.AttributeIds == form["ProductAttributeId"]).Sum(i => i.Quantity);
                 return Results.Json(new JsonModel<int> { IsError = false, Data = count, Message = count > 0 ? Exist : "ok" });
-            }
+            });
         }
 
         static IResult ProductPage(string productId, ShopData data)

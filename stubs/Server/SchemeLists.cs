@@ -92,7 +92,7 @@ namespace ShopServer
             ShopAccount account = data.Accounts.Find(a => a.Token == key);
             if (account == null && key != data.Site.GuestToken)
             {
-                return Results.Json(JsonModel<List<UnityScheme>>.Error("nologin"));
+                return Results.Json(JsonModel<List<UnityScheme>>.Error(SimpleWebManager.FEED_BACK_NEED_LOGIN));
             }
 
             List<UnityScheme> schemes = data.Schemes
