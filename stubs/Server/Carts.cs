@@ -82,14 +82,11 @@ namespace ShopServer
             int.TryParse(form["pageIndex"], out pageIndex);
             return WithCart<UnityCart>(data, form["key"], cart =>
             {
-                List<UnityShoppingCart> lines = cart.Select(item => Line(item, data)).ToList();
-                UnityCart reply = new UnityCart
+                UnityCart reply = Totals(cart.Select(item => Line(item, data)).ToList());
+                if (pageSize > 0)
                 {
-                    CartList = pageSize < 1 ? lines : lines.Skip(pageIndex * pageSize).Take(pageSize).ToList(),
-                    TotalCount = lines.Sum(l => l.Quantity),
-                    TotalPrice = lines.Sum(l => l.Quantity * l.Price),
-                    CartCount = cart.Count
-                };
+                    reply.CartList = reply.CartList.Skip(pageIndex * pageSize).Take(pageSize).ToList();
+                }
                 return Results.Json(JsonModel<UnityCart>.Ok(reply));
             });
         }
@@ -177,7 +174,8 @@ namespace ShopServer
                 body.AppendFormat("<li>{0} ({1}): {2} x ￥{3} = ￥{4}</li>\n", WebUtility.HtmlEncode(line.FurnitureData.Title),
                     WebUtility.HtmlEncode(line.FurnitureData.brand), line.Quantity, line.Price, line.Quantity * line.Price);
             }
-            body.AppendFormat("</ul>\n<p>Total: {0} items, ￥{1}</p>\n", lines.Sum(l => l.Quantity), lines.Sum(l => l.Quantity * l.Price));
+            UnityCart totals = Totals(lines);
+            body.AppendFormat("</ul>\n<p>Total: {0} items, ￥{1}</p>\n", totals.TotalCount, totals.TotalPrice);
             return body.ToString();
         }
 
@@ -196,20 +194,24 @@ namespace ShopServer
             return new UnityShoppingCart { CartId = item.CartId, FurnitureData = product, Price = product.actualPrice, Quantity = item.Quantity };
         }
 
+        /// <summary>
+        /// The lines with their count, how many items they hold and what these cost together.
+        /// </summary>
+        static UnityCart Totals(List<UnityShoppingCart> lines)
+        {
+            return new UnityCart { CartList = lines, TotalCount = lines.Sum(l => l.Quantity), TotalPrice = lines.Sum(l => l.Quantity * l.Price), CartCount = lines.Count };
+        }
+
         // The totals of the whole cart after a change, and those of the changed item if there is one.
         static JsonModel<UnityCartReturnResult> Changed(List<CartItem> cart, CartItem item, ShopData data)
         {
-            List<UnityShoppingCart> lines = cart.Select(i => Line(i, data)).ToList();
-            UnityCartReturnResult result = new UnityCartReturnResult
-            {
-                Count = cart.Count,
-                GoodsTotalCount = lines.Sum(l => l.Quantity),
-                GoodsTotalPrice = lines.Sum(l => l.Quantity * l.Price)
-            };
+            UnityCart whole = Totals(cart.Select(i => Line(i, data)).ToList());
+            UnityCartReturnResult result = new UnityCartReturnResult { Count = whole.CartCount, GoodsTotalCount = whole.TotalCount, GoodsTotalPrice = whole.TotalPrice };
             if (item != null)
             {
-                result.CurrGoodsTotalCount = item.Quantity;
-                result.CurrGoodsTotalPrice = item.Quantity * data.FindProduct(item.ProductId).actualPrice;
+                UnityShoppingCart line = whole.CartList[cart.IndexOf(item)];
+                result.CurrGoodsTotalCount = line.Quantity;
+                result.CurrGoodsTotalPrice = line.Quantity * line.Price;
             }
             return new JsonModel<UnityCartReturnResult> { IsError = false, Data = result, Message = Success };
         }
