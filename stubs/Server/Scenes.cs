@@ -46,7 +46,7 @@ namespace ShopServer
 
         static string SceneText(ShopData data, string sceneId)
         {
-            Scheme scheme = data.Schemes.Find(s => s.SceneId == sceneId);
+            Scheme scheme = data.FindScheme(sceneId);
             return string.Format("<p>Scene {0}: {1}</p>\n", WebUtility.HtmlEncode(sceneId), WebUtility.HtmlEncode(scheme != null ? scheme.SceneName : "unknown"));
         }
 
@@ -54,7 +54,7 @@ namespace ShopServer
         {
             IFormCollection form = await Program.ReadForm(request);
             string sceneId = form["sceneId"].ToString();
-            Scheme s = data.Schemes.Find(x => x.SceneId == sceneId);
+            Scheme s = data.FindScheme(sceneId);
             if (s == null)
             {
                 return Results.Json(JsonModel<string>.Error(string.Format("no scene '{0}'", sceneId)));

@@ -122,7 +122,7 @@ namespace ShopServer
             {
                 string suffix = size.Key + ".png";
                 if (file.EndsWith(suffix, StringComparison.Ordinal)
-                    && data.Schemes.Exists(s => s.SceneId == file.Substring(0, file.Length - suffix.Length)))
+                    && data.FindScheme(file.Substring(0, file.Length - suffix.Length)) != null)
                 {
                     return Results.File(Maps.BlankPng(size.Value, size.Value), "image/png");
                 }

@@ -219,6 +219,11 @@ namespace ShopServer
             return Tutorials.Find(t => t.Type == type);
         }
 
+        public Scheme FindScheme(string sceneId)
+        {
+            return Schemes.Find(s => s.SceneId == sceneId);
+        }
+
         public Product FindProduct(string id)
         {
             return Products.Find(p => p.ID == id);
