@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using StbImageWriteSharp;
@@ -32,75 +34,55 @@ namespace ShopServer
 
         public static void Map(WebApplication app, ShopData data)
         {
-            app.MapGet("/Unity/Wapbrowser/GetMap", (HttpRequest request) => GetMap(request, data));
-            app.MapGet(MapRoot + "{file}", (string file) => GetFile(file, data));
-        }
-
-        static IResult GetMap(HttpRequest request, ShopData data)
-        {
             byte[] description = File.ReadAllBytes(Path.Combine(data.Folder, DescriptionFile));
-            AppMap reply = new AppMap
-            {
-                MapBase = Program.BaseUrl(request) + MapRoot,
-                Version = Convert.ToHexString(SHA256.HashData(description)).Substring(0, 8)
-            };
-            return Results.Json(JsonModel<AppMap>.Ok(reply));
+            string version = Convert.ToHexString(SHA256.HashData(description)).Substring(0, 8);
+            Dictionary<string, int[]> sizes = ImageSizes(Encoding.UTF8.GetString(description));
+            app.MapGet("/Unity/Wapbrowser/GetMap", (HttpRequest request) =>
+                Results.Json(JsonModel<AppMap>.Ok(new AppMap { MapBase = Program.BaseUrl(request) + MapRoot, Version = version })));
+            app.MapGet(MapRoot + "{file}", (string file) => GetFile(file, description, sizes));
         }
 
-        static IResult GetFile(string file, ShopData data)
+        static IResult GetFile(string file, byte[] description, Dictionary<string, int[]> sizes)
         {
-            string path = Path.Combine(data.Folder, DescriptionFile);
             if (file == DescriptionFile)
             {
-                return Results.File(path, "text/csv");
+                return Results.File(description, "text/csv");
             }
-            if (!file.EndsWith(".png", StringComparison.Ordinal))
-            {
-                return Results.NotFound();
-            }
-            string building = file == MainImage ? null : file.Substring(0, file.Length - ".png".Length);
-            List<string[]> rows = Rows(File.ReadAllText(path), building);
-            if (rows.Count == 0)
-            {
-                return Results.NotFound();
-            }
-            int width = 1;
-            int height = 1;
-            foreach (string[] row in rows)
-            {
-                width = Math.Max(width, int.Parse(row[2]));
-                height = Math.Max(height, int.Parse(row[3]));
-            }
-            return Results.File(BlankPng(width, height), "image/png");
+            int[] size;
+            return sizes.TryGetValue(file, out size) ? Results.File(BlankPng(size[0], size[1]), "image/png") : Results.NotFound();
         }
 
         /// <summary>
-        /// The rows of the main section (building null) or of that building's section.
+        /// The width and height of map.png and of each building's image, by file name: as far as
+        /// the rectangles of the rows of its section reach; an image without rows has none.
         /// </summary>
-        static List<string[]> Rows(string description, string building)
+        static Dictionary<string, int[]> ImageSizes(string description)
         {
-            int split = description.IndexOf(SectionSeparator, StringComparison.Ordinal);
-            string section = building == null ? description.Substring(0, split) : description.Substring(split + SectionSeparator.Length);
-            string[] lines = section.Split('\n');
-            List<string[]> rows = new List<string[]>();
-            bool inside = building == null;
-            for (int i = building == null ? 1 : 0; i < lines.Length; i++)
+            Dictionary<string, int[]> sizes = new Dictionary<string, int[]>();
+            string image = MainImage;
+            foreach (string line in description.Split('\n').Skip(1))
             {
-                string[] cells = lines[i].Trim().Split(',');
+                string[] cells = line.Trim().Split(',');
                 if (cells[0] == BeginBuilding)
                 {
-                    inside = cells.Length > 1 && cells[1] == building;
+                    image = cells.Length > 1 ? cells[1] + ".png" : null;
                 }
-                else if (cells[0] == EndBuilding)
+                else if (cells[0] == SectionSeparator || cells[0] == EndBuilding)
                 {
-                    inside = false;
+                    image = null;
                 }
-                else if (inside && cells.Length > 5)
+                else if (image != null && cells.Length > 5)
                 {
-                    rows.Add(cells);
+                    int[] size;
+                    if (!sizes.TryGetValue(image, out size))
+                    {
+                        sizes[image] = size = new[] { 1, 1 };
+                    }
+                    size[0] = Math.Max(size[0], int.Parse(cells[2]));
+                    size[1] = Math.Max(size[1], int.Parse(cells[3]));
                 }
             }
-            return rows;
+            return sizes;
         }
 
         public static byte[] BlankPng(int width, int height)
