@@ -65,7 +65,7 @@ namespace ShopServer
                 Preference = new
                 {
                     FurnitureBase = root + "furniture/",
-                    FurniturePreviewBase = root + "preview/",
+                    FurniturePreviewBase = Program.BaseUrl(request) + Carts.PreviewRoot + "/",
                     AddiUnityFileBase = root + "addi/",
                     s.WebplayerVersion,
                     s.OrphanVersion,
