@@ -19,7 +19,7 @@ namespace ShopServer
         /// </summary>
         public static byte[] WriteFirst(Transform root)
         {
-            List<Mesh> meshes = Meshes(root);
+            List<Mesh> meshes = Meshes(Collect(root, new List<Transform>()));
             return Pack(w =>
             {
                 WriteVersion(w);
@@ -43,10 +43,9 @@ namespace ShopServer
         /// </summary>
         public static byte[] WriteSecond(Transform root)
         {
-            List<Mesh> meshes = Meshes(root);
+            List<Transform> nodes = Collect(root, new List<Transform>());
+            List<Mesh> meshes = Meshes(nodes);
             List<Material> materials = new List<Material>();
-            List<Transform> nodes = new List<Transform>();
-            Collect(root, nodes);
             foreach (Transform t in nodes)
             {
                 Renderer r = t.GetComponent<MeshRenderer>();
@@ -207,11 +206,9 @@ namespace ShopServer
             }
         }
 
-        static List<Mesh> Meshes(Transform root)
+        static List<Mesh> Meshes(List<Transform> nodes)
         {
             List<Mesh> meshes = new List<Mesh>();
-            List<Transform> nodes = new List<Transform>();
-            Collect(root, nodes);
             foreach (Transform t in nodes)
             {
                 MeshFilter filter = t.GetComponent<MeshFilter>();
@@ -228,9 +225,9 @@ namespace ShopServer
         }
 
         /// <summary>
-        /// The nodes that the first file writes in full, in its order.
+        /// The nodes that the first file writes in full, in its order, added to nodes.
         /// </summary>
-        static void Collect(Transform t, List<Transform> nodes)
+        static List<Transform> Collect(Transform t, List<Transform> nodes)
         {
             if (t.gameObject.activeSelf)
             {
@@ -240,6 +237,7 @@ namespace ShopServer
                     Collect(child, nodes);
                 }
             }
+            return nodes;
         }
     }
 }
