@@ -121,11 +121,6 @@ namespace ShopServer
         public Dictionary<string, List<ProductAttribute>> attributeTemplates { get; set; }
 
         public List<ProductAttribute> attributes { get; set; }
-
-        public string Path
-        {
-            get { return string.Format("{0}/{1}/{2}", brand, type, prefabName); }
-        }
     }
 
     public class CartItem
