@@ -10,23 +10,7 @@ namespace UnityPlayer
     {
         public const string GeneralHudName = "General HUD";
         public const string MainCameraTag = "MainCamera";
-        const string ViewPrefabFolder = "UI/ViewPage/";
-        static readonly string[] tweenedTips =
-        {
-            "UIView_Login/errorTipAccount",
-            "UIView_Login/errorTipPwd",
-            "UIView_Register/goErrorTipAccount",
-            "UIView_Register/goErrorTipPwd",
-            "UIView_Register/goErrorTipVerification",
-        };
-        static readonly string[] passwordInputs = { "UIView_Login/passwdInput", "UIView_Register/passwdInput" };
         public const int ProgressBarWidth = 600;
-
-        /// <summary>
-        /// The mini-map's texture in UI pixels, a quad with a collider (on the default layer, in
-        /// front of the UI plane) whose texture coordinates the map reads where it is tapped.
-        /// </summary>
-        const int MapSize = 256;
 
         /// <summary>
         /// The UI hangs far above the apartments, so no ray from the UI camera meets the rooms.
@@ -40,7 +24,6 @@ namespace UnityPlayer
         /// </summary>
         public static SimpleExperience Build()
         {
-            CompletePrefabs();
             List<GameObject> roots = new List<GameObject>();
 
             GameObject hud = NewRoot(GeneralHudName, roots);
@@ -118,50 +101,6 @@ namespace UnityPlayer
                 }
             }
             return experience;
-        }
-
-        /// <summary>
-        /// Sets what the editor set in the view prefabs and no field of their scripts names, as
-        /// Resources builds a view from its fields: the error tips carry a tweener, the password
-        /// inputs hide their text, the QR scanner shows the camera in a texture.
-        /// </summary>
-        static void CompletePrefabs()
-        {
-            foreach (string tip in tweenedTips)
-            {
-                PrefabPart(tip).AddComponent<UITweener>();
-            }
-            foreach (string input in passwordInputs)
-            {
-                PrefabPart(input).GetComponent<UIInput>().inputType = UIInput.InputType.Password;
-            }
-            GameObject cameraPreview = new GameObject("cameraPreview");
-            cameraPreview.AddComponent<UITexture>();
-            cameraPreview.transform.parent = ViewPrefab("UIView_QRScanner").transform;
-
-            GameObject map = PrefabPart("UIView_Main/apartmentMap/goBigMap/transMapTexture");
-            map.transform.localPosition = new Vector3(0f, 0f, -1f);
-            UITexture texture = map.GetComponent<UITexture>();
-            texture.width = texture.height = MapSize;
-            float half = MapSize / 2f;
-            Mesh quad = new Mesh();
-            quad.vertices = new[] { new Vector3(-half, -half, 0f), new Vector3(-half, half, 0f), new Vector3(half, half, 0f), new Vector3(half, -half, 0f) };
-            quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
-            quad.uv = new[] { Vector2.zero, new Vector2(0f, 1f), Vector2.one, new Vector2(1f, 0f) };
-            quad.RecalculateBounds();
-            map.AddComponent<MeshFilter>().sharedMesh = quad;
-            map.AddComponent<MeshCollider>().sharedMesh = quad;
-        }
-
-        static GameObject PrefabPart(string path)
-        {
-            int slash = path.IndexOf('/');
-            return ViewPrefab(path.Substring(0, slash)).transform.Find(path.Substring(slash + 1)).gameObject;
-        }
-
-        static GameObject ViewPrefab(string viewClass)
-        {
-            return (GameObject)Resources.Load(ViewPrefabFolder + viewClass);
         }
 
         static GameObject NewRoot(string name, List<GameObject> roots)

@@ -1,4 +1,4 @@
-// Stand-in for what the Unity editor held in the view prefabs beyond their scripts, where the code relies on it: which part sits inside which, which starts hidden, which is a widget.
+// Stand-in for what the Unity editor held in the view prefabs beyond their scripts, where the code relies on it: which part sits inside which, which starts hidden, which is a widget or a tweener, and the parts and settings that no field names.
 using System;
 using System.Reflection;
 
@@ -14,6 +14,11 @@ namespace UnityEngine
         /// </summary>
         static readonly object[][] editorLayout =
         {
+            new object[] { "UIView_Login", "errorTipAccount", null, true, typeof(UITweener) },
+            new object[] { "UIView_Login", "errorTipPwd", null, true, typeof(UITweener) },
+            new object[] { "UIView_Register", "goErrorTipAccount", null, true, typeof(UITweener) },
+            new object[] { "UIView_Register", "goErrorTipPwd", null, true, typeof(UITweener) },
+            new object[] { "UIView_Register", "goErrorTipVerification", null, true, typeof(UITweener) },
             new object[] { "UIView_House", "btnGoBackMainMap", null, false, null },
             new object[] { "UIView_House", "locateBuildingIconPre", "uiTextureMainMap", false, null },
             new object[] { "UIView_House", "lblLocateBuildingNum", "locateBuildingIconPre", true, null },
@@ -49,6 +54,12 @@ namespace UnityEngine
             new object[] { "UIView_FurnitureDetail", "itemsParent", "goInfo", true, null },
         };
 
+        /// <summary>
+        /// The mini-map's texture in UI pixels, a quad with a collider (on the default layer, in
+        /// front of the UI plane) whose texture coordinates the map reads where it is tapped.
+        /// </summary>
+        const int MapSize = 256;
+
         static void ApplyEditorLayout(Component view)
         {
             foreach (object[] part in editorLayout)
@@ -67,6 +78,41 @@ namespace UnityEngine
                 {
                     go.AddComponent((Type)part[4]);
                 }
+            }
+            ApplyEditorSettings(view);
+        }
+
+        /// <summary>
+        /// The rest that the editor set: the password inputs hide their text, the QR scanner shows
+        /// the camera in a texture that no field names, the mini-map's texture is a tappable quad.
+        /// </summary>
+        static void ApplyEditorSettings(Component view)
+        {
+            switch (view.GetType().Name)
+            {
+                case "UIView_Login":
+                case "UIView_Register":
+                    FieldObject(view, "passwdInput").GetComponent<UIInput>().inputType = UIInput.InputType.Password;
+                    break;
+                case "UIView_QRScanner":
+                    GameObject cameraPreview = GameObject.NewAsset("cameraPreview");
+                    cameraPreview.AddComponent<UITexture>();
+                    cameraPreview.transform.Attach(view.transform);
+                    break;
+                case "UIView_Main":
+                    GameObject map = FieldObject(view, "apartmentMap.transMapTexture");
+                    map.transform.localPosition = new Vector3(0f, 0f, -1f);
+                    UITexture texture = map.GetComponent<UITexture>();
+                    texture.width = texture.height = MapSize;
+                    float half = MapSize / 2f;
+                    Mesh quad = new Mesh();
+                    quad.vertices = new[] { new Vector3(-half, -half, 0f), new Vector3(-half, half, 0f), new Vector3(half, half, 0f), new Vector3(half, -half, 0f) };
+                    quad.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+                    quad.uv = new[] { Vector2.zero, new Vector2(0f, 1f), Vector2.one, new Vector2(1f, 0f) };
+                    quad.RecalculateBounds();
+                    map.AddComponent<MeshFilter>().sharedMesh = quad;
+                    map.AddComponent<MeshCollider>().sharedMesh = quad;
+                    break;
             }
         }
 
