@@ -14,37 +14,13 @@ public class UIGrid : MonoBehaviour
     public float cellWidth = 200f;
     public float cellHeight = 200f;
 
-    private bool mReposition;
-
-    public bool repositionNow
-    {
-        get { return mReposition; }
-        set
-        {
-            if (value)
-            {
-                mReposition = true;
-                enabled = true;
-            }
-        }
-    }
-
     protected void Start()
     {
         Reposition();
     }
 
-    protected void Update()
-    {
-        if (mReposition)
-        {
-            Reposition();
-        }
-    }
-
     public void Reposition()
     {
-        mReposition = false;
         int x = 0;
         int y = 0;
         Transform myTrans = transform;
