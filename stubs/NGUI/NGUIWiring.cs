@@ -24,10 +24,7 @@ internal static class NGUIWiring
         List<KeyValuePair<Component, MethodInfo>> targets = FindTargets(origin, methodName, signature, publicOnly, false);
         foreach (KeyValuePair<Component, MethodInfo> target in targets)
         {
-            if (target.Key != null)
-            {
-                Invoke(target.Key, target.Value, args);
-            }
+            Invoke(target.Key, target.Value, args);
         }
         return targets.Count > 0;
     }

@@ -13,9 +13,7 @@ public class UICamera : MonoBehaviour
 
     public class MouseOrTouch
     {
-        public Vector2 pos;
         public GameObject current;
-        public GameObject pressed;
         public ClickNotification clickNotification = ClickNotification.Always;
     }
 
@@ -131,7 +129,6 @@ public class UICamera : MonoBehaviour
         MouseOrTouch previous = currentTouch;
         MouseOrTouch touch = new MouseOrTouch();
         touch.current = go;
-        touch.pressed = go;
         currentTouch = touch;
         try
         {

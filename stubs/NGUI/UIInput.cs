@@ -1,6 +1,5 @@
 // Stand-in for NGUI 3 UIInput, headless: keeps the typed value, shows it on its label and calls its change handlers (the prefab's OnChangeNum wiring).
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIInput : MonoBehaviour
@@ -14,23 +13,10 @@ public class UIInput : MonoBehaviour
 
     public UILabel label;
     public InputType inputType = InputType.Standard;
-    public List<Action> onChange = new List<Action>();
 
     [SerializeField]
     private string mValue = "";
-    [SerializeField]
-    private string mDefaultText = "";
     private bool mNotifying;
-
-    public string defaultText
-    {
-        get { return mDefaultText; }
-        set
-        {
-            mDefaultText = value ?? "";
-            UpdateLabel();
-        }
-    }
 
     public string value
     {
@@ -61,11 +47,7 @@ public class UIInput : MonoBehaviour
             return;
         }
 
-        if (string.IsNullOrEmpty(mValue))
-        {
-            label.text = mDefaultText;
-        }
-        else if (inputType == InputType.Password)
+        if (inputType == InputType.Password)
         {
             label.text = new string('*', mValue.Length);
         }
@@ -85,10 +67,6 @@ public class UIInput : MonoBehaviour
         mNotifying = true;
         try
         {
-            foreach (Action handler in onChange.ToArray())
-            {
-                handler();
-            }
             NGUIWiring.CallNearest(this, "OnChangeNum", Type.EmptyTypes, null, true);
         }
         finally

@@ -1,12 +1,8 @@
-// Stand-in for NGUI 3 UIProgressBar, headless: keeps its value (0..1) and alpha and calls its change handlers.
-using System;
-using System.Collections.Generic;
+// Stand-in for NGUI 3 UIProgressBar, headless: keeps its value (0..1) and alpha; a change calls OnValueChanged.
 using UnityEngine;
 
 public class UIProgressBar : MonoBehaviour
 {
-    public List<Action> onChange = new List<Action>();
-
     [SerializeField]
     private float mValue = 0f;
     [SerializeField]
@@ -23,10 +19,6 @@ public class UIProgressBar : MonoBehaviour
                 return;
             }
             mValue = v;
-            foreach (Action handler in onChange.ToArray())
-            {
-                handler();
-            }
             OnValueChanged();
         }
     }

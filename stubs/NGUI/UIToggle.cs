@@ -1,13 +1,10 @@
 // Stand-in for NGUI 3 UIToggle, headless: keeps its state; a change sets UIToggle.current and calls its handlers (the prefab's ValueChanged(bool) wiring).
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIToggle : MonoBehaviour
 {
     public static UIToggle current;
-
-    public List<Action> onChange = new List<Action>();
 
     [SerializeField]
     private bool mIsActive;
@@ -27,10 +24,6 @@ public class UIToggle : MonoBehaviour
             current = this;
             try
             {
-                foreach (Action handler in onChange.ToArray())
-                {
-                    handler();
-                }
                 NGUIWiring.CallNearest(this, "ValueChanged", new Type[] { typeof(bool) }, new object[] { mIsActive }, true);
             }
             finally

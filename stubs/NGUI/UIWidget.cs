@@ -39,12 +39,6 @@ public class UIWidget : MonoBehaviour
         set { mColor.a = value; }
     }
 
-    public Pivot pivot
-    {
-        get { return mPivot; }
-        set { mPivot = value; }
-    }
-
     public int width
     {
         get { return mWidth; }
