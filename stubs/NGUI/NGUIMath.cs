@@ -28,52 +28,29 @@ public static class NGUIMath
 
     public static Bounds CalculateAbsoluteWidgetBounds(Transform trans)
     {
+        return WidgetBounds(trans, false, false);
+    }
+
+    public static Bounds CalculateRelativeWidgetBounds(Transform trans, bool considerInactive)
+    {
+        return WidgetBounds(trans, considerInactive, true);
+    }
+
+    /// <summary>
+    /// The bounds of the widgets' corners under trans, in trans's space when relative, else in the
+    /// world's; with no widget, an empty box at trans's origin in that space.
+    /// </summary>
+    private static Bounds WidgetBounds(Transform trans, bool considerInactive, bool relative)
+    {
         if (trans == null)
         {
             return new Bounds(Vector3.zero, Vector3.zero);
         }
 
-        UIWidget[] widgets = trans.GetComponentsInChildren<UIWidget>();
+        UIWidget[] widgets = trans.GetComponentsInChildren<UIWidget>(considerInactive);
+        Matrix4x4 toLocal = trans.worldToLocalMatrix;
         bool found = false;
-        Bounds b = new Bounds(trans.position, Vector3.zero);
-        foreach (UIWidget w in widgets)
-        {
-            if (!w.enabled)
-            {
-                continue;
-            }
-            foreach (Vector3 corner in w.worldCorners)
-            {
-                if (!found)
-                {
-                    b = new Bounds(corner, Vector3.zero);
-                    found = true;
-                }
-                else
-                {
-                    b.Encapsulate(corner);
-                }
-            }
-        }
-        return b;
-    }
-
-    public static Bounds CalculateRelativeWidgetBounds(Transform trans, bool considerInactive)
-    {
-        return CalculateRelativeWidgetBounds(trans, trans, considerInactive);
-    }
-
-    internal static Bounds CalculateRelativeWidgetBounds(Transform relativeTo, Transform content, bool considerInactive)
-    {
-        if (relativeTo == null || content == null)
-        {
-            return new Bounds(Vector3.zero, Vector3.zero);
-        }
-
-        UIWidget[] widgets = content.GetComponentsInChildren<UIWidget>(considerInactive);
-        Matrix4x4 toLocal = relativeTo.worldToLocalMatrix;
-        bool found = false;
-        Bounds b = new Bounds(Vector3.zero, Vector3.zero);
+        Bounds b = new Bounds(relative ? Vector3.zero : trans.position, Vector3.zero);
         foreach (UIWidget w in widgets)
         {
             if (!considerInactive && !w.enabled)
@@ -82,7 +59,7 @@ public static class NGUIMath
             }
             foreach (Vector3 corner in w.worldCorners)
             {
-                Vector3 p = toLocal.MultiplyPoint3x4(corner);
+                Vector3 p = relative ? toLocal.MultiplyPoint3x4(corner) : corner;
                 if (!found)
                 {
                     b = new Bounds(p, Vector3.zero);
