@@ -82,51 +82,6 @@ namespace UnityEngine
                 && lo.z <= otherHi.z && hi.z >= otherLo.z;
         }
 
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
-        }
-
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            Vector3 o = ray.origin;
-            Vector3 d = ray.direction;
-            float tNear = float.NegativeInfinity;
-            float tFar = float.PositiveInfinity;
-            for (int axis = 0; axis < 3; axis++)
-            {
-                if (Math.Abs(d[axis]) < 1e-12f)
-                {
-                    if (o[axis] < lo[axis] || o[axis] > hi[axis])
-                    {
-                        distance = 0f;
-                        return false;
-                    }
-                    continue;
-                }
-                float t1 = (lo[axis] - o[axis]) / d[axis];
-                float t2 = (hi[axis] - o[axis]) / d[axis];
-                if (t1 > t2)
-                {
-                    float tmp = t1;
-                    t1 = t2;
-                    t2 = tmp;
-                }
-                tNear = Math.Max(tNear, t1);
-                tFar = Math.Min(tFar, t2);
-            }
-            if (tNear > tFar || tFar < 0f)
-            {
-                distance = 0f;
-                return false;
-            }
-            distance = float.IsNegativeInfinity(tNear) ? 0f : tNear;
-            return true;
-        }
-
         public static bool operator ==(Bounds lhs, Bounds rhs)
         {
             return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents;

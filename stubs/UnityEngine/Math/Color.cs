@@ -33,16 +33,6 @@ namespace UnityEngine
             get { return new Color(1f, 0f, 0f, 1f); }
         }
 
-        public static Color green
-        {
-            get { return new Color(0f, 1f, 0f, 1f); }
-        }
-
-        public static Color blue
-        {
-            get { return new Color(0f, 0f, 1f, 1f); }
-        }
-
         public static Color white
         {
             get { return new Color(1f, 1f, 1f, 1f); }
@@ -56,21 +46,6 @@ namespace UnityEngine
         public static Color gray
         {
             get { return new Color(0.5f, 0.5f, 0.5f, 1f); }
-        }
-
-        public static Color clear
-        {
-            get { return new Color(0f, 0f, 0f, 0f); }
-        }
-
-        public static Color Lerp(Color from, Color to, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(
-                from.r + (to.r - from.r) * t,
-                from.g + (to.g - from.g) * t,
-                from.b + (to.b - from.b) * t,
-                from.a + (to.a - from.a) * t);
         }
 
         public static Color operator +(Color x, Color y)

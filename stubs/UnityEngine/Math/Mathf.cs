@@ -27,11 +27,6 @@ namespace UnityEngine
             return (float)Math.Tan(f);
         }
 
-        public static float Asin(float f)
-        {
-            return (float)Math.Asin(f);
-        }
-
         public static float Acos(float f)
         {
             return (float)Math.Acos(f);
@@ -50,11 +45,6 @@ namespace UnityEngine
         public static float Sqrt(float f)
         {
             return (float)Math.Sqrt(f);
-        }
-
-        public static float Pow(float f, float p)
-        {
-            return (float)Math.Pow(f, p);
         }
 
         public static float Abs(float f)
@@ -155,11 +145,6 @@ namespace UnityEngine
             return result;
         }
 
-        public static float Sign(float f)
-        {
-            return f >= 0f ? 1f : -1f;
-        }
-
         public static float Clamp(float value, float min, float max)
         {
             if (value < min)
@@ -196,24 +181,6 @@ namespace UnityEngine
             return from + (to - from) * Clamp01(t);
         }
 
-        public static float InverseLerp(float from, float to, float value)
-        {
-            if (from == to)
-            {
-                return 0f;
-            }
-            return Clamp01((value - from) / (to - from));
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Math.Abs(target - current) <= maxDelta)
-            {
-                return target;
-            }
-            return current + Sign(target - current) * maxDelta;
-        }
-
         public static bool Approximately(float a, float b)
         {
             return Math.Abs(b - a) < Max(1e-6f * Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
@@ -222,16 +189,6 @@ namespace UnityEngine
         public static float Floor(float f)
         {
             return (float)Math.Floor(f);
-        }
-
-        public static float Ceil(float f)
-        {
-            return (float)Math.Ceiling(f);
-        }
-
-        public static float Round(float f)
-        {
-            return (float)Math.Round(f);
         }
 
         public static int FloorToInt(float f)

@@ -114,102 +114,9 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 inverse
-        {
-            get { return Inverse(this); }
-        }
-
-        public static Matrix4x4 Inverse(Matrix4x4 m)
-        {
-            double[,] a = new double[4, 8];
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    a[r, c] = m[r, c];
-                }
-                a[r, 4 + r] = 1.0;
-            }
-            for (int col = 0; col < 4; col++)
-            {
-                int pivot = col;
-                for (int r = col + 1; r < 4; r++)
-                {
-                    if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
-                    {
-                        pivot = r;
-                    }
-                }
-                if (Math.Abs(a[pivot, col]) < 1e-12)
-                {
-                    return zero;
-                }
-                if (pivot != col)
-                {
-                    for (int c = 0; c < 8; c++)
-                    {
-                        double tmp = a[col, c];
-                        a[col, c] = a[pivot, c];
-                        a[pivot, c] = tmp;
-                    }
-                }
-                double p = a[col, col];
-                for (int c = 0; c < 8; c++)
-                {
-                    a[col, c] /= p;
-                }
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == col)
-                    {
-                        continue;
-                    }
-                    double f = a[r, col];
-                    if (f == 0.0)
-                    {
-                        continue;
-                    }
-                    for (int c = 0; c < 8; c++)
-                    {
-                        a[r, c] -= f * a[col, c];
-                    }
-                }
-            }
-            Matrix4x4 result = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    result[r, c] = (float)a[r, 4 + c];
-                }
-            }
-            return result;
-        }
-
         public Vector4 GetColumn(int i)
         {
             return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
-        }
-
-        public Vector4 GetRow(int i)
-        {
-            return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
-        }
-
-        public void SetColumn(int i, Vector4 v)
-        {
-            this[0, i] = v.x;
-            this[1, i] = v.y;
-            this[2, i] = v.z;
-            this[3, i] = v.w;
-        }
-
-        public void SetRow(int i, Vector4 v)
-        {
-            this[i, 0] = v.x;
-            this[i, 1] = v.y;
-            this[i, 2] = v.z;
-            this[i, 3] = v.w;
         }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -237,51 +144,6 @@ namespace UnityEngine
         public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             this = TRS(pos, q, s);
-        }
-
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = v.x;
-            m.m11 = v.y;
-            m.m22 = v.z;
-            m.m33 = 1f;
-            return m;
-        }
-
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            float depth = zNear - zFar;
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = (zFar + zNear) / depth;
-            m.m23 = 2f * zFar * zNear / depth;
-            m.m32 = -1f;
-            return m;
-        }
-
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
-
-        public Vector3 MultiplyPoint(Vector3 v)
-        {
-            float rx = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-            float ry = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-            float rz = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-            float rw = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-            float inv = 1f / rw;
-            return new Vector3(rx * inv, ry * inv, rz * inv);
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 v)

@@ -34,20 +34,9 @@ namespace UnityEngine
             set { m_Distance = value; }
         }
 
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
         public float GetDistanceToPoint(Vector3 inPt)
         {
             return Vector3.Dot(m_Normal, inPt) + m_Distance;
-        }
-
-        public bool GetSide(Vector3 inPt)
-        {
-            return GetDistanceToPoint(inPt) > 0f;
         }
 
         public bool Raycast(Ray ray, out float enter)

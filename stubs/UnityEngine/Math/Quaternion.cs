@@ -164,44 +164,6 @@ namespace UnityEngine
             return (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
         }
 
-        public static Quaternion Lerp(Quaternion from, Quaternion to, float t)
-        {
-            t = Mathf.Clamp01(t);
-            if (Dot(from, to) < 0f)
-            {
-                to = new Quaternion(-to.x, -to.y, -to.z, -to.w);
-            }
-            return Normalized(new Quaternion(
-                from.x + (to.x - from.x) * t,
-                from.y + (to.y - from.y) * t,
-                from.z + (to.z - from.z) * t,
-                from.w + (to.w - from.w) * t));
-        }
-
-        public static Quaternion Slerp(Quaternion from, Quaternion to, float t)
-        {
-            t = Mathf.Clamp01(t);
-            double d = Dot(from, to);
-            if (d < 0.0)
-            {
-                to = new Quaternion(-to.x, -to.y, -to.z, -to.w);
-                d = -d;
-            }
-            if (d > 0.9995)
-            {
-                return Lerp(from, to, t);
-            }
-            double theta = Math.Acos(d);
-            double sinTheta = Math.Sin(theta);
-            float wa = (float)(Math.Sin((1.0 - t) * theta) / sinTheta);
-            float wb = (float)(Math.Sin(t * theta) / sinTheta);
-            return Normalized(new Quaternion(
-                from.x * wa + to.x * wb,
-                from.y * wa + to.y * wb,
-                from.z * wa + to.z * wb,
-                from.w * wa + to.w * wb));
-        }
-
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
         {
             return new Quaternion(

@@ -76,12 +76,6 @@ namespace UnityEngine
             return (a - b).magnitude;
         }
 
-        public static Vector2 Lerp(Vector2 from, Vector2 to, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t);
-        }
-
         public static Vector2 Min(Vector2 lhs, Vector2 rhs)
         {
             return new Vector2(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y));

@@ -39,7 +39,6 @@ namespace UnityEngine
             hit.hitDistance = enter;
             hit.hitPoint = ray.GetPoint(enter);
             hit.hitNormal = NormalToWorld(worldToLocal, localNormal);
-            hit.hitTriangle = -1;
             return true;
         }
     }

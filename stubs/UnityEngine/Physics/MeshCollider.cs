@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MeshCollider (Unity 4 API), headless: rays are tested against the mesh's triangles in world space (front faces only, like Unity), with barycentric coordinate, texture coordinate and triangle index.
+// Stand-in for UnityEngine.MeshCollider (Unity 4 API), headless: rays are tested against the mesh's triangles in world space (front faces only, like Unity), with the texture coordinate of the hit.
 namespace UnityEngine
 {
     public sealed class MeshCollider : Collider
@@ -142,8 +142,6 @@ namespace UnityEngine
             hit.hitDistance = best;
             hit.hitPoint = ray.GetPoint(best);
             hit.hitNormal = normal;
-            hit.hitBarycentric = bary;
-            hit.hitTriangle = bestTriangle;
             Vector2[] uv = mesh.SharedUv;
             if (uv.Length == vertices.Length)
             {

@@ -8,8 +8,6 @@ namespace UnityEngine
         internal float hitDistance;
         internal Collider hitCollider;
         internal Vector2 hitTextureCoord;
-        internal Vector3 hitBarycentric;
-        internal int hitTriangle;
 
         public Vector3 point
         {
@@ -39,16 +37,6 @@ namespace UnityEngine
         public Vector2 textureCoord
         {
             get { return hitTextureCoord; }
-        }
-
-        public Vector3 barycentricCoordinate
-        {
-            get { return hitBarycentric; }
-        }
-
-        public int triangleIndex
-        {
-            get { return hitTriangle; }
         }
     }
 }

@@ -43,7 +43,6 @@ namespace UnityEngine
             hit.hitDistance = t;
             hit.hitPoint = ray.GetPoint(t);
             hit.hitNormal = (hit.hitPoint - c).normalized;
-            hit.hitTriangle = -1;
             return true;
         }
     }
