@@ -60,7 +60,7 @@ namespace UnityEngine
 
         public Vector3 lossyScale
         {
-            get { return m_parent == null ? m_localScale : Multiply(m_parent.lossyScale, m_localScale); }
+            get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
         }
 
         public Matrix4x4 localToWorldMatrix
@@ -97,11 +97,6 @@ namespace UnityEngine
             }
         }
 
-        static Vector3 Multiply(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
         static float Reciprocal(float f)
         {
             return f == 0f ? 0f : 1f / f;
@@ -131,9 +126,9 @@ namespace UnityEngine
                 Vector3 worldScale = lossyScale;
                 bool wasLive = gameObject.isLive;
                 Attach(value);
-                m_localPosition = value == null ? worldPosition : value.worldToLocalMatrix.MultiplyPoint3x4(worldPosition);
-                m_localRotation = value == null ? worldRotation : Quaternion.Inverse(value.rotation) * worldRotation;
-                m_localScale = value == null ? worldScale : Multiply(worldScale, Reciprocal(value.lossyScale));
+                position = worldPosition;
+                rotation = worldRotation;
+                m_localScale = value == null ? worldScale : Vector3.Scale(worldScale, Reciprocal(value.lossyScale));
                 gameObject.UpdateLiveness(wasLive);
             }
         }
