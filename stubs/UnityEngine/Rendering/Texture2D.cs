@@ -188,8 +188,8 @@ namespace UnityEngine
             w = width;
             h = height;
             textureFormat = format;
-            pixels = rgba != null ? (byte[])rgba.Clone() : new byte[width * height * 4];
-            if (rgba != null)
+            pixels = rgba ?? new byte[width * height * 4];
+            if (rgba != null && format == TextureFormat.RGB24)
             {
                 int count = width * height;
                 for (int p = 0; p < count; p++)
