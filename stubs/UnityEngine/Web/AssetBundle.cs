@@ -18,7 +18,6 @@ namespace UnityEngine
             public string extension;
             public byte[] data;
             public Object asset;
-            public bool loaded;
         }
 
         private readonly List<Entry> entries = new List<Entry>();
@@ -146,8 +145,6 @@ namespace UnityEngine
                 {
                     DestroyImmediate(entry.asset, true);
                 }
-                entry.asset = null;
-                entry.data = null;
             }
             entries.Clear();
             DestroyImmediate(this);
@@ -215,9 +212,8 @@ namespace UnityEngine
 
         private static Object Asset(Entry entry)
         {
-            if (!entry.loaded || entry.asset == null && entry.data != null)
+            if (entry.asset == null)
             {
-                entry.loaded = true;
                 entry.asset = Build(entry);
             }
             return entry.asset;
