@@ -154,20 +154,6 @@ namespace UnityEngine
             get { return meshUv; }
         }
 
-        internal Mesh Copy()
-        {
-            Mesh copy = new Mesh();
-            copy.name = name;
-            copy.meshVertices = (Vector3[])meshVertices.Clone();
-            copy.meshTriangles = (int[])meshTriangles.Clone();
-            copy.meshNormals = (Vector3[])meshNormals.Clone();
-            copy.meshTangents = (Vector4[])meshTangents.Clone();
-            copy.meshUv = (Vector2[])meshUv.Clone();
-            copy.meshUv2 = (Vector2[])meshUv2.Clone();
-            copy.meshBounds = meshBounds;
-            return copy;
-        }
-
         private T[] Channel<T>(T[] value, string channelName, T[] current)
         {
             if (value == null || value.Length == 0)

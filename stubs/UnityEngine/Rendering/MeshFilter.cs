@@ -21,7 +21,7 @@ namespace UnityEngine
                 }
                 if (filterMesh.instanceOwner != this)
                 {
-                    Mesh copy = filterMesh.Copy();
+                    Mesh copy = Instantiate(filterMesh);
                     copy.name = filterMesh.name + " Instance";
                     copy.instanceOwner = this;
                     filterMesh = copy;
