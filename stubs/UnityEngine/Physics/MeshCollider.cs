@@ -90,17 +90,9 @@ namespace UnityEngine
                 Vector3 e2 = world[triangles[i + 2]] - v0;
                 Vector3 p = Vector3.Cross(dir, e2);
                 float det = Vector3.Dot(e1, p);
-                if (mirrored)
-                {
-                    det = -det;
-                }
-                if (det <= 1e-12f)
+                if ((mirrored ? -det : det) <= 1e-12f)
                 {
                     continue;
-                }
-                if (mirrored)
-                {
-                    det = -det;
                 }
                 float inv = 1f / det;
                 Vector3 s = origin - v0;
