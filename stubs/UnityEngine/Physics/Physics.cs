@@ -64,16 +64,10 @@ namespace UnityEngine
         {
             foreach (Collider collider in Object.FindObjectsOfType<Collider>())
             {
-                if (collider == null || !collider.enabled)
+                if (collider.enabled && (layerMask & (1 << collider.gameObject.layer)) != 0)
                 {
-                    continue;
+                    yield return collider;
                 }
-                GameObject go = collider.gameObject;
-                if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0)
-                {
-                    continue;
-                }
-                yield return collider;
             }
         }
     }

@@ -39,7 +39,7 @@ namespace UnityEngine
                 List<Camera> cameras = new List<Camera>();
                 foreach (Camera camera in Object.FindObjectsOfType<Camera>())
                 {
-                    if (camera != null && camera.enabled && camera.gameObject.activeInHierarchy)
+                    if (camera.enabled)
                     {
                         cameras.Add(camera);
                     }
