@@ -9,7 +9,8 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         const BindingFlags DeclaredMethods = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static readonly ConcurrentDictionary<Tuple<Type, string>, MethodInfo[]> methodCache = new ConcurrentDictionary<Tuple<Type, string>, MethodInfo[]>();
+        static readonly ConcurrentDictionary<(Type, string), MethodInfo[]> methodCache = new ConcurrentDictionary<(Type, string), MethodInfo[]>();
+        static readonly ConcurrentDictionary<(Type, string), MethodInfo> messageCache = new ConcurrentDictionary<(Type, string), MethodInfo>();
 
         internal bool awakened;
         internal bool started;
@@ -112,10 +113,11 @@ namespace UnityEngine
 
         internal void Send(string message)
         {
-            MethodInfo method = FindMethod(message, null);
-            if (method != null && method.GetParameters().Length == 0)
+            MethodInfo method = messageCache.GetOrAdd((GetType(), message),
+                key => Array.Find(FindMethods(key.Item1, key.Item2), m => m.GetParameters().Length == 0));
+            if (method != null)
             {
-                IEnumerator routine = Call(method, null) as IEnumerator;
+                IEnumerator routine = Run(method, null) as IEnumerator;
                 if (routine != null)
                 {
                     EngineLoop.StartCoroutine(this, routine, null);
@@ -136,7 +138,7 @@ namespace UnityEngine
 
         MethodInfo FindMethod(string methodName, object value)
         {
-            MethodInfo[] candidates = methodCache.GetOrAdd(Tuple.Create(GetType(), methodName), key => FindMethods(key.Item1, key.Item2));
+            MethodInfo[] candidates = methodCache.GetOrAdd((GetType(), methodName), key => FindMethods(key.Item1, key.Item2));
             MethodInfo withoutParameter = null;
             foreach (MethodInfo m in candidates)
             {
@@ -180,6 +182,11 @@ namespace UnityEngine
                 Type type = ps[0].ParameterType;
                 args = new[] { value ?? (type.IsValueType ? Activator.CreateInstance(type) : null) };
             }
+            return Run(method, args);
+        }
+
+        object Run(MethodInfo method, object[] args)
+        {
             try
             {
                 return method.Invoke(this, args);
