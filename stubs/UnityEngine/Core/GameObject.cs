@@ -81,7 +81,23 @@ namespace UnityEngine
 
         internal bool isLive
         {
-            get { return !destroyed && activeInHierarchy && !m_transform.root.gameObject.isAsset; }
+            get
+            {
+                if (destroyed)
+                {
+                    return false;
+                }
+                Transform root = m_transform;
+                for (Transform t = m_transform; t != null; t = t.parent)
+                {
+                    if (!t.gameObject.m_active)
+                    {
+                        return false;
+                    }
+                    root = t;
+                }
+                return !root.gameObject.isAsset;
+            }
         }
 
         public Renderer renderer
