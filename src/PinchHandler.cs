@@ -157,7 +157,7 @@ public class PinchHandler : MonoBehaviour
             easyJoysticks[i].enabled = true;
         }
 
-        // Leaving the zoom UI restores the field of view but does not reset enlargePower.
+        enlargePower = 1;
         mainCamera.fieldOfView = defaultFov;
         isPinching = false;
     }

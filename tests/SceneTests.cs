@@ -214,11 +214,14 @@ namespace Tests
             pinch(50);
             pinch(-50);
             Assert.Equal(30f, camera.fieldOfView);
+            pinch(50);
 
             Click(main.btnGoBackPageScheme);
             Engine.Frames(3);
             Assert.True(main);
             Assert.False(main.pinchHandler.pinchUI.activeSelf);
+            Assert.Equal(60f, camera.fieldOfView);
+            pinch(-50);
             Assert.Equal(60f, camera.fieldOfView);
             Leave(main);
             Assert.False(main);
