@@ -77,7 +77,7 @@ public class UIView_FurnitureDetail : UIView
 		base.Load ();
 		Screen.orientation = ScreenOrientation.LandscapeLeft;
 		int screenWidthHalf = Screen.width / 2;
-		float infoPanelWidth = NGUIMath.CalculateAbsoluteWidgetBounds(infoAreaTweener.transform).size.x;
+		float infoPanelWidth = NGUIMath.CalculateRelativeWidgetBounds(infoAreaTweener.transform, false).size.x;
 		// Tween positions are in pixels from screen centre. The forward tween slides the panel
 		// from fully shown to SPILTTER_WIDTH px (15) short of the right edge, leaving a visible
 		// strip.
@@ -128,9 +128,10 @@ public class UIView_FurnitureDetail : UIView
 		// Starts with the info panel shown, which plays the tweens in reverse and applies the
 		// narrowed camera rect.
 		PlayTweenHideInfo(false);
-		scrollViewControl.Init(PageSize, PageSize, infoDict.Count, GetItemsCache, UIWidget.Pivot.Center);
 		scrollViewControl.onShowItem += ShowItem;
+		scrollViewControl.Init(PageSize, PageSize, infoDict.Count, GetItemsCache, UIWidget.Pivot.Center);
 		scrollViewControl.scrollBar.value = 0f;
+		SelectPreview(Array.IndexOf(arrayDatas, curFurData));
 
 		// Hides the info panel automatically after 5 s, unless the user has already toggled it.
 		this.ExecuteAfter(5f, () => {

@@ -188,6 +188,7 @@ namespace Tests
             FurniturePreview[] previews = Previews(detail);
             Assert.Equal(new[] { "Cabinet_Lund", "Sofa_Oslo", "Table_Fjord" }, previews.Select(p => p.furnitureData.prefabName).OrderBy(n => n));
             Assert.Equal("Sofa_Oslo", Model(detail).name);
+            Assert.Equal(1.5f, previews.Single(p => p.furnitureData.prefabName == "Sofa_Oslo").transform.localScale.x);
             Assert.True(Engine.RunUntil(() => previews.All(p => p.texturePreview.mainTexture != null)));
 
             Click(detail.btnNext);
@@ -278,6 +279,9 @@ namespace Tests
             UIView_FurnitureDetail detail = LongPress("Sofa_Oslo");
             Transform panel = detail.transform.Find("infoAreaTweener");
             float shown = panel.localPosition.x;
+            float width = panel.GetComponentInChildren<UIWidget>().width;
+            Assert.Equal(Screen.width / 2 - width, shown);
+            Assert.Equal(-width / Screen.width, detail.detailCam.rect.x);
             Engine.Frames(5 * 30 + 30);
             Assert.True(detail.tglHideInfo.value);
             Assert.Equal(Screen.width / 2 - 15f, panel.localPosition.x);

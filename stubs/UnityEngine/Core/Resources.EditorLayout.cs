@@ -60,6 +60,11 @@ namespace UnityEngine
         /// </summary>
         const int MapSize = 256;
 
+        /// <summary>
+        /// The furniture details' info panel, in UI pixels: the part that slides in from the right.
+        /// </summary>
+        const int InfoPanelWidth = 400;
+
         static void ApplyEditorLayout(Component view)
         {
             foreach (object[] part in editorLayout)
@@ -84,7 +89,8 @@ namespace UnityEngine
 
         /// <summary>
         /// The rest that the editor set: the password inputs hide their text, the QR scanner shows
-        /// the camera in a texture that no field names, the mini-map's texture is a tappable quad.
+        /// the camera in a texture that no field names, the furniture details' info panel has its
+        /// background widget, the mini-map's texture is a tappable quad.
         /// </summary>
         static void ApplyEditorSettings(Component view)
         {
@@ -98,6 +104,13 @@ namespace UnityEngine
                     GameObject cameraPreview = GameObject.NewAsset("cameraPreview");
                     cameraPreview.AddComponent<UITexture>();
                     cameraPreview.transform.Attach(view.transform);
+                    break;
+                case "UIView_FurnitureDetail":
+                    GameObject infoBackground = GameObject.NewAsset("infoBackground");
+                    UIWidget panel = infoBackground.AddComponent<UIWidget>();
+                    panel.width = InfoPanelWidth;
+                    panel.height = Screen.height;
+                    infoBackground.transform.Attach(FieldObject(view, "infoAreaTweener").transform);
                     break;
                 case "UIView_Main":
                     GameObject map = FieldObject(view, "apartmentMap.transMapTexture");
