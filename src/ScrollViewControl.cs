@@ -381,15 +381,19 @@ public class ScrollViewControl : MonoBehaviour
 
     public void DeleteItem(int removeIdx)
     {
-        if (itemsInfo.ContainsKey(removeIdx))
+        if (0 <= removeIdx && removeIdx < maxItemNum)
         {
-            Transform removeItemTrans = itemsInfo[removeIdx];
-            removeItemTrans.gameObject.SetActive(false);
-            itemsCache.Add(removeItemTrans);
+            Transform removeItemTrans;
+            if (itemsInfo.TryGetValue(removeIdx, out removeItemTrans))
+            {
+                removeItemTrans.gameObject.SetActive(false);
+                itemsCache.Add(removeItemTrans);
+            }
+            // An index with no row still moves the rows after it up by one.
+            itemsInfo[removeIdx] = null;
             Tool_Misc_Static.RemoveItemAndRearrangeKey<Transform>(itemsInfo, removeIdx);
-            // Lowers the column count by one per deleted item, even though a column holds
-            // viewRowNum items; maxItemNum stays the same.
-            totalColNum--;
+            maxItemNum--;
+            totalColNum = (maxItemNum + viewRowNum - 1) / viewRowNum;
             Refresh();
         }
     }

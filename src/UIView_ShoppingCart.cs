@@ -373,12 +373,10 @@ public class UIView_ShoppingCart : UIView
 				}
 				UpdateTotalInfo();
 
-				ShoppingCartPreview[] pre = scrollViewControl.GetComponentsInChildren<ShoppingCartPreview>(false);
-				foreach(ShoppingCartPreview p in pre)
+				for(int index = infoDict.Count - 1; index >= 0; index--)
 				{
-					if(Array.IndexOf(carts,p.shoppingCart)!=-1)
+					if(Array.IndexOf(carts,infoDict[index])!=-1)
 					{
-						int index = scrollViewControl.GetItemIdx(p.transform);
 						// Keys are shifted down after each removal so infoDict stays aligned with
 						// the scroll control's item indices.
 						UT.RemoveItemAndRearrangeKey(infoDict, index);

@@ -20,6 +20,7 @@ namespace Tests
     {
         const string Anna = "a7f3c9e1d2b84f60";
         const string Ben = "b04e6a1f9c3d7e25";
+        const string Chen = "c5d81b27e9f04a36";
 
         readonly ServerFixture server = new ServerFixture();
         readonly string previousServer = SimpleWebManager.SERVER_DEFAULT;
@@ -189,6 +190,21 @@ namespace Tests
             Click(rows[1].btnIncrease);
             Totals(cart, "8", "￥10392");
             Assert.Equal("￥1995", rows[1].lblPrice.text);
+        }
+
+        [Fact]
+        public void DeleteAlsoRemovesSelectedLinesThatWereNeverOnScreen()
+        {
+            UIView_ShoppingCart cart = OpenCart(Chen, 6);
+            foreach (int row in new[] { 0, 2, 3, 4, 5 })
+            {
+                Click(Rows(cart)[row].btnSelect);
+            }
+            Click(cart.btnDelete);
+            Totals(cart, "0", "￥0");
+            Engine.Frames(60);
+            Assert.Equal(new[] { "￥2999", "￥4199", "￥798", "￥1199", "￥2999" }, Rows(cart).Select(p => p.lblPrice.text));
+            OpenCart(Chen, 5);
         }
 
         [Fact]

@@ -23,6 +23,7 @@ namespace UnityEngine
             new object[] { "UIView_House", "locateBuildingIconPre", "uiTextureMainMap", false, null },
             new object[] { "UIView_House", "lblLocateBuildingNum", "locateBuildingIconPre", true, null },
             new object[] { "UIView_House", "locateHouseIconPre", "uiTextureDetailMap", false, typeof(UIWidget) },
+            new object[] { "UIView_ShoppingCart", "cartPreviewPre", null, false, null },
             new object[] { "UIView_Scheme", "schemePreviewPre", null, false, null },
             new object[] { "UIView_Scheme", "schemePreviewPre.UIDownloading", "schemePreviewPre", false, null },
             new object[] { "UIView_UserScheme", "schemePreviewPre", null, false, null },
