@@ -108,7 +108,6 @@ public static class ImageProcess {
 	{
 		Texture2D temp = new Texture2D(t.width, t.height, TextureFormat.ARGB32, true);
 
-		// With both flags false, or both true, the final branch runs and flips along both axes.
 		if (horizontal && !vertical) {
 			for (int x = 0; x < t.width; x++) {
 				for (int y = 0; y < t.height; y++) {
@@ -130,7 +129,7 @@ public static class ImageProcess {
 				for (int y = 0; y < t.height; y++) {
 					
 					Color tempColor = t.GetPixel (x, y);
-					temp.SetPixel (t.width - 1 - x, t.height - 1 - y, tempColor);
+					temp.SetPixel (horizontal ? t.width - 1 - x : x, vertical ? t.height - 1 - y : y, tempColor);
 				}
 			}
 		}

@@ -153,7 +153,8 @@ namespace Tests
 
             Near(Color.red, ImageProcess.SetFlip(t, false, true).GetPixel(0, 0));
             Near(Color.black, ImageProcess.SetFlip(t, true, false).GetPixel(0, 0));
-            Near(new Color(1f, 1f, 1f, 0.6f), ImageProcess.SetFlip(t, false, false).GetPixel(0, 0));
+            Near(new Color(1f, 1f, 1f, 0.6f), ImageProcess.SetFlip(t, true, true).GetPixel(0, 0));
+            Near(a, ImageProcess.SetFlip(t, false, false).GetPixel(0, 0));
             Assert.All(ImageProcess.SetPixelate(t, 2).GetPixels(), c => Near(new Color(1f, 1f, 1f, 0.6f), c));
         }
 
