@@ -775,24 +775,23 @@ public static class ImageProcess {
 		Texture2D temp = new Texture2D(t.width, t.height, TextureFormat.ARGB32, true);
 
 
-		// The 3x3 window starts at the pixel itself instead of being centred on it, so the result
-		// is shifted by one pixel; near the right and top edges GetPixel reads past the texture
+		// The 3x3 window is centred on the pixel; at the edges GetPixel reads past the texture
 		// and follows the texture's wrap mode.
 		for(int x = 0; x < t.width; x++)
 		{
 			for(int y = 0; y < t.height; y++)
 			{
-				colorMatrix[0,0] = t.GetPixel(x,y);
-				colorMatrix[0,1] = t.GetPixel(x,y+1);
-				colorMatrix[0,2] = t.GetPixel(x,y+2);
+				colorMatrix[0,0] = t.GetPixel(x-1,y-1);
+				colorMatrix[0,1] = t.GetPixel(x-1,y);
+				colorMatrix[0,2] = t.GetPixel(x-1,y+1);
 				
-				colorMatrix[1,0] = t.GetPixel(x+1,y);
-				colorMatrix[1,1] = t.GetPixel(x+1,y+1);
-				colorMatrix[1,2] = t.GetPixel(x+1,y+2);
+				colorMatrix[1,0] = t.GetPixel(x,y-1);
+				colorMatrix[1,1] = t.GetPixel(x,y);
+				colorMatrix[1,2] = t.GetPixel(x,y+1);
 				
-				colorMatrix[2,0] = t.GetPixel(x+2,y);
-				colorMatrix[2,1] = t.GetPixel(x+2,y+1);
-				colorMatrix[2,2] = t.GetPixel(x+2,y+2);
+				colorMatrix[2,0] = t.GetPixel(x+1,y-1);
+				colorMatrix[2,1] = t.GetPixel(x+1,y);
+				colorMatrix[2,2] = t.GetPixel(x+1,y+1);
 				
 				// Alpha comes from the window centre.
 				a = colorMatrix[1,1].a;

@@ -159,7 +159,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ConvolutionFiltersWeighTheWindowThatStartsAtThePixel()
+        public void ConvolutionFiltersWeighTheWindowCentredOnThePixel()
         {
             Color c = new Color(0.2f, 0.4f, 0.6f, 1f);
             Texture2D flat = Image(3, Enumerable.Repeat(c, 9).ToArray());
@@ -177,9 +177,12 @@ namespace Tests
 
             Color k = Color.black, w = Color.white;
             Texture2D stripe = ImageProcess.SetEdgeEnhance(Image(3, k, w, k, k, w, k, k, w, k));
-            Near(new Color(0.25f, 0.25f, 0.25f, 1f), stripe.GetPixel(0, 1));
-            Near(Color.black, stripe.GetPixel(1, 1));
+            Near(Color.black, stripe.GetPixel(0, 1));
+            Near(new Color(0.25f, 0.25f, 0.25f, 1f), stripe.GetPixel(1, 1));
             Near(Color.black, stripe.GetPixel(2, 1));
+            Matrix3x3 identity = new Matrix3x3(3) { Offset = 0 };
+            identity.matrix[1, 1] = 1;
+            Near(w, ImageProcess.Convolution3(Image(3, k, k, k, k, k, k, k, k, w), identity).GetPixel(2, 2));
         }
 
         [Fact]
