@@ -490,9 +490,7 @@ public static class ImageProcess {
 		m.SetAll (0);
 		m.matrix [0, 1] = -1;
 		m.matrix [1, 1] = 1;
-		// A Factor of 0 makes Convolution3 divide by zero, so channel results become infinite or
-		// NaN before clamping.
-		m.Factor = 0;
+		m.Factor = 1;
 		m.Offset = 0;
 		
 		Texture2D temp = Convolution3 (t, m);		

@@ -174,6 +174,7 @@ namespace Tests
             Near(new Color(0.25f, 0.25f, 0.25f, 1f), ImageProcess.SetEdgeDetection(flat, 1, 64).GetPixel(1, 1));
             Near(c, ImageProcess.SetMatrix3(flat, 1f, 9, 0).GetPixel(1, 1));
             Near(grey, ImageProcess.SetMatrix3(flat, 0f, 1, 200).GetPixel(1, 1));
+            Near(c, ImageProcess.SetNoise2(Image(2, c, Color.black)).GetPixel(0, 0));
 
             Color k = Color.black, w = Color.white;
             Texture2D stripe = ImageProcess.SetEdgeEnhance(Image(3, k, w, k, k, w, k, k, w, k));
