@@ -152,11 +152,10 @@ public class PlUploadClient
         // Only failures while getting the response are retried.
         for (int retryTime = 0; retryTime<retryCount; retryTime++)
         {
-            // The boundary comes from the clock ticks, so every attempt gets a new one. The same
-            // opening boundary, with its leading CRLF, also closes the body, because no "--"
-            // ending is written.
+            // The boundary comes from the clock ticks, so every attempt gets a new one.
             String boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
             byte[] beginBoundary = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+            byte[] endBoundary = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
 
             //build request
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -239,7 +238,7 @@ public class PlUploadClient
 					}
 			
 					//add terminal boundary
-					memStream.Write(beginBoundary, 0, beginBoundary.Length);
+					memStream.Write(endBoundary, 0, endBoundary.Length);
 					
 					//writing complete flush!
 					memStream.Flush();

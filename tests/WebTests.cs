@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Brateza.Web;
+using Microsoft.AspNetCore.Http;
 using UnityEngine;
 using Xunit;
 
@@ -150,17 +150,19 @@ namespace Tests
             int failed = 0;
             using (Listener server = new Listener((request, body) =>
             {
-                string delimiter = "\r\n--" + request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1] + "\r\n";
-                Dictionary<string, string> fields = new Dictionary<string, string>();
-                foreach (string part in Encoding.Latin1.GetString(body).Split(new[] { delimiter }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    int split = part.IndexOf("\r\n\r\n");
-                    fields[Regex.Match(part, "name=\"([^\"]*)\"").Groups[1].Value] = part.Substring(split + 4);
-                }
-                if (fields["chunk"] == "1" && failed++ == 0)
+                DefaultHttpContext context = new DefaultHttpContext();
+                context.Request.ContentType = request.ContentType;
+                context.Request.Body = new MemoryStream(body);
+                IFormCollection form;
+                try { form = context.Request.ReadFormAsync().GetAwaiter().GetResult(); } catch (Exception) { return null; }
+                if (form["chunk"] == "1" && failed++ == 0)
                 {
                     return null;
                 }
+                MemoryStream file = new MemoryStream();
+                form.Files["file"].CopyTo(file);
+                Dictionary<string, string> fields = form.Keys.ToDictionary(key => key, key => form[key].ToString());
+                fields["file"] = Encoding.Latin1.GetString(file.ToArray());
                 lock (posts)
                 {
                     posts.Add(fields);
