@@ -294,6 +294,11 @@ namespace Tests
             layout.SetSize(300, 200, 3, true);
             Assert.Equal(new[] { Vector3.zero, new Vector3(0, -100, 0), new Vector3(0, -200, 0), new Vector3(100, 0, 0), new Vector3(100, -100, 0) },
                 items.Select(t => t.localPosition));
+
+            layout.style = FlowLayout.LayoutStyle.Horizontal;
+            layout.Alignment = FlowLayout.FlowAlignment.Right;
+            layout.SetSize(500, 200, 5, true);
+            Assert.Equal(Enumerable.Range(0, 5).Select(i => new Vector3(100 * i - 400, 0, 0)), items.Select(t => t.localPosition));
         }
 
         [Fact]

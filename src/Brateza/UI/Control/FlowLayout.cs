@@ -36,10 +36,6 @@ namespace Brateza.UI.Control
         [SerializeField]
         private int gapHeight = 0;
 
-        /// <summary>
-        /// Only Center and Left change the start position; Right falls to the default branch and
-        /// starts at the origin like Left.
-        /// </summary>
         private FlowAlignment alignment = FlowAlignment.Center;
 
         public Transform separatorPrefab = null;
@@ -289,6 +285,9 @@ namespace Brateza.UI.Control
                         break;
                     case FlowAlignment.Left:
                         start = Vector3.zero;
+                        break;
+                    case FlowAlignment.Right:
+                        start = -offsetX * (nColumns - 1);
                         break;
                     default:
                         break;
