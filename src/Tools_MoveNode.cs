@@ -85,7 +85,7 @@ public class Tools_MoveNode {
 			return null;
 		}
 
-		MyBound bound = Utils.findMinMaxRecursive( hole, Matrix4x4.identity, skipDisabled: false );
+		MyBound bound = Utils.findMinMaxRecursive( hole, Matrix4x4.identity, skipLocalTransform: true, skipDisabled: false );
 		Vector3 pos = ( bound.max + bound.min ) / 2;
 
 		// Size.y is treated as the vertical span, and the larger of x and z as the span along the

@@ -428,14 +428,17 @@ namespace Tests
             Assert.Equal(2, material.mainTexture.width);
         }
 
-        [Fact]
-        public void DoorAndWindowFramesAreMappedToTheWallTheySitIn()
+        [Theory, InlineData(0f), InlineData(90f)]
+        public void DoorAndWindowFramesAreMappedToTheWallTheySitIn(float meshTurn)
         {
             using (Apartment apt = new Apartment())
             {
                 foreach (Transform door in new[] { apt.JointDoor, apt.MainDoor })
                 {
-                    SampleApartment.Node("mesh", door).gameObject.AddComponent<MeshFilter>().sharedMesh = door.Find("collider").GetComponent<MeshFilter>().sharedMesh;
+                    Transform mesh = SampleApartment.Node("mesh", door);
+                    mesh.localRotation = Quaternion.Euler(0, meshTurn, 0);
+                    Bounds box = door.Find("collider").GetComponent<MeshFilter>().sharedMesh.bounds;
+                    mesh.gameObject.AddComponent<MeshFilter>().sharedMesh = SampleApartment.Box(Quaternion.Euler(0, -meshTurn, 0) * box.min, Quaternion.Euler(0, -meshTurn, 0) * box.max);
                 }
                 Transform window = SampleApartment.Node("window_1", SampleApartment.Node("WindowFrame", apt.Bedroom));
                 window.position = new Vector3(4, 0, 0);
