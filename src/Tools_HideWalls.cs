@@ -44,8 +44,6 @@ public class Tools_HideWalls : MonoBehaviour {
 
 	// wall 为 单piece墙, 判断是否是射线可以照射到其的墙
 	private static bool isWallRayCast( GameObject wall ) {
-		// Renderer bounds are already in world space; the extra localToWorld transform below is
-		// applied on top of them.
 		Renderer wallRenderer = wall.GetComponent<Renderer>();
 		Vector3 v1 = new Vector3();
 		v1.x = wallRenderer.bounds.min.x;
@@ -57,9 +55,8 @@ public class Tools_HideWalls : MonoBehaviour {
 		v2.y = wallRenderer.bounds.max.y;
 		v2.z = wallRenderer.bounds.max.z;
 
-		Matrix4x4 mat = wall.transform.localToWorldMatrix;
-		Vector3 loc_v1 = mat.MultiplyPoint3x4( v1 );
-		Vector3 loc_v2 = mat.MultiplyPoint3x4( v2 );
+		Vector3 loc_v1 = v1;
+		Vector3 loc_v2 = v2;
 
 		Vector3 start_point = new Vector3();
 		Vector3 start_point2 = new Vector3();

@@ -451,11 +451,12 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void HidingTheApartmentPartsHidesTheOuterWallAndTheWallsBetweenRooms()
+        [Theory, InlineData(0f), InlineData(3f)]
+        public void HidingTheApartmentPartsHidesTheOuterWallAndTheWallsBetweenRooms(float apartmentX)
         {
             using (Apartment apt = new Apartment())
             {
+                apt.Root.transform.position = new Vector3(apartmentX, 0, 0);
                 Renderer outer = SampleApartment.Shape(SampleApartment.Node("OuterWall", apt.Living), new Mesh(), null, false);
                 Renderer[] walls = apt.Rooms.GetComponentsInChildren<Transform>().Where(t => t.parent.name == "Wall").Select(t => t.renderer).ToArray();
                 Tools_HideWalls.showHideApartmentParts(false);
