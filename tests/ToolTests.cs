@@ -153,12 +153,13 @@ namespace Tests
 
             Near(Color.red, ImageProcess.SetFlip(t, false, true).GetPixel(0, 0));
             Near(Color.black, ImageProcess.SetFlip(t, true, false).GetPixel(0, 0));
-            Near(new Color(1f, 1f, 1f, 0.6f), ImageProcess.SetFlip(t, false, false).GetPixel(0, 0));
+            Near(new Color(1f, 1f, 1f, 0.6f), ImageProcess.SetFlip(t, true, true).GetPixel(0, 0));
+            Near(a, ImageProcess.SetFlip(t, false, false).GetPixel(0, 0));
             Assert.All(ImageProcess.SetPixelate(t, 2).GetPixels(), c => Near(new Color(1f, 1f, 1f, 0.6f), c));
         }
 
         [Fact]
-        public void ConvolutionFiltersWeighTheWindowThatStartsAtThePixel()
+        public void ConvolutionFiltersWeighTheWindowCentredOnThePixel()
         {
             Color c = new Color(0.2f, 0.4f, 0.6f, 1f);
             Texture2D flat = Image(3, Enumerable.Repeat(c, 9).ToArray());
@@ -173,12 +174,16 @@ namespace Tests
             Near(new Color(0.25f, 0.25f, 0.25f, 1f), ImageProcess.SetEdgeDetection(flat, 1, 64).GetPixel(1, 1));
             Near(c, ImageProcess.SetMatrix3(flat, 1f, 9, 0).GetPixel(1, 1));
             Near(grey, ImageProcess.SetMatrix3(flat, 0f, 1, 200).GetPixel(1, 1));
+            Near(c, ImageProcess.SetNoise2(Image(2, c, Color.black)).GetPixel(0, 0));
 
             Color k = Color.black, w = Color.white;
             Texture2D stripe = ImageProcess.SetEdgeEnhance(Image(3, k, w, k, k, w, k, k, w, k));
-            Near(new Color(0.25f, 0.25f, 0.25f, 1f), stripe.GetPixel(0, 1));
-            Near(Color.black, stripe.GetPixel(1, 1));
+            Near(Color.black, stripe.GetPixel(0, 1));
+            Near(new Color(0.25f, 0.25f, 0.25f, 1f), stripe.GetPixel(1, 1));
             Near(Color.black, stripe.GetPixel(2, 1));
+            Matrix3x3 identity = new Matrix3x3(3) { Offset = 0 };
+            identity.matrix[1, 1] = 1;
+            Near(w, ImageProcess.Convolution3(Image(3, k, k, k, k, k, k, k, k, w), identity).GetPixel(2, 2));
         }
 
         [Fact]
@@ -289,6 +294,11 @@ namespace Tests
             layout.SetSize(300, 200, 3, true);
             Assert.Equal(new[] { Vector3.zero, new Vector3(0, -100, 0), new Vector3(0, -200, 0), new Vector3(100, 0, 0), new Vector3(100, -100, 0) },
                 items.Select(t => t.localPosition));
+
+            layout.style = FlowLayout.LayoutStyle.Horizontal;
+            layout.Alignment = FlowLayout.FlowAlignment.Right;
+            layout.SetSize(500, 200, 5, true);
+            Assert.Equal(Enumerable.Range(0, 5).Select(i => new Vector3(100 * i - 400, 0, 0)), items.Select(t => t.localPosition));
         }
 
         [Fact]
@@ -418,14 +428,17 @@ namespace Tests
             Assert.Equal(2, material.mainTexture.width);
         }
 
-        [Fact]
-        public void DoorAndWindowFramesAreMappedToTheWallTheySitIn()
+        [Theory, InlineData(0f), InlineData(90f)]
+        public void DoorAndWindowFramesAreMappedToTheWallTheySitIn(float meshTurn)
         {
             using (Apartment apt = new Apartment())
             {
                 foreach (Transform door in new[] { apt.JointDoor, apt.MainDoor })
                 {
-                    SampleApartment.Node("mesh", door).gameObject.AddComponent<MeshFilter>().sharedMesh = door.Find("collider").GetComponent<MeshFilter>().sharedMesh;
+                    Transform mesh = SampleApartment.Node("mesh", door);
+                    mesh.localRotation = Quaternion.Euler(0, meshTurn, 0);
+                    Bounds box = door.Find("collider").GetComponent<MeshFilter>().sharedMesh.bounds;
+                    mesh.gameObject.AddComponent<MeshFilter>().sharedMesh = SampleApartment.Box(Quaternion.Euler(0, -meshTurn, 0) * box.min, Quaternion.Euler(0, -meshTurn, 0) * box.max);
                 }
                 Transform window = SampleApartment.Node("window_1", SampleApartment.Node("WindowFrame", apt.Bedroom));
                 window.position = new Vector3(4, 0, 0);
@@ -438,11 +451,12 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void HidingTheApartmentPartsHidesTheOuterWallAndTheWallsBetweenRooms()
+        [Theory, InlineData(0f), InlineData(3f)]
+        public void HidingTheApartmentPartsHidesTheOuterWallAndTheWallsBetweenRooms(float apartmentX)
         {
             using (Apartment apt = new Apartment())
             {
+                apt.Root.transform.position = new Vector3(apartmentX, 0, 0);
                 Renderer outer = SampleApartment.Shape(SampleApartment.Node("OuterWall", apt.Living), new Mesh(), null, false);
                 Renderer[] walls = apt.Rooms.GetComponentsInChildren<Transform>().Where(t => t.parent.name == "Wall").Select(t => t.renderer).ToArray();
                 Tools_HideWalls.showHideApartmentParts(false);
