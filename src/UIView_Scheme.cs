@@ -154,8 +154,12 @@ public class UIView_Scheme : UIView
 				{
 					// The scroll control is set up only after the first page arrives, because it
 					// needs the total count from the server.
-					scrollViewControl.Init(PageSize, 2, pageResult.TotalCount, GetItemsCache);
 					scrollViewControl.onShowItem += ShowItem;
+					scrollViewControl.Init(PageSize, 2, pageResult.TotalCount, GetItemsCache);
+				}
+				else
+				{
+					scrollViewControl.Refresh();
 				}
 			}
 		}, goToSeePureDesign);

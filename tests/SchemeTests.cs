@@ -69,11 +69,11 @@ namespace Tests
             return house;
         }
 
-        static UIView_Scheme OpenSchemes(string houseId)
+        static UIView_Scheme OpenSchemes(string houseId, int cards = 4)
         {
             UserInfo.Inst.selectedHouse = houseId;
             UIView_Scheme schemes = UIViewManager.Instance.GoTo<UIView_Scheme>();
-            Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == 4));
+            Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == cards));
             return schemes;
         }
 
@@ -181,6 +181,7 @@ namespace Tests
                 Assert.True(schemes.goLoading.activeSelf);
                 list.scrollBar.value = 0.75f;
                 Assert.True(Engine.RunUntil(() => !schemes.goLoading.activeSelf));
+                Assert.Equal(6, Cards(list).Count);
                 foreach (float value in new[] { 1f, 0f, 1f })
                 {
                     list.scrollBar.value = value;
@@ -189,6 +190,7 @@ namespace Tests
             });
             Assert.Equal(6, Cards(list).Select(p => p.unityScheme.SceneId).Distinct().Count());
             Assert.Single(log.Split('\n'), line => line.StartsWith("[Log]") && line.Contains("GetPolyScheme"));
+            OpenSchemes("2-101", 1);
         }
 
         [Fact]
