@@ -327,16 +327,18 @@ namespace Tests
         {
             Download("1001", "1002");
             string autoResult = CachedFile("arrange/sample/autoResult.arrange"), roughcast = CachedFile("arrange/sample/roughcast.arrange");
-            string sofa = CachedFile("furniture/Aurel/Sofa/Sofa_Oslo.second");
+            string sofa = CachedFile("furniture/Aurel/Sofa/Sofa_Oslo.second"), sofaJson = CachedFile("furniture/Aurel/Sofa/Sofa_Oslo.json");
 
             SceneManager.DeleteCacheScene("1001");
             Assert.False(File.Exists(autoResult));
             Assert.True(File.Exists(roughcast));
             Assert.True(File.Exists(sofa));
+            Assert.True(File.Exists(sofaJson));
 
             SceneManager.DeleteCacheScene("1002");
             Assert.False(File.Exists(roughcast));
             Assert.False(File.Exists(sofa));
+            Assert.False(File.Exists(sofaJson));
         }
 
         [Fact]

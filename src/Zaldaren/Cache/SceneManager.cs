@@ -579,6 +579,7 @@ namespace Zaldaren.Cache
                     {
                         if (bytes != null)
                         {
+                            sceneUrlList.Add(loaderBase.furnitureLoader[i]);
                             try
                             {
                                 loaderBase.ProcessFurnitureJsonFile(System.Text.Encoding.UTF8.GetString(bytes), i);
