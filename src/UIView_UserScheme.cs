@@ -108,8 +108,7 @@ public class UIView_UserScheme : UIView
 	{
 		base.Show();
 		
-		// 默认状态
-		DisplayCache = false;
+		DisplayCache = _displayCache;
 	}
 
 	public void OnClick()
@@ -206,7 +205,7 @@ public class UIView_UserScheme : UIView
 	private void ShowExperienceScene(SchemePreview preview)
 	{
 		///////////////////// 清空上次场景数据，开始体验新场景
-		UIViewManager.Instance.GoTo<UIView_Main>();
+		UIViewManager.Instance.GoTo<UIView_Main>(destroyOldView: false);
 		
 		string SceneId = preview.GetUnityScemeID(preview.unityScheme);
 		SceneInfo info = SceneManager.GetCacheScene(SceneId);

@@ -105,6 +105,18 @@ namespace Tests
         }
 
         /// <summary>
+        /// Taps the card and its enter button, and waits for the scene's menus.
+        /// </summary>
+        static UIView_Main Enter(SchemePreview card)
+        {
+            Click(card.transChoose);
+            Click(Part(card, "btnGoScene"));
+            UIView_Main main = UnityEngine.Object.FindObjectOfType<UIView_Main>();
+            Assert.True(Engine.RunUntil(() => main.goMainMenusRoot.activeSelf));
+            return main;
+        }
+
+        /// <summary>
         /// The file that the cache holds for a file of the server's, null when it holds none.
         /// </summary>
         string CachedFile(string path)
@@ -342,17 +354,21 @@ namespace Tests
         }
 
         [Fact]
-        public void EnteringADownloadedSchemeStartsItsSceneFromTheCachedParameters()
+        public void EnteringADownloadedSchemeStartsItsSceneFromTheCachedParametersAndBackReturnsToItsList()
         {
             UIView_Scheme schemes = Download("1002", "1001");
             SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
 
-            Click(nordic.transChoose);
-            Click(Part(nordic, "btnGoScene"));
-            UIView_Main main = UnityEngine.Object.FindObjectOfType<UIView_Main>();
-            Assert.True(Engine.RunUntil(() => main.goMainMenusRoot.activeSelf));
+            UIView_Main main = Enter(nordic);
             Assert.Equal("1001", scene.Experience.currentScene.ID);
             Assert.Equal(scene.Server.BaseUrl + "scheme/1001_600x600.png", scene.Experience.currentScene.PreviewUrl);
+            Click(main.btnGoBackPageScheme);
+            Assert.True(Engine.RunUntil(() => schemes.Visible));
+
+            UIView_UserScheme mine = OpenDownloaded();
+            Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 2));
+            Click(Enter(Cards(mine.scrollViewControl)[0]).btnGoBackPageScheme);
+            Assert.True(Engine.RunUntil(() => mine.Visible && mine.btnCacheChecked.activeSelf));
         }
 
         [Fact]
