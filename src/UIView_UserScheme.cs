@@ -163,6 +163,7 @@ public class UIView_UserScheme : UIView
 			// Resetting the flag makes InitScrollViewControl wire ShowItem again.
 			hasInitViewControl = false;
 			tglShowContent.value = 0 < infoDict.Count;
+			goNoContentTip.SetActive(0 == infoDict.Count);
 			InitScrollViewControl(infoDict.Count);
 			scrollViewControl.Refresh();
 		}
@@ -236,6 +237,7 @@ public class UIView_UserScheme : UIView
 				goLoading.SetActive(false);
 				int cnt = userSchemeList.Count;
 				tglShowContent.value = 0 < cnt;
+				goNoContentTip.SetActive(0 == cnt);
 				if(0 < cnt)
 				{
 					// 重新填充我的方案
@@ -250,10 +252,6 @@ public class UIView_UserScheme : UIView
 					{
 						InitScrollViewControl(cnt);
 					}
-				}
-				else
-				{
-					goNoContentTip.SetActive(true);
 				}
 			}
 		});
@@ -306,6 +304,7 @@ public class UIView_UserScheme : UIView
 			int removeIdx = scrollViewControl.GetItemIdx(preview.transform);
 			Tool_Misc_Static.RemoveItemAndRearrangeKey(infoDict, removeIdx);
 			scrollViewControl.DeleteItem(removeIdx);
+			goNoContentTip.SetActive(0 == infoDict.Count);
 		}
 	}
 }

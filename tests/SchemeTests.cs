@@ -241,13 +241,21 @@ namespace Tests
         }
 
         [Fact]
-        public void MySchemesOfAnAccountWithoutSchemesShowsTheNoContentTip()
+        public void MySchemesShowsTheNoContentTipExactlyWhileTheListOnShowIsEmpty()
         {
             UserInfo.Inst.credentialToken = Ben;
+            Download("1001");
             UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>();
 
             Assert.True(Engine.RunUntil(() => mine.goNoContentTip.activeSelf));
             Assert.False(mine.goLoading.activeSelf);
+            Assert.Empty(Cards(mine.scrollViewControl));
+
+            Click(mine.btnShowCache);
+            Assert.Single(Cards(mine.scrollViewControl));
+            Assert.False(mine.goNoContentTip.activeSelf);
+            Click(Part(Cards(mine.scrollViewControl)[0], "btnClear"));
+            Assert.True(Engine.RunUntil(() => mine.goNoContentTip.activeSelf));
             Assert.Empty(Cards(mine.scrollViewControl));
         }
 
