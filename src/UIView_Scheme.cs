@@ -108,7 +108,7 @@ public class UIView_Scheme : UIView
 
 	private void ShowExperienceScene(SchemePreview preview)
 	{
-		UIViewManager.Instance.GoTo<UIView_Main>();
+		UIViewManager.Instance.GoTo<UIView_Main>(destroyOldView: false);
 		string cacheID = preview.GetUnityScemeID(preview.unityScheme);
 		SceneInfo unityScene = SceneManager.GetCacheScene(cacheID); //获取自由看房间
 		if (unityScene != null)
@@ -154,8 +154,12 @@ public class UIView_Scheme : UIView
 				{
 					// The scroll control is set up only after the first page arrives, because it
 					// needs the total count from the server.
-					scrollViewControl.Init(PageSize, 2, pageResult.TotalCount, GetItemsCache);
 					scrollViewControl.onShowItem += ShowItem;
+					scrollViewControl.Init(PageSize, 2, pageResult.TotalCount, GetItemsCache);
+				}
+				else
+				{
+					scrollViewControl.Refresh();
 				}
 			}
 		}, goToSeePureDesign);

@@ -108,8 +108,7 @@ public class UIView_UserScheme : UIView
 	{
 		base.Show();
 		
-		// 默认状态
-		DisplayCache = false;
+		DisplayCache = _displayCache;
 	}
 
 	public void OnClick()
@@ -164,6 +163,7 @@ public class UIView_UserScheme : UIView
 			// Resetting the flag makes InitScrollViewControl wire ShowItem again.
 			hasInitViewControl = false;
 			tglShowContent.value = 0 < infoDict.Count;
+			goNoContentTip.SetActive(0 == infoDict.Count);
 			InitScrollViewControl(infoDict.Count);
 			scrollViewControl.Refresh();
 		}
@@ -206,7 +206,7 @@ public class UIView_UserScheme : UIView
 	private void ShowExperienceScene(SchemePreview preview)
 	{
 		///////////////////// 清空上次场景数据，开始体验新场景
-		UIViewManager.Instance.GoTo<UIView_Main>();
+		UIViewManager.Instance.GoTo<UIView_Main>(destroyOldView: false);
 		
 		string SceneId = preview.GetUnityScemeID(preview.unityScheme);
 		SceneInfo info = SceneManager.GetCacheScene(SceneId);
@@ -237,6 +237,7 @@ public class UIView_UserScheme : UIView
 				goLoading.SetActive(false);
 				int cnt = userSchemeList.Count;
 				tglShowContent.value = 0 < cnt;
+				goNoContentTip.SetActive(0 == cnt);
 				if(0 < cnt)
 				{
 					// 重新填充我的方案
@@ -251,10 +252,6 @@ public class UIView_UserScheme : UIView
 					{
 						InitScrollViewControl(cnt);
 					}
-				}
-				else
-				{
-					goNoContentTip.SetActive(true);
 				}
 			}
 		});
@@ -307,6 +304,7 @@ public class UIView_UserScheme : UIView
 			int removeIdx = scrollViewControl.GetItemIdx(preview.transform);
 			Tool_Misc_Static.RemoveItemAndRearrangeKey(infoDict, removeIdx);
 			scrollViewControl.DeleteItem(removeIdx);
+			goNoContentTip.SetActive(0 == infoDict.Count);
 		}
 	}
 }

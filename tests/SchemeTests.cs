@@ -69,11 +69,11 @@ namespace Tests
             return house;
         }
 
-        static UIView_Scheme OpenSchemes(string houseId)
+        static UIView_Scheme OpenSchemes(string houseId, int cards = 4)
         {
             UserInfo.Inst.selectedHouse = houseId;
             UIView_Scheme schemes = UIViewManager.Instance.GoTo<UIView_Scheme>();
-            Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == 4));
+            Assert.True(Engine.RunUntil(() => Cards(schemes.scrollViewControl).Count == cards));
             return schemes;
         }
 
@@ -102,6 +102,18 @@ namespace Tests
             UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>();
             Click(mine.btnShowCache);
             return mine;
+        }
+
+        /// <summary>
+        /// Taps the card and its enter button, and waits for the scene's menus.
+        /// </summary>
+        static UIView_Main Enter(SchemePreview card)
+        {
+            Click(card.transChoose);
+            Click(Part(card, "btnGoScene"));
+            UIView_Main main = UnityEngine.Object.FindObjectOfType<UIView_Main>();
+            Assert.True(Engine.RunUntil(() => main.goMainMenusRoot.activeSelf));
+            return main;
         }
 
         /// <summary>
@@ -181,6 +193,7 @@ namespace Tests
                 Assert.True(schemes.goLoading.activeSelf);
                 list.scrollBar.value = 0.75f;
                 Assert.True(Engine.RunUntil(() => !schemes.goLoading.activeSelf));
+                Assert.Equal(6, Cards(list).Count);
                 foreach (float value in new[] { 1f, 0f, 1f })
                 {
                     list.scrollBar.value = value;
@@ -189,6 +202,7 @@ namespace Tests
             });
             Assert.Equal(6, Cards(list).Select(p => p.unityScheme.SceneId).Distinct().Count());
             Assert.Single(log.Split('\n'), line => line.StartsWith("[Log]") && line.Contains("GetPolyScheme"));
+            OpenSchemes("2-101", 1);
         }
 
         [Fact]
@@ -227,13 +241,21 @@ namespace Tests
         }
 
         [Fact]
-        public void MySchemesOfAnAccountWithoutSchemesShowsTheNoContentTip()
+        public void MySchemesShowsTheNoContentTipExactlyWhileTheListOnShowIsEmpty()
         {
             UserInfo.Inst.credentialToken = Ben;
+            Download("1001");
             UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>();
 
             Assert.True(Engine.RunUntil(() => mine.goNoContentTip.activeSelf));
             Assert.False(mine.goLoading.activeSelf);
+            Assert.Empty(Cards(mine.scrollViewControl));
+
+            Click(mine.btnShowCache);
+            Assert.Single(Cards(mine.scrollViewControl));
+            Assert.False(mine.goNoContentTip.activeSelf);
+            Click(Part(Cards(mine.scrollViewControl)[0], "btnClear"));
+            Assert.True(Engine.RunUntil(() => mine.goNoContentTip.activeSelf));
             Assert.Empty(Cards(mine.scrollViewControl));
         }
 
@@ -325,30 +347,36 @@ namespace Tests
         {
             Download("1001", "1002");
             string autoResult = CachedFile("arrange/sample/autoResult.arrange"), roughcast = CachedFile("arrange/sample/roughcast.arrange");
-            string sofa = CachedFile("furniture/Aurel/Sofa/Sofa_Oslo.second");
+            string sofa = CachedFile("furniture/Aurel/Sofa/Sofa_Oslo.second"), sofaJson = CachedFile("furniture/Aurel/Sofa/Sofa_Oslo.json");
 
             SceneManager.DeleteCacheScene("1001");
             Assert.False(File.Exists(autoResult));
             Assert.True(File.Exists(roughcast));
             Assert.True(File.Exists(sofa));
+            Assert.True(File.Exists(sofaJson));
 
             SceneManager.DeleteCacheScene("1002");
             Assert.False(File.Exists(roughcast));
             Assert.False(File.Exists(sofa));
+            Assert.False(File.Exists(sofaJson));
         }
 
         [Fact]
-        public void EnteringADownloadedSchemeStartsItsSceneFromTheCachedParameters()
+        public void EnteringADownloadedSchemeStartsItsSceneFromTheCachedParametersAndBackReturnsToItsList()
         {
             UIView_Scheme schemes = Download("1002", "1001");
             SchemePreview nordic = Cards(schemes.scrollViewControl).Single(p => p.unityScheme.SceneId == "1001");
 
-            Click(nordic.transChoose);
-            Click(Part(nordic, "btnGoScene"));
-            UIView_Main main = UnityEngine.Object.FindObjectOfType<UIView_Main>();
-            Assert.True(Engine.RunUntil(() => main.goMainMenusRoot.activeSelf));
+            UIView_Main main = Enter(nordic);
             Assert.Equal("1001", scene.Experience.currentScene.ID);
             Assert.Equal(scene.Server.BaseUrl + "scheme/1001_600x600.png", scene.Experience.currentScene.PreviewUrl);
+            Click(main.btnGoBackPageScheme);
+            Assert.True(Engine.RunUntil(() => schemes.Visible));
+
+            UIView_UserScheme mine = OpenDownloaded();
+            Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 2));
+            Click(Enter(Cards(mine.scrollViewControl)[0]).btnGoBackPageScheme);
+            Assert.True(Engine.RunUntil(() => mine.Visible && mine.btnCacheChecked.activeSelf));
         }
 
         [Fact]
