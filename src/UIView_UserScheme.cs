@@ -246,12 +246,12 @@ public class UIView_UserScheme : UIView
 					{
 						infoDict.Add(i, userSchemeList[i]);
 					}
+				}
 
-					// 匹配显示数量和实际数量
-					if(isInitControl)
-					{
-						InitScrollViewControl(cnt);
-					}
+				// 匹配显示数量和实际数量
+				if(isInitControl)
+				{
+					InitScrollViewControl(cnt);
 				}
 			}
 		});

@@ -254,6 +254,10 @@ namespace Tests
             Click(mine.btnShowCache);
             Assert.Single(Cards(mine.scrollViewControl));
             Assert.False(mine.goNoContentTip.activeSelf);
+            Click(mine.btnShowCache);
+            Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 0));
+            Assert.True(mine.goNoContentTip.activeSelf);
+            Click(mine.btnShowCache);
             Click(Part(Cards(mine.scrollViewControl)[0], "btnClear"));
             Assert.True(Engine.RunUntil(() => mine.goNoContentTip.activeSelf));
             Assert.Empty(Cards(mine.scrollViewControl));
