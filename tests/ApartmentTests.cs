@@ -39,6 +39,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AChildOfTheRoomsWithoutAFloorIsLeftOutAndTheRoomsAfterItStay()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                apt.OpenJointDoor();
+                new GameObject("Notes").transform.parent = apt.Rooms;
+                apt.Bedroom.parent = null;
+                apt.Bedroom.parent = apt.Rooms;
+                RoomManager rooms = new RoomManager();
+                rooms.Initialize(apt.Rooms);
+                Assert.Equal(new[] { apt.Living, apt.Bedroom }, rooms.subRooms);
+                Assert.Equal(new[] { apt.Bedroom, apt.Living }, rooms.FindRoomGroup(apt.Bedroom).OrderBy(r => r.name));
+                Assert.Equal(new[] { apt.JointDoor }, new DoorManager(apt.Rooms, rooms).GetAllJointDoorsTrans());
+
+                Vector3 centre = Vector3.zero, inward = Vector3.zero;
+                Assert.True(rooms.GetOneMainDoorEnterPos(ref centre, ref inward));
+                Near(new Vector3(-2, 0, -2), centre);
+            }
+        }
+
+        [Fact]
         public void ApartmentInfoGivesGroupsAndDoorsAndSwitchingMovesTheDoor()
         {
             using (Apartment apt = new Apartment())

@@ -29,6 +29,10 @@ namespace ApartmentTools
       {
         Transform curRoomTrans = roomsTrans.GetChild(i);
         int roomIndex = roomMgr.IndexOf(curRoomTrans);
+        if (roomIndex < 0)
+        {
+          continue;
+        }
         GameObject[] doorsGOs = roomMgr.roomDoors[roomIndex];
         if (null == doorsGOs)
         {

@@ -136,22 +136,19 @@ namespace ApartmentTools
 
         private bool FindRooms(Transform rooms)
         {
-            // FindRooms leaves a null slot for every child without a "Floor" and lowers roomCount.
-            // Loops bounded by roomCount then skip the last slots rather than the null ones, so a
-            // non-room child in the middle shifts which rooms are visited.
+            // Children without a "Floor" are left out, so subRooms holds roomCount rooms in child
+            // order, with no null slot.
             roomsNode = rooms;
             if (roomsNode != null)
             {
                 roomCount = roomsNode.childCount;
                 subRooms = new Transform[roomCount];
-                // The loop walks every child (childCount), not roomCount, so indexes in subRooms
-                // always match child indexes.
                 for (int index = 0, count = roomsNode.childCount; index < count; index++)
                 {
                     var room = roomsNode.GetChild(index);
                     if (room.FindChild("Floor"))
                     {
-                        subRooms[index] = room;
+                        subRooms[index - (count - roomCount)] = room;
                     }
                     else
                     {
@@ -161,6 +158,7 @@ namespace ApartmentTools
                         roomCount--;
                     }
                 }
+                Array.Resize(ref subRooms, roomCount);
                 return true;
             }
             return false;
