@@ -60,6 +60,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ARoomWhoseFloorHasNoMeshIsAGroupOfItsOwnWithNoDoors()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                Transform store = new GameObject("Storeroom").transform;
+                store.parent = apt.Rooms;
+                new GameObject("Floor").transform.parent = store;
+                RoomManager rooms = new RoomManager();
+                rooms.Initialize(apt.Rooms);
+                Assert.False(rooms.IsHealthy);
+                Transform[] group = rooms.FindRoomGroup(store);
+                Assert.Equal(new[] { store }, group);
+
+                rooms.SwitchToRoomGroup(group);
+                Assert.Empty(new DoorManager(apt.Rooms, rooms).GetJointDoorsTrans(group));
+            }
+        }
+
+        [Fact]
         public void ApartmentInfoGivesGroupsAndDoorsAndSwitchingMovesTheDoor()
         {
             using (Apartment apt = new Apartment())

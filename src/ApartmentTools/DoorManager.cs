@@ -114,6 +114,10 @@ namespace ApartmentTools
         Transform curRoomTrans = showRooms[i];
         int roomIndex = roomMgr.IndexOf(curRoomTrans);
         GameObject[] doorsGO = roomMgr.roomDoors[roomIndex];
+        if (null == doorsGO)
+        {
+          continue;
+        }
 
         foreach (var doorGO in doorsGO)
         {

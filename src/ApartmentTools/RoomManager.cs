@@ -251,8 +251,8 @@ namespace ApartmentTools
 
         private void DefineRelatives()
         {
-            // Each slot stays null for a room that fails InitRoom; SwitchToRoomGroup reads
-            // doors.Length on these slots.
+            // Each slot stays null for a room that fails InitRoom; SwitchToRoomGroup counts such a
+            // slot as no doors or windows.
             roomDoors = new GameObject[roomCount][];
             roomWindows = new GameObject[roomCount][];
             // get isHealthyRoom
@@ -545,7 +545,7 @@ namespace ApartmentTools
                 if (roomInd < 0) { continue; }
 
                 var doors = roomDoors[roomInd];
-                for (int doorInd = 0, doorCnt = doors.Length; doorInd < doorCnt; doorInd++)
+                for (int doorInd = 0, doorCnt = null == doors ? 0 : doors.Length; doorInd < doorCnt; doorInd++)
                 {
                     var door = doors[doorInd];
                     if (door == null) { Debug.LogError("door 's null !"); continue; }
@@ -553,7 +553,7 @@ namespace ApartmentTools
                 }
 
                 var windows = roomWindows[roomInd];
-                for (int winInd = 0, winCnt = windows.Length; winInd < winCnt; winInd++)
+                for (int winInd = 0, winCnt = null == windows ? 0 : windows.Length; winInd < winCnt; winInd++)
                 {
                     var window = windows[winInd];
                     if (window == null) { Debug.LogError("window 's null !"); continue; }
