@@ -250,5 +250,41 @@ namespace Tests
                 Assert.Equal(new[] { 1, 2, 3 }, new[] { wall.lightmapIndex, sofa.lightmapIndex, other.lightmapIndex });
             }
         }
+
+        [Fact]
+        public void BufferedLightmapReadsAfterAClearKeepEachRecordOnItsRendererPastAPieceWithoutMesh()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                Transform twin = Object.Instantiate(apt.Sofa.gameObject).transform;
+                twin.name = "S1";
+                twin.parent = apt.Sofa.parent;
+                twin.position = new Vector3(3, 0, 1);
+                Renderer wall = apt.Bedroom.Find("Wall/wall_2").renderer, other = twin.Find("Model/mesh/body").renderer;
+                wall.lightmapIndex = 1;
+                apt.Sofa.Find("Model/mesh/body").renderer.lightmapIndex = 2;
+                other.lightmapIndex = 3;
+                MemoryStream table = new MemoryStream();
+                LightmapSerializer.WriteRooms(table, new[] { apt.Living, apt.Bedroom });
+                Object.DestroyImmediate(apt.Sofa.Find("Model/mesh").gameObject);
+
+                LightmapSerializer.IsUseBuffer = true;
+                try
+                {
+                    LightmapSerializer.ClearBuffer();
+                    for (int read = 0; read < 2; read++)
+                    {
+                        wall.lightmapIndex = other.lightmapIndex = -1;
+                        table.Position = 0;
+                        LightmapSerializer.ReadRooms(table, new[] { apt.Living, apt.Bedroom }, 0);
+                        Assert.Equal(new[] { 1, 3 }, new[] { wall.lightmapIndex, other.lightmapIndex });
+                    }
+                }
+                finally
+                {
+                    LightmapSerializer.IsUseBuffer = false;
+                }
+            }
+        }
     }
 }

@@ -81,8 +81,8 @@ namespace ApartmentTools.Lightmap
 
         public static void ClearBuffer()
         {
-            tmpBuffer = null;
-            bufferRoomsSet = null;
+            tmpBuffer = isUseBuffer ? new Dictionary<string, List<Renderer>>() : null;
+            bufferRoomsSet = isUseBuffer ? new HashSet<string>() : null;
         }
 
         /*lightmap location (Can auto reference)
@@ -334,6 +334,7 @@ namespace ApartmentTools.Lightmap
                                         {
                                             reader.ReadString();
                                             MyIO.importLightMapIdxAndOffset(null, reader, 0);
+                                            AddBufferRenderer(rendererList, null);
                                         }
                                     }
                                     else
