@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ApartmentTools;
 using Brateza.Helper;
+using ShopServer;
 using UnityEngine;
 using Xunit;
 
@@ -75,6 +76,23 @@ namespace Tests
 
                 rooms.SwitchToRoomGroup(group);
                 Assert.Empty(new DoorManager(apt.Rooms, rooms).GetJointDoorsTrans(group));
+            }
+        }
+
+        [Fact]
+        public void ADoorBoxScaledUnevenlyFacesThroughItsWallByItsLargestFaceInTheWorld()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                Transform box = apt.JointDoor.Find("slicer/boundingBox");
+                box.GetComponent<MeshFilter>().sharedMesh = SampleApartment.Box(new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 1, 0.5f));
+                box.localScale = new Vector3(0.2f, 2.1f, 1);
+                RoomManager rooms = new RoomManager();
+                rooms.Initialize(apt.Rooms);
+                Vector3 centre = Vector3.zero, inward = Vector3.zero;
+                Assert.True(rooms.GetOneMainDoorEnterPos(ref centre, ref inward));
+                Near(new Vector3(-2, 0, -2), centre);
+                Near(Vector3.forward, inward);
             }
         }
 

@@ -118,7 +118,7 @@ namespace ApartmentTools.Node
             MeshFilter[] mfs = trans.GetComponentsInChildren<MeshFilter>(true);
             for (int i = 0; i < mfs.Length; i++)
             {
-                Transform tr = mfs[i].transform;
+                Matrix4x4 toWorld = mfs[i].transform.localToWorldMatrix;
                 Mesh m = mfs[i].sharedMesh;
                 if (m == null)
                     continue;
@@ -131,14 +131,15 @@ namespace ApartmentTools.Node
                     Vector3 v0 = verts[triangles[tr3]];
                     Vector3 v1 = verts[triangles[tr3 + 1]];
                     Vector3 v2 = verts[triangles[tr3 + 2]];
-                    // Each cross product's length is twice its triangle's area.
-                    Vector3 cross = Vector3.Cross(v0 - v1, v0 - v2);
+                    // Each cross product's length is twice its triangle's area; the edges are taken to
+                    // world space first, so scale counts in both the area and the normal.
+                    Vector3 cross = Vector3.Cross(toWorld.MultiplyVector(v0 - v1), toWorld.MultiplyVector(v0 - v2));
                     {
                         float crossArea = Mathf.Abs(cross.magnitude * 0.5f);
                         if (crossArea > area)
                         {
                             area = crossArea;
-                            normal = tr.localToWorldMatrix.MultiplyVector(cross).normalized;
+                            normal = cross.normalized;
                         }
                     }
                 }

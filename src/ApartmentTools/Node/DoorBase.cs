@@ -214,7 +214,7 @@ namespace ApartmentTools.Node
 
             for (int j = 0; j < mfArray.Length; j++)
             {
-                Transform transTemp = mfArray[j].transform;
+                Matrix4x4 toWorld = mfArray[j].transform.localToWorldMatrix;
 
                 Mesh mesh = mfArray[j].sharedMesh;
 
@@ -234,7 +234,9 @@ namespace ApartmentTools.Node
                     Vector3 v31 = meshVertex[triangle[sum + 1]];
                     Vector3 v32 = meshVertex[triangle[sum + 2]];
 
-                    Vector3 normal = Vector3.Cross((v30 - v31), (v30 - v32));
+                    // MultiplyVector ignores translation, so the edges reach world space with
+                    // rotation and scale, and scale counts in both the area and the normal.
+                    Vector3 normal = Vector3.Cross(toWorld.MultiplyVector(v30 - v31), toWorld.MultiplyVector(v30 - v32));
 
                     // The cross product's length is twice the triangle's area; Abs is redundant
                     // because a magnitude is never negative.
@@ -243,9 +245,7 @@ namespace ApartmentTools.Node
                     if (area > maxArea)
                     {
                         maxArea = area;
-                        // MultiplyVector ignores translation, so only rotation and scale reach the
-                        // normal before it is normalized.
-                        maxNormalVector = transTemp.localToWorldMatrix.MultiplyVector(normal).normalized;
+                        maxNormalVector = normal.normalized;
                     }
                 }
             }
