@@ -242,10 +242,11 @@ public class ApartmentMap : MonoBehaviour
 
 
     MyBound overallBoundery = Utils.findMinMaxRecursive(apartmentTrans, apartmentTrans.localToWorldMatrix, true, true);
-    // Takes the larger of max and min per axis, times 2% margin. This assumes the apartment sits
-    // around the origin; e.g. a half extent of 10 m gives mapScale 1/(10.2*2) ≈ 0.049.
-    float halfX = (Mathf.Max(overallBoundery.max.x, overallBoundery.min.x)) * 1.02f;
-    float halfZ = (Mathf.Max(overallBoundery.max.z, overallBoundery.min.z)) * 1.02f;
+    // Takes the larger of max and -min per axis, the side that reaches further from the origin,
+    // times 2% margin. This assumes the apartment sits around the origin; e.g. a half extent of
+    // 10 m gives mapScale 1/(10.2*2) ≈ 0.049.
+    float halfX = (Mathf.Max(overallBoundery.max.x, -overallBoundery.min.x)) * 1.02f;
+    float halfZ = (Mathf.Max(overallBoundery.max.z, -overallBoundery.min.z)) * 1.02f;
     float maxFactor = Mathf.Max(halfX, halfZ);
     mapScale = 1f / (maxFactor * 2f);
 

@@ -278,6 +278,20 @@ namespace Tests
         }
 
         [Fact]
+        public void MapScaleFitsThePlanSideThatReachesFurthestFromTheOrigin()
+        {
+            UIView_Main main = Open("1001");
+            ApartmentMap map = main.apartmentMap;
+            Transform apartment = scene.Experience.CurExportApartment;
+            apartment.position = new Vector3(-2, 0, 0);
+            map.Init(apartment);
+            Viewer.position = new Vector3(-5.5f, Viewer.position.y, 0);
+            Engine.Frames(1);
+            float half = map.transMapTexture.GetComponent<UITexture>().width / 2f;
+            Assert.True(Mathf.Abs(map.transMark.localPosition.x) < half, map.transMark.localPosition.ToString());
+        }
+
+        [Fact]
         public void ProgressBarGivesEachLoadingStageItsShareAndHidesASecondAfterTheEnd()
         {
             ProgressBarHandler.ShowProgress(0.4f, LoadingOptions.Main);
