@@ -17,23 +17,17 @@ public class PlanePositionComparer : IComparer<Transform>
 {
     public int Compare(Transform lhs, Transform rhs)
     {
-        Vector3 lhsPos = lhs.position;
-        Vector3 rhsPos = rhs.position;
+        // Transform.position is already in world space.
+        Vector3 worldLhsPos = lhs.position;
+        Vector3 worldRhsPos = rhs.position;
 
-        // Both positions go through lhs's matrix, so results depend on lhs's transform and on
-        // which operand comes first.
-        Matrix4x4 toWorldMatrix = lhs.localToWorldMatrix;
-
-        Vector3 worldLhsPos = toWorldMatrix.MultiplyPoint3x4(lhsPos);
-        Vector3 worldRhsPos = toWorldMatrix.MultiplyPoint3x4(rhsPos);
-
-        // Orders by descending y, then z, then x; the exact zero tests only fall through on
-        // identical values, and differences under 0.001 still truncate to 0.
+        // Orders by descending y, then z, then x; a difference under 0.001 counts as equal and
+        // falls through to the next axis.
         float val = worldRhsPos.y - worldLhsPos.y;
-        if (val == 0)
+        if (Mathf.Abs(val) < 0.001f)
         {
             val = worldRhsPos.z - worldLhsPos.z;
-            if (val == 0)
+            if (Mathf.Abs(val) < 0.001f)
             {
                 val = worldRhsPos.x - worldLhsPos.x;
             }
