@@ -6,8 +6,9 @@ namespace Brateza.Extension.Unity
 	{
 		public static void RecalculateTangent( this Mesh mesh )
 		{
-			// Tangents come from the second UV set; a mesh without it returns unchanged.
-			var uv = mesh.uv2;
+			// Tangents come from the main UV set, the one a normal map is read with; a mesh without
+			// it returns unchanged.
+			var uv = mesh.uv;
 			if ( uv.Length == 0 )
 			{
 				return;
