@@ -566,7 +566,11 @@ namespace ApartmentTools.Node
         public Transform[] GetRelativeRoomTransArray()
         {
             HashSet<Transform> conRoomTrans = new HashSet<Transform>();
-            // Throws if GetRelativeRoom has not run or returned early with null.
+            // A room whose wall list was empty has no connected walls, so no related rooms.
+            if (this.connectedWallList == null)
+            {
+                return new Transform[0];
+            }
             foreach (ConnectedWall connectedEdge in this.connectedWallList)
             {
                 if (connectedEdge == null)

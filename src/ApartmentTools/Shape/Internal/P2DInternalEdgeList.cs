@@ -215,6 +215,12 @@ namespace ApartmentTools.Shape.Internal
                 exceptionList.AddRange(otherEdgeList);
             }
 
+            // With no boundary edge there is no loop, and the list stays empty.
+            if (boundaryVertexList.Count == 0)
+            {
+                return;
+            }
+
             // erase the last vertex to ignore trivial missing
             Assert.die(boundaryVertexList.First.Value == boundaryVertexList.Last.Value);
             if (boundaryVertexList.First.Value == boundaryVertexList.Last.Value)
