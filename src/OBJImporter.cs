@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -31,6 +32,10 @@ public class OBJImporter
 
 		foreach (MeshData md in meshDataList)
 		{
+			if (md.Triangles == null)
+			{
+				continue;
+			}
 			// One entry per triangle corner, so the count is a multiple of 3.
 			var verticesCount = md.Triangles.Count;
 			var vertices = new List<Vector3>(verticesCount);
@@ -187,20 +192,20 @@ public class OBJImporter
 					case "v":
 						// X is negated to change handedness, and scaleFactor applies to positions
 						// only.
-						vertices.Add(new Vector3(Convert.ToSingle(strArray[1]) * -scaleFactor, Convert.ToSingle(strArray[2]) * scaleFactor, Convert.ToSingle(strArray[3]) * scaleFactor));
+						vertices.Add(new Vector3(Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture) * -scaleFactor, Convert.ToSingle(strArray[2], CultureInfo.InvariantCulture) * scaleFactor, Convert.ToSingle(strArray[3], CultureInfo.InvariantCulture) * scaleFactor));
 						break;
 					case "vt":
-						uvs.Add(new Vector2(-Convert.ToSingle(strArray[1]), Convert.ToSingle(strArray[2])));
+						uvs.Add(new Vector2(-Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture), Convert.ToSingle(strArray[2], CultureInfo.InvariantCulture)));
 						break;
 					// vt1 matches vt; vt2 keeps u unflipped.
 					case "vt1":
-						uvs.Add(new Vector2(-Convert.ToSingle(strArray[1]), Convert.ToSingle(strArray[2])));
+						uvs.Add(new Vector2(-Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture), Convert.ToSingle(strArray[2], CultureInfo.InvariantCulture)));
 						break;
 					case "vt2":
-						uvs.Add(new Vector2(Convert.ToSingle(strArray[1]), Convert.ToSingle(strArray[2])));
+						uvs.Add(new Vector2(Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture), Convert.ToSingle(strArray[2], CultureInfo.InvariantCulture)));
 						break;
 					case "vn":
-						normals.Add(new Vector3(-Convert.ToSingle(strArray[1]), Convert.ToSingle(strArray[2]), Convert.ToSingle(strArray[3])));
+						normals.Add(new Vector3(-Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture), Convert.ToSingle(strArray[2], CultureInfo.InvariantCulture), Convert.ToSingle(strArray[3], CultureInfo.InvariantCulture)));
 						break;
 					// An "f" before any "g" would throw, since curMeshData is still null.
 					case "f":

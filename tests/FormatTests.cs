@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using AdvanceMath;
@@ -49,9 +50,21 @@ namespace Tests
         [Fact]
         public void ObjGroupsBecomeMirroredMeshes()
         {
-            string obj = "v 1 0 0\nv 2 0 0\nv 2 1 0\nv 1 1 0\nv 0 0 3\nvt 0.25 0.5\nvn 1 0 0\n"
+            string obj = "g default\nv 1 0 0\nv 2 0 0\nv 2 1 0\nv 1 1 0\nv 0 0 3\nvt 0.25 0.5\nvn 1 0 0\n"
                 + "g quad\nf 1/1/1 2/1/1 3/1/1 4/1/1\ng tri\nf 1 3 5\n";
-            Mesh[] meshes = new OBJImporter(obj, 2f).GenerateMeshes(false);
+            CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+            Mesh[] meshes;
+            try
+            {
+                meshes = new OBJImporter(obj, 2f).GenerateMeshes(false);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(new[] { "quad", "tri" }, meshes.Select(m => m.name));
             Mesh quad = meshes[0];
             Assert.Equal(new[] { new Vector3(-2, 0, 0), new Vector3(-4, 0, 0), new Vector3(-4, 2, 0), new Vector3(-2, 2, 0) }, quad.vertices);
