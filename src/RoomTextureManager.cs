@@ -371,8 +371,8 @@ public class RoomTextureManager : MonoBehaviour
                         {
                             // The copy joins the list of renderers that get the texture material
                             // after loading. This assumes UpdateTexture has already built a list
-                            // for this material.
-                            useAfterTextureLoaded[origFurMat].Add(copiedFurRdr);
+                            // for that texture material.
+                            useAfterTextureLoaded[dull2TextureMat[origFurMat]].Add(copiedFurRdr);
                             // Add throws if the copy is already present; each copied renderer is
                             // expected to be new.
                             renderer2DullMatFoReset.Add(copiedFurRdr, origFurMat);

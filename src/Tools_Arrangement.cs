@@ -120,6 +120,7 @@ public class Tools_Arrangement
         // Renderers are turned off only on nodes that are neither ApartmentNode nor MatExportNode.
         // The whole list is then deactivated, so flattening inside exportArrangement sees only
         // apartment and material nodes.
+        var disabledRenderers = new List<Renderer>();
         foreach (var trans in extraTransFormList)
         {
             var matExportNode = trans.GetComponent<MatExportNode>();
@@ -127,7 +128,11 @@ public class Tools_Arrangement
             if (matExportNode == null)
             {
                 var renderer = trans.GetComponent<Renderer>();
-                if (renderer != null) renderer.enabled = false;
+                if (renderer != null && renderer.enabled)
+                {
+                    renderer.enabled = false;
+                    disabledRenderers.Add(renderer);
+                }
             }
 
         }
@@ -140,10 +145,14 @@ public class Tools_Arrangement
         // the arrangement data.
         MemoryStream stream = exportArrangement(go, helper, false);
 
-        // This reactivates the objects but never turns their disabled renderers back on.
+        // This reactivates the objects and turns back on the renderers turned off above.
         foreach (var trans in extraTransFormList)
         {
             trans.gameObject.SetActive(true);
+        }
+        foreach (var renderer in disabledRenderers)
+        {
+            renderer.enabled = true;
         }
 
         // This is the writer exportArrangement stored in the static field, so it writes into the

@@ -130,6 +130,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ExportWithIntermediateNodesLeavesTheirRenderersAsTheyWere()
+        {
+            using (Apartment apt = new Apartment())
+            {
+                Renderer rug = SampleApartment.Shape(SampleApartment.Node("rug", apt.Living), new Mesh(), null, false);
+                Renderer hidden = SampleApartment.Shape(SampleApartment.Node("hidden", apt.Living), new Mesh(), null, false);
+                hidden.enabled = false;
+                Tools_Arrangement.exportArrangementWithIntermediateNode(apt.Root, new Tools_Arrangement_Helper());
+                Assert.True(rug.enabled && rug.gameObject.activeSelf);
+                Assert.False(hidden.enabled);
+            }
+        }
+
+        [Fact]
         public void ApartmentModelFilesGiveTransformsMeshesAndMaterials()
         {
             byte[] first, second;
