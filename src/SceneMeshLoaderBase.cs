@@ -1078,11 +1078,14 @@ public class SceneMeshLoaderBase {
 		WebManager.GetProductInfo(string.Empty, furnituresArg, (ServerPageInOut pageInOut) => {
 			try{
 				JsonModel<PageResult<FurnitureData>> json = JsonMapper.ToObject<JsonModel<PageResult<FurnitureData>>>(pageInOut.result);
-				// An error reply calls neither completed nor onError, so callers get no signal in
-				// that case.
+				// An error reply calls onError instead of completed.
 				if (!json.IsError)
 				{
                     completed(json.Data.Datas, json.Data.Count, json.Data.PageCount);
+				}
+				else if (onError != null)
+				{
+					onError();
 				}
             } catch(Exception ex) {
                 if (onError !=null)

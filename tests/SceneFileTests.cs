@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ApartmentTools;
 using ApartmentTools.Lightmap;
 using Brateza.Helper;
+using Brateza.Web;
 using ShopServer;
 using UnityEngine;
 using Xunit;
@@ -126,6 +128,28 @@ namespace Tests
                 Assert.Null(GameObject.Find("L1"));
                 Assert.Equal(0.3f, apt.Bedroom.Find("Floor/floor").GetComponent<MatExportNode>().floatDict["_Shininess"]);
                 Near(new Vector3(2, 0, 0), apt.Bedroom.Find("Furnitures/S1").position);
+            }
+        }
+
+        [Fact]
+        public void AnErrorReplyOfTheProductInfoServiceCallsTheErrorCallback()
+        {
+            string previousBase = WebManager.RunTimePreference.serverPageBase;
+            using (new DownloadManagerScope())
+            using (WebTests.Listener server = new WebTests.Listener((request, body) => Encoding.UTF8.GetBytes("{\"IsError\":true,\"Data\":null,\"Message\":\"no product\"}")))
+            {
+                try
+                {
+                    WebManager.RunTimePreference.serverPageBase = server.Url.TrimEnd('/');
+                    bool failed = false, got = false;
+                    Loader().GetFurnitureDatas(new[] { "B/Sofa/S1" }, datas => got = true, () => failed = true);
+                    Assert.True(Engine.RunUntil(() => failed || got));
+                    Assert.False(got);
+                }
+                finally
+                {
+                    WebManager.RunTimePreference.serverPageBase = previousBase;
+                }
             }
         }
 
