@@ -13,11 +13,13 @@ public static class ImageProcess {
 
     /// <summary>
     /// Each pixel inside the rectangle is set to the mean of the size x size block that starts at
-    /// it, clipped at the right and top edges, so the block is not centred on the pixel.
+    /// it, clipped at the right and top edges, so the block is not centred on the pixel; pixels
+    /// outside the rectangle keep their colour.
     /// </summary>
     public static Texture2D SetBlur(Texture2D t, int size, Rect rectangle)
     {
         Texture2D temp = new Texture2D(t.width, t.height, TextureFormat.ARGB32, true);
+        temp.SetPixels(t.GetPixels());
         
         for (float i = rectangle.x; i < rectangle.x + rectangle.width; i++)
         {
@@ -42,12 +44,10 @@ public static class ImageProcess {
                 avgR = avgR / count;
                 avgG = avgG / count;
                 avgB = avgB / count;
-                // Writes stop at rectangle.width and rectangle.height, which are compared as
-                // absolute coordinates, so the limits line up with the rectangle only when it
-                // starts at the origin.
-                for (int ix = (int)i; ix < i + size && ix < t.width && ix < rectangle.width; ix++)
+                // Writes stop at the rectangle's right and top edges.
+                for (int ix = (int)i; ix < i + size && ix < t.width && ix < rectangle.x + rectangle.width; ix++)
                 {
-                    for (int oy = (int)j; oy < j + size && oy < t.height && oy < rectangle.height; oy++)
+                    for (int oy = (int)j; oy < j + size && oy < t.height && oy < rectangle.y + rectangle.height; oy++)
                     {
                         temp.SetPixel(ix, oy, new Color(avgR, avgG, avgB));
                     }
@@ -671,9 +671,8 @@ public static class ImageProcess {
 		
 		for(int i = 0; i < tColors.Length; i ++)
 		{
-			// Averages R, G, B and A on a 0..255 scale, so alpha counts as a quarter of the
-			// brightness being compared with size.
-			int color = (int)((tColors[i].r * 255) + (tColors[i].g * 255) + (tColors[i].b * 255) + (tColors[i].a * 255))/4;
+			// Averages R, G and B on a 0..255 scale, the brightness being compared with size.
+			int color = (int)((tColors[i].r * 255) + (tColors[i].g * 255) + (tColors[i].b * 255))/3;
 			if(color < size)
 				tColors[i] = Color.black;
 			else

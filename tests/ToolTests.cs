@@ -142,8 +142,8 @@ namespace Tests
             Near(new Color(0.2f + added, 0.4f + added, Mathf.Min(1f, 0.6f + added), 1f), colorized.GetPixel(0, 0));
             Near(new Color(0f, 0.0992f, 0.8912f, 1f), ImageProcess.SetContrast(t, 0.5f).GetPixel(0, 0));
             Near(new Color(63 / 256f, 127 / 256f, 127 / 256f, 1f), ImageProcess.SetDecreaseColourDepth(t, 64).GetPixel(0, 0));
-            Near(Color.white, ImageProcess.SetTreshold(t, 140).GetPixel(0, 0));
-            Near(Color.black, ImageProcess.SetTreshold(t, 141).GetPixel(0, 0));
+            Near(Color.white, ImageProcess.SetTreshold(t, 102).GetPixel(0, 0));
+            Near(Color.black, ImageProcess.SetTreshold(t, 103).GetPixel(0, 0));
             Near(new Color(0.7f, 0.9f, 1f, 1f), ImageProcess.SetBrightness(t, 0.5f).GetPixel(0, 0));
             Near(new Color(0.01f, 0.01f, 0.1f, 1f), ImageProcess.SetBrightness(t, -0.5f).GetPixel(0, 0));
             Near(new Color(114 / 255f, 0.4f, 0.6f, 1f), ImageProcess.SetGamma(t, 2, 1, 1).GetPixel(0, 0), 2f / 255);
@@ -156,6 +156,9 @@ namespace Tests
             Near(new Color(1f, 1f, 1f, 0.6f), ImageProcess.SetFlip(t, true, true).GetPixel(0, 0));
             Near(a, ImageProcess.SetFlip(t, false, false).GetPixel(0, 0));
             Assert.All(ImageProcess.SetPixelate(t, 2).GetPixels(), c => Near(new Color(1f, 1f, 1f, 0.6f), c));
+            Texture2D blurred = ImageProcess.SetBlur(t, 2, new Rect(1, 0, 1, 2));
+            Near(new Color(1f, 0.5f, 0.5f, 1f), blurred.GetPixel(1, 0));
+            Near(a, blurred.GetPixel(0, 0));
         }
 
         [Fact]
