@@ -130,9 +130,9 @@ public class FacadeMaterial
 
     private static bool TryGetValue(string textureUrl, out List<FacadeMaterial> facadeMaterials, Dictionary<string, List<FacadeMaterial>> collections, bool remove = false)
     {
-        // Strips everything from the last "?v" onward and then matches keys by prefix, so a URL
-        // finds its entry whatever version suffix either side carries. The first prefix match
-        // wins.
+        // Strips everything from the last "?v" onward and then matches keys equal to the rest or
+        // followed by a "?v" suffix, so a URL finds its entry whatever version suffix either side
+        // carries. The first match wins.
         var index = textureUrl.LastIndexOf("?v");
         var textureUrlNoVersion = textureUrl;
         if (0 <= index)
@@ -141,7 +141,7 @@ public class FacadeMaterial
         }
         foreach (var key in collections.Keys)
         {
-            if (key.StartsWith(textureUrlNoVersion))
+            if (key == textureUrlNoVersion || key.StartsWith(textureUrlNoVersion + "?v"))
             {
                 facadeMaterials = collections[key];
                 if (remove)

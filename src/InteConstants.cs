@@ -246,7 +246,7 @@ public class InteConstants
         // dataPath is ".../Project/Assets", so its parent directory is the project folder and its
         // last segment becomes the project name.
         var parentPath = System.IO.Path.GetDirectoryName(UnityEngine.Application.dataPath);
-        PROJECT_NAME = System.IO.Path.GetFileNameWithoutExtension(parentPath);
+        PROJECT_NAME = System.IO.Path.GetFileName(parentPath);
     }
 
     public static bool IsCubemapNameValid(string name)

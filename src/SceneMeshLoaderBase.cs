@@ -873,7 +873,7 @@ public class SceneMeshLoaderBase {
 			Shader targetShader = ShaderManager.GetShader(shaderName);
 			// A missing shader is recorded so that every renderer later given this material is
 			// logged.
-			Boolean toReplace = targetShader == null;
+			Boolean toReplace = shaderName != targetShader.name;
 
             apartmentMaterial = new Material(targetShader);
 			apartmentMaterial.name = matName;

@@ -334,6 +334,7 @@ public class Tools_ModelImporter
                 // If the stored name differs from the shader that is returned, AdjustSpecialShader
                 // is called after the properties are applied.
                 Shader shader = ShaderManager.GetShader(shaderName);
+                isUseErrorShader = shaderName != shader.name;
                 Material mat = new Material(shader);
                 mat.name = name;
 
