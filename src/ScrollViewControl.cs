@@ -49,8 +49,8 @@ public class ScrollViewControl : MonoBehaviour
 
     public void Init(int pageSize, int viewColNum, int totalItemCount, GetItemsCache onGetItemsCache, UIWidget.Pivot itemPivot = UIWidget.Pivot.Center)
     {
-        // Destroys every child, guard objects included; Unity destroys at end of frame while the
-        // guard fields only read as null afterwards, so UpdateRangeGuard may reuse them this call.
+        // Destroys every child, guard objects included, and forgets the guards, so
+        // UpdateRangeGuard makes new ones.
         ReomoveAllItems();
 
         maxItemNum = totalItemCount;
@@ -148,6 +148,8 @@ public class ScrollViewControl : MonoBehaviour
         }
         itemsInfo.Clear();
         itemsCache.Clear();
+        startGuardTrans = null;
+        endGuardTrans = null;
     }
 
     private int GetScrollBarIndicateCol()

@@ -254,6 +254,8 @@ namespace Tests
             Click(mine.btnShowCache);
             Assert.Single(Cards(mine.scrollViewControl));
             Assert.False(mine.goNoContentTip.activeSelf);
+            Engine.Frames(1);
+            Assert.All(new[] { "startGuard", "endGuard" }, guard => Assert.NotNull(mine.scrollViewControl.itemParent.Find(guard)));
             Click(mine.btnShowCache);
             Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 0));
             Assert.True(mine.goNoContentTip.activeSelf);
