@@ -91,7 +91,7 @@ public class ShoppingCartPreview : MonoBehaviour
                             int idx = size.IndexOf("cm", 0);
                             // Expects "L*W*H" before "cm", e.g. "120*60.5*75cm" becomes "尺寸:
                             // 120.00*60.50*75.00"; other formats are shown as they are.
-                            if (idx > 0)
+                            if (idx > 0 && size.Split('*').Length >= 3)
                             {
                                 size = size.Substring(0, idx);
                                 string[] sizeList = size.Split('*');
@@ -109,8 +109,8 @@ public class ShoppingCartPreview : MonoBehaviour
                         loadedTextureUrl = newLoadTexURL;
                         StartCoroutine(LoadTexture());
                     }
+                    UpdateInfo();
                 }
-                UpdateInfo();
             }
         }
     }

@@ -21,6 +21,7 @@ namespace Tests
         const string Anna = "a7f3c9e1d2b84f60";
         const string Ben = "b04e6a1f9c3d7e25";
         const string Chen = "c5d81b27e9f04a36";
+        const string Dana = "d19e4c7a2b6f8035";
 
         readonly ServerFixture server = new ServerFixture();
         readonly string previousServer = SimpleWebManager.SERVER_DEFAULT;
@@ -105,6 +106,10 @@ namespace Tests
 
                 cart = OpenCart(Ben, 0);
                 Totals(cart, "0", "￥0");
+
+                cart = OpenCart(Dana, 2);
+                Assert.Equal(new[] { "200*140cm", "尺寸: 45.00*52.00*80.00" }, Rows(cart).Select(p => p.lblSize.text));
+                Totals(cart, "2", "￥1198");
             }
             finally
             {
