@@ -52,6 +52,10 @@ public class UIView_QRScanner : UIView
         {
             Init();
         }
+        else
+        {
+            camTexture.Play();
+        }
     }
 
     void OnDisable()

@@ -225,6 +225,11 @@ namespace Tests
                 UIView_QRScanner scanner = Shown<UIView_QRScanner>();
                 UILabel result = scanner.GetComponentInChildren<UILabel>();
                 Assert.True(Engine.RunUntil(() => result.text == "hello"));
+                UIView_Tip tip = UIViewManager.Instance.GoTo<UIView_Tip>("tip", destroyOldView: false);
+                Engine.Frames(1);
+                Click(tip.btnGoBack);
+                Engine.Frames(1);
+                Assert.True(scanner.Visible);
 
                 WriteQrCode(image, "Scene:1001");
                 Assert.True(Engine.RunUntil(() => result.text == "Scene:1001"));
