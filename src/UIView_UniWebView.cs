@@ -68,6 +68,8 @@ public class UIView_UniWebView : UIView
 		// The web page is always shown in portrait.
 		Screen.orientation = ScreenOrientation.Portrait;
 		base.Show ();
+		if (null == _webView)
+			return;
 
 		_webView.enabled = true;
 		_webView.Show();
@@ -96,6 +98,8 @@ public class UIView_UniWebView : UIView
 	public override void Hide()
 	{
 		base.Hide();
+		if (null == _webView)
+			return;
 		_webView.Hide();
 		// The scheme is removed while hidden and added again in Show, so messages reach this view
 		// only while it is visible.
@@ -113,7 +117,7 @@ public class UIView_UniWebView : UIView
 		{
 			Close();
 		}
-		else if (buttonGO.transform == t)
+		else if (buttonGO.transform == t && null != _webView)
 		{
 			_webView.Load(this.addressInput.text);
 		}
