@@ -250,6 +250,8 @@ namespace Tests
                 shown = new GameObject("page" + page).transform;
                 onData(new PageResult<Transform> { Datas = new[] { shown }, Count = 1, PageCount = 3 });
             };
+            pager.Next();
+            pager.Last();
             pager.First();
             pager.Next();
             pager.Next();

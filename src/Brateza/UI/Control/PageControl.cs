@@ -104,7 +104,7 @@ namespace Brateza.UI.Control
 
         public void Next()
         {
-            if (pageIndex < GetPageCount() && null != this.PageRequired)
+            if (this.StartIndex <= pageIndex && pageIndex < GetPageCount() && null != this.PageRequired)
             {
                 // pageIndex moves only when the data arrives, so the callback may run later
                 // without skipping pages.
@@ -147,7 +147,7 @@ namespace Brateza.UI.Control
         public void Last()
         {
             int lastPage = GetPageCount();
-            if (pageIndex != lastPage && null != this.PageRequired)
+            if (pageIndex != lastPage && lastPage >= this.StartIndex && null != this.PageRequired)
             {
                 PageRequired(lastPage, pageSize, (data) =>
                 {
