@@ -73,6 +73,13 @@ namespace Tests
                 Assert.True(Engine.RunUntil(() => got.All(g => g != null)));
                 Assert.Equal(names.Select(n => "got/" + n), got);
                 Assert.Equal(2, server.Paths.Count(p => p == "/c"));
+
+                GameObject updater = new GameObject("ContinuationManager", typeof(Brateza.ContinuationManager));
+                string[] polled = new string[names.Length];
+                DownloadManager.StartTasks_EDITOR_NOTRUN(names.Select(n => new WWW(server.Url + n)).ToList(), (w, i) => polled[i] = w.text);
+                Assert.True(Engine.RunUntil(() => polled.All(g => g != null)));
+                Assert.Equal(got, polled);
+                UnityEngine.Object.DestroyImmediate(updater);
             }
         }
 

@@ -48,8 +48,16 @@ namespace Brateza {
 
 		private static void UpdateJobStates() {
 
+			// The wake-up actions run together, once every IntervalWakeup seconds.
+			double now = Time.realtimeSinceStartup;
+			bool wakeup = now - lastWakeTimeStamp >= IntervalWakeup;
+			if( wakeup ) {
+				lastWakeTimeStamp = now;
+			}
+
 			// Every job is polled each frame; i-- after RemoveAt keeps the next job from being
-			// skipped.
+			// skipped. A job leaves the queue before its continuation runs, so a continuation
+			// that throws runs once.
 			for( int i = 0; i < jobs.Count; i++ ) {
 				Job job = jobs[ i ];
 
@@ -57,15 +65,20 @@ namespace Brateza {
 					jobs.RemoveAt( i-- );
 				} else {
 					try{
+					if( wakeup && job.WakeupEditor != null ) {
+						job.WakeupEditor();
+					}
 					if( job.Completed() ) {
-						job.ContinueWith();
 						jobs.RemoveAt( i-- );
+						job.ContinueWith();
 					}
 					}
 					catch(Exception e){
 						Debug.LogError(e);
-						job.ContinueWith();
-						jobs.RemoveAt( i-- );
+						if( jobs.Remove( job ) ) {
+							i--;
+							job.ContinueWith();
+						}
 					}
 				}
 			}
