@@ -145,12 +145,11 @@ namespace Brateza.Melmelio.Model
         }
 
         /// <summary>
-        /// Uses the default reference hash, so two objects that are Equal can have different hashes
-        /// in dictionaries and sets.
+        /// Hashes the brand/type/prefabName path without case, as Equals compares it.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
         }
 
 

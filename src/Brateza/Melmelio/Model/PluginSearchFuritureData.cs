@@ -100,11 +100,11 @@ namespace Brateza.Melmelio.Model
         }
 
         /// <summary>
-        /// Reference hash while Equals compares paths, so equal items may hash apart.
+        /// Hashes the path without case, as Equals compares it; a null prefabName hashes to 0.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return prefabName == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
         }
         #endregion Public Methods 
     }
