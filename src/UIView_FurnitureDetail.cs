@@ -327,6 +327,7 @@ public class UIView_FurnitureDetail : UIView
 		goShoppingCartNum.SetActive(false);
 		SimpleWebManager.UnityFindProIsExistCart(this, UserInfo.Inst.credentialToken,
 		                                     fData.AttributesID, (isInCart, cartNum)=>{
+			if(fData != curFurnitureData) { return; }
 			Tool_Misc_Static.EnableButton(btnAddShoppingCart, true);
 			goShoppingCartNum.SetActive(cartNum > 0);
 			lblShoppingCartNum.text = cartNum.ToString();

@@ -274,6 +274,7 @@ public class UIView_Main : UIView
     protected override void CleanUp()
     {
         simpleExperience.SceneLoaded -= simpleExperience_SceneLoaded;
+        RoomFurnitureManager.Instance.onFurnitureLoading -= ProgressBarHandler.ShowProgress;
         simpleExperience.CleanUpScene();        
         base.CleanUp();
     }
