@@ -217,7 +217,7 @@ public class SimpleExperience :
         try
         {
             Uri uri = new Uri(url);
-            if (null != uri)
+            if (null != uri && IsShopServer(uri))
             {
                 Dictionary<string, string> dict = null;
                 if (!string.IsNullOrEmpty(uri.Query))
@@ -259,7 +259,7 @@ public class SimpleExperience :
                 else if (string.Equals(uri.LocalPath, "/Redirect", StringComparison.OrdinalIgnoreCase))
                 {
                     const string TARGET_KEY = "TARGET";
-                    if (dict.ContainsKey(TARGET_KEY))
+                    if (dict.ContainsKey(TARGET_KEY) && IsShopServer(new Uri(WWW.UnEscapeURL(dict[TARGET_KEY]))))
                     {
                         UIView_UniWebView webView = null;
                         if (null == (webView = UIViewManager.Instance.BackTo<UIView_UniWebView>()))
@@ -290,6 +290,12 @@ public class SimpleExperience :
         {
             Debug.LogError(string.Format("fail to process url {0} : {1}", url, e.Message));
         }
+    }
+
+    static bool IsShopServer(Uri uri)
+    {
+        Uri server = new Uri(SimpleWebManager.SERVER_DEFAULT);
+        return string.Equals(uri.Host, server.Host, StringComparison.OrdinalIgnoreCase) && (uri.Port != -1 ? uri.Port : 80) == server.Port;
     }
 
     internal IEnumerator OnGetUnityRunTimeParam(string escaped_jsonString)

@@ -53,11 +53,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// Opens scheme 1001 from a home page link with that key and turns the viewer from its
-        /// start point (-2.5, 1.6, 0) north, 30° down: the sofa ahead, the lamp to the left.
+        /// Sets the client to the server, opens scheme 1001 from a home page link with that key and
+        /// turns the viewer from its start point (-2.5, 1.6, 0) north, 30° down: the sofa ahead, the
+        /// lamp to the left.
         /// </summary>
         UIView_Main OpenScene(string key)
         {
+            SimpleWebManager.SERVER_DEFAULT = Server.BaseUrl;
             Server.OpenHomePage().GetComponentInChildren<UniWebView>().Navigate(Server.SceneLink("1001", key));
             Engine.Frames(1);
             UIView_Main main = Object.FindObjectOfType<UIView_Main>();

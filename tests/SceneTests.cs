@@ -352,6 +352,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ASceneLinkNamingAnotherServerOpensNothingAndKeepsTheServer()
+        {
+            web.Navigate(scene.Server.SceneLink("1001", "guest0001").Replace(":" + scene.Server.Port + "/", ":" + ServerFixture.FreePort() + "/"));
+            Engine.Frames(2);
+            Assert.Equal(scene.Server.BaseUrl, SimpleWebManager.SERVER_DEFAULT);
+            Assert.Null(Object.FindObjectOfType<UIView_Main>());
+        }
+
+        [Fact]
         public void UnknownSceneLeavesTheViewWaitingAndALinkWithoutKeyOpensNothing()
         {
             string log = Logged(() =>

@@ -90,12 +90,17 @@ namespace Tests
         }
 
         [Fact]
-        public void RedirectLinkLoadsItsTarget()
+        public void RedirectLinkLoadsItsTargetOnTheShopsServerOnly()
         {
             string target = server.BaseUrl + "app/shoppingcart/index";
             string link = server.SchemeLink("Redirect?TARGET=" + Uri.EscapeDataString(target));
 
-            string[] lines = RunPlayer("click UIView_AppStart/btnSkip", "wait 0.5", "web " + link, "wait 1.5", "show");
+            string[] lines;
+            using (ServerFixture other = new ServerFixture())
+            {
+                string elsewhere = server.SchemeLink("Redirect?TARGET=" + Uri.EscapeDataString(other.BaseUrl + "app/homepage/index"));
+                lines = RunPlayer("click UIView_AppStart/btnSkip", "wait 0.5", "web " + link, "wait 1.5", "web " + elsewhere, "wait 1.5", "show");
+            }
 
             string web = WebViewLine(lines);
             Assert.Contains(string.Format("url=\"{0}\"", target), web);
