@@ -232,7 +232,8 @@ public class UIView_UserScheme : UIView
 		{
 			// 可能已经销毁了
 			if(null != userSchemeList 
-			  && null != scrollViewControl)
+			  && null != scrollViewControl
+			  && !DisplayCache)
 			{
 				goLoading.SetActive(false);
 				int cnt = userSchemeList.Count;

@@ -347,6 +347,20 @@ namespace Tests
         }
 
         [Fact]
+        public void MySchemesArrivingAfterTheCacheButtonLeaveTheDownloadsListedAndShowWhenSwitchedBack()
+        {
+            UserInfo.Inst.credentialToken = Anna;
+            Download("1001");
+            UIView_UserScheme mine = UIViewManager.Instance.GoTo<UIView_UserScheme>();
+            Click(mine.btnShowCache);
+            Assert.Contains("GetUserSchemeData", Logged(() => Engine.RunUntil(() => false, 1f)));
+
+            Assert.Equal(new[] { "Nordic living room" }, Cards(mine.scrollViewControl).Select(p => p.lblSceneName_Designer.text));
+            Click(mine.btnShowCache);
+            Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 2));
+        }
+
+        [Fact]
         public void DeletingADownloadKeepsTheCachedFilesThatAnotherDownloadUses()
         {
             Download("1001", "1002");
