@@ -110,9 +110,7 @@ public class SchemePreview : MonoBehaviour
             // 建立或清除缓存的任务记录
             if (isClearingCache)
             {
-                // Dictionary.Add throws if this scheme ID already has an entry, e.g. when
-                // WaitForClear added one for an ID shared by another preview.
-                clearCachePercentDict.Add(unitySchemeID, 0f);
+                clearCachePercentDict[unitySchemeID] = 0f;
                 sptClearPercent.fillAmount = 0f;
             }
             else
@@ -135,6 +133,11 @@ public class SchemePreview : MonoBehaviour
             if (_unityScheme != value)
             {
                 _unityScheme = value;
+                // A countdown belongs to the scheme shown, so it ends when the view gets another one.
+                if (IsClearingCache && unitySchemeID != GetUnityScemeID(_unityScheme))
+                {
+                    IsClearingCache = false;
+                }
                 // The ID depends on SelectedApartmentID, so set that property before assigning the
                 // scheme, or the cache lookups use the bare scene ID.
                 unitySchemeID = GetUnityScemeID(_unityScheme);
@@ -312,6 +315,8 @@ public class SchemePreview : MonoBehaviour
             }
             // Blocks repeat taps until UpdateCacheStatus or an error response clears the flag.
             isDownLoading = true;
+            UnityScheme scheme = this._unityScheme;
+            string schemeID = unitySchemeID;
             WebManager.GetScene(this._unityScheme.SceneId, SelectedApartmentID, this._unityScheme.ArrangeStep, inout =>
             {
                 JsonModel<string> json = LitJson.JsonMapper.ToObject<JsonModel<string>>(inout.result);
@@ -327,10 +332,10 @@ public class SchemePreview : MonoBehaviour
                     {
                         // The cached entry takes the combined scheme/apartment ID, so cache
                         // lookups here and in the scene manager agree.
-                        runtimeParams.SceneInfo.ID = unitySchemeID;
-                        runtimeParams.SceneInfo.Designer = this._unityScheme.Designer;
-                        runtimeParams.SceneInfo.PreviewUrl = this._unityScheme.MainImgUrl;
-                        runtimeParams.SceneInfo.TimeStamp = this._unityScheme.CreateTime;
+                        runtimeParams.SceneInfo.ID = schemeID;
+                        runtimeParams.SceneInfo.Designer = scheme.Designer;
+                        runtimeParams.SceneInfo.PreviewUrl = scheme.MainImgUrl;
+                        runtimeParams.SceneInfo.TimeStamp = scheme.CreateTime;
                         SceneManager.RuntimePreference.AddiUnityFileBase = runtimeParams.Preference.AddiUnityFileBase;
                         SceneManager.RuntimePreference.FurnitureBase = runtimeParams.Preference.FurnitureBase;
                         SceneManager.RuntimePreference.ServerPageBase = runtimeParams.Preference.ServerPageBase;

@@ -347,6 +347,51 @@ namespace Tests
         }
 
         [Fact]
+        public void AClearCountingDownOnACardScrolledOnToAnotherDownloadEndsAndDeletesNothing()
+        {
+            Download("1001");
+            string json = File.ReadAllText(SceneFile("1001.scene"));
+            for (int id = 1002; id <= 1009; id++)
+            {
+                File.WriteAllText(SceneFile(id + ".scene"), json.Replace("1001", id.ToString()));
+            }
+            UIView_UserScheme mine = OpenDownloaded();
+            ScrollViewControl list = mine.scrollViewControl;
+            SchemePreview first = Cards(list).Single(p => list.GetItemIdx(p.transform) == 0);
+            string cleared = first.unityScheme.SceneId;
+
+            Click(Part(first, "btnClear"));
+            foreach (float value in new[] { 0.5f, 1f })
+            {
+                list.scrollBar.value = value;
+                Engine.Frames(1);
+            }
+            Assert.NotEqual(cleared, first.unityScheme.SceneId);
+            Engine.Frames(6 * 30);
+            Assert.Equal(9, Directory.GetFiles(Path.GetDirectoryName(SceneFile("1001.scene")), "*.scene").Length);
+            Assert.False(Part(first, "btnCancelClear").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ClearingADownloadAgainAfterItsListWasLeftMidCountdownTakesFiveSecondsAgain()
+        {
+            UserInfo.Inst.credentialToken = Ben;
+            Download("1001");
+            UIView_UserScheme mine = OpenDownloaded();
+            Click(Part(Cards(mine.scrollViewControl).Single(), "btnClear"));
+            Engine.Frames(30);
+            Click(mine.btnShowCache);
+            Assert.True(Engine.RunUntil(() => Cards(mine.scrollViewControl).Count == 0));
+
+            Click(mine.btnShowCache);
+            Click(Part(Cards(mine.scrollViewControl).Single(), "btnClear"));
+            Engine.Frames(140);
+            Assert.True(File.Exists(SceneFile("1001.scene")));
+            Engine.Frames(10);
+            Assert.False(File.Exists(SceneFile("1001.scene")));
+        }
+
+        [Fact]
         public void MySchemesArrivingAfterTheCacheButtonLeaveTheDownloadsListedAndShowWhenSwitchedBack()
         {
             UserInfo.Inst.credentialToken = Anna;
