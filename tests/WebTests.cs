@@ -120,6 +120,18 @@ namespace Tests
                 WWW cached = CacheManager.GetCache(plan + "?v=2", false);
                 Assert.True(Engine.RunUntil(() => cached.isDone));
                 Assert.Equal(new byte[] { 3 }, cached.bytes);
+                CacheManager.RegisterCache(plan + "?v=9", new byte[] { 4 });
+                CacheManager.RegisterCache(plan + "?v=10", new byte[] { 5 });
+                Assert.Equal(new byte[] { 5 }, File.ReadAllBytes(planFile));
+                Assert.False(CacheManager.Exist(plan + "?v=11"));
+
+                using (Listener server = new Listener((request, body) => new byte[] { 7 }))
+                {
+                    WWW sofa = new WWW(server.Url + "cache/sofa.bin?v=1");
+                    Assert.True(Engine.RunUntil(() => sofa.isDone));
+                    new CacheManager().UpdateCache(sofa);
+                    Assert.Equal(new byte[] { 7 }, File.ReadAllBytes(cachedFile(sofa.url)));
+                }
 
                 CacheManager.UpdateCacheInventoryStock(new[] { plan });
                 Assert.False(File.Exists(chairFile));
@@ -128,6 +140,7 @@ namespace Tests
                 CacheManager.UnregisterCache(new[] { plan });
                 Assert.False(File.Exists(planFile));
                 Assert.False(CacheManager.Exist(plan));
+                Assert.DoesNotContain("plan.bin", File.ReadAllText(planFile.Substring(0, planFile.IndexOf("/File/")) + "/inventoryList.csv"));
             }
             finally
             {

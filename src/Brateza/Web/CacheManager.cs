@@ -57,9 +57,8 @@ namespace Brateza.Web
 
         public void UpdateCache(WWW www)
         {
-            // Only requests already placed in pendingToUpdate are written to the cache; any other
-            // WWW is ignored.
-            if (pendingToUpdate.IndexOf(www) != -1)
+            // A finished download without error is written to the cache; any other WWW is ignored.
+            if (www.isDone && string.IsNullOrEmpty(www.error))
             {
                 RegisterCache(www.url, www.bytes);
             }
@@ -105,6 +104,7 @@ namespace Brateza.Web
 
             // Entries whose count has reached zero lose their file and index slot here.
             GC();
+            UpdateCacheInventory();
         }
 
         public static bool RegisterCache(string url, byte[] datas)
@@ -142,9 +142,8 @@ namespace Brateza.Web
             else
             {
                 CacheEntry oldEntry = cacheEntrys[index];
-                // Versions are the raw query strings compared ordinally, so "?v=10" sorts below
-                // "?v=9"; only a greater string replaces the stored file.
-                if (string.Compare(entry.Version, oldEntry.Version) > 0)
+                // Only a greater version replaces the stored file.
+                if (CompareVersion(entry.Version, oldEntry.Version) > 0)
                 {
                     CacheContent(datas, entry);       
 
@@ -168,9 +167,23 @@ namespace Brateza.Web
                 CacheEntry ce = cacheEntrys[index];
                 // An entry counts as present only when its stored version is not older than the
                 // requested query; with ignoreVersion, GetCache skips this check.
-                return string.Compare(u.Query, ce.Version) <= 0;
+                return CompareVersion(u.Query, ce.Version) <= 0;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Compares two version queries by their numbers, so "?v10" is newer than "?v9"; queries
+        /// without a number are compared as strings.
+        /// </summary>
+        private static int CompareVersion(string x, string y)
+        {
+            long a, b;
+            if (long.TryParse(x.TrimStart('?', 'v', '='), out a) && long.TryParse(y.TrimStart('?', 'v', '='), out b))
+            {
+                return a.CompareTo(b);
+            }
+            return string.Compare(x, y);
         }
 
         public static void UpdateCacheInventoryStock(string[] urls)
