@@ -250,7 +250,7 @@ public class SimpleWebManager
     {
         coroutineBehaviour.StartCoroutine(Request("Unity/Unity/AddToShoppingCart", delegate (string txt)
                  {
-                     JsonModel<EmptyJsonModel> returnValue = JsonMapper.ToObject<JsonModel<EmptyJsonModel>>(txt);
+                     JsonModel<EmptyJsonModel> returnValue = null == txt ? null : JsonMapper.ToObject<JsonModel<EmptyJsonModel>>(txt);
                      if(null != returnValue)
                      {
                          if (!returnValue.IsError)
@@ -267,6 +267,10 @@ public class SimpleWebManager
                                  onFail(returnValue.Message);
                              }
                          }
+                     }
+                     else if (onFail != null)
+                     {
+                         onFail(null);
                      }
                  }
                             , new string[]{

@@ -322,7 +322,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AddToCartRaisesTheBadgeWithTheGuestKeyAndAnUnknownKeyOpensTheLoginPage()
+        public void AddToCartRaisesTheBadgeWithTheGuestKeyComesBackWithoutTheServerAndAnUnknownKeyOpensTheLoginPage()
         {
             cartServer = new ServerFixture();
             OpenScene(Guest);
@@ -330,6 +330,10 @@ namespace Tests
             Assert.False(detail.goShoppingCartNum.activeSelf);
             AddToCart(detail, "1");
             AddToCart(detail, "2");
+            SimpleWebManager.SERVER_DEFAULT = string.Format("http://127.0.0.1:{0}/", ServerFixture.FreePort());
+            ClickAdd(detail);
+            Assert.True(Engine.RunUntil(() => detail.btnAddShoppingCart.collider.enabled));
+            Assert.Equal("2", detail.lblShoppingCartNum.text);
 
             SceneFixture.CloseViews(2);
             OpenScene("nobody");
