@@ -255,12 +255,13 @@ public class PlUploadClient
             try
             {
                 //response
-                var httpWebResponse = httpWebRequest.GetResponse();
-                var stream = httpWebResponse.GetResponseStream(); 
-                var streamReader = new StreamReader(stream); 
-				
-                // Any response without an exception counts as success, whatever the body says.
-                formFile.Result = streamReader.ReadToEnd(); 
+                using (var httpWebResponse = httpWebRequest.GetResponse())
+                using (var stream = httpWebResponse.GetResponseStream())
+                using (var streamReader = new StreamReader(stream))
+                {
+                    // Any response without an exception counts as success, whatever the body says.
+                    formFile.Result = streamReader.ReadToEnd();
+                }
                 
                 formFile.Success = true;
             }

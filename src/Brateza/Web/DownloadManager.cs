@@ -586,11 +586,8 @@ namespace Brateza.Web
                         if (showError)
                         {
                             Debug.LogError(error);
-                            completedCallback(null, i);
                         }
 
-                        // With showError set, the callback already gets null on every error before
-                        // any retry, so a single task can report several times.
                         if (retryCounts[i]++ < retryAmount)
                         {
                             www = new WWW(www.url);
@@ -602,7 +599,7 @@ namespace Brateza.Web
                             if (defaultUrl != null && null == defaultWWW && retryCounts[tasksCount] < retryAmount)
                             {
                                 defaultWWWs[i] = new WWW(defaultUrl);
-                                if (!string.IsNullOrEmpty(defaultWWWs[i].error))
+                                if (string.IsNullOrEmpty(defaultWWWs[i].error))
                                 {
                                     tasks[i] = defaultWWWs[i];
                                     retryCounts[tasksCount]++;

@@ -506,9 +506,11 @@ namespace Zaldaren.Cache
                     }));
 
                 // With no arrangement file the coroutine stops here. No final 1.0 progress is
-                // sent, the resource list is never saved, and the GameObject is left alive.
+                // sent and the resource list is never saved; the loader and its downloads are
+                // destroyed.
                 if (!arrangeFileGood)
                 {
+                    Destroy(gameObject);
                     yield break;
                 }
                 Debug.Log("Done loading arrangement file");
