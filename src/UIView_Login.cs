@@ -131,6 +131,7 @@ public class UIView_Login : Brateza.UI.Model.UIView
         {
             EnableErrorTip(errorTipAccount);
             lblErrorAccount.text = "网络无连接";
+            return;
         }
 
         // 默认为服务器
