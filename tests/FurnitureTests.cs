@@ -53,11 +53,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// Opens scheme 1001 from a home page link with that key and turns the viewer from its
-        /// start point (-2.5, 1.6, 0) north, 30° down: the sofa ahead, the lamp to the left.
+        /// Sets the client to the server, opens scheme 1001 from a home page link with that key and
+        /// turns the viewer from its start point (-2.5, 1.6, 0) north, 30° down: the sofa ahead, the
+        /// lamp to the left.
         /// </summary>
         UIView_Main OpenScene(string key)
         {
+            SimpleWebManager.SERVER_DEFAULT = Server.BaseUrl;
             Server.OpenHomePage().GetComponentInChildren<UniWebView>().Navigate(Server.SceneLink("1001", key));
             Engine.Frames(1);
             UIView_Main main = Object.FindObjectOfType<UIView_Main>();
@@ -320,7 +322,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AddToCartRaisesTheBadgeWithTheGuestKeyAndAnUnknownKeyOpensTheLoginPage()
+        public void AddToCartRaisesTheBadgeWithTheGuestKeyComesBackWithoutTheServerAndAnUnknownKeyOpensTheLoginPage()
         {
             cartServer = new ServerFixture();
             OpenScene(Guest);
@@ -328,6 +330,10 @@ namespace Tests
             Assert.False(detail.goShoppingCartNum.activeSelf);
             AddToCart(detail, "1");
             AddToCart(detail, "2");
+            SimpleWebManager.SERVER_DEFAULT = string.Format("http://127.0.0.1:{0}/", ServerFixture.FreePort());
+            ClickAdd(detail);
+            Assert.True(Engine.RunUntil(() => detail.btnAddShoppingCart.collider.enabled));
+            Assert.Equal("2", detail.lblShoppingCartNum.text);
 
             SceneFixture.CloseViews(2);
             OpenScene("nobody");
