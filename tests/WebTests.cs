@@ -63,7 +63,7 @@ namespace Tests
         {
             int failed = 0;
             using (Listener server = new Listener((request, body) =>
-                request.Url.AbsolutePath == "/c" && failed++ == 0 ? null : Encoding.UTF8.GetBytes("got" + request.Url.AbsolutePath)))
+                request.Url.AbsolutePath == "/c" && failed++ % 2 == 0 ? null : Encoding.UTF8.GetBytes("got" + request.Url.AbsolutePath)))
             {
                 string[] names = { "a", "b", "c", "d", "e", "f" };
                 string[] got = new string[names.Length];
@@ -79,6 +79,7 @@ namespace Tests
                 DownloadManager.StartTasks_EDITOR_NOTRUN(names.Select(n => new WWW(server.Url + n)).ToList(), (w, i) => polled[i] = w.text);
                 Assert.True(Engine.RunUntil(() => polled.All(g => g != null)));
                 Assert.Equal(got, polled);
+                Assert.Equal(4, server.Paths.Count(p => p == "/c"));
                 UnityEngine.Object.DestroyImmediate(updater);
             }
         }
