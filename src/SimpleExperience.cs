@@ -419,6 +419,10 @@ public class SimpleExperience :
                 }
 
                 int index = roomMgr.IndexOf(room);
+                if (index < 0 || null == roomMgr.roomDoors[index])
+                {
+                    continue;
+                }
 
                 foreach(GameObject door in roomMgr.roomDoors[index])
                 {

@@ -52,7 +52,9 @@ namespace Tests
                 rooms.Initialize(apt.Rooms);
                 Assert.Equal(new[] { apt.Living, apt.Bedroom }, rooms.subRooms);
                 Assert.Equal(new[] { apt.Bedroom, apt.Living }, rooms.FindRoomGroup(apt.Bedroom).OrderBy(r => r.name));
-                Assert.Equal(new[] { apt.JointDoor }, new DoorManager(apt.Rooms, rooms).GetAllJointDoorsTrans());
+                DoorManager doors = new DoorManager(apt.Rooms, rooms);
+                Assert.Equal(new[] { apt.JointDoor }, doors.GetAllJointDoorsTrans());
+                Assert.Equal(new[] { apt.JointDoor, apt.JointDoor }, doors.GetJointDoorsTrans(apt.Rooms.Children()));
 
                 Vector3 centre = Vector3.zero, inward = Vector3.zero;
                 Assert.True(rooms.GetOneMainDoorEnterPos(ref centre, ref inward));
@@ -113,7 +115,9 @@ namespace Tests
                 rooms.Initialize(apt.Rooms, info);
                 Assert.Equal(new[] { apt.Living, apt.Bedroom }, rooms.FindRoomGroup(apt.Bedroom));
                 Assert.Null(rooms.roomDoors[0][1]);
-                Assert.Equal(new[] { apt.JointDoor }, new DoorManager(apt.Rooms, rooms).GetAllJointDoorsTrans());
+                DoorManager doors = new DoorManager(apt.Rooms, rooms);
+                Assert.Equal(new[] { apt.JointDoor }, doors.GetAllJointDoorsTrans());
+                Assert.Equal(new[] { apt.JointDoor, apt.JointDoor }, doors.GetJointDoorsTrans(apt.Rooms.Children()));
 
                 rooms.SwitchToRoomGroup(new[] { apt.Bedroom });
                 Assert.Same(apt.Bedroom, apt.JointDoor.parent.parent);
@@ -149,7 +153,9 @@ namespace Tests
                 rooms.Initialize(apt.Rooms);
                 Assert.Equal(new[] { apt.Living }, rooms.FindRoomGroup(apt.Living));
                 Assert.Equal(new[] { apt.Bedroom }, rooms.FindRoomGroup(apt.Bedroom));
-                Assert.Equal(new[] { apt.JointDoor }, new DoorManager(apt.Rooms, rooms).GetAllJointDoorsTrans());
+                DoorManager doors = new DoorManager(apt.Rooms, rooms);
+                Assert.Equal(new[] { apt.JointDoor }, doors.GetAllJointDoorsTrans());
+                Assert.Equal(new[] { apt.JointDoor, apt.JointDoor }, doors.GetJointDoorsTrans(apt.Rooms.Children()));
             }
         }
     }

@@ -113,7 +113,7 @@ namespace ApartmentTools
       {
         Transform curRoomTrans = showRooms[i];
         int roomIndex = roomMgr.IndexOf(curRoomTrans);
-        GameObject[] doorsGO = roomMgr.roomDoors[roomIndex];
+        GameObject[] doorsGO = roomIndex < 0 ? null : roomMgr.roomDoors[roomIndex];
         if (null == doorsGO)
         {
           continue;
