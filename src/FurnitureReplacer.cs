@@ -77,7 +77,7 @@ public class FurnitureReplacer : MonoBehaviour
 		{
 			yield return www;
 
-			if (www != null)
+			if (string.IsNullOrEmpty(www.error))
 			{
 				updateCubemap = false;
 				Transform newObject = ProcessLoadedModel(www, brand, type, prefabName, db.furnitureBasePath);
@@ -105,7 +105,7 @@ public class FurnitureReplacer : MonoBehaviour
 						{
 							yield return textureWww;
 
-							if (textureWww != null)
+							if (string.IsNullOrEmpty(textureWww.error))
 							{
 								Texture2D texture = SceneMeshLoaderBase.ProcessU3DTexture(textureWww);
 								// The lookup uses the URL the response reports, so dictionary keys
@@ -213,7 +213,7 @@ public class FurnitureReplacer : MonoBehaviour
 		{
 			yield return www;
 
-			if (www != null)
+			if (string.IsNullOrEmpty(www.error))
 			{
 				using (System.IO.BinaryReader bundleReader = SevenZipHelper.byteArrayToReader(www.bytes))
 				{
@@ -244,7 +244,7 @@ public class FurnitureReplacer : MonoBehaviour
 					yield return www2;
 
 					// The placeholder may have been destroyed during the second download.
-					if (www2 != null && myTransform != null)
+					if (string.IsNullOrEmpty(www2.error) && myTransform != null)
 					{
 						using (System.IO.BinaryReader zipReader = SevenZipHelper.byteArrayToReader(www2.bytes))
 						{

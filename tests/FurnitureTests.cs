@@ -200,6 +200,13 @@ namespace Tests
             Click(detail.btnPrev);
             Assert.True(Engine.RunUntil(() => Model(detail) && Model(detail).name == previews[0].furnitureData.prefabName));
             Assert.Equal(1f, previews[1].transform.localScale.x);
+
+            RunTimePreference preference = RunTimePreference.Instance;
+            string furnitureBase = preference.furnitureBasePath;
+            preference.furnitureBasePath = string.Format("http://127.0.0.1:{0}/", ServerFixture.FreePort());
+            Click(detail.btnNext);
+            Assert.True(Engine.RunUntil(() => !detail.transform.Find("detailContainer").GetComponentInChildren<FurnitureReplacer>(), 5f));
+            preference.furnitureBasePath = furnitureBase;
         }
 
         [Fact]
