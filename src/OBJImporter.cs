@@ -169,7 +169,8 @@ public class OBJImporter
 		var allFacesIndies = new List<int[]>();		
 
 		var meshData = new MeshData();
-		MeshData curMeshData = null;
+		MeshData curMeshData = new MeshData { Name = "default" };
+		meshDataList.Add(curMeshData);
 
 		using (var reader = new StringReader(lines))
 		{
@@ -207,7 +208,7 @@ public class OBJImporter
 					case "vn":
 						normals.Add(new Vector3(-Convert.ToSingle(strArray[1], CultureInfo.InvariantCulture), Convert.ToSingle(strArray[2], CultureInfo.InvariantCulture), Convert.ToSingle(strArray[3], CultureInfo.InvariantCulture)));
 						break;
-					// An "f" before any "g" would throw, since curMeshData is still null.
+					// An "f" before any "g" goes to the group "default".
 					case "f":
 						// f 1/1/1 2/2/1 3/3/1 4/4/1
 						var i = 1;
@@ -242,9 +243,10 @@ public class OBJImporter
 								{
 									faceDataIndex[1] = Convert.ToInt32(faceData[1]);
 								}
-								// With a slash present, a third field is expected; "1/2" without a
-								// normal throws here.
-								faceDataIndex[2] = Convert.ToInt32(faceData[2]);
+								if (faceData.Length > 2)
+								{
+									faceDataIndex[2] = Convert.ToInt32(faceData[2]);
+								}
 							}
 							i++;
 

@@ -75,6 +75,11 @@ namespace Tests
             Assert.Equal(new[] { new Vector3(-2, 0, 0), new Vector3(-4, 2, 0), new Vector3(0, 0, 6) }, tri.vertices);
             Assert.Equal(new[] { 2, 1, 0 }, tri.triangles);
             Assert.Equal(3, tri.uv.Length);
+
+            Mesh loose = new OBJImporter("v 1 0 0\nv 2 0 0\nv 2 1 0\nvt 0.25 0.5\nf 1/1 2/1 3/1\n", 1f).GenerateMeshes(false).Single();
+            Assert.Equal("default", loose.name);
+            Assert.Equal(new[] { 2, 1, 0 }, loose.triangles);
+            Assert.Equal(new Vector2(-0.25f, 0.5f), loose.uv[2]);
         }
 
         static Vector2D[] Loop(params float[] xy)
