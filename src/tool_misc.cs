@@ -142,10 +142,10 @@ public class Tool_Misc : MonoBehaviour
 
         float guessW = maxW / d;
 
-        float neededAngleW = Mathf.Atan(guessW) * Mathf.Rad2Deg;
+        float neededAngleW = Mathf.Atan(guessW / cam.aspect) * Mathf.Rad2Deg;
 
         float neededAngle = Mathf.Max(
-            neededAngleH, neededAngleW / cam.aspect);
+            neededAngleH, neededAngleW);
 
         cam.fieldOfView = neededAngle * 2;
     }

@@ -123,6 +123,33 @@ namespace Tests
         }
 
         [Fact]
+        public void CameraFovFitsAWideTargetOnAWideScreen()
+        {
+            int screenWidth = Screen.width, screenHeight = Screen.height;
+            try
+            {
+                Screen.SetResolution(1600, 900, true);
+                Camera camera = Make("FitCamera").AddComponent<Camera>();
+                GameObject bench = Make("Bench");
+                bench.transform.position = new Vector3(0f, 0f, 10f);
+                Mesh mesh = new Mesh();
+                mesh.vertices = new[] { new Vector3(-4f, -0.5f, 0f), new Vector3(4f, -0.5f, 0f), new Vector3(4f, 0.5f, 0f), new Vector3(-4f, 0.5f, 0f) };
+                bench.AddComponent<MeshFilter>().sharedMesh = mesh;
+                Tool_Misc.AdjustCameraFov(camera, bench.transform);
+                foreach (Vector3 corner in mesh.vertices)
+                {
+                    Vector3 point = camera.WorldToScreenPoint(bench.transform.position + corner);
+                    Assert.InRange(point.x, -0.5f, 1600.5f);
+                    Assert.InRange(point.y, -0.5f, 900.5f);
+                }
+            }
+            finally
+            {
+                Screen.SetResolution(screenWidth, screenHeight, true);
+            }
+        }
+
+        [Fact]
         public void PixelFiltersComputeEachPixelFromItsColour()
         {
             Color a = new Color(0.2f, 0.4f, 0.6f, 1f);
