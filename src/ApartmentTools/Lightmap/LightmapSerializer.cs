@@ -81,8 +81,8 @@ namespace ApartmentTools.Lightmap
 
         public static void ClearBuffer()
         {
-            tmpBuffer = isUseBuffer ? new Dictionary<string, List<Renderer>>() : null;
-            bufferRoomsSet = isUseBuffer ? new HashSet<string>() : null;
+            // The setter discards the cache and, while buffering is on, starts an empty one.
+            IsUseBuffer = isUseBuffer;
         }
 
         /*lightmap location (Can auto reference)

@@ -26,7 +26,6 @@ namespace Brateza.Web
         private static readonly string TOO_LONG_PATH_DIRECTORY;
 
         private static List<CacheEntry> cacheEntrys = new List<CacheEntry>();
-        private static readonly List<WWW> pendingToUpdate = new List<WWW>();
 
         static CacheManager()
         {
