@@ -12,7 +12,7 @@ public class AppConstant {
 	public const string UnityTutorial_NewComer = "Unity_Tutorial_NewComer";
 	public const string App_NewComer = "App_NewComer";
 
-    public const string Test_SeverDefault = "Test_SERVER_DEFAULT";
+    public const string Test_ServerDefault = "Test_SERVER_DEFAULT";
 
-    public const ScreenOrientation DEFAULT_ORIENATION = ScreenOrientation.LandscapeLeft;
+    public const ScreenOrientation DEFAULT_ORIENTATION = ScreenOrientation.LandscapeLeft;
 }

@@ -133,7 +133,7 @@ public class SimpleExperience :
 
         escaped_jsonString_Start = string.Empty;
         runtimePreference = RunTimePreference.Instance;
-        string savedServer = PlayerPrefs.GetString(AppConstant.Test_SeverDefault);
+        string savedServer = PlayerPrefs.GetString(AppConstant.Test_ServerDefault);
         if (!string.IsNullOrEmpty(savedServer))
         {
             SimpleWebManager.SERVER_DEFAULT = savedServer;

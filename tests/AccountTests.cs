@@ -38,7 +38,7 @@ namespace Tests
         {
             SceneFixture.CloseViews(1);
             SimpleWebManager.SERVER_DEFAULT = scene.Server.BaseUrl;
-            PlayerPrefs.SetString(AppConstant.Test_SeverDefault, scene.Server.BaseUrl);
+            PlayerPrefs.SetString(AppConstant.Test_ServerDefault, scene.Server.BaseUrl);
         }
 
         static UIView_Login OpenLogin()
@@ -273,7 +273,7 @@ namespace Tests
             Click(config.btnClose);
             Engine.Frames(1);
             Assert.True(login.Visible);
-            Assert.Equal(chosen, PlayerPrefs.GetString(AppConstant.Test_SeverDefault));
+            Assert.Equal(chosen, PlayerPrefs.GetString(AppConstant.Test_ServerDefault));
             Assert.Equal(chosen, login.transform.Find("lblServer").GetComponent<UILabel>().text);
         }
 

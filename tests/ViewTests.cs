@@ -26,7 +26,7 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
             PlayerPrefs.SetString("App_NewComer", "NONEW");
-            PlayerPrefs.SetString(AppConstant.Test_SeverDefault, Server.BaseUrl);
+            PlayerPrefs.SetString(AppConstant.Test_ServerDefault, Server.BaseUrl);
             Experience = UnityPlayer.PlayerScene.Build();
             Engine.Frames(1);
         }

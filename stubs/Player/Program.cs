@@ -29,7 +29,7 @@ namespace UnityPlayer
             {
                 if (args[i] == "--server" && i + 1 < args.Length)
                 {
-                    PlayerPrefs.SetString(AppConstant.Test_SeverDefault, args[++i]);
+                    PlayerPrefs.SetString(AppConstant.Test_ServerDefault, args[++i]);
                 }
                 else if (args[i] == "--connection" && i + 1 < args.Length && connections.ContainsKey(args[i + 1]))
                 {
