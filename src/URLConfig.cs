@@ -8,8 +8,8 @@ public class URLConfig
 {
 	public const string LOGIN_URL = "Base/LoginAuth/Login";															// 登录
 	public const string REGISTER_URL = "Customer/BaseCustomer/Register";											// 注册
-	public const string SEND_VERTIFICATION_PHONE_URL = "Customer/BaseCustomer/SendRegisterPhone";					// 手机验证码
-	public const string SEND_VERTIFICATION_EMAIL_URL = "Customer/BaseCustomer/SendRegisterEmail";					// 邮箱验证码
+	public const string SEND_VERIFICATION_PHONE_URL = "Customer/BaseCustomer/SendRegisterPhone";					// 手机验证码
+	public const string SEND_VERIFICATION_EMAIL_URL = "Customer/BaseCustomer/SendRegisterEmail";					// 邮箱验证码
 
 	public const string GET_APP_TUTORIAL_URL = "Unity/Wapbrowser/GetAppTutorial";									// 获取App教程
 	public const string GET_APP_MAP_INFO_URL = "Unity/Wapbrowser/GetMap";											// 获取地图信息
@@ -31,7 +31,7 @@ public class URLConfig
 	public const string APP_SHOPPING_CART_HTML = "/app/shoppingcart/index";									// App购物车
 
 	public const string ADD_TO_SHOPPING_CART_URL = "Unity/Unity/AddToShoppingCart";									// 添加主商品到购物车
-	public const string GET_UNTIYSHOPPINGCART_URL = "Unity/Unity/UnityShoppingCart";									// 购物车界面
+	public const string GET_UNITYSHOPPINGCART_URL = "Unity/Unity/UnityShoppingCart";									// 购物车界面
 	public const string FIND_PRO_IS_EXIST_CART_URL = "Unity/Unity/UnityFindProIsExistCart";							// 检查商品是否存在购物车
 	public const string UPDATE_CART_QUANTITY_URL = "Unity/Unity/UpdateCartQuantity";								// 更新商品数量
 	public const string DELETE_SHOPPINGCART_URL = "Unity/Unity/DeleteShoppingCart";									// 删除购物车商品
@@ -40,7 +40,7 @@ public class URLConfig
 	/// <summary>
 	/// Filled with string.Format: {0} is the key, {1} the verify code.
 	/// </summary>
-	public const string EXCUTE_UNITY_REQUEST_FORMATTER = "Unity/Unity/UnityConfirmedOrder?key={0}&verifycode={1}";	// 执行Unity客户端请求链接地址
+	public const string EXECUTE_UNITY_REQUEST_FORMATTER = "Unity/Unity/UnityConfirmedOrder?key={0}&verifycode={1}";	// 执行Unity客户端请求链接地址
 
 	public const string PRODUCT_DETAIL_FORMATTER = "/App/Product/Details?productId={0}";							// 商品详情链接地址
 
