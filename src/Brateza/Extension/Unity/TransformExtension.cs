@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Brateza.Extension.Unity {
 	
-	public static class TransformExtensioin
+	public static class TransformExtension
 	{
 
 		/// <summary>
@@ -43,35 +43,35 @@ namespace Brateza.Extension.Unity {
 		{
 
 			// Breadth-first list: nearer levels come first in the result.
-			List<Transform> clildTransforms = new List<Transform>();
+			List<Transform> childTransforms = new List<Transform>();
 
 			int currentConsumeIndex = 0;
 
-			clildTransforms.Add( trans );//add self(parent) as first element
+			childTransforms.Add( trans );//add self(parent) as first element
 
-			while( currentConsumeIndex < clildTransforms.Count )
+			while( currentConsumeIndex < childTransforms.Count )
 			{
-				trans = clildTransforms[ currentConsumeIndex++ ];
+				trans = childTransforms[ currentConsumeIndex++ ];
 
 				foreach( var child in trans )
 				{
-					clildTransforms.Add( child as Transform );
+					childTransforms.Add( child as Transform );
 				}
 			}
 
-			clildTransforms.RemoveAt( 0 );//remove self(parent)
+			childTransforms.RemoveAt( 0 );//remove self(parent)
 
-			return clildTransforms.ToArray();
+			return childTransforms.ToArray();
 		}
 
 		/// <summary>
 		/// Against all its children to find components that meet certain rules
 		/// </summary>
-		public static T[] GetAllChildAs<T>( this Transform trans , Predicate<T> match , Predicate<Transform> ignorePredicator ) where T : UnityEngine.Component
+		public static T[] GetAllChildAs<T>( this Transform trans , Predicate<T> match , Predicate<Transform> ignorePredicate ) where T : UnityEngine.Component
 		{
 			// Unlike GetAllChild, the root's own component is included; an ignored child also
 			// prunes its whole subtree.
-			List<T> clildTransforms = new List<T>();
+			List<T> components = new List<T>();
 
 			List<Transform> deque = new List<Transform>();
 
@@ -86,19 +86,19 @@ namespace Brateza.Extension.Unity {
 				var component = trans.GetComponent<T>();
 				if( null != component ) {
 					if( match == null || match( component ) ) {
-						clildTransforms.Add( component );
+						components.Add( component );
 					}
 				}
 
 				foreach( var child in trans )
 				{
-					if( ignorePredicator == null || ! ignorePredicator( child as Transform) ) {
+					if( ignorePredicate == null || ! ignorePredicate( child as Transform) ) {
 						deque.Add( child as Transform );
 					}
 				}
 			}
 
-			return clildTransforms.ToArray();
+			return components.ToArray();
 		}
 
 		/// <summary>
