@@ -8,7 +8,7 @@ namespace Brateza.Melmelio.Model
     /// 家具json数据结构
     /// </summary>
     [Serializable]
-    public class PluginSearchFuritureData
+    public class PluginSearchFurnitureData
     {
         #region Class Fields (14)
 
@@ -61,7 +61,7 @@ namespace Brateza.Melmelio.Model
         /// <returns>当这三个字段相等的时候返回true，否则返回false</returns>
         public override bool Equals(object obj)
         {
-            PluginSearchFuritureData objData = obj as PluginSearchFuritureData;
+            PluginSearchFurnitureData objData = obj as PluginSearchFurnitureData;
 
             if (objData == null)
             {
