@@ -57,7 +57,7 @@ namespace Brateza.Web {
 
 		public static readonly string KEY_APARTMENT_ID = "apartmentID";
 
-		public static readonly string KEY_RESQUEST_ID = "requestId";
+		public static readonly string KEY_REQUEST_ID = "requestId";
 
 		public static readonly string KEY_APARTMENT_SELECT_ROOM = "apartmentRoomName";
 
@@ -158,12 +158,12 @@ namespace Brateza.Web {
 		public static void Apply3DExperience(string token, string sceneID, string apartmentID, bool withHistory = false) {
 			// Passes "history" as the last URL argument when asked for, and an empty string
 			// otherwise, so the argument count stays fixed.
-			string text = (!withHistory) ? string.Empty : "history";
+			string historyFlag = (!withHistory) ? string.Empty : "history";
 			Tools_ConnectServer.OpenServerUrl(ServerURLs.APPLY_3D_EXPERIENCE_URL, new object[] {
 				token,
 				apartmentID,
 				sceneID,
-				text
+				historyFlag
 			});
 		}
 
@@ -179,14 +179,13 @@ namespace Brateza.Web {
 		}
 
 		public static void UploadUnityLog(UnityLog unityLog) {
-			string text = JsonMapper.ToJson(unityLog);
-			StringBuilder stringBuilder = new StringBuilder(text);
+			string json = JsonMapper.ToJson(unityLog);
 			// ASCII encoding turns every non-ASCII character, including Chinese text in the
 			// message, into '?' before the Base64 step.
-			byte[] bytes = Encoding.ASCII.GetBytes(stringBuilder.ToString());
-			string text2 = Convert.ToBase64String(bytes);
+			byte[] bytes = Encoding.ASCII.GetBytes(json);
+			string base64 = Convert.ToBase64String(bytes);
 			Tools_ConnectServer.OpenServerUrl(ServerURLs.UPLOAD_UNITY_LOG_URL, new object[] {
-				text2
+				base64
 			});
 		}
 
@@ -262,7 +261,7 @@ namespace Brateza.Web {
 				token,
 				WebManager.KEY_SCENE_ID,
 				sceneID,
-				WebManager.KEY_RESQUEST_ID,
+				WebManager.KEY_REQUEST_ID,
 				requestID,
 				WebManager.KEY_ARRANGE_DATA,
 				arrangeData
@@ -274,11 +273,11 @@ namespace Brateza.Web {
 		}
 
 		public static void SaveSetting(Setting setting) {
-			string text = JsonMapper.ToJson(setting);
+			string settingJson = JsonMapper.ToJson(setting);
 			// No callback is passed, so the result of the save is never seen.
 			WebManager.Request(ServerURLs.SAVE_SETTING_URL, new string[] {
 				WebManager.KEY_SAVE_SETTING,
-				text
+				settingJson
 			}, null, null, null, null);
 		}
 
@@ -313,10 +312,10 @@ namespace Brateza.Web {
 			}, null);
 		}
 
-		public static void ApplyLightmapRender(string token, string sceenID, string requestId) {
+		public static void ApplyLightmapRender(string token, string sceneID, string requestId) {
 			Tools_ConnectServer.OpenServerUrl(ServerURLs.APPLY_LIGHTMAP_RENDER, new object[] {
 				token,
-				sceenID,
+				sceneID,
 				requestId
 			});
 		}
@@ -356,23 +355,23 @@ namespace Brateza.Web {
 				jsonModel.IsError = false;
 				// RemoveEmptyEntries drops empty segments, so an empty query or a trailing ';'
 				// adds no product, and an empty list gives a page with Count 0.
-				string[] array = queryList.Split(new string[] {
+				string[] entries = queryList.Split(new string[] {
 					WebManager.ATTRIBUTE_SEPARATOR
 			}, StringSplitOptions.RemoveEmptyEntries);
 				Dictionary<string, List<FurnitureAttribute>> furnitureAttributeTemplate = WebManager.GetFurnitureAttributeTemplate();
-				List<List<FurnitureAttribute>> list = WebManager.Combine(furnitureAttributeTemplate);
-				FurnitureData[] array2 = new FurnitureData[array.Length];
-				for(int j = 0; j < array.Length; j++) {
-					string text = array[j];
+				List<List<FurnitureAttribute>> combinations = WebManager.Combine(furnitureAttributeTemplate);
+				FurnitureData[] furnitureDatas = new FurnitureData[entries.Length];
+				for(int j = 0; j < entries.Length; j++) {
+					string entry = entries[j];
 					// Combinations are reused round robin, so product j gets combination j %
-					// list.Count; with 125 combinations, product 125 gets the same attributes as
-					// product 0. Each entry must split on '/' into at least three parts, or
-					// GenFurnitureData throws.
-					FurnitureData furnitureData = WebManager.GenFurnitureData(j.ToString(), furnitureAttributeTemplate, list[j % list.Count], text.Split(WebManager.PRODUCT_FLAG_SPLITTER));
-					array2[j] = furnitureData;
+					// combinations.Count; with 125 combinations, product 125 gets the same
+					// attributes as product 0. Each entry must split on '/' into at least three
+					// parts, or GenFurnitureData throws.
+					FurnitureData furnitureData = WebManager.GenFurnitureData(j.ToString(), furnitureAttributeTemplate, combinations[j % combinations.Count], entry.Split(WebManager.PRODUCT_FLAG_SPLITTER));
+					furnitureDatas[j] = furnitureData;
 				}
-				pageResult.Datas = array2;
-				pageResult.Count = array2.Length;
+				pageResult.Datas = furnitureDatas;
+				pageResult.Count = furnitureDatas.Length;
 				// All generated products go back in one page, whatever paging the caller asked
 				// for.
 				pageResult.PageCount = 1;
@@ -391,19 +390,19 @@ namespace Brateza.Web {
 				JsonModel<PageResult<FurnitureData>> jsonModel = new JsonModel<PageResult<FurnitureData>>();
 				PageResult<FurnitureData> pageResult = new PageResult<FurnitureData>();
 				jsonModel.IsError = false;
-				string[] array = showList.Split(new string[] {
+				string[] entries = showList.Split(new string[] {
 					WebManager.ATTRIBUTE_SEPARATOR
 			}, StringSplitOptions.RemoveEmptyEntries);
 				Dictionary<string, List<FurnitureAttribute>> furnitureAttributeTemplate = WebManager.GetFurnitureAttributeTemplate();
-				List<List<FurnitureAttribute>> list = WebManager.Combine(furnitureAttributeTemplate);
-				FurnitureData[] array2 = new FurnitureData[array.Length];
-				for(int j = 0; j < array.Length; j++) {
-					string text = array[j];
-					FurnitureData furnitureData = WebManager.GenFurnitureData(j.ToString(), furnitureAttributeTemplate, list[j % list.Count], text.Split(WebManager.PRODUCT_FLAG_SPLITTER));
-					array2[j] = furnitureData;
+				List<List<FurnitureAttribute>> combinations = WebManager.Combine(furnitureAttributeTemplate);
+				FurnitureData[] furnitureDatas = new FurnitureData[entries.Length];
+				for(int j = 0; j < entries.Length; j++) {
+					string entry = entries[j];
+					FurnitureData furnitureData = WebManager.GenFurnitureData(j.ToString(), furnitureAttributeTemplate, combinations[j % combinations.Count], entry.Split(WebManager.PRODUCT_FLAG_SPLITTER));
+					furnitureDatas[j] = furnitureData;
 				}
-				pageResult.Datas = array2;
-				pageResult.Count = array2.Length;
+				pageResult.Datas = furnitureDatas;
+				pageResult.Count = furnitureDatas.Length;
 				pageResult.PageCount = 1;
 				jsonModel.Data = pageResult;
 				return JsonMapper.ToJson(jsonModel);
@@ -443,10 +442,10 @@ namespace Brateza.Web {
 				JsonModel<FurnitureData> jsonModel = new JsonModel<FurnitureData>();
 				jsonModel.IsError = false;
 				Dictionary<string, List<FurnitureAttribute>> furnitureAttributeTemplate = WebManager.GetFurnitureAttributeTemplate();
-				List<List<FurnitureAttribute>> list = WebManager.Combine(furnitureAttributeTemplate);
-				// list[0] is the combination of the first value of every attribute type.
+				List<List<FurnitureAttribute>> combinations = WebManager.Combine(furnitureAttributeTemplate);
+				// combinations[0] is the combination of the first value of every attribute type.
 				FurnitureData data = new FurnitureData {
-					attributes = list[0],
+					attributes = combinations[0],
 					attributeTemplates = furnitureAttributeTemplate
 				};
 				jsonModel.Data = data;
@@ -631,83 +630,84 @@ namespace Brateza.Web {
 		/// IDs. The three keys are the only attribute types the sample data ever holds.
 		/// </summary>
 		private static Dictionary<string, List<FurnitureAttribute>> GetFurnitureAttributeTemplate() {
-			Dictionary<string, List<FurnitureAttribute>> dictionary = new Dictionary<string, List<FurnitureAttribute>>();
-			List<FurnitureAttribute> list = new List<FurnitureAttribute>();
-			string text = "颜色";
+			Dictionary<string, List<FurnitureAttribute>> template = new Dictionary<string, List<FurnitureAttribute>>();
+			List<FurnitureAttribute> attributes = new List<FurnitureAttribute>();
+			string attributeType = "颜色";
 			// Each group draws five random labels, and a label also serves as the ID, so two
 			// attributes in one group can share an ID. The ranges 0..99, 100..199 and 200..299
 			// keep the three groups from colliding with each other.
 			for(int i = 0; i < 5; i++) {
 				FurnitureAttribute furnitureAttribute = new FurnitureAttribute();
-				furnitureAttribute.AttributeType = text;
+				furnitureAttribute.AttributeType = attributeType;
 				furnitureAttribute.Lable = UnityEngine.Random.Range(0, 100).ToString();
 				furnitureAttribute.ID = furnitureAttribute.Lable;
-				list.Add(furnitureAttribute);
+				attributes.Add(furnitureAttribute);
 			}
-			dictionary.Add(text, list);
-			list = new List<FurnitureAttribute>();
-			text = "材质";
+			template.Add(attributeType, attributes);
+			attributes = new List<FurnitureAttribute>();
+			attributeType = "材质";
 			for(int j = 0; j < 5; j++) {
-				FurnitureAttribute furnitureAttribute2 = new FurnitureAttribute();
-				furnitureAttribute2.AttributeType = text;
-				furnitureAttribute2.Lable = UnityEngine.Random.Range(100, 200).ToString();
-				furnitureAttribute2.ID = furnitureAttribute2.Lable;
-				list.Add(furnitureAttribute2);
+				FurnitureAttribute furnitureAttribute = new FurnitureAttribute();
+				furnitureAttribute.AttributeType = attributeType;
+				furnitureAttribute.Lable = UnityEngine.Random.Range(100, 200).ToString();
+				furnitureAttribute.ID = furnitureAttribute.Lable;
+				attributes.Add(furnitureAttribute);
 			}
-			dictionary.Add(text, list);
-			list = new List<FurnitureAttribute>();
-			text = "尺寸";
+			template.Add(attributeType, attributes);
+			attributes = new List<FurnitureAttribute>();
+			attributeType = "尺寸";
 			for(int k = 0; k < 5; k++) {
-				FurnitureAttribute furnitureAttribute3 = new FurnitureAttribute();
-				furnitureAttribute3.AttributeType = text;
-				furnitureAttribute3.Lable = UnityEngine.Random.Range(200, 300).ToString();
-				furnitureAttribute3.ID = furnitureAttribute3.Lable;
-				list.Add(furnitureAttribute3);
+				FurnitureAttribute furnitureAttribute = new FurnitureAttribute();
+				furnitureAttribute.AttributeType = attributeType;
+				furnitureAttribute.Lable = UnityEngine.Random.Range(200, 300).ToString();
+				furnitureAttribute.ID = furnitureAttribute.Lable;
+				attributes.Add(furnitureAttribute);
 			}
-			dictionary.Add(text, list);
-			return dictionary;
+			template.Add(attributeType, attributes);
+			return template;
 		}
 
 		/// <summary>
 		/// Builds the cartesian product of the attribute lists, one entry per combination, in the
 		/// dictionary's key enumeration order. Each inner list holds one attribute from every key.
 		/// With three keys of five values each this yields 5 * 5 * 5 = 125 combinations of three
-		/// attributes. An empty dictionary makes list[0] throw.
+		/// attributes. An empty dictionary makes keys[0] throw.
 		/// </summary>
 		private static List<List<FurnitureAttribute>> Combine(Dictionary<string, List<FurnitureAttribute>> dictFurnitureAttributes) {
-			List<string> list = dictFurnitureAttributes.Keys.ToArray<string>().ToList<string>();
-			int count = list.Count;
-			List<List<FurnitureAttribute>> list2 = new List<List<FurnitureAttribute>>();
-			List<List<FurnitureAttribute>> list3 = new List<List<FurnitureAttribute>>();
-			List<FurnitureAttribute> list4 = dictFurnitureAttributes[list[0]];
-			int count2 = list4.Count;
-			for(int i = 0; i < count2; i++) {
-				List<FurnitureAttribute> list5 = new List<FurnitureAttribute>();
-				list5.Add(list4[i]);
-				list2.Add(list5);
+			List<string> keys = dictFurnitureAttributes.Keys.ToList();
+			int keyCount = keys.Count;
+			List<List<FurnitureAttribute>> combinations = new List<List<FurnitureAttribute>>();
+			List<List<FurnitureAttribute>> nextCombinations = new List<List<FurnitureAttribute>>();
+			List<FurnitureAttribute> firstValues = dictFurnitureAttributes[keys[0]];
+			int firstCount = firstValues.Count;
+			for(int i = 0; i < firstCount; i++) {
+				List<FurnitureAttribute> combination = new List<FurnitureAttribute>();
+				combination.Add(firstValues[i]);
+				combinations.Add(combination);
 			}
-			for(int j = 1; j < count; j++) {
-				string key = list[j];
-				List<FurnitureAttribute> list6 = dictFurnitureAttributes[key];
-				int count3 = list2.Count;
-				for(int k = 0; k < count3; k++) {
-					// The inner bound is the size of the first key's list, not list6.Count, so
+			for(int j = 1; j < keyCount; j++) {
+				string key = keys[j];
+				List<FurnitureAttribute> values = dictFurnitureAttributes[key];
+				int combinationCount = combinations.Count;
+				for(int k = 0; k < combinationCount; k++) {
+					// The inner bound is the size of the first key's list, not values.Count, so
 					// every later list is assumed to have at least as many entries as the first. A
 					// shorter list throws; extra entries in a longer one are never used.
-					for(int l = 0; l < count2; l++) {
-						List<FurnitureAttribute> list7 = new List<FurnitureAttribute>();
-						list7.AddRange(list2[k]);
-						list7.Add(list6[l]);
-						list3.Add(list7);
+					for(int l = 0; l < firstCount; l++) {
+						List<FurnitureAttribute> extended = new List<FurnitureAttribute>();
+						extended.AddRange(combinations[k]);
+						extended.Add(values[l]);
+						nextCombinations.Add(extended);
 					}
 				}
-				// list3 is the work buffer for the next round; it is copied into list2 and cleared
-				// so each pass extends the combinations built so far by one more key.
-				list2.Clear();
-				list2.AddRange(list3);
-				list3.Clear();
+				// nextCombinations is the work buffer for the next round; it is copied into
+				// combinations and cleared so each pass extends the combinations built so far by
+				// one more key.
+				combinations.Clear();
+				combinations.AddRange(nextCombinations);
+				nextCombinations.Clear();
 			}
-			return list2;
+			return combinations;
 		}
 
 		/// <summary>
@@ -724,8 +724,8 @@ namespace Brateza.Web {
 			// The int overload of Random.Range excludes the upper bound, so both prices land in
 			// 100..999 and are drawn independently, which means the actual price may be higher
 			// than the listed one.
-			furnitureData.price = (decimal)UnityEngine.Random.Range(100, 1000);
-			furnitureData.actualPrice = (decimal)UnityEngine.Random.Range(100, 1000);
+			furnitureData.price = UnityEngine.Random.Range(100, 1000);
+			furnitureData.actualPrice = UnityEngine.Random.Range(100, 1000);
 			furnitureData.attributeTemplates = dictTemplate;
 			return furnitureData;
 		}
