@@ -98,16 +98,16 @@ namespace Brateza.Web
                         progress += w.progress;
                 }
                 progress += finishedCount;
-                float Percent = 0;
+                float percent = 0;
 
                 // Compared against a small threshold instead of zero because taskCount is a float,
                 // so an empty list returns 0 and never divides.
                 if(taskCount > 0.01f)
                 {
-                    Percent = progress / taskCount;
-                    Assert.die(Percent <= 1, null);
+                    percent = progress / taskCount;
+                    Assert.die(percent <= 1, null);
                 }
-                return Percent;
+                return percent;
             }
             else
                 return 0;
@@ -402,33 +402,33 @@ namespace Brateza.Web
             List<string> waitingTasks = new List<string>(urls);
 
             this.CurrentTaskCount = waitingTasks.Count;
-            int waitingTasksi = 0;
-            int[] currentTaskcount = new int[this.ConcurrentCount];
-            int[] currentTaskcountIndex = new int[this.ConcurrentCount];
+            int nextUrlIndex = 0;
+            int[] slotRetryCounts = new int[this.ConcurrentCount];
+            int[] slotUrlIndices = new int[this.ConcurrentCount];
             this.CompletedTaskCount = 0;
             int count = 0;
-            var list = new List<WWW>();
+            var slots = new List<WWW>();
 
             // Fills the first wave with one loopInterval pause between starts. Invalid URLs are
             // reported as null at once and do not take a slot.
-            while(count < this.ConcurrentCount && waitingTasksi < this.CurrentTaskCount)
+            while(count < this.ConcurrentCount && nextUrlIndex < this.CurrentTaskCount)
             {
                 WWW www = null;
-                if ((www = GetWWW(urls[waitingTasksi])) != null)
+                if ((www = GetWWW(urls[nextUrlIndex])) != null)
                 {
-                    list.Add(www);
-                    currentTaskcountIndex[count++] = waitingTasksi;
+                    slots.Add(www);
+                    slotUrlIndices[count++] = nextUrlIndex;
                 }
                 else
                 {
                     this.CompletedTaskCount++;
                     if (wwwCompletedCallback != null)
                     {
-                        wwwCompletedCallback(null, waitingTasksi);
+                        wwwCompletedCallback(null, nextUrlIndex);
                     }
                 }
                 yield return new WaitForSeconds(this.loopInterval);
-                waitingTasksi ++;
+                nextUrlIndex ++;
             }
 
             this.ongoingProgress = 0;
@@ -437,9 +437,9 @@ namespace Brateza.Web
             {
                 this.ongoingProgress = 0;
                 int taskCount = 0;
-                for (int i = 0; i < list.Count; ++i)
+                for (int i = 0; i < slots.Count; ++i)
                 {
-                    WWW www = list[i];
+                    WWW www = slots[i];
                     if (www == null)
                         continue;
                     string error = www.error;
@@ -449,18 +449,18 @@ namespace Brateza.Web
                         // The cache key is the unescaped URL from the input array.
                         if (this.CacheUrl)
                         {
-                            CacheManager.RegisterCache(urls[currentTaskcountIndex[i]], www.bytes);
+                            CacheManager.RegisterCache(urls[slotUrlIndices[i]], www.bytes);
                         }
 
                         if (wwwCompletedCallback != null)
                         {
-                            wwwCompletedCallback(www, currentTaskcountIndex[i]);
+                            wwwCompletedCallback(www, slotUrlIndices[i]);
                         }
 
                         WWW w = null;
-                        while(waitingTasksi < this.CurrentTaskCount)
+                        while(nextUrlIndex < this.CurrentTaskCount)
                         {
-                            if((w = GetWWW(urls[waitingTasksi])) != null)
+                            if((w = GetWWW(urls[nextUrlIndex])) != null)
                             {
                                 break;
                             }
@@ -468,20 +468,20 @@ namespace Brateza.Web
                             {
                                 if (wwwCompletedCallback != null)
                                 {
-                                    wwwCompletedCallback(null, waitingTasksi);
+                                    wwwCompletedCallback(null, nextUrlIndex);
                                 }
 
                                 this.CompletedTaskCount++;
                             }
-                            waitingTasksi++;
+                            nextUrlIndex++;
                         }
                             
                         // A null slot is skipped from then on. Once the queue is empty,
-                        // waitingTasksi runs past the end and the index kept for that slot is
+                        // nextUrlIndex runs past the end and the index kept for that slot is
                         // never read again.
-                        list[i] = w;//if w == null, then task over!
-                        currentTaskcount[i] = 0;
-                        currentTaskcountIndex[i] = waitingTasksi++;
+                        slots[i] = w;//if w == null, then task over!
+                        slotRetryCounts[i] = 0;
+                        slotUrlIndices[i] = nextUrlIndex++;
                         // Counted after the callback so that Percentage never reaches 1 before the
                         // last result has been delivered.
                         this.CompletedTaskCount++;
@@ -491,22 +491,22 @@ namespace Brateza.Web
                         LogManager.Log(string.Format("{0} Fail :{1}", www.url, error), Level.Error);
                         // Each slot keeps its own retry counter and resets it to zero whenever it
                         // moves on to a new URL.
-                        if (currentTaskcount[i]++ < this.RetryAmount)
+                        if (slotRetryCounts[i]++ < this.RetryAmount)
                         {
-                            list[i] = GetWWW(www.url);
+                            slots[i] = GetWWW(www.url);
                         }
                         else
                         {
                             www.Dispose();
                             if (wwwCompletedCallback != null)
                             {
-                                wwwCompletedCallback(null, currentTaskcountIndex[i]);
+                                wwwCompletedCallback(null, slotUrlIndices[i]);
                             }
 
                             WWW w = null;
-                            while (waitingTasksi < this.CurrentTaskCount)
+                            while (nextUrlIndex < this.CurrentTaskCount)
                             {
-                                if ((w = GetWWW(urls[waitingTasksi])) != null)
+                                if ((w = GetWWW(urls[nextUrlIndex])) != null)
                                 {
                                     break;
                                 }
@@ -514,15 +514,15 @@ namespace Brateza.Web
                                 {
                                     if (wwwCompletedCallback != null)
                                     {
-                                        wwwCompletedCallback(null, waitingTasksi);
+                                        wwwCompletedCallback(null, nextUrlIndex);
                                     }
                                     this.CompletedTaskCount++;
                                 }
-                                waitingTasksi++;
+                                nextUrlIndex++;
                             }
-                            list[i] = w;//if w == null, then task over!
-                            currentTaskcount[i] = 0;
-                            currentTaskcountIndex[i] = waitingTasksi++;
+                            slots[i] = w;//if w == null, then task over!
+                            slotRetryCounts[i] = 0;
+                            slotUrlIndices[i] = nextUrlIndex++;
                             this.CompletedTaskCount++;
                         }
                     }
@@ -560,8 +560,8 @@ namespace Brateza.Web
             int tasksCount = tasks.Count;
             int[] retryCounts = new int[tasksCount + 1];
             WWW[] defaultWWWs = new WWW[tasksCount];
-            bool allComplette = false;
-            ContinuationManager.Add(() => allComplette, () => { }, () =>
+            bool allComplete = false;
+            ContinuationManager.Add(() => allComplete, () => { }, () =>
             {
                 var finishedLoadingCount = 0;
                 for (int i = 0; i < tasksCount; ++i)
@@ -617,7 +617,7 @@ namespace Brateza.Web
 
                 if (finishedLoadingCount == tasksCount)
                 {
-                    allComplette = true;
+                    allComplete = true;
                     foreach (var w in defaultWWWs)
                     {
                         if (w != null)
