@@ -25,7 +25,7 @@ namespace Brateza.Web
         private static readonly string INVENTORY_DIRECTORY;
         private static readonly string TOO_LONG_PATH_DIRECTORY;
 
-        private static List<CacheEntry> cacheEntrys = new List<CacheEntry>();
+        private static List<CacheEntry> cacheEntries = new List<CacheEntry>();
 
         static CacheManager()
         {
@@ -48,9 +48,9 @@ namespace Brateza.Web
             {
             }
             // An empty index file makes the JSON reader return null, so the list is recreated.
-            if (cacheEntrys == null)
+            if (cacheEntries == null)
             {
-                cacheEntrys = new List<CacheEntry>();
+                cacheEntries = new List<CacheEntry>();
             }
         }
 
@@ -65,14 +65,14 @@ namespace Brateza.Web
 
         public static WWW GetCache(string url, bool ignoreVersion)
         {
-            int rtn = -1;
+            int index = -1;
             if (ignoreVersion || Exist(url))
             {
-                rtn = IndexOf(url);
+                index = IndexOf(url);
             }            
-            if (rtn >= 0)
+            if (index >= 0)
             {
-                CacheEntry ce = cacheEntrys[rtn];
+                CacheEntry ce = cacheEntries[index];
                 // CachePath comes from Uri.LocalPath and starts with a slash, giving a doubled
                 // separator that the file URL tolerates.
                 string wwwLoc = string.Format("file:///{0}/{1}", INVENTORY_DIRECTORY, ce.CachePath);
@@ -90,7 +90,7 @@ namespace Brateza.Web
                 int index = IndexOf(urls[i]);
                 if (index >= 0)
                 {
-                    CacheEntry info = cacheEntrys[index];
+                    CacheEntry info = cacheEntries[index];
 
                     // The count never goes below zero, so repeated unregistering of one URL stays
                     // at zero.
@@ -127,8 +127,8 @@ namespace Brateza.Web
                     entry.ReferenceCount += 1;
 
                     // BinarySearch returned the bitwise complement of the insertion point, so
-                    // ~index keeps cacheEntrys sorted by Url, which every later IndexOf relies on.
-                    cacheEntrys.Insert(~index, entry);                    
+                    // ~index keeps cacheEntries sorted by Url, which every later IndexOf relies on.
+                    cacheEntries.Insert(~index, entry);                    
                     UpdateCacheInventory();
                     return true;
                 }
@@ -140,7 +140,7 @@ namespace Brateza.Web
             }
             else
             {
-                CacheEntry oldEntry = cacheEntrys[index];
+                CacheEntry oldEntry = cacheEntries[index];
                 // Only a greater version replaces the stored file.
                 if (CompareVersion(entry.Version, oldEntry.Version) > 0)
                 {
@@ -149,7 +149,7 @@ namespace Brateza.Web
                     entry.ReferenceCount += 1;
                     // The replacement entry starts with a count of one, so references counted on
                     // the old entry are dropped.
-                    cacheEntrys[index] = entry;
+                    cacheEntries[index] = entry;
 
                     UpdateCacheInventory();
                 }
@@ -163,7 +163,7 @@ namespace Brateza.Web
             if (index >= 0)
             {
                 Uri u = new Uri(url);
-                CacheEntry ce = cacheEntrys[index];
+                CacheEntry ce = cacheEntries[index];
                 // An entry counts as present only when its stored version is not older than the
                 // requested query; with ignoreVersion, GetCache skips this check.
                 return CompareVersion(u.Query, ce.Version) <= 0;
@@ -189,9 +189,9 @@ namespace Brateza.Web
         {
             // Every count is reset first, so after this call an entry's count equals how many
             // times its path appears in urls; unlisted entries are removed by GC.
-            for (int i = 0; i < cacheEntrys.Count; i++)
+            for (int i = 0; i < cacheEntries.Count; i++)
             {
-                cacheEntrys[i].ReferenceCount = 0;
+                cacheEntries[i].ReferenceCount = 0;
             }
 
             for (int i = 0; i < urls.Length; i++)
@@ -199,7 +199,7 @@ namespace Brateza.Web
                 int index = IndexOf(urls[i]);
                 if (index >= 0)
                 {
-                    cacheEntrys[index].ReferenceCount += 1;
+                    cacheEntries[index].ReferenceCount += 1;
                 }
             }
             GC();
@@ -218,7 +218,7 @@ namespace Brateza.Web
 
         private static int IndexOf(CacheEntry entry)
         {
-            int index = cacheEntrys.BinarySearch(entry, new CacheEntryComp());
+            int index = cacheEntries.BinarySearch(entry, new CacheEntryComp());
             
             return index;
         }
@@ -228,20 +228,20 @@ namespace Brateza.Web
             // The whole index is rewritten as JSON on each change, despite the .csv name.
             using (StreamWriter sw = new StreamWriter(CACHE_INVENTORY_LIST))
             {
-                sw.Write(JsonMapper.ToJson(cacheEntrys));
+                sw.Write(JsonMapper.ToJson(cacheEntries));
             }
         }
 
         private static void GC()
         {
-            for (int i = 0; i < cacheEntrys.Count; i++)
+            for (int i = 0; i < cacheEntries.Count; i++)
             {
-                CacheEntry entry = cacheEntrys[i];
+                CacheEntry entry = cacheEntries[i];
                 if (entry == null)
                 {
                     // Decrementing i re-reads the slot that the removal shifted down, so no entry
                     // is skipped.
-                    cacheEntrys.RemoveAt(i--);
+                    cacheEntries.RemoveAt(i--);
                     continue;
                 }
 
@@ -252,7 +252,7 @@ namespace Brateza.Web
                     {
                         File.Delete(file);
                     }
-                    cacheEntrys.RemoveAt(i--);
+                    cacheEntries.RemoveAt(i--);
                 }
             }
         }
@@ -264,7 +264,7 @@ namespace Brateza.Web
             {
                 using (StreamReader sr = new StreamReader(fs))
                 {
-                    cacheEntrys = JsonMapper.ToObject<List<CacheEntry>>(sr.ReadToEnd());
+                    cacheEntries = JsonMapper.ToObject<List<CacheEntry>>(sr.ReadToEnd());
                 }
             }
         }
