@@ -283,18 +283,18 @@ public class SimpleWebManager
     /* runtime paramater */
 
     // Unity/Unity/UnityFindProIsExistCart
-    public static void UnityFindProIsExistCart( MonoBehaviour coroutineBehaviour , string credentialToken , string attributesID , Action<bool ,int> onFinded )
+    public static void UnityFindProIsExistCart( MonoBehaviour coroutineBehaviour , string credentialToken , string attributesID , Action<bool ,int> onFound )
     {
         coroutineBehaviour.StartCoroutine(Request("Unity/Unity/UnityFindProIsExistCart", delegate (string txt)
                  {
                      JsonModel<int> returnValue = JsonMapper.ToObject<JsonModel<int>>(txt);
                      if(null != returnValue)
                      {
-                         bool isFind = string.Equals(returnValue.Message, "exist", StringComparison.OrdinalIgnoreCase);  
-                         int cardNum = returnValue.Data; 
-                         if (null != onFinded)
+                         bool isFound = string.Equals(returnValue.Message, "exist", StringComparison.OrdinalIgnoreCase);  
+                         int cartCount = returnValue.Data; 
+                         if (null != onFound)
                          {
-                             onFinded( isFind , cardNum );
+                             onFound( isFound , cartCount );
                          }
                      }
                  }
@@ -305,7 +305,7 @@ public class SimpleWebManager
     }
 
 
-    public static void GetUnityRuntimeParam(MonoBehaviour coroutineBehaviour, string selectedScheme, string selectedHouse, string selectedSchemeArrageStep, Action<string> onGetParam)
+    public static void GetUnityRuntimeParam(MonoBehaviour coroutineBehaviour, string selectedScheme, string selectedHouse, string selectedSchemeArrangeStep, Action<string> onGetParam)
     {
         coroutineBehaviour.StartCoroutine(Request("Unity/Wapbrowser/Unityruntimeparam", delegate(string txt)
         {
@@ -323,7 +323,7 @@ public class SimpleWebManager
         , new string[]{
             "sceneId", UserInfo.Inst.selectedScheme, 
             "apartmentId", UserInfo.Inst.selectedHouse, 
-            "arrangeStep", UserInfo.Inst.selectedSchemeArrageStep
+            "arrangeStep", UserInfo.Inst.selectedSchemeArrangeStep
         }));
     }
 
@@ -489,15 +489,15 @@ public class SimpleWebManager
         }
 
         //response is null : WWW error
-        public void Process(string responeMsg)
+        public void Process(string responseMsg)
         {
-            if (responeMsg != null)
+            if (responseMsg != null)
             {
                 try
                 {
                     if (onProcess != null)
                     {
-                        onProcess(responeMsg);
+                        onProcess(responseMsg);
                     }
                 }
                 catch (Exception)
