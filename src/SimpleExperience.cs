@@ -238,7 +238,7 @@ public class SimpleExperience :
                         var arrangeStep = dict[ARRANGSTEP_KEY];
                         UserInfo.Inst.credentialToken = dict[KEY_KEY];
                         UserInfo.Inst.selectedScheme = sceneId;                        
-                        UserInfo.Inst.selectedSchemeArrageStep = arrangeStep;
+                        UserInfo.Inst.selectedSchemeArrangeStep = arrangeStep;
 
                         SimpleWebManager.SERVER_DEFAULT = string.Format("http://{0}:{1}/", uri.Host, uri.Port != -1 ? uri.Port : 80);
 

@@ -142,7 +142,7 @@ public class UIView_Main : UIView
         }
         else
         {
-            SimpleWebManager.GetUnityRuntimeParam(this, UserInfo.Inst.selectedScheme, UserInfo.Inst.selectedHouse, UserInfo.Inst.selectedSchemeArrageStep, escaped_jsonString => {            
+            SimpleWebManager.GetUnityRuntimeParam(this, UserInfo.Inst.selectedScheme, UserInfo.Inst.selectedHouse, UserInfo.Inst.selectedSchemeArrangeStep, escaped_jsonString => {            
                 StartCoroutine(simpleExperience.OnGetUnityRunTimeParam(escaped_jsonString));
                 
                 // 新手导引

@@ -181,7 +181,7 @@ public class UIView_Scheme : UIView
 			selectPreview = preview;
 			UnityScheme unityScheme = preview.unityScheme;
 			UserInfo.Inst.selectedScheme = unityScheme.SceneId;
-			UserInfo.Inst.selectedSchemeArrageStep = ((int)unityScheme.ArrangeStep).ToString();
+			UserInfo.Inst.selectedSchemeArrangeStep = ((int)unityScheme.ArrangeStep).ToString();
 		}
 	}
 }

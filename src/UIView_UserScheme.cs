@@ -292,7 +292,7 @@ public class UIView_UserScheme : UIView
 			// 给export赋值不能在这个地方，因为当这个方案被取消的时候，上次的所选方案会被覆盖
 			UnityScheme data = preview.unityScheme;
 			UserInfo.Inst.selectedScheme = data.SceneId;
-			UserInfo.Inst.selectedSchemeArrageStep = ((int)data.ArrangeStep).ToString();
+			UserInfo.Inst.selectedSchemeArrangeStep = ((int)data.ArrangeStep).ToString();
 		}
 	}
 

@@ -6,7 +6,7 @@ public class UserInfo
 
 	public string selectedHouse = string.Empty;
 	public string selectedScheme = string.Empty;
-	public string selectedSchemeArrageStep = string.Empty;
+	public string selectedSchemeArrangeStep = string.Empty;
 	
 	/// <summary>
 	/// Any new instance replaces the shared one, discarding the token and selections.

@@ -217,7 +217,7 @@ namespace Tests
             Assert.False(cards[0].goMask.activeSelf);
             Assert.True(cards[1].goMask.activeSelf);
             Assert.Equal(cards[1].unityScheme.SceneId, UserInfo.Inst.selectedScheme);
-            Assert.Equal("0", UserInfo.Inst.selectedSchemeArrageStep);
+            Assert.Equal("0", UserInfo.Inst.selectedSchemeArrangeStep);
         }
 
         [Fact]
