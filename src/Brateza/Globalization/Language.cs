@@ -6,7 +6,7 @@ namespace Brateza.Globalization
 {
     public class Language
     {
-        private const string resourceFileFormattor = "Localization/Language_{0}";
+        private const string resourceFileFormat = "Localization/Language_{0}";
 
         private static Dictionary<string, string> pairs;
         private static string language = "cn";
@@ -35,37 +35,37 @@ namespace Brateza.Globalization
             {
                 pairs = new Dictionary<string, string>();
 
-                TextAsset[] langaugeFiles = Resources.LoadAll<TextAsset>(string.Format(resourceFileFormattor, language));
+                TextAsset[] languageFiles = Resources.LoadAll<TextAsset>(string.Format(resourceFileFormat, language));
 
-                if (langaugeFiles != null)
+                if (languageFiles != null)
                 {
-                    for (int i = 0; i < langaugeFiles.Length; i++)
+                    for (int i = 0; i < languageFiles.Length; i++)
                     {
-                        TextAsset langaugeTextFile = langaugeFiles[i];
+                        TextAsset languageFile = languageFiles[i];
 
-                        using (StringReader reader = new StringReader(langaugeTextFile.text))
+                        using (StringReader reader = new StringReader(languageFile.text))
                         {
-                            string str = null;
-                            while ((str = reader.ReadLine()) != null)
+                            string line = null;
+                            while ((line = reader.ReadLine()) != null)
                             {
                                 // Lines starting with "#" are comments; lines without '=' are
                                 // skipped by the check below.
-                                if (str.StartsWith("#"))
+                                if (line.StartsWith("#"))
                                     continue;
 
-                                int separator = str.IndexOf('=');
+                                int separator = line.IndexOf('=');
 
                                 // IndexOf returns -1 when there is no '='; the check is true only
                                 // when a separator exists. A line "=x" yields an empty key.
                                 if (separator + 1 > 0)
                                 {
-                                    string langKey = str.Substring(0, separator);
+                                    string langKey = line.Substring(0, separator);
 
                                     // The first definition of a key wins, across lines and across
                                     // files.
                                     if (!pairs.ContainsKey(langKey))
                                     {
-                                        pairs.Add(langKey, str.Substring(separator + 1));
+                                        pairs.Add(langKey, line.Substring(separator + 1));
                                     }
                                 }
                             }
