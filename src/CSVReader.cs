@@ -14,7 +14,7 @@ public class CSVReader {
         return SplitCsvGrid_noSkipEmptyCol(csvText, new char[] { '\t' });
     }
 
-    public static string[][] SplitCsvGrid_noSkipEmptyCol(string csvText, char[] columnSpitter) {
+    public static string[][] SplitCsvGrid_noSkipEmptyCol(string csvText, char[] columnSplitter) {
         string[] lines = csvText.Split('\n');
         // One slot more than the line count; the last entry stays null.
         string[][] result = new string[lines.Length + 1][];
@@ -23,7 +23,7 @@ public class CSVReader {
             // 우측 line skip 문자 trim
             string line = lines[i].TrimEnd();
 
-            string[] splitted = line.Split(columnSpitter);
+            string[] splitted = line.Split(columnSplitter);
 
             for (int j = 0; j < splitted.Length; j++) {
                 string str = splitted[j];
@@ -56,16 +56,16 @@ public class CSVReader {
 		return SplitCsvGrid(csvText, new char[] { '\t', '\r' });
 	}
 
-	public static string[][] SplitCsvGrid(string csvText, char[] columnSpitter) {
+	public static string[][] SplitCsvGrid(string csvText, char[] columnSplitter) {
 		string[] lines = csvText.Split('\n');
 
-		List<string[]> arr_t_r = new List<string[]>();
-		arr_t_r.Clear();
+		List<string[]> rows = new List<string[]>();
+		rows.Clear();
 
 		for (int i = 0; i < lines.Length; i++) {
 			string line = lines[i];
 
-			string[] splitted = line.Split(columnSpitter);
+			string[] splitted = line.Split(columnSplitter);
 
 			int validCount = 0;
 
@@ -89,22 +89,22 @@ public class CSVReader {
 
 			// Rows with no non-empty cell are skipped, so row indexes stop matching line numbers.
 			if (validCount > 0) {
-				string[] arr = new string[validCount];
+				string[] cells = new string[validCount];
 				// Empty cells are removed, so later cells shift left out of their columns.
 				for (int k = 0, m = 0; m < splitted.Length && k < validCount; m++) {
 					if (splitted[m].Length > 0) {
-						arr[k++] = splitted[m];
+						cells[k++] = splitted[m];
 					}
 				}
 
-				arr_t_r.Add(arr);
+				rows.Add(cells);
 			}
 		}
 
-		string[][] result = new string[arr_t_r.Count+1][];
+		string[][] result = new string[rows.Count+1][];
 
-		for (int i = 0; i < arr_t_r.Count; i++) {
-			result[i] = arr_t_r[i];
+		for (int i = 0; i < rows.Count; i++) {
+			result[i] = rows[i];
 		}
 		return result;
 	}

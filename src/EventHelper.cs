@@ -10,11 +10,11 @@ public class EventHelper
     {
         // Valid only inside an NGUI event callback; outside one current is null and this returns
         // null.
-        UIEventTrigger eventTriger=UIEventTrigger.current;
-        if (null==eventTriger)
+        UIEventTrigger eventTrigger=UIEventTrigger.current;
+        if (null==eventTrigger)
         {
             return null;
         }
-        return eventTriger.transform;
+        return eventTrigger.transform;
     }
 }

@@ -9,13 +9,13 @@ namespace Brateza.Extension {
 		/// <summary>
 		/// 将各个值依次以分隔符连接
 		/// </summary>
-		public static string Format( object[] values , string seperator ) {
+		public static string Format( object[] values , string separator ) {
 			StringBuilder sb = new StringBuilder();
 			for( int i = 0; i < values.Length; i++ ) {
 				// Each value is followed by the separator, so the output always ends with one
 				// trailing separator; an empty array returns an empty string.
 				sb.Append( "{" + i + "}" );
-				sb.Append( seperator );
+				sb.Append( separator );
 			}
 			// Braces inside the separator are read as format markup and can make string.Format
 			// throw.
