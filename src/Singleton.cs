@@ -15,8 +15,8 @@ public class Singleton<T> where T : Component
         {
             if (Singleton<T>.instance == null)
             {
-                GameObject obj = new GameObject(typeof(T).ToString(),new System.Type[]{ typeof(T)});
-                Singleton<T>.instance = obj.GetComponent<T>();
+                GameObject go = new GameObject(typeof(T).ToString(),new System.Type[]{ typeof(T)});
+                Singleton<T>.instance = go.GetComponent<T>();
             }
             return Singleton<T>.instance;
         }

@@ -139,13 +139,13 @@ namespace Brateza.Helper
 
             if (null != roomsTransform)
             {
-                int roomLen;
+                int roomIndex;
                 Transform roomTransform;
                 float apartmentArea = 0;
 
-                for (roomLen = 0; roomLen < roomsTransform.childCount; roomLen++)
+                for (roomIndex = 0; roomIndex < roomsTransform.childCount; roomIndex++)
                 {
-                    roomTransform = roomsTransform.GetChild(roomLen);
+                    roomTransform = roomsTransform.GetChild(roomIndex);
 
                     apartmentArea += GetRoomArea(roomTransform);
                 }
@@ -158,8 +158,8 @@ namespace Brateza.Helper
 
                 for (int i = 0; i < roomsTransform.childCount; i++)
                 {
-                    Transform roomTransform2 = roomsTransform.GetChild(i);
-                    roomNames[i] = roomTransform2.name;
+                    Transform room = roomsTransform.GetChild(i);
+                    roomNames[i] = room.name;
                 }
 
                 tsvText.Add(string.Format("'Rooms'\t'{0}'", string.Join(",", roomNames)));

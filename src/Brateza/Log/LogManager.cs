@@ -88,11 +88,11 @@ namespace Brateza.Log
 	/// time.
 	/// </summary>
 	public static string GetLog() {
-		List<string> getLogQueue = new List<string>();
-		getLogQueue.AddRange(logList);
-		getLogQueue.AddRange(logQueue);
+		List<string> allLogs = new List<string>();
+		allLogs.AddRange(logList);
+		allLogs.AddRange(logQueue);
 		StringBuilder sbLog = new StringBuilder();
-		foreach (string log in getLogQueue) {
+		foreach (string log in allLogs) {
 			sbLog.AppendLine(log);
 		}
 		return sbLog.ToString();

@@ -78,9 +78,9 @@ namespace Zaldaren.Cache
                     RuntimePreference = JsonMapper.ToObject<Preferences>(config);
                 }
             }
-            catch (Exception message)
+            catch (Exception e)
             {
-                Debug.LogError(message.Message);
+                Debug.LogError(e.Message);
             }
             // JsonMapper may also return null, for example on empty content, so this covers more
             // than the exception path.
@@ -396,12 +396,12 @@ namespace Zaldaren.Cache
 
                 StartNextLoading("Load apartment First file", false);
                 loaderBase.PrepareApartmentFirstFile();
-                string aparmentFirstFileLog = "AparmentFirstFile: ";
+                string apartmentFirstFileLog = "AparmentFirstFile: ";
                 if ((loaderBase.apartmentLoader != null) && loaderBase.apartmentLoader.Length > 0)
                 {
-                    aparmentFirstFileLog += loaderBase.apartmentLoader[0];
+                    apartmentFirstFileLog += loaderBase.apartmentLoader[0];
                 }
-                Tool_Misc.BrowerConsoleLog(aparmentFirstFileLog);
+                Tool_Misc.BrowerConsoleLog(apartmentFirstFileLog);
                 
                 yield return StartCoroutine(downloadManager.StartTasks(loaderBase.apartmentLoader,
                     delegate(byte[] bytes, int i)
@@ -707,7 +707,7 @@ namespace Zaldaren.Cache
                     {
                         downloadPercentage = downloadManager.Percentage;
                     }
-                    float percentage = ((float)loadingStep + downloadPercentage) / LoadingStepMax;
+                    float percentage = (loadingStep + downloadPercentage) / LoadingStepMax;
                     lastPercentageTimeStamp = Time.realtimeSinceStartup;
                     percentageChanged(this, new SceneEventArgs(Scene, percentage));
                 }

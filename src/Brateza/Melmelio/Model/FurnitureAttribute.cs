@@ -12,9 +12,9 @@ namespace Brateza.Melmelio.Model
         /// Chains to the empty constructor so any setup added there also runs here; AttributeType
         /// stays null.
         /// </summary>
-        public FurnitureAttribute(string lable, string id) : this()
+        public FurnitureAttribute(string label, string id) : this()
         {
-            Lable = lable;
+            Lable = label;
             ID = id;
         }
         /// <summary>

@@ -193,7 +193,7 @@ namespace Brateza.UI.Control
 
                 int childrenCount = thisTrans.childCount;
 
-                int separatorNeed = 0;
+                int itemCount = 0;
 
                 for (int i = 0; i < childrenCount; i++)
                 {
@@ -205,22 +205,22 @@ namespace Brateza.UI.Control
                     if (IgnoreInActive && !child.gameObject.activeSelf)
                         continue;
 
-                    separatorNeed++;
+                    itemCount++;
                 }
 
                 // With no items to place the layout stops here, leaving separators and positions
                 // as they were.
-                if (separatorNeed <= 0)
+                if (itemCount <= 0)
                     return;
 
                 // A columnCount of 0 or less puts every item in one row; more columns than items
                 // is clamped to the item count.
-                int nColumns = (columnCount <= 0) ? separatorNeed : columnCount;
+                int nColumns = (columnCount <= 0) ? itemCount : columnCount;
 
-                nColumns = Mathf.Min(nColumns, separatorNeed);
+                nColumns = Mathf.Min(nColumns, itemCount);
 
                 // Ceiling division: 7 items in 3 columns gives 3 rows.
-                int nRows = (separatorNeed + nColumns - 1) / nColumns;
+                int nRows = (itemCount + nColumns - 1) / nColumns;
                 
                 // Cells split the total width and height evenly; with width 300 and 3 columns each
                 // item is 100 wide.
@@ -229,7 +229,7 @@ namespace Brateza.UI.Control
                 
 
                 // 由不足一行的剩余数决定。
-                int lastRowUsedSeparatorNum = (nRows - 1) * (nColumns - 1) + (separatorNeed - 1) % nColumns;
+                int lastRowUsedSeparatorNum = (nRows - 1) * (nColumns - 1) + (itemCount - 1) % nColumns;
 
                 if (null != separatorPrefab)
                 {
@@ -239,9 +239,9 @@ namespace Brateza.UI.Control
                     {
                         for (int i = separatorCount; i < lastRowUsedSeparatorNum; i++)
                         {
-                            Transform go = Instantiate(separatorPrefab) as Transform;
-                            go.parent = this.separatorGroupTrans;
-                            go.Reset();
+                            Transform separator = Instantiate(separatorPrefab) as Transform;
+                            separator.parent = this.separatorGroupTrans;
+                            separator.Reset();
                         }
                     }
                     else

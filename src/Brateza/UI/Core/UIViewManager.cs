@@ -45,8 +45,8 @@ namespace Brateza.UI.Core
                 {
                     Resolution[] resolutions = Screen.resolutions;
                     // Takes the last entry of Screen.resolutions as the full-screen size.
-                    Resolution nativer = resolutions[resolutions.Length - 1];
-                    Screen.SetResolution(nativer.width, nativer.height, true);
+                    Resolution nativeResolution = resolutions[resolutions.Length - 1];
+                    Screen.SetResolution(nativeResolution.width, nativeResolution.height, true);
                 }
                 else
                 {
