@@ -76,8 +76,7 @@ namespace Brateza.Web
                 // CachePath comes from Uri.LocalPath and starts with a slash, giving a doubled
                 // separator that the file URL tolerates.
                 string wwwLoc = string.Format("file:///{0}/{1}", INVENTORY_DIRECTORY, ce.CachePath);
-                WWW www = new WWW(wwwLoc);
-                return www;
+                return new WWW(wwwLoc);
             }
 
             return null;
@@ -212,15 +211,12 @@ namespace Brateza.Web
             Uri u = new Uri(url);
             target.Url = u.LocalPath;
             
-            int index = IndexOf(target);
-            return index;
+            return IndexOf(target);
         }
 
         private static int IndexOf(CacheEntry entry)
         {
-            int index = cacheEntries.BinarySearch(entry, new CacheEntryComp());
-            
-            return index;
+            return cacheEntries.BinarySearch(entry, new CacheEntryComp());
         }
 
         private static void UpdateCacheInventory()
