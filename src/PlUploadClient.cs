@@ -181,29 +181,29 @@ public class PlUploadClient
  			
             try
 			{
-                using (Stream memStream = httpWebRequest.GetRequestStream())
+                using (Stream requestStream = httpWebRequest.GetRequestStream())
                 {
                     //add form contents
                     if(formContent != null)
                     {
                         foreach (String paramKey in formContent.Keys)
                         {
-                            memStream.Write(beginBoundary, 0, beginBoundary.Length);
+                            requestStream.Write(beginBoundary, 0, beginBoundary.Length);
                             
                             String formInput = String.Format("Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}", paramKey,
                                     formContent[paramKey]);
                             
                             byte[] formBytes = Encoding.UTF8.GetBytes(formInput);
-                            memStream.Write(formBytes, 0, formBytes.Length);
+                            requestStream.Write(formBytes, 0, formBytes.Length);
                         }
                     }
 
                     //add file header
-                    memStream.Write(beginBoundary, 0, beginBoundary.Length);
+                    requestStream.Write(beginBoundary, 0, beginBoundary.Length);
                     String header = String.Format("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n",
                               Name, FileName, ContentType);
                     byte[] headerBytes = Encoding.UTF8.GetBytes(header);
-                    memStream.Write(headerBytes, 0, headerBytes.Length);
+                    requestStream.Write(headerBytes, 0, headerBytes.Length);
 			
 					//add file
 					byte[] buffer = new byte[chunkSize];
@@ -222,7 +222,7 @@ public class PlUploadClient
                             // rest of that chunk is never sent.
                             if ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
                             {
-                                memStream.Write(buffer, 0, bytesRead);
+                                requestStream.Write(buffer, 0, bytesRead);
                             }
                         }
 					}
@@ -232,17 +232,17 @@ public class PlUploadClient
 						
 						if ((bytesRead = formFile.Stream.Read(buffer, 0, buffer.Length)) != 0)
 						{
-							memStream.Write(buffer, 0, bytesRead);
+							requestStream.Write(buffer, 0, bytesRead);
 						}
 						
 					}
 			
 					//add terminal boundary
-					memStream.Write(endBoundary, 0, endBoundary.Length);
+					requestStream.Write(endBoundary, 0, endBoundary.Length);
 					
 					//writing complete flush!
-					memStream.Flush();
-					memStream.Close();
+					requestStream.Flush();
+					requestStream.Close();
                 }
             }
             catch(Exception e)
