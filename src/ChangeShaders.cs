@@ -20,7 +20,7 @@ public class ChangeShaders : MonoBehaviour {
                 if (!transform.IsMyAncestorStartWith("FeatureWall")) {
                     Renderer renderer = Renderers[i];
                     if (null != renderer) {
-                        toChanageMaterials.Add(renderer);
+                        toChangeMaterials.Add(renderer);
                     }
                 }
             }
@@ -30,14 +30,14 @@ public class ChangeShaders : MonoBehaviour {
         Destroy(this, 10.0f);
 	}
 
-    private List<Renderer> toChanageMaterials = new List<Renderer>(); 
+    private List<Renderer> toChangeMaterials = new List<Renderer>(); 
 
 	// Update is called once per frame
 	void Update () {
-	    for (int i = 0, length = toChanageMaterials.Count; i < length; i++) {
+	    for (int i = 0, length = toChangeMaterials.Count; i < length; i++) {
             // Changes the shared material, so every object using that material gets the new
             // shader.
-            toChanageMaterials[i].sharedMaterial.shader = ShaderManager.GetShader("Mobile/Bumped Diffuse");
+            toChangeMaterials[i].sharedMaterial.shader = ShaderManager.GetShader("Mobile/Bumped Diffuse");
 	    }
 	}
 

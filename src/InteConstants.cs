@@ -216,7 +216,7 @@ public class InteConstants
     public readonly static int BUILD_VERSION = 0;
     public readonly static int MaxVersion = 999;
     /// <summary>
-    /// Version parts appear to be combined in base 1000, which MaxVersion 999 keeps each part
+    /// Version parts are combined in base 1000, which MaxVersion 999 keeps each part
     /// under; e.g. 1.1.0 would be 1*1000000 + 1*1000 + 0 = 1001000.
     /// </summary>
     public readonly static int VersionBase = SCENE_DEPTH;

@@ -74,8 +74,7 @@ public class ModelLoaderBase {
 			return;
 
 		using (System.IO.BinaryReader br = SevenZipHelper.byteArrayToReader(loadInfo.bytes)) {
-			List<GameObject> fGameObject = furnitureGameObjects[i];
-			Transform firstFileRoot = Tools_ModelImporter.importFirst(loadingPath[i], br, furnitureMeshes[i], fGameObject, lightCullingMask);
+			Transform firstFileRoot = Tools_ModelImporter.importFirst(loadingPath[i], br, furnitureMeshes[i], furnitureGameObjects[i], lightCullingMask);
 			GameObject model = firstFileRoot.gameObject;
 
 			//取得模型的marker

@@ -10,7 +10,6 @@ public class TextureInfo
     /// </summary>
     public static string textureRelPathToFileName(string originalPath)
     {
-        string cubeMapRelPathName = originalPath.Replace("/", "_").Replace("\\", "_");
-        return cubeMapRelPathName;
+        return originalPath.Replace("/", "_").Replace("\\", "_");
     }
 }

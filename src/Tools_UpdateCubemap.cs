@@ -9,7 +9,7 @@ using Brateza.Extension.Unity;
 public class Tools_UpdateCubemap : IDisposable {
 
 	/// <summary>
-	/// Callback signature for a cubemap once it is made; the shown code neither sets nor invokes
+	/// Callback signature for a cubemap once it is made; nothing in the program sets or invokes
 	/// the static field below.
 	/// </summary>
 	public delegate void OnUpdateCubemap( GameObject go, RenderTexture rt );
