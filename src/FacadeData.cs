@@ -45,11 +45,11 @@ public class FacadeMaterial
     /// <summary>
     ///  roomName <- material TextureUrls
     /// </summary>
-    private static Dictionary<string, HashSet<string>> roomName_textrueUrls = new Dictionary<string, HashSet<string>>();
+    private static Dictionary<string, HashSet<string>> roomName_textureUrls = new Dictionary<string, HashSet<string>>();
     /// <summary>
     ///  textureUrl <- instantiated FacadeMatrials
     /// </summary>
-    private static Dictionary<string, List<FacadeMaterial>> textrueUrl_facadeMaterials = new Dictionary<string, List<FacadeMaterial>>();
+    private static Dictionary<string, List<FacadeMaterial>> textureUrl_facadeMaterials = new Dictionary<string, List<FacadeMaterial>>();
 
     /// <summary>
     ///  material texture urls
@@ -59,7 +59,7 @@ public class FacadeMaterial
     /// <summary>
     ///  textureUrl <- doors facadematrials
     /// </summary>
-    private static Dictionary<string, List<FacadeMaterial>> doors_textrueUrl_facadeMaterials = new Dictionary<string, List<FacadeMaterial>>();
+    private static Dictionary<string, List<FacadeMaterial>> doors_textureUrl_facadeMaterials = new Dictionary<string, List<FacadeMaterial>>();
     #endregion
 
     /// <summary>
@@ -75,12 +75,12 @@ public class FacadeMaterial
 
     public static void AddTextureUrls(string roomName, IEnumerable<string> textureUrls)
     {
-        if (!roomName_textrueUrls.ContainsKey(roomName))
+        if (!roomName_textureUrls.ContainsKey(roomName))
         {
             // URLs are stored per room and deduplicated by the set.
-            roomName_textrueUrls[roomName] = new HashSet<string>();
+            roomName_textureUrls[roomName] = new HashSet<string>();
         }
-        var hashSet = roomName_textrueUrls[roomName];
+        var hashSet = roomName_textureUrls[roomName];
         foreach (var url in textureUrls)
         {
             hashSet.Add(url);
@@ -95,19 +95,19 @@ public class FacadeMaterial
         }
     }
 
-    public static void AddFacadeMaterials(Dictionary<string, List<FacadeMaterial>> partial_textrueUrl_facadeMaterials)
+    public static void AddFacadeMaterials(Dictionary<string, List<FacadeMaterial>> partial_textureUrl_facadeMaterials)
     {
-        foreach (var kvp in partial_textrueUrl_facadeMaterials)
+        foreach (var kvp in partial_textureUrl_facadeMaterials)
         {
-            AddFacadeMaterials(kvp.Key, kvp.Value, textrueUrl_facadeMaterials);
+            AddFacadeMaterials(kvp.Key, kvp.Value, textureUrl_facadeMaterials);
         }
     }
 
-    public static void AddDoordFacadeMaterials(Dictionary<string, List<FacadeMaterial>> partial_textrueUrl_facadeMaterials)
+    public static void AddDoorsFacadeMaterials(Dictionary<string, List<FacadeMaterial>> partial_textureUrl_facadeMaterials)
     {
-        foreach (var kvp in partial_textrueUrl_facadeMaterials)
+        foreach (var kvp in partial_textureUrl_facadeMaterials)
         {
-            AddFacadeMaterials(kvp.Key, kvp.Value, doors_textrueUrl_facadeMaterials);
+            AddFacadeMaterials(kvp.Key, kvp.Value, doors_textureUrl_facadeMaterials);
         }
     }
 
@@ -161,9 +161,9 @@ public class FacadeMaterial
     public static List<string> GetTextureUrls(string roomName)
     {
         HashSet<string> hashSet = null;
-        if (roomName_textrueUrls.ContainsKey(roomName))
+        if (roomName_textureUrls.ContainsKey(roomName))
         {
-            hashSet = roomName_textrueUrls[roomName];
+            hashSet = roomName_textureUrls[roomName];
         }
         else
         {
@@ -171,7 +171,7 @@ public class FacadeMaterial
         }
         // Door URLs are appended to every room's list and then cleared, so they are handed out
         // exactly once, to the first room that asks.
-        var result = new List<string>(hashSet.Count + doorsTextureUrls.Count); ;
+        var result = new List<string>(hashSet.Count + doorsTextureUrls.Count);
         result.AddRange(hashSet);
         result.AddRange(doorsTextureUrls);
         doorsTextureUrls.Clear();
@@ -182,13 +182,13 @@ public class FacadeMaterial
     {
         var result = new List<FacadeMaterial>();
         List<FacadeMaterial> facadeMaterials = null;
-        if (TryGetValue(textureUrl, out facadeMaterials, textrueUrl_facadeMaterials))
+        if (TryGetValue(textureUrl, out facadeMaterials, textureUrl_facadeMaterials))
         {
             result.AddRange(facadeMaterials);
         }
 
         // Door materials are removed when fetched, while general materials stay registered.
-        if (TryGetValue(textureUrl, out facadeMaterials, doors_textrueUrl_facadeMaterials, true))
+        if (TryGetValue(textureUrl, out facadeMaterials, doors_textureUrl_facadeMaterials, true))
         {
             result.AddRange(facadeMaterials);
         }
@@ -202,8 +202,8 @@ public class FacadeMaterial
     public static void ClearAllFacadeMaterials()
     {
         // Door URLs and door materials are not cleared here.
-        roomName_textrueUrls.Clear();
-        textrueUrl_facadeMaterials.Clear();
+        roomName_textureUrls.Clear();
+        textureUrl_facadeMaterials.Clear();
         Resources.UnloadUnusedAssets();
         System.GC.Collect();
     }
@@ -215,7 +215,7 @@ public class FacadeMaterial
     {
         // Unbinds the textures so that UnloadUnusedAssets can free them; the door map is not
         // visited.
-        foreach (var facadeMaterials in textrueUrl_facadeMaterials.Values)
+        foreach (var facadeMaterials in textureUrl_facadeMaterials.Values)
         {
             foreach (var facade in facadeMaterials)
             {

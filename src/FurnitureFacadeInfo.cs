@@ -14,7 +14,7 @@ public class FurnitureFacadeInfo : MonoBehaviour
     public Dictionary<string, FacadeProperty> textureProperties;
 
     public void ParseFacadeInfo(string textureBasePath, string brand,
-        Dictionary<string, List<FacadeMaterial>> textrueUrlToLoad_facadeMaterial, string version, bool useDefaultTextureExtension = true)
+        Dictionary<string, List<FacadeMaterial>> textureUrlToLoad_facadeMaterial, string version, bool useDefaultTextureExtension = true)
     {
         int numFacadeMaterials = rendererNames.Length;
         facadeMaterials = new Material[numFacadeMaterials];
@@ -41,7 +41,7 @@ public class FurnitureFacadeInfo : MonoBehaviour
                 }
                 else
                 {
-                    mat = CreateFacadeMaterial(go, facadeDatas[i], textureBasePath, brand, textrueUrlToLoad_facadeMaterial, version, useDefaultTextureExtension);
+                    mat = CreateFacadeMaterial(go, facadeDatas[i], textureBasePath, brand, textureUrlToLoad_facadeMaterial, version, useDefaultTextureExtension);
                 }
                 var renderer = go.GetComponent<MeshRenderer>();
                 if (!renderer)
@@ -143,7 +143,7 @@ public class FurnitureFacadeInfo : MonoBehaviour
         return null;
     }
 
-    public Material CreateFacadeMaterial(GameObject go, FacadeData facadeData, string textureBasePath, string brand, Dictionary<string, List<FacadeMaterial>> textrueUrlToLoad_facadeMaterial, string version, bool useDefaultTextureExtension)
+    public Material CreateFacadeMaterial(GameObject go, FacadeData facadeData, string textureBasePath, string brand, Dictionary<string, List<FacadeMaterial>> textureUrlToLoad_facadeMaterial, string version, bool useDefaultTextureExtension)
     {
         var shader = ShaderManager.GetShader(facadeData.shaderName);
         var mat = new Material(shader);
@@ -169,18 +169,18 @@ public class FurnitureFacadeInfo : MonoBehaviour
                     mat.SetFloat(prop.propName, prop.value);
                     break;
                 case ShaderPropertyType.TexEnv:
-                    Cubemap cubmap;
+                    Cubemap cubemap;
                     // Regular textures are queued under their path plus version for later loading;
                     // cubemaps are bound right away, and the object is tagged with CubeMapNode.
-                    if (SetTexturePath(prop, textureBasePath, brand, useDefaultTextureExtension, out cubmap))
+                    if (SetTexturePath(prop, textureBasePath, brand, useDefaultTextureExtension, out cubemap))
                     {
                         var url = prop.texturePath + version;
 
                         List<FacadeMaterial> exist = null;
-                        if (!textrueUrlToLoad_facadeMaterial.TryGetValue(url, out exist))
+                        if (!textureUrlToLoad_facadeMaterial.TryGetValue(url, out exist))
                         {
                             exist = new List<FacadeMaterial>();
-                            textrueUrlToLoad_facadeMaterial.Add(url, exist);
+                            textureUrlToLoad_facadeMaterial.Add(url, exist);
                         }
                         var facadeMat = new FacadeMaterial();
                         facadeMat.material = mat;
@@ -191,10 +191,10 @@ public class FurnitureFacadeInfo : MonoBehaviour
                     }
                     else
                     {
-                        if (cubmap)
+                        if (cubemap)
                         {
                             string propName = prop.propName;
-                            mat.SetTexture(propName, cubmap);
+                            mat.SetTexture(propName, cubemap);
                             mat.SetTextureOffset(propName, prop.texEnvOffset);
                             mat.SetTextureScale(propName, prop.texEnvScale);
                             go.AddComponent<CubeMapNode>();
@@ -209,9 +209,9 @@ public class FurnitureFacadeInfo : MonoBehaviour
     /// <summary>
     /// Set Texture Path for async loading, if the texture is a cubemap, load it directly (it's not allowed to async load cubemap)
     /// </summary>
-    bool SetTexturePath(FacadeProperty facadeProperty, string textureBasePath, string brand, bool useDefaultTextureExtension, out Cubemap cubmap)
+    bool SetTexturePath(FacadeProperty facadeProperty, string textureBasePath, string brand, bool useDefaultTextureExtension, out Cubemap cubemap)
     {
-        cubmap = null;
+        cubemap = null;
         var path = facadeProperty.texturePath;
         if (!string.IsNullOrEmpty(path))
         {
@@ -231,7 +231,7 @@ public class FurnitureFacadeInfo : MonoBehaviour
             {
                 if (Tools_ModelImporter.cubemapDict.ContainsKey(path))
                 {
-                    cubmap = Tools_ModelImporter.cubemapDict[path];
+                    cubemap = Tools_ModelImporter.cubemapDict[path];
                 }
                 else
                 {

@@ -27,7 +27,7 @@ public class FurnitureReplacer : MonoBehaviour
 	private Dictionary<int, Mesh> furnitureMeshes;
 	private List<GameObject> furnitureGameObjects;
 	private Transform myTransform;
-	private Dictionary<string, List<FacadeMaterial>> textrueUrl_facadeMaterials;
+	private Dictionary<string, List<FacadeMaterial>> textureUrl_facadeMaterials;
 	public bool UpdateCubemap
 	{
 		get
@@ -57,7 +57,7 @@ public class FurnitureReplacer : MonoBehaviour
 	{
 		db = RunTimePreference.Instance;
 		myTransform = transform;
-		textrueUrl_facadeMaterials = new Dictionary<string, List<FacadeMaterial>>();
+		textureUrl_facadeMaterials = new Dictionary<string, List<FacadeMaterial>>();
 		// Children stay hidden while loading and are shown again only if the load yields no model.
 		UIHelper.ActiveChildren(myTransform, false);
 		StartCoroutine(loadU3dModel());
@@ -93,12 +93,12 @@ public class FurnitureReplacer : MonoBehaviour
 					yield break;
 				}
 
-				if (textrueUrl_facadeMaterials != null)
+				if (textureUrl_facadeMaterials != null)
 				{
 					// The keys are copied before the loop because each download yields, and the
 					// loop must not enumerate the dictionary across yields.
-					string[] textureUrls = new string[textrueUrl_facadeMaterials.Count];
-					textrueUrl_facadeMaterials.Keys.CopyTo(textureUrls, 0);
+					string[] textureUrls = new string[textureUrl_facadeMaterials.Count];
+					textureUrl_facadeMaterials.Keys.CopyTo(textureUrls, 0);
 					foreach (string textureUrl in textureUrls)
 					{
 						using (WWW textureWww = new WWW(textureUrl))
@@ -110,7 +110,7 @@ public class FurnitureReplacer : MonoBehaviour
 								Texture2D texture = SceneMeshLoaderBase.ProcessU3DTexture(textureWww);
 								// The lookup uses the URL the response reports, so dictionary keys
 								// must match that string exactly.
-								List<FacadeMaterial> facadeMaterials = textrueUrl_facadeMaterials[textureWww.url];
+								List<FacadeMaterial> facadeMaterials = textureUrl_facadeMaterials[textureWww.url];
 								foreach (FacadeMaterial facadeMaterial in facadeMaterials)
 								{
 									facadeMaterial.SetTexture(texture);
@@ -171,7 +171,7 @@ public class FurnitureReplacer : MonoBehaviour
 		}
 
 		string textureBasePath = furnitureFileBase + brand + physicalPlatform + "/texture";
-		script.ParseFacadeInfo(textureBasePath, brand, textrueUrl_facadeMaterials, "?v" + furnitureData.Version, !SceneMeshLoaderBase.isPNGExt);
+		script.ParseFacadeInfo(textureBasePath, brand, textureUrl_facadeMaterials, "?v" + furnitureData.Version, !SceneMeshLoaderBase.isPNGExt);
 		FurnitureDataWrapper wrapper = goHolder.AddComponent<FurnitureDataWrapper>();
 		wrapper.fData = furnitureData;
 		FurnitureMarker marker = goHolder.AddComponent<FurnitureMarker>();

@@ -277,7 +277,7 @@ public class RoomFurnitureManager : MonoBehaviour
 
         if (isDoor)
         {
-            FacadeMaterial.AddDoordFacadeMaterials(facadeMats);
+            FacadeMaterial.AddDoorsFacadeMaterials(facadeMats);
         }
         else
         {
