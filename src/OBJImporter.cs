@@ -23,8 +23,8 @@ public class OBJImporter
 	/// </summary>
 	public Mesh[] GenerateMeshes(bool skipUVAndNormal)
 	{
-		var vec2 = Vector2.zero; 
-		var vec3 = Vector3.zero; 
+		var uv = Vector2.zero; 
+		var normal = Vector3.zero; 
 		bool hasUV = false;
 		bool hasNormal = false;
 		Mesh mesh = null;
@@ -51,15 +51,15 @@ public class OBJImporter
 				var data = allInOneMesh.FaceDataIndices[ triangles[i] ];
 				Vector3 v = allInOneMesh.Vertices[data[0] - 1];			
 
-				// hasUV and hasNormal are set per corner; vec2 and vec3 keep the last values when
+				// hasUV and hasNormal are set per corner; uv and normal keep the last values when
 				// a corner lacks them.
 				if (hasUV = (data[1] >= 1))
 				{
-					vec2 = allInOneMesh.UVs[data[1] - 1];
+					uv = allInOneMesh.UVs[data[1] - 1];
 				}
 				if (hasNormal = (data[2] >= 1))
 				{
-					vec3 = allInOneMesh.Normals[data[2] - 1];
+					normal = allInOneMesh.Normals[data[2] - 1];
 				}
 
 				// Linear search on each corner, so the work grows with the square of the group's
@@ -70,11 +70,11 @@ public class OBJImporter
 					vertices.Add(v);
 					if (hasUV)
 					{
-						uvs.Add(vec2);
+						uvs.Add(uv);
 					}
 					if (hasNormal)
 					{
-						normals.Add(vec3);
+						normals.Add(normal);
 					}
 					triangles[i] = vertexIndex++;
 				}
@@ -83,8 +83,8 @@ public class OBJImporter
 					bool addNewVertex = false;
 					// An empty uv or normal list counts as matching, so mixed corners may still
 					// reuse a vertex.
-					bool same_uv = !hasUV || (hasUV && (uvs.Count == 0 || uvs[j].Equals(vec2)));
-					bool same_nor = !hasNormal || (hasNormal && (normals.Count == 0 || normals[j].Equals(vec3)));
+					bool same_uv = !hasUV || (hasUV && (uvs.Count == 0 || uvs[j].Equals(uv)));
+					bool same_nor = !hasNormal || (hasNormal && (normals.Count == 0 || normals[j].Equals(normal)));
 					if (
 							(skipUVAndNormal) || 
 							(same_nor && same_uv) //原算法很强大，当有重复uv和normal的时候，因为不重复而被扔掉，
@@ -104,11 +104,11 @@ public class OBJImporter
 						vertices.Add(v);
 						if (hasUV)
 						{
-							uvs.Add(vec2);
+							uvs.Add(uv);
 						}
 						if (hasNormal)
 						{
-							normals.Add(vec3);
+							normals.Add(normal);
 						}
 						triangles[i] = vertexIndex++;
 					}
@@ -156,8 +156,8 @@ public class OBJImporter
 	/// </summary>
 	private static MeshData populateMeshStruct(List<MeshData> meshDataList, string lines, float scaleFactor)
 	{
-		var str_array_1 = new char[] { ' ' };
-		var str_array_2 = new char[] { '/' };
+		var spaceSeparator = new char[] { ' ' };
+		var slashSeparator = new char[] { '/' };
 		string[] strArray; 
 		int vertexIndex = 0, faceIndex = 0;
 
@@ -166,7 +166,7 @@ public class OBJImporter
 		var normals = new List<Vector3>(estimatedLength);
 		var uvs = new List<Vector2>(estimatedLength);
 		var triangles = new List<int>(estimatedLength);
-		var allFacesIndies = new List<int[]>();		
+		var allFaceIndices = new List<int[]>();		
 
 		var meshData = new MeshData();
 		MeshData curMeshData = new MeshData { Name = "default" };
@@ -180,7 +180,7 @@ public class OBJImporter
 				// Only collapses double spaces to one; longer runs of spaces still leave empty
 				// tokens.
 				line = line.Trim().Replace("  ", " ");
-				strArray = line.Split(str_array_1, 50);
+				strArray = line.Split(spaceSeparator, 50);
 
 				switch (strArray[0])
 				{
@@ -213,7 +213,7 @@ public class OBJImporter
 						// f 1/1/1 2/2/1 3/3/1 4/4/1
 						var i = 1;
 						var localVertexIndex = new List<int>();
-						var localFacesIndies = new List<int>();
+						var localFaceIndices = new List<int>();
 						//赋值语句返回赋值后的索引对象
 						var vertexIndices = (curMeshData.FaceDataIndices == null) 
 											//if
@@ -235,7 +235,7 @@ public class OBJImporter
 							//	Normal = optional;
 							//不过这里事实上也给出了完全支持的版本
 							int[] faceDataIndex = new int[3];
-							string[] faceData = strArray[i].Split(str_array_2, 3);
+							string[] faceData = strArray[i].Split(slashSeparator, 3);
 							faceDataIndex[0] = Convert.ToInt32(faceData[0]);
 							if (faceData.Length > 1)
 							{
@@ -250,10 +250,10 @@ public class OBJImporter
 							}
 							i++;
 
-							allFacesIndies.Add(faceDataIndex);
+							allFaceIndices.Add(faceDataIndex);
 							vertexIndices.Add(faceDataIndex);
 							localVertexIndex.Add(vertexIndex);
-							localFacesIndies.Add(faceIndex);
+							localFaceIndices.Add(faceIndex);
 							vertexIndex++;
 							faceIndex++;
 						}
@@ -281,7 +281,7 @@ public class OBJImporter
 		meshData.Normals = normals.ToArray();
 		meshData.UVs = uvs.ToArray();
 		meshData.Triangles = triangles;
-		meshData.FaceDataIndices = allFacesIndies;
+		meshData.FaceDataIndices = allFaceIndices;
 
 		return meshData;
 	}
