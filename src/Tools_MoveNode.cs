@@ -62,12 +62,12 @@ public class Tools_MoveNode {
 
 		foreach ( Transform fixture in fixtureGroup ) {
 			foreach ( Transform item in fixture ) {
-				string _name = item.name;
-				if ( _name == "WindowFrame"
-					|| _name == "Windowsill"
-					|| _name == "Doorframe" ) {
-					foreach ( Transform _item in item ) {
-						toMoveNodes.Add( _item );
+				string itemName = item.name;
+				if ( itemName == "WindowFrame"
+					|| itemName == "Windowsill"
+					|| itemName == "Doorframe" ) {
+					foreach ( Transform frame in item ) {
+						toMoveNodes.Add( frame );
 					}
 				}
 			}
@@ -120,8 +120,7 @@ public class Tools_MoveNode {
 		Vector3 p_left = pos + dirBack * ( holeHorizontalHalfLength + Precision );
 		Vector3 p_right = pos + dirRight * ( holeHorizontalHalfLength + Precision );
 
-		Vector3 _dir = mat.MultiplyVector( dirForward );
-		Vector3 dir = _dir.normalized;
+		Vector3 dir = mat.MultiplyVector( dirForward ).normalized;
 
 		// 定位绝对值大的正好相交的点
 		Vector3[] keyPoints = new Vector3[] { p_up, p_down, p_left, p_right };
@@ -129,11 +128,11 @@ public class Tools_MoveNode {
 		Vector3[] backPoints = new Vector3[4];		// 向back方向选取原始点
 
 		// 为了保证与射线与门窗框相关，原始点向前或向后偏移一个延长量, 其中导致射线与墙不平行
-		float _offset = toMoveNode.parent.name == "Doorframe" ?  (holeWidthHalfLength + .3F) : (holeWidthHalfLength + 1F);		// 如果是门洞，窗户墙面上有窗台，墙内还有一定的部分
+		float offset = toMoveNode.parent.name == "Doorframe" ?  (holeWidthHalfLength + .3F) : (holeWidthHalfLength + 1F);		// 如果是门洞，窗户墙面上有窗台，墙内还有一定的部分
 
 		for ( int i = 0; i < keyPoints.Length; i++ ) {
-			forwardPoints[i] = mat.MultiplyPoint3x4( keyPoints[i] + dirUp  * _offset );
-			backPoints[i] = mat.MultiplyPoint3x4( keyPoints[i] + dirDown * _offset );
+			forwardPoints[i] = mat.MultiplyPoint3x4( keyPoints[i] + dirUp  * offset );
+			backPoints[i] = mat.MultiplyPoint3x4( keyPoints[i] + dirDown * offset );
 		}
 
 		RaycastHit hitInfo;
@@ -310,8 +309,7 @@ public class Tools_MoveNode {
 		// space, so they compare with raw wall mesh vertices.
 		Matrix4x4 mat = wallTrans.worldToLocalMatrix * toMoveNode.localToWorldMatrix;
 		for ( int i = 0; i < boundPolygon.Length; i++ ) {
-			Vector3 tmpVec3 = mat.MultiplyPoint3x4( boundPolygon[i].ToVector3XZ() );
-			boundPoints2D[i] = tmpVec3.ToVector2XZ();
+			boundPoints2D[i] = mat.MultiplyPoint3x4( boundPolygon[i].ToVector3XZ() ).ToVector2XZ();
 		}
 
 		Vector3 p0;
@@ -319,10 +317,10 @@ public class Tools_MoveNode {
 		// The wall is reduced to the segment between its two farthest-apart vertices; the frame
 		// belongs if that segment crosses its polygon.
 		Utils.GetLongestTwoPoints( wallMesh.vertices, out p0, out p1 );
-		Vector2 _p0 = p0.ToVector2XZ();
-		Vector2 _p1 = p1.ToVector2XZ();
+		Vector2 p0XZ = p0.ToVector2XZ();
+		Vector2 p1XZ = p1.ToVector2XZ();
 
-		bool lineCrossed = Utils.judgeSegmentPolygonIntersect( boundPoints2D, _p0, _p1 );
+		bool lineCrossed = Utils.judgeSegmentPolygonIntersect( boundPoints2D, p0XZ, p1XZ );
 		isBelong = lineCrossed;
 
 		return isBelong;
