@@ -203,7 +203,7 @@ public class SceneMeshLoader: MonoBehaviour
             } 
 		}));
         if(this.apartmentInfo != null)
-            Tool_Misc.BrowerConsoleLog(this.apartmentInfo.ToString());
+            Tool_Misc.BrowserConsoleLog(this.apartmentInfo.ToString());
         else
             Debug.LogError("Apartment info is null.");
     }
@@ -218,7 +218,7 @@ public class SceneMeshLoader: MonoBehaviour
 		{
 			aparmentFirstFileLog += loaderBase.apartmentLoader[0];
 		}
-		Tool_Misc.BrowerConsoleLog(aparmentFirstFileLog);
+		Tool_Misc.BrowserConsoleLog(aparmentFirstFileLog);
 
         yield return StartCoroutine(downloadMgr.StartTasks(loaderBase.apartmentLoader,(www,i)=>{
             if(www != null)
@@ -309,7 +309,7 @@ public class SceneMeshLoader: MonoBehaviour
 		{
 			arrangeFileLog = string.Format("ArrangeFile: {0}",loaderBase.arrangeLoader[0]);
 		}
-		Tool_Misc.BrowerConsoleLog(arrangeFileLog, true);
+		Tool_Misc.BrowserConsoleLog(arrangeFileLog, true);
 		yield return this.StartCoroutine(downloadMgr.StartTasks(loaderBase.arrangeLoader,(www,i)=>
         {//加载完成才执行
             if(www != null)//有可能加载失败

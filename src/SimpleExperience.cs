@@ -344,7 +344,7 @@ public class SimpleExperience :
         SceneInfo info = cfgInfo;
         LoadScene(info);
 
-        Tool_Misc.BrowerConsoleLog("escaped_jsonString: " + escaped_jsonString);
+        Tool_Misc.BrowserConsoleLog("escaped_jsonString: " + escaped_jsonString);
         yield return null;
     }
 

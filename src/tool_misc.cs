@@ -27,15 +27,15 @@ public static class Tool_Misc_Static
     /// <param name="enableFlag">是否启用功能</param>
     public static void EnableButton(this Transform btnTrans, bool enableFlag)
     {
-        Collider comp = btnTrans.GetComponent<Collider>();
-        if (comp != null)
+        Collider collider = btnTrans.GetComponent<Collider>();
+        if (collider != null)
         {
-            comp.enabled = enableFlag;
+            collider.enabled = enableFlag;
         }
-        UISprite comp2 = btnTrans.GetComponent<UISprite>();
-        if (comp2 != null)
+        UISprite sprite = btnTrans.GetComponent<UISprite>();
+        if (sprite != null)
         {
-            comp2.color = (enableFlag) ? Color.white : Color.gray;
+            sprite.color = (enableFlag) ? Color.white : Color.gray;
         }
     }
 
@@ -67,7 +67,7 @@ public static class Tool_Misc_Static
         }
     }
 
-    public static void DeleteItemsNoLessThen<T>(this ICollection<T> collection, T markItem)
+    public static void DeleteItemsNoLessThan<T>(this ICollection<T> collection, T markItem)
         where T : IComparable
     {
         int length = collection.Count;
@@ -88,7 +88,7 @@ public class Tool_Misc : MonoBehaviour
 {
     private static HashSet<RenderTexture> renderTextureBuffer = new HashSet<RenderTexture>();
 
-    private static List<string> browerConsoleLogBuffer = new List<string>();
+    private static List<string> browserConsoleLogBuffer = new List<string>();
 
     public static void AdjustCameraFov(Camera cam, Transform transTarget)
     {
@@ -181,7 +181,7 @@ public class Tool_Misc : MonoBehaviour
         }
         renderTextureBuffer.Clear();
 
-        browerConsoleLogBuffer.Clear();
+        browserConsoleLogBuffer.Clear();
     }
     #endregion
 
@@ -375,12 +375,12 @@ public class Tool_Misc : MonoBehaviour
     /// 缓存浏览器端的调试信息，经一段时间一次性print出来
     /// 方便接收端截屏观测
     /// </summary>
-    public static void FlushBrowerConsoleLog()
+    public static void FlushBrowserConsoleLog()
     {
-        if (browerConsoleLogBuffer.Count > 0)
+        if (browserConsoleLogBuffer.Count > 0)
         {
             StringBuilder strBuff = new StringBuilder();
-            foreach (var log in browerConsoleLogBuffer)
+            foreach (var log in browserConsoleLogBuffer)
             {
                 strBuff.AppendLine(log);
                 strBuff.AppendLine();
@@ -388,23 +388,23 @@ public class Tool_Misc : MonoBehaviour
             Debug.Log(strBuff.ToString());
         }
 
-        browerConsoleLogBuffer.Clear();
+        browserConsoleLogBuffer.Clear();
     }
 
     /// <summary>
     /// 缓存浏览器端的调试信息，经一段时间一次性print出来
     /// 方便接收端截屏观测
     /// </summary>
-    public static void BrowerConsoleLog(string info, bool immediatelyFlush = false)
+    public static void BrowserConsoleLog(string info, bool immediatelyFlush = false)
     {
         if (!string.IsNullOrEmpty(info))
         {
-            browerConsoleLogBuffer.Add(info);
+            browserConsoleLogBuffer.Add(info);
         }
 
-        if (immediatelyFlush || browerConsoleLogBuffer.Count >= 5)
+        if (immediatelyFlush || browserConsoleLogBuffer.Count >= 5)
         {
-            FlushBrowerConsoleLog();
+            FlushBrowserConsoleLog();
         }
     }
     #endregion

@@ -401,7 +401,7 @@ namespace Zaldaren.Cache
                 {
                     aparmentFirstFileLog += loaderBase.apartmentLoader[0];
                 }
-                Tool_Misc.BrowerConsoleLog(aparmentFirstFileLog);
+                Tool_Misc.BrowserConsoleLog(aparmentFirstFileLog);
                 
                 yield return StartCoroutine(downloadManager.StartTasks(loaderBase.apartmentLoader,
                     delegate(byte[] bytes, int i)
@@ -494,7 +494,7 @@ namespace Zaldaren.Cache
                 {
                     arrangeFileLog += loaderBase.arrangeLoader[0];
                 }
-                Tool_Misc.BrowerConsoleLog(arrangeFileLog, true);
+                Tool_Misc.BrowserConsoleLog(arrangeFileLog, true);
                 yield return StartCoroutine(downloadManager.StartTasks(loaderBase.arrangeLoader,
                     delegate(byte[] bytes, int i)
                     {
