@@ -798,7 +798,7 @@ public class SceneMeshLoaderBase {
 				useForMaterialChange[relativePath] = new List<Renderer>();
 			}
 			List<Renderer> siblingList = useForMaterialChange[relativePath];
-			Tools_ModelImporter.AddRendererByPiority(siblingList, apartmentRenderer, 2);
+			Tools_ModelImporter.AddRendererByPriority(siblingList, apartmentRenderer, 2);
 		}
 		MaterialChangeNode materialChangeNode = currGameObject.AddComponent<MaterialChangeNode>();
 		materialChangeNode.relPath = relativePath;
@@ -851,12 +851,12 @@ public class SceneMeshLoaderBase {
 	}
 
 	private void addRendererToList<T>(Dictionary<T, List<Renderer>> dict,
-						T key, Renderer rdr, int piority){
+						T key, Renderer rdr, int priority){
 		if(!dict.ContainsKey(key)){
 			dict[key] = new List<Renderer>();
 		}
 		List<Renderer> list = dict[key];
-		Tools_ModelImporter.AddRendererByPiority(list, rdr, piority);
+		Tools_ModelImporter.AddRendererByPriority(list, rdr, priority);
 	}
 	
 	/// <summary>
@@ -999,7 +999,7 @@ public class SceneMeshLoaderBase {
 					useAfterTextureLoaded[apartmentMaterial] = new List<Renderer>();
 				}
 				List<Renderer> siblingList = useAfterTextureLoaded[apartmentMaterial];
-				Tools_ModelImporter.AddRendererByPiority(siblingList, renderer, 1);
+				Tools_ModelImporter.AddRendererByPriority(siblingList, renderer, 1);
 			}
 		}
 	}

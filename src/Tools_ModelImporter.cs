@@ -180,10 +180,10 @@ public class Tools_ModelImporter
 
             mf.sharedMesh = m;
 
-            MeshRenderer mrer = go.AddComponent<MeshRenderer>();
-            mrer.enabled = meshRenderer_Enabled;
-            mrer.receiveShadows = meshRenderer_receiveShadows;
-            mrer.castShadows = meshRenderer_castShadows;
+            MeshRenderer meshRenderer = go.AddComponent<MeshRenderer>();
+            meshRenderer.enabled = meshRenderer_Enabled;
+            meshRenderer.receiveShadows = meshRenderer_receiveShadows;
+            meshRenderer.castShadows = meshRenderer_castShadows;
 
             Color color = MyIO.importColor(reader);
             Material material;
@@ -193,7 +193,7 @@ public class Tools_ModelImporter
                 material = UnityEngine.Object.Instantiate(Resources.Load("Dull_Material")) as Material;
 
             material.color = color;
-            mrer.material = material;
+            meshRenderer.material = material;
         }
 
         bool hasLight = reader.ReadBoolean();
@@ -213,8 +213,8 @@ public class Tools_ModelImporter
             }
         }
 
-        int childsCount = reader.ReadInt32();
-        for (int i = 0; i < childsCount; i++)
+        int childCount = reader.ReadInt32();
+        for (int i = 0; i < childCount; i++)
         {
             importTrans(loadingPath, reader, allMesh, linearized, lightCullingMask, trans);
         }
@@ -229,7 +229,7 @@ public class Tools_ModelImporter
     /// file. It fills the caller's texture queue and renderer lists, and it does not assign the
     /// final materials to renderers.
     /// </summary>
-    public static void importSecond(string srcFileName, BinaryReader reader, Dictionary<int, Mesh> allMesh, List<GameObject> linearized, string textureBasePath, HashSet<string> pendingToLoadTexture, Dictionary<string, List<MaterialTexProperty>> allMaterialTexProperty, HashSet<Material> materialWithErrorShader, Dictionary<Material, List<Renderer>> useAfterTextureLoaded, int piority = 0)
+    public static void importSecond(string srcFileName, BinaryReader reader, Dictionary<int, Mesh> allMesh, List<GameObject> linearized, string textureBasePath, HashSet<string> pendingToLoadTexture, Dictionary<string, List<MaterialTexProperty>> allMaterialTexProperty, HashSet<Material> materialWithErrorShader, Dictionary<Material, List<Renderer>> useAfterTextureLoaded, int priority = 0)
     {
         try
         {
@@ -322,8 +322,8 @@ public class Tools_ModelImporter
 
             Dictionary<int, Material> allMaterial = new Dictionary<int, Material>();
 
-            int materialAmout = reader.ReadInt32();
-            for (int i = 0; i < materialAmout; i++)
+            int materialCount = reader.ReadInt32();
+            for (int i = 0; i < materialCount; i++)
             {
                 string name = reader.ReadString();
                 int id = reader.ReadInt32();
@@ -387,7 +387,7 @@ public class Tools_ModelImporter
                     List<Renderer> temprl = useAfterTextureLoaded[tempMat];
                     // The renderer is queued to receive tempMat once its textures load, subject to
                     // the priority rule.
-                    AddRendererByPiority(temprl, mr, piority);
+                    AddRendererByPriority(temprl, mr, priority);
                 }
             }
         }
@@ -404,7 +404,7 @@ public class Tools_ModelImporter
     /// priority are not added, while equal or higher ones are. The record is never raised, so a
     /// higher priority does not block an earlier lower one.
     /// </summary>
-    public static void AddRendererByPiority(List<Renderer> rdrList, Renderer rdr, int piority)
+    public static void AddRendererByPriority(List<Renderer> rdrList, Renderer rdr, int priority)
     {
         GameObject go = rdr.gameObject;
         PiorityRecord record = go.GetComponent<PiorityRecord>();
@@ -412,7 +412,7 @@ public class Tools_ModelImporter
         bool fAddCore = true;
         if (record != null)
         {
-            if (piority < record.piority)
+            if (priority < record.piority)
             {
                 fAddCore = false;
             }
@@ -420,7 +420,7 @@ public class Tools_ModelImporter
         else//no exist record
         {
             record = go.AddComponent<PiorityRecord>();
-            record.piority = piority;
+            record.piority = priority;
         }
 
         if (fAddCore)
@@ -456,7 +456,7 @@ public class Tools_ModelImporter
         }
         for (int i = 0; i < amount; i++)
         {
-            string pro_name = reader.ReadString();
+            string propName = reader.ReadString();
             if (type == ExportPropType.Texture)
             {
                 string texName = reader.ReadString();
@@ -481,26 +481,26 @@ public class Tools_ModelImporter
                     matTexProp.mat = mat;
                 }
 
-                matTexProp.propName[i] = pro_name;
+                matTexProp.propName[i] = propName;
                 matTexProp.texPath[i] = texPath;
 
-                mat.SetTextureOffset(pro_name, offset);
-                mat.SetTextureScale(pro_name, scale);
+                mat.SetTextureOffset(propName, offset);
+                mat.SetTextureScale(propName, scale);
             }
             else if (type == ExportPropType.Color)
             {
                 Color color = MyIO.importColor(reader);
-                mat.SetColor(pro_name, color);
+                mat.SetColor(propName, color);
             }
             else if (type == ExportPropType.Float || type == ExportPropType.Range)
             {
                 float number = reader.ReadSingle();
-                mat.SetFloat(pro_name, number);
+                mat.SetFloat(propName, number);
             }
             else if (type == ExportPropType.Vector)
             {
                 Vector4 vec4 = MyIO.importVector4(reader);
-                mat.SetVector(pro_name, vec4);
+                mat.SetVector(propName, vec4);
             }
         }
 
@@ -558,8 +558,7 @@ public class Tools_ModelImporter
             else
             {
                 // Bundle paths are prefixed with the platform constant.
-                string shortHash = InteConstants.PLATFORM;
-                texPath = string.Format("{0}{1}{2}{3}", textureBasePath, shortHash, TextureInfo.textureRelPathToFileName(texName), InteConstants.UNITY3D_EXTENSION);
+                texPath = string.Format("{0}{1}{2}{3}", textureBasePath, InteConstants.PLATFORM, TextureInfo.textureRelPathToFileName(texName), InteConstants.UNITY3D_EXTENSION);
             }
         }
 
