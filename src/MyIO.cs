@@ -295,12 +295,12 @@ public class MyIO
 
     public static Color importColor(BinaryReader reader)
     {
-        Color vec;
-        vec.r = reader.ReadSingle();
-        vec.g = reader.ReadSingle();
-        vec.b = reader.ReadSingle();
-        vec.a = reader.ReadSingle();
-        return vec;
+        Color color;
+        color.r = reader.ReadSingle();
+        color.g = reader.ReadSingle();
+        color.b = reader.ReadSingle();
+        color.a = reader.ReadSingle();
+        return color;
     }
 
     /// <summary>
@@ -337,7 +337,7 @@ public class MyIO
         TextureFormatExchange.TryGetTextureFormat(fmt, out textureFormat);
     }
 
-    #region new ligpmap class
+    #region new lightmap class
     /// <summary>
     /// Writes a count before the entries, unlike the single-renderer overload, so the two forms are
     /// not interchangeable in a stream.
