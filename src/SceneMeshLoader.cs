@@ -49,7 +49,7 @@ public class SceneMeshLoader: MonoBehaviour
 	private const int LoadingStepMax = 10;
     private int loadingStep;//每10%递进一次
 	
-	protected bool ManageTexutreOn = true;
+	protected bool ManageTextureOn = true;
 	private RoomTextureManager roomTextureMgr;
 
 	static bool hasLoadShader = false;//program shaders borrow from unity
@@ -72,7 +72,7 @@ public class SceneMeshLoader: MonoBehaviour
 
 		Assert.die(notifier != null);
 
-		if(ManageTexutreOn)
+		if(ManageTextureOn)
 		{
 			roomTextureMgr = RoomTextureManager.Instance;
 		}
@@ -213,12 +213,12 @@ public class SceneMeshLoader: MonoBehaviour
     {
         loaderBase.PrepareApartmentFirstFile();
 
-		string aparmentFirstFileLog= "AparmentFirstFile: ";
+		string apartmentFirstFileLog= "AparmentFirstFile: ";
 		if(loaderBase.apartmentLoader != null && loaderBase.apartmentLoader.Length > 0)
 		{
-			aparmentFirstFileLog += loaderBase.apartmentLoader[0];
+			apartmentFirstFileLog += loaderBase.apartmentLoader[0];
 		}
-		Tool_Misc.BrowserConsoleLog(aparmentFirstFileLog);
+		Tool_Misc.BrowserConsoleLog(apartmentFirstFileLog);
 
         yield return StartCoroutine(downloadMgr.StartTasks(loaderBase.apartmentLoader,(www,i)=>{
             if(www != null)
