@@ -50,7 +50,7 @@ public class DataForSecondFile : MonoBehaviour {
 	/// Rebuilds actualGameObject from the prefab, copying this node's place, active state and extra
 	/// data.
 	/// </summary>
-	public void MakeCone () {
+	public void MakeClone () {
 		if(actualGameObject != null){
 			if(Application.platform == RuntimePlatform.WindowsEditor){
 				// In the editor Destroy would wait until the frame ends, so the old copy is

@@ -358,14 +358,14 @@ public class SceneMeshLoaderBase {
 	/// </summary>
 	private void ProcessApartNode_n_AttachVirtualFurniture(BinaryReader reader, ref int index){
 		int version = Utils.GetVersion(version_major, version_minor, version_build);
-		bool onlyLoadSpecailRoom = false;
+		bool onlyLoadSpecialRoom = false;
 		Transform rooms = GameObject.Find(InteConstants.ROOMS_IN_SCENE).transform;
 		// Room filtering switches on only when the requested room exists under the rooms root. A
 		// name that does not match anything loads every room.
 		if(!string.IsNullOrEmpty(roomName)){
 			Transform goTransform = rooms.Find(roomName);
 			if(goTransform){
-				onlyLoadSpecailRoom = true;
+				onlyLoadSpecialRoom = true;
 			}
 		}
 		bool isRelevantRoom = false;
@@ -379,7 +379,7 @@ public class SceneMeshLoaderBase {
 			// sets it to false and any other room sets it to true. Deeper nodes keep whatever
 			// value the last room node set. Because it is passed on as "skip", nodes under other
 			// rooms still get their components, but they queue no material or texture loads.
-			if(onlyLoadSpecailRoom && go){
+			if(onlyLoadSpecialRoom && go){
 				var parent = go.transform.parent;
 				if(parent == rooms){
 					if(go.name == roomName){
@@ -433,18 +433,18 @@ public class SceneMeshLoaderBase {
 		}
 		int furnitureCnt = reader.ReadInt32();
 		for(int i = 0 ; i < furnitureCnt ; i ++){
-			importFurniture(reader, onlyLoadSpecailRoom, version);
+			importFurniture(reader, onlyLoadSpecialRoom, version);
 		}
 		int groupCnt = reader.ReadInt32();
 		for(int i = 0 ; i < groupCnt ; i ++){
 			GameObject groupGO = new GameObject(InteConstants.FURNITURE_GROUP);
 			groupGO.transform.Reset();
-			FurnitureGroup componet = groupGO.AddComponent<FurnitureGroup>();
-			MyIO.importFurnitureGroup(componet, reader);
+			FurnitureGroup furnitureGroup = groupGO.AddComponent<FurnitureGroup>();
+			MyIO.importFurnitureGroup(furnitureGroup, reader);
 
 			int groupChildCnt = reader.ReadInt32();
 			for(int j = 0 ; j < groupChildCnt ; j ++){
-				importFurniture(reader, onlyLoadSpecailRoom, version, groupGO.transform);
+				importFurniture(reader, onlyLoadSpecialRoom, version, groupGO.transform);
 			}
 		}
 
@@ -487,7 +487,7 @@ public class SceneMeshLoaderBase {
 			enable = reader.ReadBoolean();
 		}
 		Vector3 globalPosition = MyIO.importVector3(reader);
-		Vector3 localPostion = MyIO.importVector3(reader);
+		Vector3 localPosition = MyIO.importVector3(reader);
 		Quaternion localRotation = MyIO.importQuat(reader);
 		Vector3 localScale = MyIO.importVector3(reader);
 		GameObject rootApartment = GameObject.Find(InteConstants.ROOT_IN_SCENE);
@@ -525,14 +525,14 @@ public class SceneMeshLoaderBase {
 			if(parent){
 				trans.parent = parent;
                 if (curRoom) {
-                    Transform furnitrueRoot = curRoom.FindChild(InteConstants.FURNITURES_NODE);
-					parent.parent = furnitrueRoot;
+                    Transform furnitureRoot = curRoom.FindChild(InteConstants.FURNITURES_NODE);
+					parent.parent = furnitureRoot;
 				}
 			} else if(curRoom){
-                Transform furnitrueRoot = curRoom.FindChild(InteConstants.FURNITURES_NODE);
-				trans.parent = furnitrueRoot;
+                Transform furnitureRoot = curRoom.FindChild(InteConstants.FURNITURES_NODE);
+				trans.parent = furnitureRoot;
 			}
-			trans.localPosition = localPostion;
+			trans.localPosition = localPosition;
 			trans.localRotation = localRotation; 
 			trans.localScale = localScale;
 		} else {
@@ -568,11 +568,11 @@ public class SceneMeshLoaderBase {
 				// key must match what the writer stored in the sliced mesh table read earlier in
 				// ProcessArrangeFile.
 				if (data.IsCut ()) {
-                    string unqiueInfo = data.AppendWithCutInfo(prefabRelPath);
-                    if (slicedMeshMap.ContainsKey(unqiueInfo)) {
-						data.slicedMesh = slicedMeshMap[unqiueInfo];
+                    string slicedMeshKey = data.AppendWithCutInfo(prefabRelPath);
+                    if (slicedMeshMap.ContainsKey(slicedMeshKey)) {
+						data.slicedMesh = slicedMeshMap[slicedMeshKey];
                     } else {
-                        Debug.LogError(string.Format("{0} 's {1} sliceMesh not found", prefabRelPath, unqiueInfo));
+                        Debug.LogError(string.Format("{0} 's {1} sliceMesh not found", prefabRelPath, slicedMeshKey));
                     }
 				}
 			}
@@ -584,8 +584,8 @@ public class SceneMeshLoaderBase {
 			var infoDict = new Dictionary<string, NineSliceInfo>();
 			importTransformAndMesh(reader, infoDict);
 			if (go) {
-				NineSliceExportNode nVex = go.AddComponent<NineSliceExportNode>();
-				nVex.infoDict = infoDict;
+				NineSliceExportNode nineSliceNode = go.AddComponent<NineSliceExportNode>();
+				nineSliceNode.infoDict = infoDict;
 			}
 		}
 
@@ -633,8 +633,8 @@ public class SceneMeshLoaderBase {
 				data.prefabName = furnitureInfo[2];
 			}
 		} else {
-			int lightmapCnt = reader.ReadInt32();
-			for(int i = 0 ; i < lightmapCnt ; i ++){
+			int lightCnt = reader.ReadInt32();
+			for(int i = 0 ; i < lightCnt ; i ++){
 				reader.ReadSingle();
 				reader.ReadSingle();
 			}
@@ -724,8 +724,8 @@ public class SceneMeshLoaderBase {
 		if(hasColliderEnableChanged){
 			bool enable = reader.ReadBoolean();
 			if(go){
-				Collider Collider = go.GetComponent<Collider>();
-				Collider.enabled = enable;
+				Collider collider = go.GetComponent<Collider>();
+				collider.enabled = enable;
 			}
 		}
 		bool hasLightChanged = (changedFlag & ApartmentNode.LightChangedFlag) != 0;
@@ -805,13 +805,13 @@ public class SceneMeshLoaderBase {
 	}
 
 	private void importChangeMaterial(BinaryReader reader, GameObject currGameObject, bool skip = false) {
-		string Type = reader.ReadString();
+		string typeName = reader.ReadString();
 		MaterialChangeNode.ChangeType type = MaterialChangeNode.ChangeType.None;
 		try{
-			type = (MaterialChangeNode.ChangeType)Enum.Parse(typeof(MaterialChangeNode.ChangeType), Type);
+			type = (MaterialChangeNode.ChangeType)Enum.Parse(typeof(MaterialChangeNode.ChangeType), typeName);
 		} catch (Exception e) {
 			Debug.LogException(e);
-			Debug.LogError( string.Format("Cannot convert to ChangeType , Type : {0} !", Type) );
+			Debug.LogError( string.Format("Cannot convert to ChangeType , Type : {0} !", typeName) );
 		}
 		
 		// Only the Material and Color change types have data after the type string. For None or an
@@ -868,7 +868,7 @@ public class SceneMeshLoaderBase {
 		string shaderName = reader.ReadString();
 			
 		Material apartmentMaterial = null;
-		MatExportNode matExportNode = null;;
+		MatExportNode matExportNode = null;
 		if(currGameObject){
 			Shader targetShader = ShaderManager.GetShader(shaderName);
 			// A missing shader is recorded so that every renderer later given this material is
@@ -1167,7 +1167,7 @@ public class SceneMeshLoaderBase {
 					DataForSecondFile component = placeHolder.GetComponent<DataForSecondFile>();
 					
 					component.prefabLikeGameObject = current;
-					component.MakeCone();
+					component.MakeClone();
 				}
 			}
 
@@ -1322,12 +1322,12 @@ public class SceneMeshLoaderBase {
                 versionStr = string.Format("?v{0}", furnitureVersionDict[currPossession]);
             }
 
-            HashSet<string> curTextSet = new HashSet<string> ();
+            HashSet<string> curTexSet = new HashSet<string> ();
 			Tools_ModelImporter.importSecond(currPossession, reader, furnitureMeshes[i], furnitureGameObjects[i],
-					texPath, curTextSet, allMaterialTexProperty, materialWithErrorShader,  useAfterTextureLoaded
+					texPath, curTexSet, allMaterialTexProperty, materialWithErrorShader,  useAfterTextureLoaded
                     );
 
-			Tools_ModelImporter.AddVersionsToTexturePath (curTextSet, versionStr, pendingToLoadTexture);
+			Tools_ModelImporter.AddVersionsToTexturePath (curTexSet, versionStr, pendingToLoadTexture);
 		}
 	}
 
@@ -1384,11 +1384,11 @@ public class SceneMeshLoaderBase {
 		}
 		if (data != null && data.TextureFileNames != null) {
 	        List<string> texFileNames = data.TextureFileNames;
-	        for (int i1 = 0, N = texFileNames.Count; i1 < N; i1++) {
-	            String texFileName = texFileNames[i1];
+	        for (int j = 0, N = texFileNames.Count; j < N; j++) {
+	            String texFileName = texFileNames[j];
 	            // Each listed name becomes a full path, for example texPath + "wood" +
 	            // PNG_EXTENSION.
-	            texFileNames[i1] = string.Format("{0}{1}{2}", texPath, texFileName, InteConstants.PNG_EXTENSION);
+	            texFileNames[j] = string.Format("{0}{1}{2}", texPath, texFileName, InteConstants.PNG_EXTENSION);
 	        }
 
 			string versionStr = null;
@@ -1547,8 +1547,8 @@ public class SceneMeshLoaderBase {
 	public static void ProcessU3DTexture(WWW www, int i)
 	{
 		var texture = ProcessU3DTexture(www);
-		var fms = FacadeMaterial.GetFacadeMaterials(www.url);
-		foreach (var item in fms)
+		var facadeMaterials = FacadeMaterial.GetFacadeMaterials(www.url);
+		foreach (var item in facadeMaterials)
 		{
 			item.SetTexture(texture);
 		}
@@ -1632,9 +1632,9 @@ public class SceneMeshLoaderBase {
 			// A trailer is detected by the value stored in the last four bytes. The preceding ints
 			// give the height, then the width, then the name length, followed by the name. The
 			// name is read from just before those four ints.
-			int size = System.BitConverter.ToInt32 (bytes, count - 4);
+			int key = System.BitConverter.ToInt32 (bytes, count - 4);
 
-			if (size == 1234567890) {
+			if (key == InteConstants.PNG_KEY) {
 				int height = System.BitConverter.ToInt32 (bytes, count - 8);
 				int width = System.BitConverter.ToInt32 (bytes, count - 12);
 
@@ -1665,16 +1665,16 @@ public class SceneMeshLoaderBase {
 		bool hasError = materialWithErrorShader.Contains(mat);
 		if (useAfterTextureLoaded.ContainsKey(mat)) {
 			List<Renderer> toBeChanged = useAfterTextureLoaded[mat];
-            foreach (var useMat in toBeChanged)
+            foreach (var renderer in toBeChanged)
             {
-                if (null == useMat)
+                if (null == renderer)
                 {
                     continue;
                 }
-                useMat.sharedMaterial = mat;
+                renderer.sharedMaterial = mat;
                 if (isRealtimeCubeMap)
                 {
-                    GameObject thisGo = useMat.gameObject;
+                    GameObject thisGo = renderer.gameObject;
                     if (thisGo.GetComponent<CubeMapNode>() == null)
                     {
                         thisGo.AddComponent<CubeMapNode>();
@@ -1682,7 +1682,7 @@ public class SceneMeshLoaderBase {
                 }
                 if (hasError)
                 {
-                    Debug.LogError(Utils.getChainName(useMat.transform) +
+                    Debug.LogError(Utils.getChainName(renderer.transform) +
                         " use a error shader, Mat ID: " + mat.GetInstanceID());
                 }
             }
@@ -1763,17 +1763,16 @@ public class SceneMeshLoaderBase {
 	}
 
 	public static string[] GetLightmapLoader(ApartmentTools.RoomManager roomMgr, ApartmentInfo apartmentInfo, 
-			Transform specailRoom, string lightmapPath, string lightmapVersion) {
+			Transform specialRoom, string lightmapPath, string lightmapVersion) {
 		string[] lightmapLoader = new string[0];
 		if(roomMgr != null && apartmentInfo != null){
-			string seperator = apartmentInfo.Separator;
-			if(specailRoom != null){
-				Transform[] findSpecalRoomGroup = roomMgr.FindRoomGroup(specailRoom);
-				string roomName = ApartmentTools.RoomManager.FormatTransformNames(findSpecalRoomGroup, seperator);
-				string formatedName = roomName;
+			string separator = apartmentInfo.Separator;
+			if(specialRoom != null){
+				Transform[] specialRoomGroup = roomMgr.FindRoomGroup(specialRoom);
+				string roomName = ApartmentTools.RoomManager.FormatTransformNames(specialRoomGroup, separator);
 				// The single-room path adds the PLATFORM folder, while the per-group paths below
 				// do not.
-				string url = Tools_Path.getURL(lightmapPath + InteConstants.PLATFORM + formatedName + InteConstants.LIGHTMAP_FILE_EXT) + lightmapVersion;
+				string url = Tools_Path.getURL(lightmapPath + InteConstants.PLATFORM + roomName + InteConstants.LIGHTMAP_FILE_EXT) + lightmapVersion;
 				lightmapLoader = new string[] { url };
 			} else {
 				string[] groupNames = apartmentInfo.RoomGroups;
@@ -1798,11 +1797,11 @@ public class SceneMeshLoaderBase {
 			Transform[] rooms = null;
 			bool dontMatter = room == null;
 			if(dontMatter){
-				string seperator = apartmentInfo.Separator;
+				string separator = apartmentInfo.Separator;
 				string[] groupNames = apartmentInfo.RoomGroups;
 				// Each lightmap index i matches RoomGroups[i], and the room group is looked up by
 				// the part of that name before the first separator.
-				rooms = roomMgr.FindRoomGroupByName(groupNames[i].Split(new string[]{seperator}, StringSplitOptions.RemoveEmptyEntries)[0]);
+				rooms = roomMgr.FindRoomGroupByName(groupNames[i].Split(new string[]{separator}, StringSplitOptions.RemoveEmptyEntries)[0]);
 			} else {
 				rooms = roomMgr.FindRoomGroup(room);
 			}
@@ -1838,7 +1837,7 @@ public class SceneMeshLoaderBase {
                         Assert.die(false, "prefabLikeGameObject is null: " + component.brand + "/" + component.type + "/" + component.prefabName);
                         continue;
                     }
-                    component.MakeCone();
+                    component.MakeClone();
                     var currGO = component.actualGameObject;
                     if (processDataForSecondFile != null)
                     {
@@ -1864,12 +1863,12 @@ public class SceneMeshLoaderBase {
                             SliceObjectDatabase.SliceObjMap[info] = currGO;
                         }
 
-                        var newExporder = currGO.AddComponent<ExportData>();
-                        newExporder.copyFrom(exportData);
+                        var newExportData = currGO.AddComponent<ExportData>();
+                        newExportData.copyFrom(exportData);
 
                     }
-                    var niNode = placeHolder.GetComponent<NineSliceExportNode>();
-                    if (niNode != null)
+                    var nineSliceNode = placeHolder.GetComponent<NineSliceExportNode>();
+                    if (nineSliceNode != null)
                     {
                         currGO.AddComponent<NineSliceExportNode>();
                     }
