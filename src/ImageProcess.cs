@@ -31,9 +31,9 @@ public static class ImageProcess {
                 // NaN.
                 for (int ix = (int)i; ix < i + size && ix < t.width; ix++)
                 {
-                    for (int oy = (int)j; oy < j + size && oy < t.height; oy++)
+                    for (int iy = (int)j; iy < j + size && iy < t.height; iy++)
                     {
-                        Color currentPixel = t.GetPixel(ix, oy);
+                        Color currentPixel = t.GetPixel(ix, iy);
 
                         avgR += currentPixel.r;
                         avgG += currentPixel.g;
@@ -47,9 +47,9 @@ public static class ImageProcess {
                 // Writes stop at the rectangle's right and top edges.
                 for (int ix = (int)i; ix < i + size && ix < t.width && ix < rectangle.x + rectangle.width; ix++)
                 {
-                    for (int oy = (int)j; oy < j + size && oy < t.height && oy < rectangle.y + rectangle.height; oy++)
+                    for (int iy = (int)j; iy < j + size && iy < t.height && iy < rectangle.y + rectangle.height; iy++)
                     {
-                        temp.SetPixel(ix, oy, new Color(avgR, avgG, avgB));
+                        temp.SetPixel(ix, iy, new Color(avgR, avgG, avgB));
                     }
                 }
             }
@@ -165,9 +165,9 @@ public static class ImageProcess {
 
 				Color center = t.GetPixel ((int)i + xOffset, (int)j + yOffset);
 				for (int ix = (int)i; ix < i + size && ix < t.width; ix++) {
-					for (int oy = (int)j; oy < j + size && oy < t.height; oy++) {
+					for (int iy = (int)j; iy < j + size && iy < t.height; iy++) {
 						
-						temp.SetPixel (ix, oy, center);
+						temp.SetPixel (ix, iy, center);
 					}
 				}
 			}
@@ -413,8 +413,7 @@ public static class ImageProcess {
 		m.Factor = 4f;
 		m.Offset = 127;
 
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetEmboss2(Texture2D t)
@@ -427,8 +426,7 @@ public static class ImageProcess {
 		m.Factor = 4f;
 		m.Offset = 127;		
 		
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetEdgeDetection(Texture2D t)
@@ -447,8 +445,7 @@ public static class ImageProcess {
 		m.Factor = 4f;
 		m.Offset = 0;
 		
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetEdgeDetection(Texture2D t, int factor, int offset)
@@ -467,8 +464,7 @@ public static class ImageProcess {
 		m.Factor = factor;
 		m.Offset = offset;
 		
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetEdgeEnhance(Texture2D t)
@@ -480,8 +476,7 @@ public static class ImageProcess {
 		m.Factor = 4f;
 		m.Offset = 0;
 		
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetNoise2(Texture2D t)
@@ -493,8 +488,7 @@ public static class ImageProcess {
 		m.Factor = 1;
 		m.Offset = 0;
 		
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetNoise(Texture2D t, float amount)
@@ -578,8 +572,7 @@ public static class ImageProcess {
 		m.Factor = amount - 8;
 		
 
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetGaussianBlur(Texture2D t, float amount)
@@ -600,8 +593,7 @@ public static class ImageProcess {
 		m.Factor = amount * 4;
 		
 		
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetMatrix3(Texture2D t, float value, int factor, int offset)
@@ -615,8 +607,7 @@ public static class ImageProcess {
 		m.Offset = offset;
 		
 		
-		Texture2D temp = Convolution3 (t, m);		
-		return temp;
+		return Convolution3 (t, m);
 	}
 
 	public static Texture2D SetOnlyBlue(Texture2D t)
@@ -664,7 +655,7 @@ public static class ImageProcess {
 		return temp;
 	}
 
-	public static Texture2D SetTreshold(Texture2D t, int size)
+	public static Texture2D SetThreshold(Texture2D t, int size)
 	{
 		Texture2D temp = new Texture2D(t.width, t.height, TextureFormat.ARGB32, true);
 		Color[] tColors = t.GetPixels ();
@@ -672,8 +663,8 @@ public static class ImageProcess {
 		for(int i = 0; i < tColors.Length; i ++)
 		{
 			// Averages R, G and B on a 0..255 scale, the brightness being compared with size.
-			int color = (int)((tColors[i].r * 255) + (tColors[i].g * 255) + (tColors[i].b * 255))/3;
-			if(color < size)
+			int brightness = (int)((tColors[i].r * 255) + (tColors[i].g * 255) + (tColors[i].b * 255))/3;
+			if(brightness < size)
 				tColors[i] = Color.black;
 			else
 				tColors[i] = Color.white;

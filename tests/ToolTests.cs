@@ -169,8 +169,8 @@ namespace Tests
             Near(new Color(0.2f + added, 0.4f + added, Mathf.Min(1f, 0.6f + added), 1f), colorized.GetPixel(0, 0));
             Near(new Color(0f, 0.0992f, 0.8912f, 1f), ImageProcess.SetContrast(t, 0.5f).GetPixel(0, 0));
             Near(new Color(63 / 256f, 127 / 256f, 127 / 256f, 1f), ImageProcess.SetDecreaseColourDepth(t, 64).GetPixel(0, 0));
-            Near(Color.white, ImageProcess.SetTreshold(t, 102).GetPixel(0, 0));
-            Near(Color.black, ImageProcess.SetTreshold(t, 103).GetPixel(0, 0));
+            Near(Color.white, ImageProcess.SetThreshold(t, 102).GetPixel(0, 0));
+            Near(Color.black, ImageProcess.SetThreshold(t, 103).GetPixel(0, 0));
             Near(new Color(0.7f, 0.9f, 1f, 1f), ImageProcess.SetBrightness(t, 0.5f).GetPixel(0, 0));
             Near(new Color(0.01f, 0.01f, 0.1f, 1f), ImageProcess.SetBrightness(t, -0.5f).GetPixel(0, 0));
             Near(new Color(114 / 255f, 0.4f, 0.6f, 1f), ImageProcess.SetGamma(t, 2, 1, 1).GetPixel(0, 0), 2f / 255);
