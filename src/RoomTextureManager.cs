@@ -11,7 +11,7 @@ using Brateza.Web;
 public class RoomTextureManager : MonoBehaviour
 {
     /// <summary>
-    /// Must match the number of StartNextLoading calls in UpdateTexture, since GetLoadPecent
+    /// Must match the number of StartNextLoading calls in UpdateTexture, since GetLoadPercent
     /// asserts loadingStep never exceeds this value.
     /// </summary>
     private const int LoadingStepMax = 5;   // LoadLightMap, WallTextures, FurnitureTextures, RoomTextures, UpdateAllCubemap
@@ -21,7 +21,7 @@ public class RoomTextureManager : MonoBehaviour
     private HashSet<MaterialTexProperty> matTexProSet = new HashSet<MaterialTexProperty>();
     private Dictionary<Material, MaterialTexProperty> mat2MatTexProDict = new Dictionary<Material, MaterialTexProperty>();
     private Dictionary<Material, Material> dull2TextureMat = new Dictionary<Material, Material>();   // LoadedMat => TextureMat
-    private Dictionary<Renderer, Material> renderer2DullMatFoReset = new Dictionary<Renderer, Material>();
+    private Dictionary<Renderer, Material> renderer2DullMatForReset = new Dictionary<Renderer, Material>();
     private Dictionary<Material, List<Renderer>> useAfterTextureLoaded = new Dictionary<Material, List<Renderer>>();
     private Dictionary<Renderer, string> wall2TextureDict = new Dictionary<Renderer, string>();
     private Dictionary<Renderer, Material> wall2ColorDict = new Dictionary<Renderer, Material>();
@@ -149,7 +149,7 @@ public class RoomTextureManager : MonoBehaviour
                 useAfterWallTextureLoaded[path].Add(aRenderer);
                 // The material before the swap is stored so that ReleaseAllTexture can put it
                 // back.
-                renderer2DullMatFoReset[aRenderer] = aRenderer.sharedMaterial;
+                renderer2DullMatForReset[aRenderer] = aRenderer.sharedMaterial;
             }
         }
         yield return null;
@@ -345,8 +345,8 @@ public class RoomTextureManager : MonoBehaviour
         if(!dull2TextureMat.ContainsKey(dullMaterial))
             dull2TextureMat[dullMaterial] = textureMaterial;
 
-        if (IsTimeUseGoodMat && !renderer2DullMatFoReset.ContainsKey(renderer))
-            renderer2DullMatFoReset.Add(renderer, dullMaterial);
+        if (IsTimeUseGoodMat && !renderer2DullMatForReset.ContainsKey(renderer))
+            renderer2DullMatForReset.Add(renderer, dullMaterial);
     }
 
     private void OnCopyFurniture(Transform origFurTrans, Transform copiedFurTrans)
@@ -366,8 +366,8 @@ public class RoomTextureManager : MonoBehaviour
                     if (String.Compare(origFurRdr.name, copiedFurRdr.name) == 0 && origFurRdr.sharedMaterial == copiedFurRdr.sharedMaterial)
                     {
                         Material origFurMat = origFurRdr.sharedMaterial;
-                        bool isHasWatingTxue = dull2TextureMat.ContainsKey(origFurMat);
-                        if (isHasWatingTxue)
+                        bool hasWaitingTexture = dull2TextureMat.ContainsKey(origFurMat);
+                        if (hasWaitingTexture)
                         {
                             // The copy joins the list of renderers that get the texture material
                             // after loading. This assumes UpdateTexture has already built a list
@@ -375,15 +375,15 @@ public class RoomTextureManager : MonoBehaviour
                             useAfterTextureLoaded[dull2TextureMat[origFurMat]].Add(copiedFurRdr);
                             // Add throws if the copy is already present; each copied renderer is
                             // expected to be new.
-                            renderer2DullMatFoReset.Add(copiedFurRdr, origFurMat);
+                            renderer2DullMatForReset.Add(copiedFurRdr, origFurMat);
                         }
                         else
                         {
-                            bool isHasDull = renderer2DullMatFoReset.ContainsKey(origFurRdr);
+                            bool isHasDull = renderer2DullMatForReset.ContainsKey(origFurRdr);
                             if (isHasDull)
                             {
-                                Material dullMat = renderer2DullMatFoReset[origFurRdr];
-                                renderer2DullMatFoReset.Add(copiedFurRdr, dullMat);
+                                Material dullMat = renderer2DullMatForReset[origFurRdr];
+                                renderer2DullMatForReset.Add(copiedFurRdr, dullMat);
                             }
                         }
                     }
@@ -401,7 +401,7 @@ public class RoomTextureManager : MonoBehaviour
         }
     }
 
-    private bool IsSkipTexutre(string texPath)
+    private bool IsSkipTexture(string texPath)
     {
         return true;
     }
@@ -418,7 +418,7 @@ public class RoomTextureManager : MonoBehaviour
         loadingStep = isFirstLoading ? 0 : ++loadingStep;
     }
 
-    private float GetLoadPecent()
+    private float GetLoadPercent()
     {
         Assert.die(loadingStep <= LoadingStepMax, null);
         float cubemapPercent = 0f;
@@ -448,7 +448,7 @@ public class RoomTextureManager : MonoBehaviour
         {
             if (onTextureLoading != null)
             {
-                onTextureLoading(GetLoadPecent(), LoadingOptions.Textures);
+                onTextureLoading(GetLoadPercent(), LoadingOptions.Textures);
                 yield return null;
             }
             else
@@ -476,7 +476,7 @@ public class RoomTextureManager : MonoBehaviour
         for (int i = 0; i < mps.Length; ++i)
             mps[i].Reset();
         useAfterTextureLoaded.Clear();
-        renderer2DullMatFoReset.Clear();
+        renderer2DullMatForReset.Clear();
 
         Resources.UnloadUnusedAssets();
         yield return null;
@@ -505,7 +505,7 @@ public class RoomTextureManager : MonoBehaviour
             Material curMat = aRenderer.sharedMaterial;
             if (null != curMat && dull2TextureMat.ContainsKey(curMat))
             {
-                renderer2DullMatFoReset[aRenderer] = curMat;
+                renderer2DullMatForReset[aRenderer] = curMat;
                 bool isChangedWall = wallChangedSet.Contains(aRenderer);
                 // Changed walls skip texture loading. A wall with a recorded colour gets it now; a
                 // wall with a recorded texture is left for UpdateWallTextures.
@@ -579,15 +579,15 @@ public class RoomTextureManager : MonoBehaviour
 
         if (RunTimePreference.Instance.DisplayFurnitureTexture)
         {
-            GameObject curCorotineGo = this.gameObject;
+            GameObject curCoroutineGo = this.gameObject;
             // 7.加载家具纹理
             StartNextLoading("FurnitureTextures", false);
-            yield return StartCoroutine(SceneMeshLoader.LoadTexture(roomInfoHelper.ShowRoomsTrans, downloadManager, curCorotineGo, true));
+            yield return StartCoroutine(SceneMeshLoader.LoadTexture(roomInfoHelper.ShowRoomsTrans, downloadManager, curCoroutineGo, true));
 
             // 8.加载墙体+地板+天花板纹理
             StartNextLoading("RoomTextures", false);
             yield return StartCoroutine(SceneMeshLoader.LoadTexture(pendingToLoadTexture, texture2MatTexPro, materialWithErrorShader,
-                useAfterTextureLoaded, string.Empty, downloadManager, curCorotineGo, true, true));
+                useAfterTextureLoaded, string.Empty, downloadManager, curCoroutineGo, true, true));
         }
 
         // 9.加载CubeMap
@@ -779,7 +779,7 @@ public class RoomTextureManager : MonoBehaviour
         matTexProSet = null;
         mat2MatTexProDict = null;
         dull2TextureMat = null;
-        renderer2DullMatFoReset = null;
+        renderer2DullMatForReset = null;
         useAfterTextureLoaded = null;
         wall2ColorDict = null;
         wallChangedSet = null;
@@ -789,7 +789,7 @@ public class RoomTextureManager : MonoBehaviour
 
     private void ReleaseAllTexture()
     {
-        foreach (KeyValuePair<Renderer, Material> en in this.renderer2DullMatFoReset)
+        foreach (KeyValuePair<Renderer, Material> en in this.renderer2DullMatForReset)
         {
             // Renderers destroyed since recording are skipped by the Unity null test.
             if (en.Key)
@@ -823,7 +823,7 @@ public class RoomTextureManager : MonoBehaviour
             StopCoroutine("UpdateLoadingPecent");
         };
         useAfterTextureLoaded.Clear();
-        renderer2DullMatFoReset.Clear();
+        renderer2DullMatForReset.Clear();
         mat2MatTexProDict.Clear();
         downloadManager = this.gameObject.AddComponent<DownloadManager>();
     }
@@ -869,8 +869,8 @@ public class RoomTextureManager : MonoBehaviour
             Transform roomsRoot = room.parent;
             // The room's group is excluded from DisableLightMap, so its lightmaps stay on while
             // the others are cleared.
-            Transform[] exculdeRooms = roomMgr.FindRoomGroup(room);
-            DisableLightMap(roomsRoot, exculdeRooms);
+            Transform[] excludeRooms = roomMgr.FindRoomGroup(room);
+            DisableLightMap(roomsRoot, excludeRooms);
             yield return null;
             string[] lightmapLoader = SceneMeshLoaderBase.GetLightmapLoader(roomMgr, apartmentInfo, room, this.lightmapPath, this.lightmapVersion);
             yield return StartCoroutine(downloadManager.StartWWWs(lightmapLoader, (www, i) =>
@@ -894,11 +894,11 @@ public class RoomTextureManager : MonoBehaviour
 		yield return null;
     }
 
-    private void DisableLightMap(Transform roomsRoot, Transform[] exculdeRooms)
+    private void DisableLightMap(Transform roomsRoot, Transform[] excludeRooms)
     {
         foreach (Transform child in roomsRoot)
         {
-            bool isExclude = exculdeRooms != null && -1 != Array.IndexOf(exculdeRooms, child);
+            bool isExclude = excludeRooms != null && -1 != Array.IndexOf(excludeRooms, child);
             if (!isExclude)
             {
                 Renderer[] rs = child.GetComponentsInChildren<Renderer>(true);
