@@ -82,8 +82,8 @@ public class Tools_Arrangement
             Transform curr = furnitureMarkerObjList[i].transform;
             // This relies on each marker sitting under a child of the rooms root that has a
             // furnitures node; the result of Find is assigned without a null check.
-            Transform temp = Utils.GetChildOfRoot(roomsNodeTrans, curr);
-            Transform furnNodeTrans = temp.Find(InteConstants.FURNITURES_NODE);
+            Transform roomTrans = Utils.GetChildOfRoot(roomsNodeTrans, curr);
+            Transform furnNodeTrans = roomTrans.Find(InteConstants.FURNITURES_NODE);
             Transform tempParentTrans = curr.parent;
             curr.parent = furnNodeTrans;
 
@@ -109,9 +109,9 @@ public class Tools_Arrangement
         var extraTransFormList = new List<Transform>();
         foreach (var trans in transformList)
         {
-            var matExportNode = trans.GetComponent<ApartmentNode>();
+            var apartmentNode = trans.GetComponent<ApartmentNode>();
 
-            if (matExportNode == null)
+            if (apartmentNode == null)
             {
                 extraTransFormList.Add(trans);
             }
@@ -169,8 +169,8 @@ public class Tools_Arrangement
             Transform currTrans = currGO.transform;
             
             tempWriter.Write(currGO.name);
-            string parentPath2 = Utils.getChainName_for_GameObject_find(currTrans.parent);
-            tempWriter.Write(parentPath2);
+            string parentPath = Utils.getChainName_for_GameObject_find(currTrans.parent);
+            tempWriter.Write(parentPath);
             exportTransform(tempWriter, currTrans);
 
 
@@ -197,7 +197,7 @@ public class Tools_Arrangement
         return stream;
     }
 
-    public static MemoryStream exportArrangement(GameObject go, ITools_Arrangement_Helper helper, bool resetSteamAtEnd = true)
+    public static MemoryStream exportArrangement(GameObject go, ITools_Arrangement_Helper helper, bool resetStreamAtEnd = true)
     {
         var mStream = new MemoryStream();
         BinaryWriter writer = new BinaryWriter(mStream);
@@ -401,7 +401,7 @@ public class Tools_Arrangement
         // to the same stream. It is overwritten on every call.
         tempWriter = writer;
         // When false, the position stays at the end of the data so the caller can keep writing.
-        if (resetSteamAtEnd) mStream.Position = 0;
+        if (resetStreamAtEnd) mStream.Position = 0;
         return mStream;
     }
 
@@ -720,8 +720,8 @@ public class Tools_Arrangement
             writer.Write(false);
         }
 
-        NineSliceExportNode neExportNode = go.GetComponent<NineSliceExportNode>();
-        if (neExportNode)
+        NineSliceExportNode nineSliceNode = go.GetComponent<NineSliceExportNode>();
+        if (nineSliceNode)
         {
             writer.Write(true);
             exportTransformAndMesh(go, writer);
@@ -732,7 +732,7 @@ public class Tools_Arrangement
         }
 
         // Both blocks have already been written by this point; this only logs the error.
-        if (exportData != null && neExportNode != null)
+        if (exportData != null && nineSliceNode != null)
         {
             Debug.LogError("Not allow the ExportData and NineSliceExportNode exist together. " + go.name);
         }
@@ -762,15 +762,15 @@ public class Tools_Arrangement
         if (doorFrame)
         {
             writer.Write(true);
-            string cvn;
+            string doorFramePath;
 
             if (!String.IsNullOrEmpty(doorFrame.DoorFramePath))
-                cvn = doorFrame.DoorFramePath;
+                doorFramePath = doorFrame.DoorFramePath;
             else
             {
-                cvn = string.Empty;
+                doorFramePath = string.Empty;
             }
-            writer.Write(cvn);
+            writer.Write(doorFramePath);
         }
         else
         {
@@ -798,10 +798,10 @@ public class Tools_Arrangement
         // Inactive subtrees are skipped entirely, along with everything under them.
         if (!isActive) return;
 
-        bool canRise = helper.Check_isAnotherPrefab(mainPrefab, go);
+        bool isAnotherPrefab = helper.Check_isAnotherPrefab(mainPrefab, go);
 
         // A node the helper reports as true is left out completely, together with its subtree.
-        if (!canRise)
+        if (!isAnotherPrefab)
         {
             Transform trans = go.transform;
 
@@ -834,14 +834,13 @@ public class Tools_Arrangement
             }
             else if (grandFatherTrans != null && grandFatherTrans.name == InteConstants.FURNITURE_PLACEMENT)
             {
-                Transform returnParentTrans2 = grandFatherTrans;
-                Transform grandFatherTrans2 = returnParentTrans2.parent;
-                if (grandFatherTrans2 != null)
+                Transform greatGrandFatherTrans = grandFatherTrans.parent;
+                if (greatGrandFatherTrans != null)
                 {
-                    Transform grandFatherTrans3 = grandFatherTrans2.parent;
-                    if (grandFatherTrans3 != null && grandFatherTrans3.name == "Windowsill")
+                    Transform greatGreatGrandFatherTrans = greatGrandFatherTrans.parent;
+                    if (greatGreatGrandFatherTrans != null && greatGreatGrandFatherTrans.name == "Windowsill")
                     {
-                        returnParentTrans = returnParentTrans2.parent;
+                        returnParentTrans = grandFatherTrans.parent;
                     }
                 }
             }
