@@ -181,14 +181,14 @@ public class RoomFurnitureManager : MonoBehaviour
         // releases the bundle but keeps the loaded objects that are already in use.
         AssetBundle bundle = www.assetBundle;
         GameObject resObj = bundle.mainAsset as GameObject;
-		GameObject tmpObj = GameObject.Instantiate(resObj) as GameObject;
+		GameObject templateObj = GameObject.Instantiate(resObj) as GameObject;
 
         UnityEngine.Object.DestroyImmediate(resObj, true);
 
         bundle.Unload(false);
 
-        RoomsPossessions.AddPossessions(tmpObj);
-        FurnitureFacadeInfo facadeInfo = tmpObj.GetComponent<FurnitureFacadeInfo>();
+        RoomsPossessions.AddPossessions(templateObj);
+        FurnitureFacadeInfo facadeInfo = templateObj.GetComponent<FurnitureFacadeInfo>();
 
         string prefabInfo = currentLoadingPrefabInfos[i];
 
@@ -205,7 +205,7 @@ public class RoomFurnitureManager : MonoBehaviour
         
         Dictionary<string, List<FacadeMaterial>> facadeMats = new Dictionary<string, List<FacadeMaterial>>();
         facadeInfo.ParseFacadeInfo(path, brand, facadeMats, version,true);
-        FurnitureDataWrapper fdw = tmpObj.AddComponent<FurnitureDataWrapper>();
+        FurnitureDataWrapper fdw = templateObj.AddComponent<FurnitureDataWrapper>();
         FurnitureData fData = new FurnitureData();
         fData.brand = brand;
         fData.type = type;
@@ -216,8 +216,8 @@ public class RoomFurnitureManager : MonoBehaviour
 		// copy the reference afterwards, so every instance shares that object.
 		ProcessFurnitureData (fdw,datas);
 
-        Transform tmpTran = tmpObj.transform;
-        Transform colliderTran = tmpTran.Find(InteConstants.FURNITURE_COLLIDER_SLICE_MODEL);
+        Transform templateTrans = templateObj.transform;
+        Transform colliderTran = templateTrans.Find(InteConstants.FURNITURE_COLLIDER_SLICE_MODEL);
         // The PrefabMarkers and disabled lights are set on the template before cloning, so every
         // clone gets them. Unity's Instantiate points references inside the copied hierarchy at
         // the copy.
@@ -226,11 +226,11 @@ public class RoomFurnitureManager : MonoBehaviour
             Collider[] cols = colliderTran.GetComponentsInChildren<Collider>();
             foreach (var c in cols)
             {
-                c.gameObject.AddComponent<PrefabMarker>().prefabGameObject = tmpObj;
+                c.gameObject.AddComponent<PrefabMarker>().prefabGameObject = templateObj;
             }
         }
-        Light[] ligths = tmpObj.GetComponentsInChildren<Light>();
-        foreach (var light in ligths)
+        Light[] lights = templateObj.GetComponentsInChildren<Light>();
+        foreach (var light in lights)
             light.enabled = false;
         int instancesCount = currTransforms.Count;
         
@@ -242,7 +242,7 @@ public class RoomFurnitureManager : MonoBehaviour
             Transform singleTrans = currTransforms[j];
             if (singleTrans)
             {
-                Transform furnitureTrans = Clone(tmpObj, singleTrans.gameObject);
+                Transform furnitureTrans = Clone(templateObj, singleTrans.gameObject);
                 FurnitureDataWrapper wrapper = furnitureTrans.GetComponent<FurnitureDataWrapper>();
                 wrapper.fData = fdw.fData;
                 Transform holderTrans = RoomsPossessions.GetPossessionTrans(singleTrans);
@@ -284,7 +284,7 @@ public class RoomFurnitureManager : MonoBehaviour
             FacadeMaterial.AddFacadeMaterials(facadeMats);
         }
         // Only the template is destroyed. The clones stay placed in the rooms.
-        GameObject.Destroy(tmpObj);
+        GameObject.Destroy(templateObj);
 
         Resources.UnloadUnusedAssets();
         System.GC.Collect();
@@ -300,28 +300,28 @@ public class RoomFurnitureManager : MonoBehaviour
 		wrapper.fData.Completemodel = false;
 		for (int j = 0, m = datas.Length; j < m; j++)
 		{
-			FurnitureData temp =  datas[j];
-			if (temp != null && wrapper.fData.Equals(temp))
+			FurnitureData data =  datas[j];
+			if (data != null && wrapper.fData.Equals(data))
 			{
-				if (!temp.isHardDecorative)
+				if (!data.isHardDecorative)
 				{
 					// Only entries not already hard-decorative are reclassified: a "Renovation_"
 					// brand (any case) or a Door type. Soft furniture with no paste flag defaults
 					// to the floor, and it is marked movedByOtherFur only when neither move flag
 					// is set.
-					temp.isHardDecorative = temp.brand.StartsWith("Renovation_", StringComparison.OrdinalIgnoreCase) || temp.type == "Door";
+					data.isHardDecorative = data.brand.StartsWith("Renovation_", StringComparison.OrdinalIgnoreCase) || data.type == "Door";
 
-					if (!temp.isHardDecorative && !temp.pasteCeiling && !temp.pasteFloor && !temp.pasteWall)
+					if (!data.isHardDecorative && !data.pasteCeiling && !data.pasteFloor && !data.pasteWall)
 					{
-						temp.pasteFloor = true;
-						if (!temp.movedByOtherFur && !temp.moveOtherFur)
+						data.pasteFloor = true;
+						if (!data.movedByOtherFur && !data.moveOtherFur)
 						{
-							temp.movedByOtherFur = true;
+							data.movedByOtherFur = true;
 						}
 					}
 				}
-				temp.Completemodel = true;
-				wrapper.fData = temp;
+				data.Completemodel = true;
+				wrapper.fData = data;
 			}
 		}
 	}
@@ -604,18 +604,18 @@ public class RoomsPossessions
                 }
             }
         }
-        List<Transform> rooms;
+        List<Transform> placeHolders;
         // The placeholder is recorded even when no room matches or the room is null. In that case
         // furniture_rooms maps it to the given room value, which may be null.
-        if (furnitureCorpses.TryGetValue(prefabPath, out rooms))
+        if (furnitureCorpses.TryGetValue(prefabPath, out placeHolders))
         {
-            rooms.Add(placeHolder);
+            placeHolders.Add(placeHolder);
         }
         else
         {
-            rooms = new List<Transform>();
-            rooms.Add(placeHolder);
-            furnitureCorpses.Add(prefabPath, rooms);
+            placeHolders = new List<Transform>();
+            placeHolders.Add(placeHolder);
+            furnitureCorpses.Add(prefabPath, placeHolders);
         }
         furniture_rooms[placeHolder] = room;
     }
@@ -694,21 +694,21 @@ public class RoomsPossessions
             // keys, the doors fill indices 0 and 1 and the keys fill indices 2 to 4. Duplicates
             // between the two sources are kept.
             int doorCount = doors.Count;
-            string[] best;
+            string[] possessions;
             if (!doorLoaded)
             {//暂时不考虑读取户型的反复读取，门铁定在第一次读的户型读取
-                best = new string[infos.Count + doorCount];
+                possessions = new string[infos.Count + doorCount];
                 doorLoaded = true;
-                doors.CopyTo(best, 0);
+                doors.CopyTo(possessions, 0);
             }
             else
             {
                 doorCount = 0;
-                best = new string[infos.Count];
+                possessions = new string[infos.Count];
             }
-            infos.CopyTo(best, doorCount);
+            infos.CopyTo(possessions, doorCount);
 
-            return best;
+            return possessions;
         }
         return null;
     }
@@ -748,7 +748,7 @@ public class RoomsPossessions
         }
         // A missing key gives a new empty list that is not stored, so adding to it records
         // nothing.
-        return trans = new List<Transform>();
+        return new List<Transform>();
     }
 
     public static Transform GetPossessionTrans(Transform placeHolder)
