@@ -135,10 +135,10 @@ public class CaptureSceneAndBlur : MonoBehaviour
 	/// Recaptures only when blur is newly turned on or forceRecapture is set. Without one of these,
 	/// the earlier screenShot is reused, so cameras are required in that case.
 	/// </summary>
-	public void SetUseBlurredScreenShot( bool b, Camera bgCam = null, Camera mainCam = null, bool forceRecapture = false)
+	public void SetUseBlurredScreenShot( bool enable, Camera bgCam = null, Camera mainCam = null, bool forceRecapture = false)
 	{
 		bool prevSetting = useBlur;
-		useBlur = b;
+		useBlur = enable;
 
 		if( useBlur ) 
 		{
@@ -298,11 +298,11 @@ public class CaptureSceneAndBlur : MonoBehaviour
 		return null;
 	}
 	
-	public static bool ByteArrayToFile(string _FileName, byte[] _ByteArray)
+	public static bool ByteArrayToFile(string fileName, byte[] bytes)
 	{
 		try
 		{
-			System.IO.File.WriteAllBytes(_FileName, _ByteArray);
+			System.IO.File.WriteAllBytes(fileName, bytes);
 			return true;
 		}
 		catch (System.Exception e)
