@@ -195,15 +195,15 @@ public class DataForSecondFile : MonoBehaviour {
     /// </summary>
 	public void ApplyLightmapDataToActualOne(){
 		Assert.die(actualGameObject != null, null);
-        Transform faThreeDMeshTra = actualGameObject.transform.FindChild(InteConstants.REL_FURNITURE_MESH);
-        Renderer[] renderList = faThreeDMeshTra.GetComponentsInChildren<Renderer>();
+        Transform meshTrans = actualGameObject.transform.FindChild(InteConstants.REL_FURNITURE_MESH);
+        Renderer[] renderList = meshTrans.GetComponentsInChildren<Renderer>();
 
         if (renderList.Length == 0) {
 
             Debug.LogError("GetComponentsInChildren is emtpy:" + actualGameObject.name);
             // Fallback when GetComponentsInChildren finds nothing, collecting renderers child by
             // child.
-            Transform[] allTransformList = faThreeDMeshTra.GetAllChild();
+            Transform[] allTransformList = meshTrans.GetAllChild();
             List<Renderer> renderers = new List<Renderer>();
             for (int i = 0; i < allTransformList.Length; i++)
             {
