@@ -26,12 +26,12 @@ public class FurnitureMarker : MonoBehaviour
         }
     }
 
-    public string GetPropriateType()
+    public string GetAppropriateType()
     {
-        return GetPropriateType(type, this.name);
+        return GetAppropriateType(type, this.name);
     }
 
-    public string GetPropriateType(string type, string name)
+    public string GetAppropriateType(string type, string name)
     {
         if (string.IsNullOrEmpty(type))
         {
