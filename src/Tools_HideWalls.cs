@@ -55,9 +55,6 @@ public class Tools_HideWalls : MonoBehaviour {
 		v2.y = wallRenderer.bounds.max.y;
 		v2.z = wallRenderer.bounds.max.z;
 
-		Vector3 loc_v1 = v1;
-		Vector3 loc_v2 = v2;
-
 		Vector3 start_point = new Vector3();
 		Vector3 start_point2 = new Vector3();
 		float offset = 0.5f;
@@ -65,26 +62,26 @@ public class Tools_HideWalls : MonoBehaviour {
 		// not change the result.
 		Vector3 direction = new Vector3( 0, 5, 0 );		// 射线往y轴正方向发射，wall是顶天立地的，能碰到就算照射到，与y长度是5还是10无关
 
-		float delta_x = Mathf.Abs( loc_v2.x - loc_v1.x );
-		float delta_z = Mathf.Abs( loc_v2.z - loc_v1.z );
+		float delta_x = Mathf.Abs( v2.x - v1.x );
+		float delta_z = Mathf.Abs( v2.z - v1.z );
 
 		// 照射线在wall的法线方向偏移一定值
 		if ( delta_x > 0.1 ) {		// 墙长轴方向在x轴方向
-			start_point.x = ( loc_v1.x + loc_v2.x ) / 2;
-			start_point.y = ( loc_v1.y + loc_v2.y ) / 2;
-			start_point.z = ( loc_v1.z + loc_v2.z ) / 2 + offset;
+			start_point.x = ( v1.x + v2.x ) / 2;
+			start_point.y = ( v1.y + v2.y ) / 2;
+			start_point.z = ( v1.z + v2.z ) / 2 + offset;
 
-			start_point2.x = ( loc_v1.x + loc_v2.x ) / 2;
-			start_point2.y = ( loc_v1.y + loc_v2.y ) / 2;
-			start_point2.z = ( loc_v1.z + loc_v2.z ) / 2 - offset;
+			start_point2.x = ( v1.x + v2.x ) / 2;
+			start_point2.y = ( v1.y + v2.y ) / 2;
+			start_point2.z = ( v1.z + v2.z ) / 2 - offset;
 		} else if ( delta_z > 0.1 ) {		// 墙长轴方向在z轴方向
-			start_point.x = ( loc_v1.x + loc_v2.x ) / 2 + offset;
-			start_point.y = ( loc_v1.y + loc_v2.y ) / 2;
-			start_point.z = ( loc_v1.z + loc_v2.z ) / 2;
+			start_point.x = ( v1.x + v2.x ) / 2 + offset;
+			start_point.y = ( v1.y + v2.y ) / 2;
+			start_point.z = ( v1.z + v2.z ) / 2;
 
-			start_point2.x = ( loc_v1.x + loc_v2.x ) / 2 - offset;
-			start_point2.y = ( loc_v1.y + loc_v2.y ) / 2;
-			start_point2.z = ( loc_v1.z + loc_v2.z ) / 2;
+			start_point2.x = ( v1.x + v2.x ) / 2 - offset;
+			start_point2.y = ( v1.y + v2.y ) / 2;
+			start_point2.z = ( v1.z + v2.z ) / 2;
 		}
 
 		// 两个方向照射
