@@ -162,7 +162,7 @@ public class InteConstants
     /// <summary>
     /// Static but not readonly, so any code can overwrite these sliding door heights at run time.
     /// </summary>
-    public static float SLIDINDDOOR_SINGLEGLASSTOP = 0.97f;
+    public static float SLIDINGDOOR_SINGLEGLASSTOP = 0.97f;
     public static float SLIDINGDOOR_SMALLTHREEGLASSTOP = 1.31f;
     public static float SLIDINGDOOR_TWOGLASS_SIZETOP = 1.91f;
     public static float SLIDINGDOOR_THREEGLASS_SIZETOP = 2.60f;
@@ -198,8 +198,8 @@ public class InteConstants
     public readonly static string REL_FURNITURE_SLICER = FURNITURE_MODEL_NODE + "/" + FURNITURE_SLICER;
 
     public readonly static string SCENE_CAPTURE_PREVIEW = "Assets/InteDesign/Scene/Camera/CapturePreview.unity";
-    public readonly static string SCENE_CATURE_CAMERA_FOLDER = "Assets/InteDesign/Scene/Camera";
-    public readonly static string SCENE_CATURE_CAMERA_CACHE_FOLDER = "Assets/SceneCache";
+    public readonly static string SCENE_CAPTURE_CAMERA_FOLDER = "Assets/InteDesign/Scene/Camera";
+    public readonly static string SCENE_CAPTURE_CAMERA_CACHE_FOLDER = "Assets/SceneCache";
     public readonly static string SPOT_CAPTURE_PREVIEW = "FurnitureContainer";
     public readonly static string WAIT_LIST_TO_CAPTURE_PREVIEW = "WaitList";
     public readonly static int PREVIEW_ASPECT_COUNT = 1;
