@@ -378,16 +378,16 @@ public class Tools_ModelImporter
                     // This assumes the object got a MeshRenderer in importTrans. If it did not, mr
                     // is null and the import throws.
                     MeshRenderer mr = go.GetComponent<MeshRenderer>();
-                    Material tempMat = allMaterial[materialid];
-                    OnImportMaterial(mr.sharedMaterial, tempMat, mr);
-                    if (!useAfterTextureLoaded.ContainsKey(tempMat))
+                    Material textureMat = allMaterial[materialid];
+                    OnImportMaterial(mr.sharedMaterial, textureMat, mr);
+                    if (!useAfterTextureLoaded.ContainsKey(textureMat))
                     {
-                        useAfterTextureLoaded[tempMat] = new List<Renderer>();
+                        useAfterTextureLoaded[textureMat] = new List<Renderer>();
                     }
-                    List<Renderer> temprl = useAfterTextureLoaded[tempMat];
-                    // The renderer is queued to receive tempMat once its textures load, subject to
+                    List<Renderer> rendererList = useAfterTextureLoaded[textureMat];
+                    // The renderer is queued to receive textureMat once its textures load, subject to
                     // the priority rule.
-                    AddRendererByPriority(temprl, mr, priority);
+                    AddRendererByPriority(rendererList, mr, priority);
                 }
             }
         }
