@@ -1310,10 +1310,10 @@ public class SceneMeshLoaderBase {
 	public void ProcessFurnitureSecondFile(byte[] bytes, int i){
 		using(var reader = SevenZipHelper.byteArrayToReader(bytes)) {
 			string currPossession = toLoadFurnitureNames[i];
-			string[] strArr = splitPrefabRelPath(currPossession);
+			string[] parts = splitPrefabRelPath(currPossession);
 			// The first path segment is the brand, and the brand's texture folder is
 			// furnitureFilePath + brand + "/texture/".
-			string brand = strArr[0];
+			string brand = parts[0];
 			string texPath = string.Format("{0}{1}/texture/", furnitureFilePath, brand);
 			
 			string versionStr = null;
@@ -1371,8 +1371,8 @@ public class SceneMeshLoaderBase {
 
 	public void ProcessFurnitureJsonFile(string jsonText, int i){
 		string currPossession = toLoadFurnitureNames[i];
-		string[] strArr = splitPrefabRelPath(currPossession);
-		string brand = strArr[0];
+		string[] parts = splitPrefabRelPath(currPossession);
+		string brand = parts[0];
 		var texPath = string.Format("{0}{1}/texture/", furnitureFilePath, brand);
 
 		FSFilesJsonInfo data = null;
