@@ -239,14 +239,14 @@ public class FurnitureReplacer : MonoBehaviour
 			{
 				string url_zip = basePath + prefabName + ".zip" + "?v" + furnitureData.Version;
 
-				using (WWW www2 = new WWW(url_zip))
+				using (WWW zipWww = new WWW(url_zip))
 				{
-					yield return www2;
+					yield return zipWww;
 
 					// The placeholder may have been destroyed during the second download.
-					if (string.IsNullOrEmpty(www2.error) && myTransform != null)
+					if (string.IsNullOrEmpty(zipWww.error) && myTransform != null)
 					{
-						using (System.IO.BinaryReader zipReader = SevenZipHelper.byteArrayToReader(www2.bytes))
+						using (System.IO.BinaryReader zipReader = SevenZipHelper.byteArrayToReader(zipWww.bytes))
 						{
 							if (onBeginImportSecond != null)
 							{
