@@ -61,28 +61,28 @@ public class Tools_UpdateCubemap : IDisposable {
         try{
             cameraGO.SetActive(true);
             // 调整面适应对象的大小
-            int minDimSize = 1;//根据包围盒大小减小贴图尺寸
+            int sizeDivisor = 1;//根据包围盒大小减小贴图尺寸
             MyBound bound = Utils.findMinMaxRecursive(cubemapGO.transform, cubemapGO.transform.localToWorldMatrix, skipDisabled: false);
             // Smaller objects get lower-resolution faces: the bounding diagonal selects a divisor,
             // e.g. size 0.3 gives 128 / 8 = 16 pixels per face.
             float size = bound.Size().magnitude;
             if (size < 0.1){
-                minDimSize = 16;
+                sizeDivisor = 16;
             }
             else if (size < 0.5){
-                minDimSize = 8;
+                sizeDivisor = 8;
             }
             else if (size < 1){
-                minDimSize = 4;
+                sizeDivisor = 4;
             }
             else if (size < 2){
-                minDimSize = 2;
+                sizeDivisor = 2;
             }
             // Rendered from the centre of the world bounds with no rotation, so faces align to
             // world axes.
             cameraGO.transform.position = (bound.min + bound.max) * 0.5f;
             cameraGO.transform.rotation = Quaternion.identity;
-            int length = cubemapSize / minDimSize;
+            int length = cubemapSize / sizeDivisor;
             Cubemap cubemap = new Cubemap(length, TextureFormat.RGB24, false);
             cubemap.name = cubemapGO.name;
             // A new cubemap is assigned to the shared material, so every renderer using that
