@@ -260,12 +260,12 @@ public class MyIO
     /// <summary>
     /// 写四元数
     /// </summary>
-    public static void exportQuat(Quaternion vec, BinaryWriter writer)
+    public static void exportQuat(Quaternion quat, BinaryWriter writer)
     {
-        writer.Write(vec.x);
-        writer.Write(vec.y);
-        writer.Write(vec.z);
-        writer.Write(vec.w);
+        writer.Write(quat.x);
+        writer.Write(quat.y);
+        writer.Write(quat.z);
+        writer.Write(quat.w);
     }
 
     /// <summary>
@@ -273,12 +273,12 @@ public class MyIO
     /// </summary>
     public static Quaternion importQuat(BinaryReader reader)
     {
-        Quaternion vec;
-        vec.x = reader.ReadSingle();
-        vec.y = reader.ReadSingle();
-        vec.z = reader.ReadSingle();
-        vec.w = reader.ReadSingle();
-        return vec;
+        Quaternion quat;
+        quat.x = reader.ReadSingle();
+        quat.y = reader.ReadSingle();
+        quat.z = reader.ReadSingle();
+        quat.w = reader.ReadSingle();
+        return quat;
     }
 
     /// <summary>
