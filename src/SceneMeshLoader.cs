@@ -49,7 +49,7 @@ public class SceneMeshLoader: MonoBehaviour
 	private const int LoadingStepMax = 10;
     private int loadingStep;//每10%递进一次
 	
-	protected bool ManageTexutreOn = true;
+	protected bool ManageTextureOn = true;
 	private RoomTextureManager roomTextureMgr;
 
 	static bool hasLoadShader = false;//program shaders borrow from unity
@@ -72,7 +72,7 @@ public class SceneMeshLoader: MonoBehaviour
 
 		Assert.die(notifier != null);
 
-		if(ManageTexutreOn)
+		if(ManageTextureOn)
 		{
 			roomTextureMgr = RoomTextureManager.Instance;
 		}
@@ -203,7 +203,7 @@ public class SceneMeshLoader: MonoBehaviour
             } 
 		}));
         if(this.apartmentInfo != null)
-            Tool_Misc.BrowerConsoleLog(this.apartmentInfo.ToString());
+            Tool_Misc.BrowserConsoleLog(this.apartmentInfo.ToString());
         else
             Debug.LogError("Apartment info is null.");
     }
@@ -213,12 +213,12 @@ public class SceneMeshLoader: MonoBehaviour
     {
         loaderBase.PrepareApartmentFirstFile();
 
-		string aparmentFirstFileLog= "AparmentFirstFile: ";
+		string apartmentFirstFileLog= "AparmentFirstFile: ";
 		if(loaderBase.apartmentLoader != null && loaderBase.apartmentLoader.Length > 0)
 		{
-			aparmentFirstFileLog += loaderBase.apartmentLoader[0];
+			apartmentFirstFileLog += loaderBase.apartmentLoader[0];
 		}
-		Tool_Misc.BrowerConsoleLog(aparmentFirstFileLog);
+		Tool_Misc.BrowserConsoleLog(apartmentFirstFileLog);
 
         yield return StartCoroutine(downloadMgr.StartTasks(loaderBase.apartmentLoader,(www,i)=>{
             if(www != null)
@@ -309,7 +309,7 @@ public class SceneMeshLoader: MonoBehaviour
 		{
 			arrangeFileLog = string.Format("ArrangeFile: {0}",loaderBase.arrangeLoader[0]);
 		}
-		Tool_Misc.BrowerConsoleLog(arrangeFileLog, true);
+		Tool_Misc.BrowserConsoleLog(arrangeFileLog, true);
 		yield return this.StartCoroutine(downloadMgr.StartTasks(loaderBase.arrangeLoader,(www,i)=>
         {//加载完成才执行
             if(www != null)//有可能加载失败
