@@ -58,7 +58,7 @@ public class UIView_FurnitureDetail : UIView
 
 	//attributes
 	private Vector4 detailCameraIdenticalViewRect = new Vector4(0f, 0f, 1f, 1f);
-	public AttributeItemPreivew attributeItemPreviewPre;
+	public AttributeItemPreview attributeItemPreviewPre;
 	public Transform itemsParent;
 	public UIScrollView attributesScrollView;
 	public UIScrollBar attributesScrollBar;
@@ -69,8 +69,8 @@ public class UIView_FurnitureDetail : UIView
 	private Vector4 detailCameraViewRect;
 	private const int SPILTTER_WIDTH = 15;
 
-	private List<AttributeItemPreivew> curItemPreviews = new List<AttributeItemPreivew>();
-	private AttributeItemPreivew selectedAttributePreview = null;
+	private List<AttributeItemPreview> curItemPreviews = new List<AttributeItemPreview>();
+	private AttributeItemPreview selectedAttributePreview = null;
 
 	public override void Load ()
 	{
@@ -334,11 +334,11 @@ public class UIView_FurnitureDetail : UIView
 		});
 	}
 
-	private void CreateAttributeItemPreivew(int num)
+	private void CreateAttributeItemPreviews(int num)
 	{
 		for(var i = 0; i < num; i++)
 		{
-			var item = GameObject.Instantiate(attributeItemPreviewPre) as AttributeItemPreivew;
+			var item = GameObject.Instantiate(attributeItemPreviewPre) as AttributeItemPreview;
 			item.onSelect += OnSelect;
 			Assert.die(item != null, "preiview null!");
 			var trans = item.transform;
@@ -367,7 +367,7 @@ public class UIView_FurnitureDetail : UIView
 			// At most 30 attribute rows are ever created; previews are pooled and reused across
 			// items.
 			Assert.die(curAttrsCnt < 31, "attribute more than 30");
-			CreateAttributeItemPreivew(curAttrsCnt - curItemPreviews.Count);
+			CreateAttributeItemPreviews(curAttrsCnt - curItemPreviews.Count);
 		}
 
 		for(var i = 0; i < curItemPreviews.Count; i++)
@@ -423,7 +423,7 @@ public class UIView_FurnitureDetail : UIView
 		}
 	}
 	
-	private void OnSelect(AttributeItemPreivew preview)
+	private void OnSelect(AttributeItemPreview preview)
 	{
 		if(selectedAttributePreview != preview)
 		{

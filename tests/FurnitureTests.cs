@@ -114,9 +114,9 @@ namespace Tests
             return detail.scrollViewControl.itemParent.GetComponentsInChildren<FurniturePreview>().Where(p => p.furnitureData != null).OrderBy(p => p.ID).ToArray();
         }
 
-        static AttributeItemPreivew[] Rows(UIView_FurnitureDetail detail)
+        static AttributeItemPreview[] Rows(UIView_FurnitureDetail detail)
         {
-            return detail.itemsParent.GetComponentsInChildren<AttributeItemPreivew>().OrderBy(r => -r.transform.localPosition.y).ToArray();
+            return detail.itemsParent.GetComponentsInChildren<AttributeItemPreview>().OrderBy(r => -r.transform.localPosition.y).ToArray();
         }
 
         static UniWebView ShownPage(string title)
@@ -239,7 +239,7 @@ namespace Tests
             OpenScene(Guest);
             UIView_FurnitureDetail detail = LongPress("Sofa_Oslo");
             Assert.Equal(new[] { "奥斯陆三人沙发", "奥瑞尔", "2999" }, new[] { detail.lblName.text, detail.lblBrand.text, detail.lblPrice.text });
-            AttributeItemPreivew[] rows = Rows(detail);
+            AttributeItemPreview[] rows = Rows(detail);
             Assert.Equal(new[] { "颜色 灰色", "材料 布" }, rows.Select(r => r.lblName.text + " " + r.lblValue.text));
             Assert.True(Engine.RunUntil(() => rows[0].lblName.color == rows[0].selectColor));
             Assert.Equal(Color.white, rows[1].lblName.color);

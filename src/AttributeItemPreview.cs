@@ -1,7 +1,7 @@
 using UnityEngine;
 using Brateza.Melmelio.Model;
 
-public class AttributeItemPreivew : MonoBehaviour
+public class AttributeItemPreview : MonoBehaviour
 {
     public Transform btnSelect;
     public UILabel lblName;
@@ -80,6 +80,6 @@ public class AttributeItemPreivew : MonoBehaviour
         }
     }
 
-    public delegate void OnSelect(AttributeItemPreivew preview);
+    public delegate void OnSelect(AttributeItemPreview preview);
 
 }
