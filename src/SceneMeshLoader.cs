@@ -321,7 +321,7 @@ public class SceneMeshLoader: MonoBehaviour
 					this.apartmentExport.gameObject.SetActive(true);
 	            	loaderBase.ProcessArrangeFile((LoadInfo)www);
 					if(notifier != null) {
-						notifier.SetInitialPostion();
+						notifier.SetInitialPosition();
 					}
 					arrangeFileGood = true;
 				}

@@ -11,7 +11,7 @@ public interface SceneMeshLoadingListener
 
     void PostProcessApartment(Transform apartmentExport);
 
-    void SetInitialPostion();
+    void SetInitialPosition();
 
     void GetFurnitureDatas(object datas);
 

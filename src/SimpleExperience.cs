@@ -833,7 +833,7 @@ public class SimpleExperience :
     {
     }
 
-    public void SetInitialPostion()
+    public void SetInitialPosition()
     {
         if (null != CurExportApartment)
         {

@@ -4,12 +4,12 @@ using UnityEngine;
 using Brateza.Web;
 
 /// <summary>
-/// Loader listener whose only effect is calling onPostProccesApartment with the apartment
+/// Loader listener whose only effect is calling onPostProcessApartment with the apartment
 /// transform; every other callback does nothing.
 /// </summary>
 public class SimpleSceneMeshLoaderListener : SceneMeshLoadingListener
 {
-    public Action<Transform> onPostProccesApartment;
+    public Action<Transform> onPostProcessApartment;
     public void StartLoading()
     {
     }
@@ -20,13 +20,13 @@ public class SimpleSceneMeshLoaderListener : SceneMeshLoadingListener
 
     public void PostProcessApartment(Transform apartmentExport)
     {
-        if (onPostProccesApartment != null)
+        if (onPostProcessApartment != null)
         {
-            onPostProccesApartment(apartmentExport);
+            onPostProcessApartment(apartmentExport);
         }
     }
 
-    public void SetInitialPostion()
+    public void SetInitialPosition()
     {
     }
 

@@ -520,7 +520,7 @@ namespace Tests
             {
                 Transform root = null;
                 SceneMeshLoader loader = go.AddComponent<SceneMeshLoader>();
-                loader.notifier = new SimpleSceneMeshLoaderListener { onPostProccesApartment = t => root = t };
+                loader.notifier = new SimpleSceneMeshLoaderListener { onPostProcessApartment = t => root = t };
                 string server = scene.Server.BaseUrl;
                 loader.apartmentFileBase = server + "apartment/sample/";
                 loader.arrangeFileBase = server + "arrange/sample/";
