@@ -28,7 +28,7 @@ public class FullScreenBG : MonoBehaviour
 		Vector3 pos = plane.localPosition;
 		// Distance from the camera is used to size the plane so it fills the view frustum.
 		camDist    = Mathf.Abs( pos.z );	// 摄影机深度
-		planeHeight   = Mathf.Tan(theCam.fieldOfView/2*0.017453292f)*camDist * 2;	// 长高
+		planeHeight   = Mathf.Tan(theCam.fieldOfView/2*Mathf.Deg2Rad)*camDist * 2;	// 长高
 		planeWidth    = planeHeight * theCam.aspect;	// 宽度
 
 		camWidth      = Screen.width;

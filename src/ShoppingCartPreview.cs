@@ -246,11 +246,11 @@ public class ShoppingCartPreview : MonoBehaviour
             if (scale < 1)
             {
                 uiTextureFur.width = PreviewMaxSize;
-                uiTextureFur.height = (int)(220f * scale);
+                uiTextureFur.height = (int)(PreviewMaxSize * scale);
             }
             else
             {
-                uiTextureFur.width = (int)(220f / scale);
+                uiTextureFur.width = (int)(PreviewMaxSize / scale);
                 uiTextureFur.height = PreviewMaxSize;
             }
         }

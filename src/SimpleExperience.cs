@@ -144,7 +144,7 @@ public class SimpleExperience :
             runtimePreference.serverPageBase = SimpleWebManager.SERVER_DEFAULT;
         };
         SceneManager.listener = this;
-        UIHelper.AdaptiveUI(1334, 750);
+        UIHelper.AdaptiveUI(UIHelper.perfectScreenWidth, UIHelper.perfectScreenHeight);
         UIViewManager.Instance.ViewOpening += Instance_ViewOpening;
 
         Application.RegisterLogCallback((condition, stackTrace, type) =>

@@ -103,13 +103,13 @@ public class UIView_House : Brateza.UI.Model.UIView
         /// </summary>
         public Vector3[] GetCoordInMainMap(int ItemIdxInMainMap)
         {
-            string[] item = mainMapInfo[ItemIdxInMainMap + 1];
+            string[] item = mainMapInfo[ItemIdxInMainMap + MainMapItemStartIdx];
             return GetLocalPos(item);
         }
 
         public string GetItemBuildingIndexName(int ItemIdxInMainMap) 
         {
-            string[] item = mainMapInfo[ItemIdxInMainMap + 1];
+            string[] item = mainMapInfo[ItemIdxInMainMap + MainMapItemStartIdx];
             return item[IndexBuildingIdx];
         }
 
