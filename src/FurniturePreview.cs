@@ -38,7 +38,7 @@ public class FurniturePreview : MonoBehaviour
     {
         get
         {
-            return Tool_Misc.GetFurniturePreviewURL(furnitureData); ;
+            return Tool_Misc.GetFurniturePreviewURL(furnitureData);
         }
     }
 
@@ -81,15 +81,15 @@ public class FurniturePreview : MonoBehaviour
             texturePreview.color = Color.white;
             texturePreview.mainTexture = texture;
             // The longer side is fitted to 90 pixels. For example, 180x90 gives 90x45.
-            float scalue = ((float)texture.height) / texture.width;
-            if (scalue < 1)
+            float scale = ((float)texture.height) / texture.width;
+            if (scale < 1)
             {
                 texturePreview.width = PreviewMaxSize;
-                texturePreview.height = (int)(PreviewMaxSize * scalue);
+                texturePreview.height = (int)(PreviewMaxSize * scale);
             }
             else
             {
-                texturePreview.width = (int)(PreviewMaxSize / scalue);
+                texturePreview.width = (int)(PreviewMaxSize / scale);
                 texturePreview.height = PreviewMaxSize;
             }
         }

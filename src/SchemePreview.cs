@@ -134,23 +134,23 @@ public class SchemePreview : MonoBehaviour
             {
                 _unityScheme = value;
                 // A countdown belongs to the scheme shown, so it ends when the view gets another one.
-                if (IsClearingCache && unitySchemeID != GetUnityScemeID(_unityScheme))
+                if (IsClearingCache && unitySchemeID != GetUnitySchemeID(_unityScheme))
                 {
                     IsClearingCache = false;
                 }
                 // The ID depends on SelectedApartmentID, so set that property before assigning the
                 // scheme, or the cache lookups use the bare scene ID.
-                unitySchemeID = GetUnityScemeID(_unityScheme);
+                unitySchemeID = GetUnitySchemeID(_unityScheme);
 
                 // 预览图URL后缀
                 string replaceString = "_256x256";
-                if (previewURLSurfix == null)
+                if (previewURLSuffix == null)
                 {
-                    previewURLSurfix = String.Format("_{0}x{1}", 600, 600);
+                    previewURLSuffix = String.Format("_{0}x{1}", 600, 600);
                 }
                 // Swaps the thumbnail size suffix in place on the shared model, so "a_256x256.jpg"
                 // becomes "a_600x600.jpg"; a second pass finds no suffix and leaves it unchanged.
-                _unityScheme.MainImgUrl = _unityScheme.MainImgUrl.Replace(replaceString, previewURLSurfix);
+                _unityScheme.MainImgUrl = _unityScheme.MainImgUrl.Replace(replaceString, previewURLSuffix);
 
                 // 是否为设计师的方案
                 bool isDesignScheme = (_unityScheme.ArrangeStep == ArrangeStep.Original);
@@ -245,7 +245,7 @@ public class SchemePreview : MonoBehaviour
     void SceneManager_Percentage(object sender, SceneManager.SceneEventArgs e)
     {
         // All previews receive every progress event, so only the one whose ID matches reacts.
-        string id = GetUnityScemeID(this._unityScheme);
+        string id = GetUnitySchemeID(this._unityScheme);
 
         if (null != this && e.Scene != null && string.Equals(e.Scene.ID, id))
         {
@@ -397,7 +397,7 @@ public class SchemePreview : MonoBehaviour
 
     private string lastLoadTextureURL;
 
-    private string previewURLSurfix;
+    private string previewURLSuffix;
 
     private IEnumerator LoadTexture()
     {
@@ -447,7 +447,7 @@ public class SchemePreview : MonoBehaviour
         btnGoScene.gameObject.SetActive(isSelect);
     }
 
-    public string GetUnityScemeID(UnityScheme scheme)
+    public string GetUnitySchemeID(UnityScheme scheme)
     {
         string unitySchemeID = string.Empty;
         if (!string.IsNullOrEmpty(SelectedApartmentID))

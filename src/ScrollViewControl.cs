@@ -51,7 +51,7 @@ public class ScrollViewControl : MonoBehaviour
     {
         // Destroys every child, guard objects included, and forgets the guards, so
         // UpdateRangeGuard makes new ones.
-        ReomoveAllItems();
+        RemoveAllItems();
 
         maxItemNum = totalItemCount;
         viewRowNum = Mathf.Max(1, grid.maxPerLine);
@@ -72,14 +72,14 @@ public class ScrollViewControl : MonoBehaviour
 
             foreach (var itemTrans in itemsCache)
             {
-                itemTrans.parent = itemParent; ;
+                itemTrans.parent = itemParent;
                 itemTrans.localScale = Vector3.one;
                 itemTrans.gameObject.SetActive(false);
             }
             this.itemsCacheNum = itemsCache.Count;
         }
 
-        // itemsInfo was just cleared in ReomoveAllItems, so this only matters if that changes.
+        // itemsInfo was just cleared in RemoveAllItems, so this only matters if that changes.
         if (itemsInfo.Count > 0)
         {
             Dictionary<int, Transform>.ValueCollection itemsInfoValue = itemsInfo.Values;
@@ -111,7 +111,7 @@ public class ScrollViewControl : MonoBehaviour
             Transform trans = startItem.transform;
             trans.parent = itemParent;
             trans.localScale = Vector3.one;
-            startGuardTrans = trans; ;
+            startGuardTrans = trans;
         }
         startGuardTrans.localPosition = GetOffsetLocalPos(0) + offsetPos;
 
@@ -124,7 +124,7 @@ public class ScrollViewControl : MonoBehaviour
             Transform trans = endItem.transform;
             trans.parent = itemParent;
             trans.localScale = Vector3.one;
-            endGuardTrans = trans; ;
+            endGuardTrans = trans;
         }
         // Invisible widgets at the first and last cell give the panel its full scroll extent while
         // only a few real items exist.
@@ -140,7 +140,7 @@ public class ScrollViewControl : MonoBehaviour
     /// <summary>
     /// 清除所有滚动条item
     /// </summary>
-    private void ReomoveAllItems()
+    private void RemoveAllItems()
     {
         foreach (Transform child in itemParent)
         {
@@ -159,7 +159,7 @@ public class ScrollViewControl : MonoBehaviour
         return (int)(scrollBar.value * (totalColNum - viewColNum)) + HalfViewColNum;
     }
 
-    private float GetSrollBarValue(int indicateCol)
+    private float GetScrollBarValue(int indicateCol)
     {
         // At either end the bar clamps, because centre columns within half a view of the edge
         // cannot be centred.
@@ -338,7 +338,7 @@ public class ScrollViewControl : MonoBehaviour
         // Moves by a whole view of columns, clamped to valid columns, then converts back to a bar
         // value.
         int wantCol = Mathf.Clamp(nowCol + slideColNum, 0, totalColNum - 1);
-        float wantSliderValue = GetSrollBarValue(wantCol);
+        float wantSliderValue = GetScrollBarValue(wantCol);
 
         if (scrollBar.value != wantSliderValue)
         {
@@ -355,7 +355,7 @@ public class ScrollViewControl : MonoBehaviour
 
     public void SlideToColumn(int targetCol)
     {
-        float wantSliderValue = GetSrollBarValue(targetCol);
+        float wantSliderValue = GetScrollBarValue(targetCol);
         if (Mathf.Abs(scrollBar.value - wantSliderValue) > float.Epsilon)
         {
             iTween.ValueTo(gameObject, iTween.Hash("from", scrollBar.value,

@@ -185,12 +185,12 @@ public class ShoppingCartPreview : MonoBehaviour
         goUnselectMask.SetActive(!isSelect);
     }
 
-    public void UpdateInfo(bool responeToASP = false)
+    public void UpdateInfo(bool respondToASP = false)
     {
         inputNum.value = _shoppingCart.Quantity.ToString();
         lblPrice.text = String.Format("￥{0}", _shoppingCart.TotalPrice);
         // Only user-driven changes notify listeners; a plain refresh on assignment does not.
-        if (responeToASP && onUpdateQuantity != null)
+        if (respondToASP && onUpdateQuantity != null)
         {
             onUpdateQuantity(this);
         }
@@ -198,20 +198,19 @@ public class ShoppingCartPreview : MonoBehaviour
 
     private IEnumerator LoadTexture()
     {
-        string curLoadURl = loadedTextureUrl;
-        UnityShoppingCart useShoppingCart = shoppingCart;
+        string curLoadURL = loadedTextureUrl;
         goLoadingTip.SetActive(true);
         goContent.SetActive(false);
 
         yield return new WaitForSeconds(1f);
 
-        if (curLoadURl == loadedTextureUrl)
+        if (curLoadURL == loadedTextureUrl)
         {
             yield return StartCoroutine(Singleton<DownloadManager>.Instance.StartTasks(
-                new string[] { curLoadURl },
+                new string[] { curLoadURL },
                 ((w, i) =>
                 {
-                    if (w != null && curLoadURl == loadedTextureUrl && uiTextureFur != null)
+                    if (w != null && curLoadURL == loadedTextureUrl && uiTextureFur != null)
                     {
                         Texture2D tex2d = w.texture;
                         // Images larger than 440 on a side are halved, which brings a 440 image to

@@ -109,7 +109,7 @@ public class UIView_Scheme : UIView
 	private void ShowExperienceScene(SchemePreview preview)
 	{
 		UIViewManager.Instance.GoTo<UIView_Main>(destroyOldView: false);
-		string cacheID = preview.GetUnityScemeID(preview.unityScheme);
+		string cacheID = preview.GetUnitySchemeID(preview.unityScheme);
 		SceneInfo unityScene = SceneManager.GetCacheScene(cacheID); //获取自由看房间
 		if (unityScene != null)
 		{

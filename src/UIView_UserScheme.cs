@@ -208,7 +208,7 @@ public class UIView_UserScheme : UIView
 		///////////////////// 清空上次场景数据，开始体验新场景
 		UIViewManager.Instance.GoTo<UIView_Main>(destroyOldView: false);
 		
-		string SceneId = preview.GetUnityScemeID(preview.unityScheme);
+		string SceneId = preview.GetUnitySchemeID(preview.unityScheme);
 		SceneInfo info = SceneManager.GetCacheScene(SceneId);
 		if(info != null)
 		{
