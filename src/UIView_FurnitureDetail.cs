@@ -67,7 +67,7 @@ public class UIView_FurnitureDetail : UIView
 	private FurniturePreview selectPreview;
 	private bool hasHideOnce = false;
 	private Vector4 detailCameraViewRect;
-	private const int SPILTTER_WIDTH = 15;
+	private const int SPLITTER_WIDTH = 15;
 
 	private List<AttributeItemPreview> curItemPreviews = new List<AttributeItemPreview>();
 	private AttributeItemPreview selectedAttributePreview = null;
@@ -79,10 +79,10 @@ public class UIView_FurnitureDetail : UIView
 		int screenWidthHalf = Screen.width / 2;
 		float infoPanelWidth = NGUIMath.CalculateRelativeWidgetBounds(infoAreaTweener.transform, false).size.x;
 		// Tween positions are in pixels from screen centre. The forward tween slides the panel
-		// from fully shown to SPILTTER_WIDTH px (15) short of the right edge, leaving a visible
+		// from fully shown to SPLITTER_WIDTH px (15) short of the right edge, leaving a visible
 		// strip.
 		infoAreaTweener.from = new Vector3(screenWidthHalf - infoPanelWidth, 0f, 0f);
-		infoAreaTweener.to = new Vector3(screenWidthHalf - SPILTTER_WIDTH, 0f, 0f);
+		infoAreaTweener.to = new Vector3(screenWidthHalf - SPLITTER_WIDTH, 0f, 0f);
 		furnitureAreaTweener.from = new Vector3(-infoPanelWidth / 2f, 0f, 0f);
 		furnitureAreaTweener.to = Vector3.zero;
 		// Shifts the camera viewport left by the info panel's share of the screen so the model
@@ -308,7 +308,7 @@ public class UIView_FurnitureDetail : UIView
 				if(furnitureData != null && goInfo != null)
 				{
 					CheckFurnitureIsInShoppingCart(furnitureData);
-					SetFunitureDataInfo(furnitureData);
+					SetFurnitureDataInfo(furnitureData);
 			}
 			});
 			Resources.UnloadUnusedAssets();
@@ -348,7 +348,7 @@ public class UIView_FurnitureDetail : UIView
 		}
 	}
 
-	private void SetFunitureDataInfo(FurnitureData fData)
+	private void SetFurnitureDataInfo(FurnitureData fData)
 	{
 		if(fData != curFurnitureData || lblBrand == null) { return ; }
 		goInfo.SetActive(true);
@@ -381,23 +381,23 @@ public class UIView_FurnitureDetail : UIView
 		foreach(var kv in fData.attributeTemplates)
 		{
 			var attrType = kv.Key;
-			FurnitureAttribute key = null;
+			FurnitureAttribute attribute = null;
 			// If several attributes match a type, the last one wins.
 			for(var k = 0; k < curAttrsCnt; k++)
 			{
-				var tempKey = fData.attributes[k];
-				if(tempKey.AttributeType.Equals(attrType, StringComparison.OrdinalIgnoreCase))
+				var candidate = fData.attributes[k];
+				if(candidate.AttributeType.Equals(attrType, StringComparison.OrdinalIgnoreCase))
 				{
-					key = tempKey;
+					attribute = candidate;
 				}
 			}
 			
-			if(key != null)
+			if(attribute != null)
 			{
 				// Every row except the first draws a separator line.
 				bool isShowLine = 0 < needIndex;
 				var preview = curItemPreviews[needIndex++];
-				preview.Init(key, isShowLine);
+				preview.Init(attribute, isShowLine);
 				preview.Show(true);
 				var trans = preview.transform;
 				trans.localPosition = Vector3.down * curY;
@@ -578,9 +578,9 @@ public class UIView_FurnitureDetail : UIView
         {
             float targetFactor = 0.5f;
             // The scale change is frame-rate scaled, deltaTime times pinch delta times 0.5.
-            float detaValue = Time.deltaTime * gesture.deltaPinch * targetFactor;
-            detaValue = Mathf.Max(curFurTrans.localScale.x - detaValue, MinFurScale);
-            curFurTrans.localScale = Vector3.one * detaValue;
+            float deltaValue = Time.deltaTime * gesture.deltaPinch * targetFactor;
+            deltaValue = Mathf.Max(curFurTrans.localScale.x - deltaValue, MinFurScale);
+            curFurTrans.localScale = Vector3.one * deltaValue;
 
         }
     }
@@ -590,9 +590,9 @@ public class UIView_FurnitureDetail : UIView
         if (curFurTrans != null)
         {
             float targetFactor = 0.5f;
-			float detaValue = Time.deltaTime * gesture.deltaPinch * targetFactor;
-            detaValue = Mathf.Min(curFurTrans.localScale.x + detaValue, MaxFurScale);
-            curFurTrans.localScale = Vector3.one * detaValue;
+			float deltaValue = Time.deltaTime * gesture.deltaPinch * targetFactor;
+            deltaValue = Mathf.Min(curFurTrans.localScale.x + deltaValue, MaxFurScale);
+            curFurTrans.localScale = Vector3.one * deltaValue;
 			CheckFurScale();
         }
     }
