@@ -53,7 +53,7 @@ public class UIView_House : Brateza.UI.Model.UIView
         int endItemIdxInLock = -1;
 
         public int ItemNumInMainMap { get; set; }
-        public int ItemNumInLockDetaiMap { get { return endItemIdxInLock - startItemIdxInLock + 1; } }
+        public int ItemNumInLockDetailMap { get { return endItemIdxInLock - startItemIdxInLock + 1; } }
 
         public string GetCSVInfoUrl() {
             return mapBasePath + mapInfoFile + string.Format("?v{0}", version);
@@ -75,12 +75,12 @@ public class UIView_House : Brateza.UI.Model.UIView
             int splitIdx = txt.IndexOf(splitToken);
             if (splitIdx > 0)
             {
-                string s1 = txt.Substring(0, splitIdx);
-                mainMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(s1, new[] { ',' });
+                string mainMapCsv = txt.Substring(0, splitIdx);
+                mainMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(mainMapCsv, new[] { ',' });
                 ItemNumInMainMap = mainMapInfo.Length - IndexLastCoord;
                 
-                string s2 = txt.Substring(splitIdx + splitToken.Length);
-                detailMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(s2, new[] { ',' });
+                string detailMapCsv = txt.Substring(splitIdx + splitToken.Length);
+                detailMapInfo = CSVReader.SplitCsvGrid_noSkipEmptyCol(detailMapCsv, new[] { ',' });
             }
         }
 
@@ -145,7 +145,7 @@ public class UIView_House : Brateza.UI.Model.UIView
             return getLock;
         }
 
-        public Vector3[] GetCoordInLockDetialMap(int itemIdx)
+        public Vector3[] GetCoordInLockDetailMap(int itemIdx)
         {
             string[] item = detailMapInfo[startItemIdxInLock + itemIdx];
             return GetLocalPos(item);
@@ -154,7 +154,7 @@ public class UIView_House : Brateza.UI.Model.UIView
         /// <summary>
         /// 返回详细视图中索引的名称，用于从服务器端拿详细信息
         /// </summary>
-        public string GetHouseIDInLockDetialMap(int itemIdx)
+        public string GetHouseIDInLockDetailMap(int itemIdx)
         {
             string[] item = detailMapInfo[startItemIdxInLock + itemIdx];
             return item[IndexHouseID];
@@ -193,14 +193,14 @@ public class UIView_House : Brateza.UI.Model.UIView
 
     void OnLoadTexture(UITexture uiTexture, Texture2D tex2d)
     {
-        int a = tex2d.width;
-        int b = tex2d.height;
+        int width = tex2d.width;
+        int height = tex2d.height;
 
         goLoadingTip.SetActive(false);
-        uiTexture.transform.localPosition = new Vector3(-a / 2, b / 2);
+        uiTexture.transform.localPosition = new Vector3(-width / 2, height / 2);
         uiTexture.mainTexture = tex2d;
-        uiTexture.width = a;
-        uiTexture.height = b;
+        uiTexture.width = width;
+        uiTexture.height = height;
 
         // 在后面显示
         if (uiTexture == uiTextureDetailMap)
@@ -329,29 +329,29 @@ public class UIView_House : Brateza.UI.Model.UIView
                 lblBuildingName.text = string.Format("锦园 {0}栋", index);
 
                 // 附加信息
-                bool bLockSucess = basicInfo.LockDetailMap(strIndex);
-                if (bLockSucess)
+                bool isLocked = basicInfo.LockDetailMap(strIndex);
+                if (isLocked)
                 {
-                    int num = basicInfo.ItemNumInLockDetaiMap;
+                    int num = basicInfo.ItemNumInLockDetailMap;
                     Transform parentOfLocateIconTrans = locateHouseIconPre.transform.parent;
 
                     for (int j = 0; j < num; j++)
                     {
-                        Vector3[] hosueLabelpos = basicInfo.GetCoordInLockDetialMap(j);
+                        Vector3[] houseLabelPos = basicInfo.GetCoordInLockDetailMap(j);
 
                         GameObject go = Instantiate(locateHouseIconPre) as GameObject;
                         go.SetActive(true);
                         Transform t = go.transform;
                         t.parent = parentOfLocateIconTrans;
                         t.Reset();
-                        t.localPosition = hosueLabelpos[0];
+                        t.localPosition = houseLabelPos[0];
 
                         UIWidget wt = t.GetComponent<UIWidget>();
-                        Vector3 offset = hosueLabelpos[1] - hosueLabelpos[0];
+                        Vector3 offset = houseLabelPos[1] - houseLabelPos[0];
                         wt.width = (int)(offset.x);
                         wt.height = (int)(-offset.y);
 
-                        string houseId = basicInfo.GetHouseIDInLockDetialMap(j);
+                        string houseId = basicInfo.GetHouseIDInLockDetailMap(j);
                         locateHouseDict.Add(t, houseId);
                     }
                 }
@@ -437,10 +437,10 @@ public class UIView_House : Brateza.UI.Model.UIView
         EasyTouch.On_TouchStart2Fingers -= On_TouchStart2Fingers;
     }
 
-    Vector3 mainMapPinchFucosPos = Vector3.zero;
+    Vector3 mainMapPinchFocusPos = Vector3.zero;
     void On_TouchStart2Fingers(Gesture gesture)
     {
-        mainMapPinchFucosPos = GetMainMapFocus();
+        mainMapPinchFocusPos = GetMainMapFocus();
     }
 
     void On_PinchIn(Gesture gesture)
@@ -449,7 +449,7 @@ public class UIView_House : Brateza.UI.Model.UIView
         float pinchDistance = Time.deltaTime * gesture.deltaPinch * pinchSpeed;
         float mainMapScaleTarget = mainMapTrans.localScale.x - pinchDistance;
 
-        SetMainMapScale(mainMapPinchFucosPos, mainMapScaleTarget);
+        SetMainMapScale(mainMapPinchFocusPos, mainMapScaleTarget);
     }
 
     void On_PinchOut(Gesture gesture)
@@ -458,7 +458,7 @@ public class UIView_House : Brateza.UI.Model.UIView
         float pinchDistance = Time.deltaTime * gesture.deltaPinch * pinchSpeed;
         float mainMapScaleTarget = mainMapTrans.localScale.x + pinchDistance;
 
-        SetMainMapScale(mainMapPinchFucosPos, mainMapScaleTarget);
+        SetMainMapScale(mainMapPinchFocusPos, mainMapScaleTarget);
     }
 
     void SetMainMapScale(Vector3 focusPos, float scale)

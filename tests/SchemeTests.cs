@@ -455,9 +455,9 @@ namespace Tests
             Assert.Equal("3", map.GetItemBuildingIndexName(2));
             Assert.Equal(new Vector3(100, -120), map.GetCoordInMainMap(0)[0]);
             Assert.True(map.LockDetailMap("2"));
-            Assert.Equal(2, map.ItemNumInLockDetaiMap);
-            Assert.Equal("2-102", map.GetHouseIDInLockDetialMap(1));
-            Assert.Equal(new Vector3(560, -180), map.GetCoordInLockDetialMap(1)[1]);
+            Assert.Equal(2, map.ItemNumInLockDetailMap);
+            Assert.Equal("2-102", map.GetHouseIDInLockDetailMap(1));
+            Assert.Equal(new Vector3(560, -180), map.GetCoordInLockDetailMap(1)[1]);
             Assert.False(map.LockDetailMap("4"));
 
             UIView_House.MapBasicInfo unsplit = new UIView_House.MapBasicInfo();
