@@ -132,11 +132,11 @@ public class UIView_AppStart : UIView
                     if (null != w && null != goTutorial)
                     {
                         Texture2D tex = w.textureNonReadable;
-                        UITexture textTexture = textureList[i];
-                        textTexture.mainTexture = tex;
+                        UITexture pageTexture = textureList[i];
+                        pageTexture.mainTexture = tex;
 
                         // The loading sprite is found by the child name copied from the template.
-                        Transform loading = textTexture.transform.Find(sptPageItemLoading.name);
+                        Transform loading = pageTexture.transform.Find(sptPageItemLoading.name);
 
                         if (null != loading)
                         {

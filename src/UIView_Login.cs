@@ -144,9 +144,9 @@ public class UIView_Login : Brateza.UI.Model.UIView
         SetLoginState(true);
         ClearPwdSetting();
 
-        string acount = accountInput.value;
+        string account = accountInput.value;
         string pwd = passwdInput.value;
-        SimpleWebManager.Login(this, acount, pwd, (loginMsg) =>
+        SimpleWebManager.Login(this, account, pwd, (loginMsg) =>
         {
             SetLoginState(false);
             SaveSetting();
@@ -185,10 +185,10 @@ public class UIView_Login : Brateza.UI.Model.UIView
         {
             ++errorTick;
 
-            foreach (KeyMsg json in jsonList)
+            foreach (KeyMsg keyMsg in jsonList)
             {
-                string key = json.key.Trim();
-                string msg = json.msg.Trim();
+                string key = keyMsg.key.Trim();
+                string msg = keyMsg.msg.Trim();
                 if (string.Equals(key, "mynamelogin"))
                 {
                     EnableErrorTip(errorTipAccount);

@@ -220,13 +220,13 @@ public class UIView_Register : UIView {
     {
         //{"key": "mobilemsg","msg": "验证码错误"},{"key": "myname","msg": "输入的会员名称已被使用"}
 
-        var erroList = JsonMapper.ToObject<List<KeyMsg>>(errorData);
-        if (erroList != null)
+        var errorList = JsonMapper.ToObject<List<KeyMsg>>(errorData);
+        if (errorList != null)
         {
             // Bumped once per reply rather than per field, so every tip from this reply shares one
             // tick.
             errorTick++;
-            foreach (var item in erroList)
+            foreach (var item in errorList)
             {
                 string key = item.key.Trim();
                 string showMsg = item.msg.Trim();

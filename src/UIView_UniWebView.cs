@@ -92,7 +92,7 @@ public class UIView_UniWebView : UIView
 	protected override void CleanUp () 
 	{
 		base.CleanUp ();
-		DestoryWebView(_webView);
+		DestroyWebView(_webView);
 	}
 	
 	public override void Hide()
@@ -123,7 +123,7 @@ public class UIView_UniWebView : UIView
 		}
 	}
 	
-	private void DestoryWebView(UniWebView view)
+	private void DestroyWebView(UniWebView view)
 	{
 		if (view != null)
 		{
@@ -136,7 +136,7 @@ public class UIView_UniWebView : UIView
 	private void ShowWebView(string url)
 	{
 		// Each Load makes a fresh web view, after destroying any previous one.
-		DestoryWebView(_webView);
+		DestroyWebView(_webView);
 
 		GameObject go = new GameObject("webGo");
 		go.transform.parent = this.transform;
