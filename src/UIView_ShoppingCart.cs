@@ -70,9 +70,9 @@ public class UIView_ShoppingCart : UIView
 				go.SetActive(true);
 				if (infoDict.ContainsKey(idx))
 				{
-					ShoppingCartPreview tmpPreview = trans.GetComponent<ShoppingCartPreview>();
-					tmpPreview.shoppingCart = infoDict[idx];
-					tmpPreview.SetSelectUI(!unSelectShoppingCart.Contains(infoDict[idx]));
+					ShoppingCartPreview preview = trans.GetComponent<ShoppingCartPreview>();
+					preview.shoppingCart = infoDict[idx];
+					preview.SetSelectUI(!unSelectShoppingCart.Contains(infoDict[idx]));
 				}
 				else
 				{
@@ -165,7 +165,7 @@ public class UIView_ShoppingCart : UIView
 				isASPSupport = false;
 				Debug.LogError("don't sopport");
 			}
-		}, SimpleWebManager.KEY_CREDENTIAL, UserInfo.Inst.credentialToken, "cart_id", IDs.ToString()));
+		}, SimpleWebManager.KEY_CREDENTIAL, UserInfo.Inst.credentialToken, "cart_id", IDs));
 
 		// Mark the response as done whether or not saving succeeded, so the refreshing indicator
 		// clears.
@@ -236,15 +236,15 @@ public class UIView_ShoppingCart : UIView
 
 			if (scrollViewControl != null)
 			{
-				List<UnityShoppingCart> arr = unityCart.CartList;
-				int itemCount = arr.Count;
+				List<UnityShoppingCart> cartList = unityCart.CartList;
+				int itemCount = cartList.Count;
 
 				// The scroll list and the totals rely on the returned list holding every cart
 				// item.
 				Assert.die(itemCount == unityCart.CartCount);
 				for (int i = 0, e = itemCount; i < e; i++)
 				{
-					infoDict.Add(i, arr[i]);
+					infoDict.Add(i, cartList[i]);
 				}
 
 				if (isInitControl)
@@ -324,7 +324,7 @@ public class UIView_ShoppingCart : UIView
 		if (selectCarts.Count > 0)
 		{
 			UnityShoppingCart[] carts = selectCarts.ToArray();
-			DelectCarts(carts);
+			DeleteCarts(carts);
 		}
 	}
 
@@ -334,14 +334,14 @@ public class UIView_ShoppingCart : UIView
 		{
 			Debug.Log("Delete one cart");
 			UnityShoppingCart cart = preview.shoppingCart;
-			DelectCarts(new UnityShoppingCart[]{cart});
+			DeleteCarts(new UnityShoppingCart[]{cart});
 		}
 	}
 
 	/// <summary>
 	/// Sends one request for all given items as a comma-separated list of IDs.
 	/// </summary>
-	void DelectCarts(UnityShoppingCart[] carts)
+	void DeleteCarts(UnityShoppingCart[] carts)
 	{
 		if (carts.Length < 1) 
 			return;

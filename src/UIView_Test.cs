@@ -57,7 +57,7 @@ public class UIView_Test : UIView
 				isASPSupport = false;
 				Debug.LogError("don't sopport");
 			}
-		}, SimpleWebManager.KEY_CREDENTIAL, UserInfo.Inst.credentialToken, "cart_id", cartIds.ToString()));
+		}, SimpleWebManager.KEY_CREDENTIAL, UserInfo.Inst.credentialToken, "cart_id", cartIds));
 		btnTest.gameObject.SetActive(true);
 
 		if (isASPSupport)
