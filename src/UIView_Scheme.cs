@@ -55,8 +55,8 @@ public class UIView_Scheme : UIView
 				go.SetActive(true);
 				if (infoDict.ContainsKey(idx))
 				{
-					SchemePreview tmpPreview = trans.GetComponent<SchemePreview>();
-					tmpPreview.unityScheme = infoDict[idx];
+					SchemePreview preview = trans.GetComponent<SchemePreview>();
+					preview.unityScheme = infoDict[idx];
 				}
 				else
 				{
@@ -131,23 +131,21 @@ public class UIView_Scheme : UIView
 
 		goLoading.SetActive(true);
 		requestPage.Add(pageIndex);
-		// Copy the page into a local so the callback places items at the page it requested.
-		int requestIndex = pageIndex;
 		SimpleWebManager.GetSchemeList(this, keyWord, PageSize.ToString(), pageIndex.ToString(), (pageResult) =>
 		{
 			if (pageResult != null && scrollViewControl != null)
 			{
 				goLoading.SetActive(false);
-				List<UnityScheme> arr = pageResult.Item;
-				int itemCount = arr.Count;
+				List<UnityScheme> schemes = pageResult.Item;
+				int itemCount = schemes.Count;
 				int infoIdx = 0;
 
-				int min = requestIndex * PageSize;
+				int min = pageIndex * PageSize;
 				// Items are keyed by absolute index: page 2 with 3 results fills keys 8, 9 and 10.
 				// A page that arrives twice would make Add throw on duplicate keys.
 				for (int i = min, e = min + itemCount - 1; i <= e; i++)
 				{
-					infoDict.Add(i, arr[infoIdx++]);
+					infoDict.Add(i, schemes[infoIdx++]);
 				}
 				
 				if (isInitControl)

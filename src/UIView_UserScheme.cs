@@ -120,7 +120,7 @@ public class UIView_UserScheme : UIView
 		}
 		if(click == btnGoBack)// 返回
 		{
-			UIView_Login viewLogin = UIViewManager.Instance.BackTo<UIView_Login>();
+			UIViewManager.Instance.BackTo<UIView_Login>();
 		}
 		else if(click == btnGoHousePage)// 查看我的房间
 		{
@@ -208,8 +208,8 @@ public class UIView_UserScheme : UIView
 		///////////////////// 清空上次场景数据，开始体验新场景
 		UIViewManager.Instance.GoTo<UIView_Main>(destroyOldView: false);
 		
-		string SceneId = preview.GetUnitySchemeID(preview.unityScheme);
-		SceneInfo info = SceneManager.GetCacheScene(SceneId);
+		string cacheID = preview.GetUnitySchemeID(preview.unityScheme);
+		SceneInfo info = SceneManager.GetCacheScene(cacheID);
 		if(info != null)
 		{
 			// 替换用户选择的商品
@@ -290,9 +290,9 @@ public class UIView_UserScheme : UIView
 			// 记录下当前所选择的方案
 			
 			// 给export赋值不能在这个地方，因为当这个方案被取消的时候，上次的所选方案会被覆盖
-			UnityScheme data = preview.unityScheme;
-			UserInfo.Inst.selectedScheme = data.SceneId;
-			UserInfo.Inst.selectedSchemeArrageStep = ((int)data.ArrangeStep).ToString();
+			UnityScheme unityScheme = preview.unityScheme;
+			UserInfo.Inst.selectedScheme = unityScheme.SceneId;
+			UserInfo.Inst.selectedSchemeArrageStep = ((int)unityScheme.ArrangeStep).ToString();
 		}
 	}
 
