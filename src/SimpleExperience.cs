@@ -114,7 +114,7 @@ public class SimpleExperience :
 
     ApartmentTools.RoomManager roomMgr;
 
-    List<Transform> curJoinDoorsList;
+    List<Transform> curJointDoorsList;
     ApartmentTools.DoorManager doorMgr;
 
     public Transform   specialRoom       { get; private set; }
@@ -228,14 +228,14 @@ public class SimpleExperience :
                 if (string.Equals(uri.LocalPath, "/Unity/Wapbrowser/Unityruntimeparam", StringComparison.OrdinalIgnoreCase))
                 {
                     const string sceneIDKey = "SCENEID";
-                    const string ARRANGSTEP_KEY = "ARRANGESTEP";
+                    const string ARRANGESTEP_KEY = "ARRANGESTEP";
                     const string KEY_KEY = "KEY";
 
-                    if (dict.ContainsKey(sceneIDKey) && dict.ContainsKey(ARRANGSTEP_KEY) && dict.ContainsKey(KEY_KEY))
+                    if (dict.ContainsKey(sceneIDKey) && dict.ContainsKey(ARRANGESTEP_KEY) && dict.ContainsKey(KEY_KEY))
                     {
                         CleanUpScene();
                         var sceneId = dict[sceneIDKey];
-                        var arrangeStep = dict[ARRANGSTEP_KEY];
+                        var arrangeStep = dict[ARRANGESTEP_KEY];
                         UserInfo.Inst.credentialToken = dict[KEY_KEY];
                         UserInfo.Inst.selectedScheme = sceneId;                        
                         UserInfo.Inst.selectedSchemeArrageStep = arrangeStep;
@@ -341,8 +341,7 @@ public class SimpleExperience :
         //Scene:
         ArrangeStep = cfgInfo.ArrangeStep;
         
-        SceneInfo info = cfgInfo;
-        LoadScene(info);
+        LoadScene(cfgInfo);
 
         Tool_Misc.BrowerConsoleLog("escaped_jsonString: " + escaped_jsonString);
         yield return null;
@@ -448,15 +447,15 @@ public class SimpleExperience :
                 }
             }
 
-            curJoinDoorsList = doorMgr.GetJointDoorsTrans(showRooms);
+            curJointDoorsList = doorMgr.GetJointDoorsTrans(showRooms);
         }
     }
 
-    public void ShowSpecialRoom(Transform room, bool showOutWall = false, bool showOtherRoomsApartment = true, bool enfornceFlag = false)
+    public void ShowSpecialRoom(Transform room, bool showOutWall = false, bool showOtherRoomsApartment = true, bool forceShow = false)
     {
         if (null != room && null != roomMgr)
         {
-            if (showRoomsTrans != roomMgr.FindRoomGroup(room) || enfornceFlag)
+            if (showRoomsTrans != roomMgr.FindRoomGroup(room) || forceShow)
             {
                 showRoomsTrans = roomMgr.FindRoomGroup(room);
                 roomMgr.SwitchToRoomGroup(showRoomsTrans);
@@ -527,16 +526,16 @@ public class SimpleExperience :
 
         foreach (var rd in rds)
         {
-            bool lightMap = rd.lightmapIndex == -1;
+            bool noLightMap = rd.lightmapIndex == -1;
 
-            if (lightMap)
+            if (noLightMap)
             {
                 rd.gameObject.layer = noLightMapLights.gameObject.layer;
             }
         }
     }
 
-    void AdjustAlllFurnituresLightMap()
+    void AdjustAllFurnituresLightMap()
     {
         FurnitureDataWrapper[] fWrappers = UnityEngine.Object.FindObjectsOfType<FurnitureDataWrapper>();
 
@@ -561,10 +560,9 @@ public class SimpleExperience :
 
             ApartmentTools.RoomManager.SetFpsInitialPosition(CurExportApartment, specialRoom, roomMgr, offsetFlag, ref pos, ref angle);
 
-            var transform = FPSTrans;
-            var oldPos = transform.position;
+            var oldPos = FPSTrans.position;
             var newPos = new Vector3(pos.x, oldPos.y, pos.z);
-            transform.position = newPos;
+            FPSTrans.position = newPos;
 
             rotateXHandleTrans.localEulerAngles = new Vector3(0f, angle.y, 0f);
             rotateYHandleTrans.localEulerAngles = new Vector3(angle.x, 0f, 0f);
@@ -631,7 +629,7 @@ public class SimpleExperience :
 
                     ApartmentTools.RoomManager.DisplayCeiling(true);
 
-                    AdjustAlllFurnituresLightMap();
+                    AdjustAllFurnituresLightMap();
 
                     ExportData[] exportNodes = FindObjectsOfType<ExportData>();
                     foreach (var e in exportNodes)
@@ -767,20 +765,20 @@ public class SimpleExperience :
 
     public Transform GetLookAtJointDoor(Vector3 pos, Ray ray, ref Vector3 enterPos, Transform lastLookAtDoor = null)
     {
-        if (null != lastLookAtDoor && curJoinDoorsList.Contains(lastLookAtDoor)
+        if (null != lastLookAtDoor && curJointDoorsList.Contains(lastLookAtDoor)
             && doorMgr.IsLookAt(lastLookAtDoor, pos, ray, ref enterPos))
         {
             return lastLookAtDoor;
         }
 
-        Transform lookAt = doorMgr.GetLookAtJointDoor(curJoinDoorsList, pos, ray, ref enterPos);
+        Transform lookAt = doorMgr.GetLookAtJointDoor(curJointDoorsList, pos, ray, ref enterPos);
 
         return lookAt;
     }
 
     public void GoToOtherRoomThroughDoor(Transform door, Transform fpsTrans, Vector3 enterPos)
     {
-        if (curJoinDoorsList.Contains(door))
+        if (curJointDoorsList.Contains(door))
         {
             fpsTrans.position = enterPos;
 

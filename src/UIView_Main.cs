@@ -101,7 +101,7 @@ public class UIView_Main : UIView
         apartmentMap.onFPSPosChange += () => {
             Transform fpsRoomTrans = simpleExperience.GetFPSRoom();
             var showSpecialRooms = simpleExperience.ShowRoomsTrans;
-            simpleExperience.ShowSpecialRoom(fpsRoomTrans, showOutWall: true, showOtherRoomsApartment: true, enfornceFlag: false);
+            simpleExperience.ShowSpecialRoom(fpsRoomTrans, showOutWall: true, showOtherRoomsApartment: true, forceShow: false);
             if (showSpecialRooms != simpleExperience.ShowRoomsTrans)
             {
                 EnableProgressBar();
@@ -416,12 +416,12 @@ public class UIView_Main : UIView
         Ray ray = mainCamera.ScreenPointToRay(fingerPos);
 
         // The current door is passed back in, and enterPos is filled for the later OpenDoor call.
-        Transform closeDoor = simpleExperience.GetLookAtJointDoor(FPSTrans.position, ray, ref enterPos, joinDoorLookAt);
-        if (closeDoor != null)
+        Transform lookAtDoor = simpleExperience.GetLookAtJointDoor(FPSTrans.position, ray, ref enterPos, jointDoorLookAt);
+        if (lookAtDoor != null)
         {
-            if (joinDoorLookAt != closeDoor)
+            if (jointDoorLookAt != lookAtDoor)
             {
-                joinDoorLookAt = closeDoor;
+                jointDoorLookAt = lookAtDoor;
                 btnOpenDoor.gameObject.SetActive(true);
             }
 
@@ -433,10 +433,10 @@ public class UIView_Main : UIView
         }
         else
         {
-            if (joinDoorLookAt != null)
+            if (jointDoorLookAt != null)
             {
                 btnOpenDoor.gameObject.SetActive(false);
-                joinDoorLookAt = null;
+                jointDoorLookAt = null;
             }
         }
     }
@@ -452,14 +452,14 @@ public class UIView_Main : UIView
     }
     
     private Vector3 enterPos;
-    private Transform joinDoorLookAt;
+    private Transform jointDoorLookAt;
     /// <summary>
-    /// Needs joinDoorLookAt and enterPos from the latest TestJointDoor call.
+    /// Needs jointDoorLookAt and enterPos from the latest TestJointDoor call.
     /// </summary>
     private void OpenDoor()
     {
-        Transform curRoomTrans = simpleExperience.FPSTrans;
-        simpleExperience.GoToOtherRoomThroughDoor(joinDoorLookAt, curRoomTrans, enterPos);
+        Transform fpsTrans = simpleExperience.FPSTrans;
+        simpleExperience.GoToOtherRoomThroughDoor(jointDoorLookAt, fpsTrans, enterPos);
 
         EnableProgressBar();
         StartCoroutine(SimpleExperience.staticMe.UpdateSceneContents());
