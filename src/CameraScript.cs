@@ -25,17 +25,17 @@ public class CameraScript : MonoBehaviour
 			return; 
 		}
 		
-		MeshFilter[] meshs = meshTransform.GetComponentsInChildren<MeshFilter>();
-		if(null == meshs)
+		MeshFilter[] meshFilters = meshTransform.GetComponentsInChildren<MeshFilter>();
+		if(null == meshFilters)
 		{
 			return;
 		}
 		
-		foreach(MeshFilter mesh in meshs)
+		foreach(MeshFilter meshFilter in meshFilters)
 		{
 			// lossyScale is used so the world scale of each mesh's parents is applied.
-			transformMatrix.SetTRS(mesh.transform.position, mesh.transform.rotation, mesh.transform.lossyScale);		
-			Graphics.DrawMeshNow(mesh.sharedMesh, transformMatrix);
+			transformMatrix.SetTRS(meshFilter.transform.position, meshFilter.transform.rotation, meshFilter.transform.lossyScale);		
+			Graphics.DrawMeshNow(meshFilter.sharedMesh, transformMatrix);
 		}
 	}
 

@@ -10,7 +10,7 @@ public static class UIHelper
     public const int perfectScreenWidth = 1334;
     public const int perfectScreenHeight = 750;
     
-    private static Vector2 ui2ScreenScale = Vector3.zero;
+    private static Vector2 ui2ScreenScale = Vector2.zero;
     private static Vector2 ui2ScreenOffset = Vector2.zero;
 
     public static void SetScreen(ScreenOrientation orientation)
@@ -80,9 +80,7 @@ public static class UIHelper
     {
         Vector2 vScreenPos = new Vector2(screenPos.x, screenPos.y);
         Vector2 vOffset = vScreenPos - ui2ScreenOffset;
-        Vector2 tempVec = new Vector2(vOffset.x / ui2ScreenScale.x, vOffset.y / ui2ScreenScale.y);
-       
-        return tempVec;
+        return new Vector2(vOffset.x / ui2ScreenScale.x, vOffset.y / ui2ScreenScale.y);
     }
 
     public static void DisableAllChild(Transform trans)
