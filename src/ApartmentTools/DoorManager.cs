@@ -10,14 +10,14 @@ namespace ApartmentTools
   public class DoorManager
   {
     
-    Dictionary<Transform, JointDoor> joinDoors = new Dictionary<Transform, JointDoor>();
+    Dictionary<Transform, JointDoor> jointDoors = new Dictionary<Transform, JointDoor>();
 
     RoomManager roomMgr;
 
     public DoorManager(Transform roomsTrans, RoomManager roomMgr)
     {
       this.roomMgr = roomMgr;
-      joinDoors = FindJointDoors(roomsTrans, roomMgr);
+      jointDoors = FindJointDoors(roomsTrans, roomMgr);
     }
 
     Dictionary<Transform, JointDoor> FindJointDoors(Transform roomsTrans, RoomManager roomMgr)
@@ -66,11 +66,11 @@ namespace ApartmentTools
             }
 
             MyBound localBound = Utils.findMinMaxRecursive(colliderTrans, Matrix4x4.identity, true, false);
-            Vector3 normalDir = localBound.max - localBound.min;
+            Vector3 boundSize = localBound.max - localBound.min;
             // The wider horizontal axis is the door's width; the bound is stretched 0.5 m each way
             // along the other axis so positions just in front of or behind the door count as near
             // it.
-            bool bIsFaceZ = normalDir.x > normalDir.z;
+            bool bIsFaceZ = boundSize.x > boundSize.z;
             Vector3 borderShift = (bIsFaceZ ? Vector3.forward : Vector3.right) * .5f;
             localBound.max += borderShift;
             localBound.min -= borderShift;
@@ -95,7 +95,7 @@ namespace ApartmentTools
 
     public List<Transform> GetAllJointDoorsTrans()
     {
-      var keys = joinDoors.Keys;
+      var keys = jointDoors.Keys;
       Transform[] transArray = new Transform[keys.Count];
       keys.CopyTo(transArray, 0);
       List<Transform> retTrans = new List<Transform>(transArray);
@@ -128,7 +128,7 @@ namespace ApartmentTools
           }
           Transform curDoorTrans = doorGO.transform;
 
-          if (joinDoors.ContainsKey(curDoorTrans))
+          if (jointDoors.ContainsKey(curDoorTrans))
           {
             retTransList.Add(curDoorTrans);
           }
@@ -146,19 +146,19 @@ namespace ApartmentTools
     /// </summary>
     public bool IsLookAt(Transform jointDoorTrans, Vector3 pos, Ray ray, ref Vector3 enterPos)
     {
-      if (!joinDoors.ContainsKey(jointDoorTrans))
+      if (!jointDoors.ContainsKey(jointDoorTrans))
       {
         return false;
       }
-      JointDoor jointDoor = joinDoors[jointDoorTrans];
+      JointDoor jointDoor = jointDoors[jointDoorTrans];
       Transform collidersTrans = jointDoor.collidersTrans;
-      MyBound localDoorBonud = jointDoor.doorNearLocalBound;
+      MyBound localDoorBound = jointDoor.doorNearLocalBound;
 
       Vector3 localPos = collidersTrans.worldToLocalMatrix.MultiplyPoint3x4(pos);
 
-      bool bInLocalBouand = localDoorBonud.min.x < localPos.x && localPos.x < localDoorBonud.max.x
-        && localDoorBonud.min.z < localPos.z && localPos.z < localDoorBonud.max.z;
-      if (bInLocalBouand)
+      bool bInLocalBound = localDoorBound.min.x < localPos.x && localPos.x < localDoorBound.max.x
+        && localDoorBound.min.z < localPos.z && localPos.z < localDoorBound.max.z;
+      if (bInLocalBound)
       {
         bool bShoot = false;
         Collider[] colliders = collidersTrans.GetComponentsInChildren<Collider>();
@@ -176,7 +176,7 @@ namespace ApartmentTools
         {
           return false;
         }
-        Vector3 mid = (localDoorBonud.min + localDoorBonud.max) * .5f;
+        Vector3 mid = (localDoorBound.min + localDoorBound.max) * .5f;
         Vector3 localEnterPos;
         if (jointDoor.isFaceZ)
         {
