@@ -77,7 +77,7 @@ namespace ApartmentTools.Node
             {
                 FurnitureBase furnBase = new FurnitureBase(doorGO);
 
-                initDoorFurnitrueBase(doorGO.transform, room.wallListBase, furnBase);
+                initDoorFurnitureBase(doorGO.transform, room.wallListBase, furnBase);
 
                 furnListInRoom.Add(furnBase);
             }
@@ -140,43 +140,42 @@ namespace ApartmentTools.Node
                 if (floor != null)
                 {
                     // for door, assume only two rooms connect, at most.
-                    Transform floorTrans = floor;
                     // This assumes the floor sits at Room/Floor/<floor>, so its grandparent is the
                     // room.
-                    Transform roomTrans2 = floorTrans.parent.parent;
-                    string roomName2 = roomTrans2.name.Split(' ', '_')[0];
+                    Transform otherRoomTrans = floor.parent.parent;
+                    string otherRoomName = otherRoomTrans.name.Split(' ', '_')[0];
 
                     bool decided = false;
                     foreach (string[] names in list)
                     {
-                        if (roomName == names[0] && roomName2 == names[1])
+                        if (roomName == names[0] && otherRoomName == names[1])
                         {
                             string str = names[2];
                             if (str == "pull")
                             {
-                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PULL, roomName2));
+                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PULL, otherRoomName));
                                 decided = true;
                                 break;
                             }
                             else
                             {
-                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PUSH, roomName2));
+                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PUSH, otherRoomName));
                                 decided = true;
                                 break;
                             }
                         }
-                        else if (roomName == names[1] && roomName2 == names[0])
+                        else if (roomName == names[1] && otherRoomName == names[0])
                         {
                             string str = names[2];
                             if (str == "pull")
                             {
-                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PUSH, roomName2));
+                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PUSH, otherRoomName));
                                 decided = true;
                                 break;
                             }
                             else
                             {
-                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PULL, roomName2));
+                                doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PULL, otherRoomName));
                                 decided = true;
                                 break;
                             }
@@ -185,7 +184,7 @@ namespace ApartmentTools.Node
                     // Pairs not in the table fall back to PULL.
                     if (!decided)
                     {
-                        doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PULL, roomName2));
+                        doorInfoList.Add(new DoorInfo(doorFurnList[i], DoorInfo.DoorOpenType.PULL, otherRoomName));
                     }
 
                 }
@@ -224,19 +223,19 @@ namespace ApartmentTools.Node
                 Vector3[] meshVertex = mesh.vertices;
                 int[] triangle = mesh.triangles; //3 vertex to a line
 
-                int totalLine = (triangle.Length / 3);
+                int triangleCount = (triangle.Length / 3);
 
-                for (int i = 0; i < totalLine; i++)
+                for (int i = 0; i < triangleCount; i++)
                 {
-                    int sum = i * 3;
+                    int firstIndex = i * 3;
 
-                    Vector3 v30 = meshVertex[triangle[sum]];
-                    Vector3 v31 = meshVertex[triangle[sum + 1]];
-                    Vector3 v32 = meshVertex[triangle[sum + 2]];
+                    Vector3 v0 = meshVertex[triangle[firstIndex]];
+                    Vector3 v1 = meshVertex[triangle[firstIndex + 1]];
+                    Vector3 v2 = meshVertex[triangle[firstIndex + 2]];
 
                     // MultiplyVector ignores translation, so the edges reach world space with
                     // rotation and scale, and scale counts in both the area and the normal.
-                    Vector3 normal = Vector3.Cross(toWorld.MultiplyVector(v30 - v31), toWorld.MultiplyVector(v30 - v32));
+                    Vector3 normal = Vector3.Cross(toWorld.MultiplyVector(v0 - v1), toWorld.MultiplyVector(v0 - v2));
 
                     // The cross product's length is twice the triangle's area; Abs is redundant
                     // because a magnitude is never negative.
@@ -258,7 +257,7 @@ namespace ApartmentTools.Node
         /// is nearest the door center. It then takes the door's span along that wall, clamped to
         /// the wall ends. If no wall matches, furnBase is left unset apart from its GameObject.
         /// </summary>
-        public void initDoorFurnitrueBase(Transform furnTrans, WallBase[] wallBaseList, FurnitureBase furnBase)
+        public void initDoorFurnitureBase(Transform furnTrans, WallBase[] wallBaseList, FurnitureBase furnBase)
         {
             // 1. get box info
             CubeObject box = new CubeObject(furnTrans);
@@ -269,8 +268,8 @@ namespace ApartmentTools.Node
             WallBase targetWall = null;
             foreach (WallBase wall in wallBaseList)
             {
-                Edge2D wallP2D = wall.Edge;
-                Vector2 wallNormal = wallP2D.Normal;
+                Edge2D wallEdge = wall.Edge;
+                Vector2 wallNormal = wallEdge.Normal;
 
                 // The second test accepts a door facing opposite to the wall normal, because the
                 // door model's forward may point either way through the wall.
@@ -282,7 +281,7 @@ namespace ApartmentTools.Node
                 else
                     continue;
 
-                float distance = Utils.GetDistanceFromPointToSegment(doorWorldCenter.ToVector2XZ(), wallP2D.StartPt, wallP2D.EndPt);
+                float distance = Utils.GetDistanceFromPointToSegment(doorWorldCenter.ToVector2XZ(), wallEdge.StartPt, wallEdge.EndPt);
 
                 if (minDist > distance)
                 {
