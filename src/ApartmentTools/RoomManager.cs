@@ -97,9 +97,9 @@ namespace ApartmentTools
                 }
 
                 var markers = subRoom.GetComponentsInChildren<FurnitureMarker>();
-                var thisCount_ = markers.Length;
-                apartmentInfo.MarkerInfos[roomIndex] = new string[thisCount_];
-                for (var i = 0; i < thisCount_; i++)
+                var markerCount = markers.Length;
+                apartmentInfo.MarkerInfos[roomIndex] = new string[markerCount];
+                for (var i = 0; i < markerCount; i++)
                 {
                     var marker = markers[i];
                     apartmentInfo.MarkerInfos[roomIndex][i] = string.Format("{0}{1}{2}{3}{4}", marker.brand, separator, marker.type, separator, marker.prefabName);
@@ -122,7 +122,7 @@ namespace ApartmentTools
         {
             if (FindRooms(rooms))
             {
-                ParseAartmentInfo(apartmentInfo);
+                ParseApartmentInfo(apartmentInfo);
             }
         }
 
@@ -164,7 +164,7 @@ namespace ApartmentTools
             return false;
         }
 
-        public void ParseAartmentInfo(ApartmentInfo apartmentInfo)
+        public void ParseApartmentInfo(ApartmentInfo apartmentInfo)
         {
             // roomGroupsPool:
             roomGroupsPool = new Dictionary<Transform, Transform[]>();
@@ -233,17 +233,17 @@ namespace ApartmentTools
             roomDoors = new GameObject[roomCount][];
             for (var roomIndex = 0; roomIndex < roomCount; roomIndex++)
             {
-                var dors = doors[roomIndex];
-                var dorCnt = dors.Length;
-                roomDoors[roomIndex] = new GameObject[dorCnt];
-                for (var dorIndex = 0; dorIndex < dorCnt; dorIndex++)
+                var doorPaths = doors[roomIndex];
+                var doorCnt = doorPaths.Length;
+                roomDoors[roomIndex] = new GameObject[doorCnt];
+                for (var doorIndex = 0; doorIndex < doorCnt; doorIndex++)
                 {
-                    var dorPath = dors[dorIndex];
-                    var dor = GameObject.Find(dorPath);
-                    roomDoors[roomIndex][dorIndex] = dor;
-                    if (!dor)
+                    var doorPath = doorPaths[doorIndex];
+                    var door = GameObject.Find(doorPath);
+                    roomDoors[roomIndex][doorIndex] = door;
+                    if (!door)
                     {
-                        Debug.LogError(string.Format("路径：{0}，找不到了。", dorPath));
+                        Debug.LogError(string.Format("路径：{0}，找不到了。", doorPath));
                     }
                 }
             }
@@ -369,17 +369,17 @@ namespace ApartmentTools
                 // 1. 每组就是一个数组。
                 var roomsCopy = new Transform[rooms.Length];
                 rooms.CopyTo(roomsCopy, 0);
-                var alhRoom = new List<Transform>();
+                var groupRooms = new List<Transform>();
                 foreach (var roomIndex in arrange)
                 {
                     var room = roomsCopy[roomIndex];
                     if (room != null)
                     {
-                        alhRoom.Add(room);
+                        groupRooms.Add(room);
                         roomsCopy[roomIndex] = null;
                     }
                 }
-                var roomArray = alhRoom.ToArray();
+                var roomArray = groupRooms.ToArray();
                 // 2. 将每组中的每一个元素作为Key，存入字典。
                 for (int roomIndex = 0, roomCount = roomArray.Length; roomIndex < roomCount; roomIndex++)
                 {
@@ -466,7 +466,7 @@ namespace ApartmentTools
             return allGroups;
         }
 
-        private static bool HasIntersection(List<int> arrange1, List<int> arranger2)
+        private static bool HasIntersection(List<int> arrange1, List<int> arrange2)
         {
             var arrangeSetFromArrange1 = new HashSet<int>();
             foreach (var item in arrange1)
@@ -474,7 +474,7 @@ namespace ApartmentTools
                 arrangeSetFromArrange1.Add(item);
             }
 
-            foreach (var item in arranger2)
+            foreach (var item in arrange2)
             {
                 if (arrangeSetFromArrange1.Contains(item))
                 {
@@ -520,9 +520,9 @@ namespace ApartmentTools
                     separator = "/";
                 }
                 var format = new StringBuilder();
-                foreach (var roomName in rooms.OrderBy(room => room.name))
+                foreach (var roomTrans in rooms.OrderBy(room => room.name))
                 {
-                    format.Append(roomName.name);
+                    format.Append(roomTrans.name);
                     format.Append(separator);
                 }
                 if (format.Length > 0)
@@ -567,40 +567,40 @@ namespace ApartmentTools
         /// another room, the object is moved under a node in this room named like its current
         /// parent, and that node is made if missing. A returned null means nothing was moved.
         /// </summary>
-        private Transform match(Transform room, Transform dow)
+        private Transform match(Transform room, Transform doorOrWindow)
         {
-            var end = dow;
-            var daParent = end.parent;
-            while (daParent != null && daParent != roomsNode)
+            var end = doorOrWindow;
+            var parent = end.parent;
+            while (parent != null && parent != roomsNode)
             {
-                end = daParent;
-                daParent = end.parent;
+                end = parent;
+                parent = end.parent;
             }
-            if (daParent == roomsNode)
+            if (parent == roomsNode)
             {
                 if (end == room)
                 {
                     return null;
                 }
-                var daParentInRoom = room.FindChild(dow.parent.name);
-                if (daParentInRoom)
+                var parentInRoom = room.FindChild(doorOrWindow.parent.name);
+                if (parentInRoom)
                 {
-                    dow.parent = daParentInRoom;
+                    doorOrWindow.parent = parentInRoom;
                 }
                 else
                 {
-                    var newLabelTran = new GameObject(dow.parent.name).transform;
+                    var newLabelTran = new GameObject(doorOrWindow.parent.name).transform;
                     // The position is set before parenting, so the new node keeps world origin,
                     // not room origin.
                     newLabelTran.position = Vector3.zero;
                     newLabelTran.parent = room;
-                    dow.parent = newLabelTran;
+                    doorOrWindow.parent = newLabelTran;
                 }
                 return end;
             }
             else
             {
-                Debug.LogError(string.Format("{0} is out of controls", dow.name));
+                Debug.LogError(string.Format("{0} is out of controls", doorOrWindow.name));
                 return null;
             }
         }
@@ -639,17 +639,17 @@ namespace ApartmentTools
 
             for (int i = 0; i < tempRooms.Count; i++)
             {
-                Transform temp = tempRooms[i];
+                Transform roomTrans = tempRooms[i];
 
-                RoomTools room = new RoomTools();
+                RoomTools roomTools = new RoomTools();
 
                 // 状态检查：对基础标准的检查，进入检查体系
-                if (!room.InitRoom(temp))
+                if (!roomTools.InitRoom(roomTrans))
                 {
                     continue;
                 }
 
-                if (room.GetOneMainDoorEnterPos(ref doorCenterPos, ref doorInnerDir))
+                if (roomTools.GetOneMainDoorEnterPos(ref doorCenterPos, ref doorInnerDir))
                     return true;
             }
 
@@ -700,12 +700,12 @@ namespace ApartmentTools
                 //如果是设计场景，默认为客厅
                 if (isDesignScene)
                 {
-                    Transform itPosTrans = apartmentTrans.Find(InteConstants.ROOMS_IN_ROOT);
-                    foreach (Transform itPos in itPosTrans)
+                    Transform roomsTrans = apartmentTrans.Find(InteConstants.ROOMS_IN_ROOT);
+                    foreach (Transform room in roomsTrans)
                     {
-                        if (itPos.name.StartsWith("Livingroom", StringComparison.OrdinalIgnoreCase))
+                        if (room.name.StartsWith("Livingroom", StringComparison.OrdinalIgnoreCase))
                         {
-                            initPosNode = itPos.Find(InteConstants.INITIAL_POSITION_NODE);
+                            initPosNode = room.Find(InteConstants.INITIAL_POSITION_NODE);
                             if (null != initPosNode)
                             {
                                 initPos = initPosNode.position;
