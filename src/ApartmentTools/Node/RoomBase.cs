@@ -165,7 +165,6 @@ namespace ApartmentTools.Node
             }
             for (int i = 0; i < n; i++)
             {
-                Edge2D tmpEdge = dividedEdgeList[i];
                 Vector2 pt0 = dividedEdgeList[i].StartPt;
                 Vector2 pt1 = dividedEdgeList[i].EndPt;
                 // A divided segment counts as a real wall when a wall mesh centre lies within 0.3
@@ -254,8 +253,8 @@ namespace ApartmentTools.Node
                 FurnitureBase furniture = doorInfo.door;
                 foreach (WallBase eachBase in newWallBase)
                 {
-                    Edge2D tmpeEdge = eachBase.Edge;
-                    if (isAtEdge(furniture.FurVerCenter, tmpeEdge, 0.01f))
+                    Edge2D wallEdge = eachBase.Edge;
+                    if (isAtEdge(furniture.FurVerCenter, wallEdge, 0.01f))
                     {
                         eachBase.WallTypeBase = WallBase.TypeBase.DOOR;
                         // The door's local depth is stored as UserData. GetRelativeRoom later
@@ -341,8 +340,6 @@ namespace ApartmentTools.Node
                 newEdgeList.Add(currentNewEdge);
                 i = j;
             }
-            int edgeNum = newEdgeList.Count;
-            newEdgeListArray = new Edge2D[edgeNum];
             newEdgeListArray = newEdgeList.ToArray();
         }
         /// <summary>
@@ -571,11 +568,11 @@ namespace ApartmentTools.Node
             {
                 return new Transform[0];
             }
-            foreach (ConnectedWall connectedEdge in this.connectedWallList)
+            foreach (ConnectedWall connectedWall in this.connectedWallList)
             {
-                if (connectedEdge == null)
+                if (connectedWall == null)
                     continue;
-                foreach (ConnectedEdge edge in connectedEdge.connectedEdgeArray)
+                foreach (ConnectedEdge edge in connectedWall.connectedEdgeArray)
                 {
                     Transform transform = edge.otherRoomTransform;
                     if (transform != null)
@@ -639,9 +636,9 @@ namespace ApartmentTools.Node
                 {
                     if (roomChild.name == "Doorframe")
                     {
-                        foreach (Transform window in roomChild)
+                        foreach (Transform door in roomChild)
                         {
-                            doorGOList.Add(window.gameObject);
+                            doorGOList.Add(door.gameObject);
                         }
                     }
                 }
@@ -668,12 +665,12 @@ namespace ApartmentTools.Node
         private Vector2D[] GetBoundings(GameObject componentGo)
         {
             CubeObject cube = new CubeObject(componentGo.transform);
-            Vector2D[] shire = new Vector2D[cube.World2DPolygonLarge.Length];
-            for (int i = 0; i < shire.Length; i++)
+            Vector2D[] vertices = new Vector2D[cube.World2DPolygonLarge.Length];
+            for (int i = 0; i < vertices.Length; i++)
             {
-                shire[i] = cube.World2DPolygonLarge[i].ToVector2D();
+                vertices[i] = cube.World2DPolygonLarge[i].ToVector2D();
             }
-            return shire;
+            return vertices;
         }
 
         public void AddDoor(List<GameObject> roomDoors)
