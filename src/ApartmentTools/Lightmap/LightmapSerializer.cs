@@ -53,7 +53,7 @@ namespace ApartmentTools.Lightmap
             return rendererList;
         }
 
-        private static bool IsHasBuffder(string room)
+        private static bool IsHasBuffer(string room)
         {
             if (null != bufferRoomsSet && bufferRoomsSet.Contains(room))
             {
@@ -100,7 +100,7 @@ namespace ApartmentTools.Lightmap
                 WriteRoom(writer, trans);
                 // Room renderers are written before furniture, and ReadRooms reads them in this
                 // same order.
-                FurnitureMarker[] markers = (trans as Component).GetComponentsInChildren<FurnitureMarker>();
+                FurnitureMarker[] markers = trans.GetComponentsInChildren<FurnitureMarker>();
                 WriteFurnitures(writer, markers);
             }
         }
@@ -144,7 +144,7 @@ namespace ApartmentTools.Lightmap
                 FurnitureMarker[] markers = null;
                 if (rt)
                 {
-                    markers = (rt as Component).GetComponentsInChildren<FurnitureMarker>();
+                    markers = rt.GetComponentsInChildren<FurnitureMarker>();
                 }
                 ReadFurnitures(reader, lightmapIndexOffset, markers, roomName, idxEnd);
                 if (IsUseBuffer)
@@ -164,16 +164,15 @@ namespace ApartmentTools.Lightmap
         public static void WriteRoom(BinaryWriter writer, Transform roomTrans)
         {
             writer.Write(roomTrans.name);
-            Transform rt = roomTrans;
-            Renderer[] renderers = rt.GetAllChildAs<Renderer>((Renderer renderer) => { return renderer.enabled; }, (child) => { return null != child.GetComponent<FurnitureMarker>(); });
+            Renderer[] renderers = roomTrans.GetAllChildAs<Renderer>((Renderer renderer) => { return renderer.enabled; }, (child) => { return null != child.GetComponent<FurnitureMarker>(); });
             int renderCount = renderers.Length;
             writer.Write(renderCount);
             for (int j = 0; j < renderCount; j++)
             {
-                Renderer rrrr = renderers[j];
-                string tranPath = rrrr.transform.GetFullPath();
+                Renderer renderer = renderers[j];
+                string tranPath = renderer.transform.GetFullPath();
                 writer.Write(tranPath);
-                MyIO.exportLightMapIdxAndOffset(rrrr, writer);
+                MyIO.exportLightMapIdxAndOffset(renderer, writer);
             }
         }
         /// <summary>
@@ -185,9 +184,9 @@ namespace ApartmentTools.Lightmap
         {
             string roomName = reader.ReadString();
             int renderCount = reader.ReadInt32();
-            bool isHasBuffder = IsHasBuffder(roomName);
+            bool isHasBuffer = IsHasBuffer(roomName);
             List<Renderer> rendererList = GetTmpList(roomName);
-            if (!isHasBuffder)
+            if (!isHasBuffer)
             {
                 StringBuilder builder = new StringBuilder();
                 for (int j = 0; j < renderCount; j++)
@@ -296,9 +295,9 @@ namespace ApartmentTools.Lightmap
             // with the same name and position pair up one to one.
             int markerCount = reader.ReadInt32();
 
-            bool isHasBuffder = IsHasBuffder(roomName);
+            bool isHasBuffer = IsHasBuffer(roomName);
             List<Renderer> rendererList = GetTmpList(roomName);
-            if (!isHasBuffder)
+            if (!isHasBuffer)
             {
                 // 没有找到，纪录一下
                 StringBuilder notFoundRendererBuilder = new StringBuilder();
@@ -310,7 +309,7 @@ namespace ApartmentTools.Lightmap
                     Vector3 markerPos = MyIO.importVector3(reader);
                     int meshChildrenCount = reader.ReadInt32();
                     
-                    bool nullMarkingFragment = false;
+                    bool markerFound = false;
                     if (markers != null)
                     {
                         for (int n = 0, nmax = markers.Length; n < nmax; n++)
@@ -319,13 +318,12 @@ namespace ApartmentTools.Lightmap
                             if (null != fm && name.Equals(fm.name, System.StringComparison.OrdinalIgnoreCase))
                             {
                                 Transform fmTrans = fm.transform;
-                                Transform parentTran = fmTrans.root;
                                 Vector3 t = fmTrans.position;
                                 // Position is compared, not just name, because several markers can
                                 // share one prefab name.
                                 if (Mathf.Abs(t.x - markerPos.x) < 0.001 && Mathf.Abs(t.y - markerPos.y) < 0.001 && Mathf.Abs(t.z - markerPos.z) < 0.001)
                                 {
-                                    nullMarkingFragment = true;
+                                    markerFound = true;
                                     Transform meshTrans = fmTrans.Find(InteConstants.REL_FURNITURE_MESH);
                                     if (null == meshTrans)
                                     {
@@ -374,7 +372,7 @@ namespace ApartmentTools.Lightmap
                     }
                     // Unmatched markers still consume their records, and they push nulls into the
                     // cache so later buffered reads stay aligned.
-                    if (!nullMarkingFragment)
+                    if (!markerFound)
                     {
                         for (int k = 0; k < meshChildrenCount; k++)
                         {
