@@ -21,13 +21,13 @@ namespace ApartmentTools.Lightmap
 			// so nothing is applied.
 			try{
 				 
-				LightmapObject packageobject = new LightmapObject ();
-				packageobject.data = bundle.LoadAll (typeof(TextAsset))[0] as TextAsset;
+				LightmapObject lightmapObject = new LightmapObject ();
+				lightmapObject.data = bundle.LoadAll (typeof(TextAsset))[0] as TextAsset;
 				UnityEngine.Object[] assetLightMaps = bundle.LoadAll (typeof(Texture2D));
 				int lightmapCount = assetLightMaps.Length;
 				// The array has one slot per texture, so indices from names must stay below the
 				// texture count.
-				packageobject.lightmaps=new Texture2D[lightmapCount];
+				lightmapObject.lightmaps=new Texture2D[lightmapCount];
 				for (int i = 0; i < lightmapCount; i++) {
 					Texture2D lightmap=assetLightMaps[i] as Texture2D;
 					string name =lightmap.name;
@@ -42,27 +42,27 @@ namespace ApartmentTools.Lightmap
 					{
 						destIdx=(idx<<1)+1;
 					}
-					packageobject.lightmaps[destIdx]=lightmap;
+					lightmapObject.lightmaps[destIdx]=lightmap;
 				}
 				
-				ImportLightmapInfo(modifiedRoomGroups,packageobject, appendMode);
+				ImportLightmapInfo(modifiedRoomGroups,lightmapObject, appendMode);
 			}catch(Exception ex){
 				Debug.LogError ("Lightmap error!!"+ex.Message);
 			}
 		}
 		
-		public static void ImportLightmapInfo(Transform[] modifiedRoomGroups,LightmapObject ligthmapObject, bool appendMode)
+		public static void ImportLightmapInfo(Transform[] modifiedRoomGroups,LightmapObject lightmapObject, bool appendMode)
 		{
 			// Stays zero when no textures arrive, so serialized indices are then used as they
 			// stand.
 			int lightmapIndexOffset = 0;
-			Texture2D[] lightmaps = ligthmapObject.lightmaps;
+			Texture2D[] lightmaps = lightmapObject.lightmaps;
 			if(lightmaps != null)
             {
-                SetLigtmaps(ligthmapObject.lightmaps, appendMode,out lightmapIndexOffset);
+                SetLightmaps(lightmapObject.lightmaps, appendMode,out lightmapIndexOffset);
             }
 			
-			TextAsset data = ligthmapObject.data;
+			TextAsset data = lightmapObject.data;
 			if(data != null)
             {
                 SetIndex(modifiedRoomGroups,data,lightmapIndexOffset);
@@ -88,7 +88,7 @@ namespace ApartmentTools.Lightmap
         /// existing maps stay first and appendedIndex is their count, which is added to every index
         /// read later.
         /// </summary>
-        private static void SetLigtmaps(Texture2D[] lightmaps, bool appendMode,out int appendedIndex)
+        private static void SetLightmaps(Texture2D[] lightmaps, bool appendMode,out int appendedIndex)
         {
             List<LightmapData> maps = new List<LightmapData>();
 			appendedIndex = 0;
