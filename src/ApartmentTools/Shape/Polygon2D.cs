@@ -210,15 +210,15 @@ namespace ApartmentTools.Shape
             // removeIndex may hold the same index more than once; that only repeats the check.
             for (int i = 0; i < listCnt; i++)
             {
-                bool isAdd = false;
+                bool isRemoved = false;
                 for (int j = 0; j < removeIndex.Count; j++)
                 {
                     if (i == removeIndex[j])
                     {
-                        isAdd = true;
+                        isRemoved = true;
                     }
                 }
-                if (isAdd == false)
+                if (isRemoved == false)
                 {
                     newPolygonList.Add(boundingPolygonList[i]);
                 }
@@ -239,16 +239,16 @@ namespace ApartmentTools.Shape
         public void UpdateRoughBound()
         {
             int boundingVertexCount = boundingPolygonList.Count;
-            // Holds each polygon's max and min corner, two entries per polygon, e.g. 3 polygons
+            // Holds each polygon's min and max corner, two entries per polygon, e.g. 3 polygons
             // give 6 points.
             Vector2D[] allVertices = new Vector2D[2 * boundingVertexCount];
             for (int i = 0; i < boundingVertexCount; i++)
             {
-                Vector2D polygonMax, polygonMin;
-                VectorHelper.GetVerticesMaxMinPt(boundingPolygonList[i].Vertexes, out polygonMax, out polygonMin);
+                Vector2D polygonMin, polygonMax;
+                VectorHelper.GetVerticesMaxMinPt(boundingPolygonList[i].Vertexes, out polygonMin, out polygonMax);
 
-                allVertices[2 * i] = polygonMax;
-                allVertices[2 * i + 1] = polygonMin;
+                allVertices[2 * i] = polygonMin;
+                allVertices[2 * i + 1] = polygonMax;
             }
 
             // The min and max from the per-polygon corners become the overall bounds.
@@ -260,12 +260,12 @@ namespace ApartmentTools.Shape
         /// </summary>
         public void UpdateVertexDir()
         {
-            float temp = 0f;
+            float area = 0f;
             if (boundingPolygonList != null && boundingPolygonList[0] != null)
             {
-                BoundingPolygonExtension.GetAreaSigned(boundingPolygonList[0], out temp);
+                BoundingPolygonExtension.GetAreaSigned(boundingPolygonList[0], out area);
             }
-            signedArea = temp;
+            signedArea = area;
 
             // Winding is taken from the first polygon only; a negative signed area means
             // clockwise, and zero counts as anti-clockwise.
@@ -359,21 +359,21 @@ namespace ApartmentTools.Shape
                 return false;
             }
 
-            bool flag = true;
+            bool isContained = true;
             int count = objList.Count;
-            for (int i = 0; i < count && flag != false; i++)
+            for (int i = 0; i < count && isContained != false; i++)
             {
                 if (boundingPolygonList[0].Contains(objList[i]) == ContainmentType.Contains)
                 {
-                    flag = true;
+                    isContained = true;
                 }
                 else
                 {
-                    flag = false;
+                    isContained = false;
                 }
             }
 
-            return flag;
+            return isContained;
         }
 
         public bool IsIntersect(Polygon2D obj, bool isIncludeContain)
@@ -385,14 +385,14 @@ namespace ApartmentTools.Shape
                 return false;
             }
 
-            bool flag = false;
+            bool isIntersect = false;
             int count = obj.boundingPolygonList.Count;
-            for (int j = 0; j < count && !flag; j++)
+            for (int j = 0; j < count && !isIntersect; j++)
             {
-                flag = this.IsIntersect(obj.boundingPolygonList[j], isIncludeContain);
+                isIntersect = this.IsIntersect(obj.boundingPolygonList[j], isIncludeContain);
             }
 
-            return flag;
+            return isIntersect;
         }
 
         private bool IsIntersect(BoundingPolygon obj, bool isIncludeContain)
@@ -402,13 +402,13 @@ namespace ApartmentTools.Shape
                 return false;
             }
 
-            bool flag = false;
+            bool isIntersect = false;
             int count = boundingPolygonList.Count;
-            for (int i = 0; i < count && !flag; i++)
+            for (int i = 0; i < count && !isIntersect; i++)
             {
                 if (boundingPolygonList[i].Vertexes == null || boundingPolygonList[i].Vertexes.Length < 3)
                 {
-                    flag = false;
+                    isIntersect = false;
                 }
                 else
                 {
@@ -416,17 +416,17 @@ namespace ApartmentTools.Shape
                     {
                         // Without isIncludeContain, a target lying fully inside is not counted as
                         // intersecting.
-                        flag = boundingPolygonList[i].Intersects(obj);
+                        isIntersect = boundingPolygonList[i].Intersects(obj);
                     }
                     else
                     {
                         ContainmentType temp = boundingPolygonList[i].Contains(obj);
-                        flag = (temp == ContainmentType.Contains || temp == ContainmentType.Intersects);
+                        isIntersect = (temp == ContainmentType.Contains || temp == ContainmentType.Intersects);
                     }
                 }
             }
 
-            return flag;
+            return isIntersect;
         }
 
         public bool IsIntersectCircle(ref Vector2 circleCenter, ref float circleRadius)
@@ -442,29 +442,29 @@ namespace ApartmentTools.Shape
             Vector2D minPt = center - radiusBias;
             Vector2D maxPt = center + radiusBias;
 
-            bool flag = false;
+            bool isIntersect = false;
             int count = boundingPolygonList.Count;
-            for (int i = 0; i < count && !flag; i++)
+            for (int i = 0; i < count && !isIntersect; i++)
             {
                 if (boundingPolygonList[i].Vertexes == null || boundingPolygonList[i].Vertexes.Length < 3)
                 {
-                    flag = false;
+                    isIntersect = false;
                 }
                 else
                 {
                     // pre-test intersect is available or not
                     if (!VectorHelper.CheckBoundIntersect(minPt, maxPt, min, max))
                     {
-                        flag = false;
+                        isIntersect = false;
                     }
                     else
                     {
-                        flag = boundingPolygonList[i].IntersectsCircle(ref center, ref circleRadius);
+                        isIntersect = boundingPolygonList[i].IntersectsCircle(ref center, ref circleRadius);
                     }
                 }
             }
 
-            return flag;
+            return isIntersect;
         }
 
         /// <summary>
