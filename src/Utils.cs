@@ -66,10 +66,10 @@ public class Utils : MonoBehaviour
                 Texture mTex = aMat.mainTexture;
                 if (null != mTex)
                 {
-                    List<string> dataListOfMconent = new List<string>();
-                    dataListOfMconent.Add(trans.name);
-                    dataListOfMconent.Add(mTex.name);
-                    dataListOfSingleMesh.Add(dataListOfMconent);
+                    List<string> dataListOfMaterial = new List<string>();
+                    dataListOfMaterial.Add(trans.name);
+                    dataListOfMaterial.Add(mTex.name);
+                    dataListOfSingleMesh.Add(dataListOfMaterial);
 
                 }
             }
@@ -1095,10 +1095,10 @@ public class Utils : MonoBehaviour
                 {
                     // Only the first level under a skipLocalTransform root skips its transform.
                     // Children always apply their own.
-                    var ccc = averageCenterRecursive(child, myMat, false, skipDisabled);
-                    if (ccc.HasValue)
+                    var center = averageCenterRecursive(child, myMat, false, skipDisabled);
+                    if (center.HasValue)
                     {
-                        validSumAverage = validSumAverage + ccc;
+                        validSumAverage = validSumAverage + center;
                         validCount++;
                     }
                 }
@@ -1106,10 +1106,10 @@ public class Utils : MonoBehaviour
             }
             else
             {
-                var ccc = averageCenterRecursive(child, myMat);
-                if (ccc.HasValue)
+                var center = averageCenterRecursive(child, myMat);
+                if (center.HasValue)
                 {
-                    validSumAverage = validSumAverage + ccc;
+                    validSumAverage = validSumAverage + center;
                     validCount++;
                 }
             }
@@ -1122,10 +1122,10 @@ public class Utils : MonoBehaviour
             Mesh aMesh = aMeshFilter.sharedMesh;
             if (null != aMesh)
             {
-                var ccc = averageCenter(myMat, aMesh.vertices);
-                if (ccc.HasValue)
+                var center = averageCenter(myMat, aMesh.vertices);
+                if (center.HasValue)
                 {
-                    validSumAverage = validSumAverage + ccc;
+                    validSumAverage = validSumAverage + center;
                     validCount++;
                 }
             }
@@ -1614,10 +1614,10 @@ public class Utils : MonoBehaviour
     {
         Mesh cMesh = null;
         // A MeshCollider's mesh takes priority over the MeshFilter's mesh.
-        MeshCollider aC = aTrans.GetComponent<MeshCollider>();
-        if (null != aC)
+        MeshCollider meshCollider = aTrans.GetComponent<MeshCollider>();
+        if (null != meshCollider)
         {
-            cMesh = aC.sharedMesh;
+            cMesh = meshCollider.sharedMesh;
         }
         else
         {
@@ -1646,8 +1646,8 @@ public class Utils : MonoBehaviour
         {
             // Wraps to vertex 0, so the closing edge from the last vertex back to the first is
             // tested too.
-            int startIndex = (i + 1) % cnt;
-            intersectState = judgeSegmentIntersect(polygon[i], polygon[startIndex], point_A, point_B);
+            int nextIndex = (i + 1) % cnt;
+            intersectState = judgeSegmentIntersect(polygon[i], polygon[nextIndex], point_A, point_B);
             if (intersectState)
             {
                 break;
@@ -1739,21 +1739,21 @@ public class Utils : MonoBehaviour
         int windingNumber = 0;
         for (int i = 0; i < polygon.Length; i++)
         {
-            int startIndex = (i != polygon.Length - 1) ? i + 1 : 0;
+            int nextIndex = (i != polygon.Length - 1) ? i + 1 : 0;
 
             // Winding-number test: an upward edge crossing the point's row with the point on its
             // left counts +1, and a downward edge with the point on its right counts -1. A nonzero
             // total means inside. A point lying exactly on an edge gets side 0 and is not counted.
             if (polygon[i].y <= point.y)
             {
-                if (polygon[startIndex].y > point.y && isBesideSegment(polygon[i], polygon[startIndex], point) > 0)
+                if (polygon[nextIndex].y > point.y && isBesideSegment(polygon[i], polygon[nextIndex], point) > 0)
                 {
                     windingNumber++;
                 }
             }
             else
             {
-                if (polygon[startIndex].y <= point.y && isBesideSegment(polygon[i], polygon[startIndex], point) < 0)
+                if (polygon[nextIndex].y <= point.y && isBesideSegment(polygon[i], polygon[nextIndex], point) < 0)
                 {
                     windingNumber--;
                 }
