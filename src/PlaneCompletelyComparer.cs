@@ -54,7 +54,7 @@ public class PlaneCompletelyComparer : IComparer<PlaneWithArea> {
 			}
 			else
 			{
-				return (int)(disZ*1000);;
+				return (int)(disZ*1000);
 			}
 
 		}

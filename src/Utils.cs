@@ -467,7 +467,7 @@ public class Utils : MonoBehaviour
     public static bool closeToZero(float input)
     {
         // Tolerance is 0.001.
-        return Mathf.Abs(input) < 0.001f; ;
+        return Mathf.Abs(input) < 0.001f;
     }
 
     public static MyBound initEmptyBound()
@@ -1325,7 +1325,7 @@ public class Utils : MonoBehaviour
 
     }
 
-    public static void SetProxyServer(bool needFeedback = false, string host = "127.0.0.1", int port = 8888)
+    public static void SetProxyServer(bool needFeedback = false, string host = InteConstants.ProxyHost, int port = InteConstants.ProxyPort)
     {
 
         System.Net.Sockets.TcpClient tcpClient = new System.Net.Sockets.TcpClient();
@@ -1539,25 +1539,25 @@ public class Utils : MonoBehaviour
         float c = getDistanceFromPointToPoint(start, end);
         if (c <= 0.00001)
         {
-            return (float)a;
+            return a;
         }
         // If the angle at the end is obtuse or right (law of cosines), the nearest point of the
         // segment is the end itself, so the distance is b. The next check does the same for the
         // start.
         if (a * a >= b * b + c * c)
         {
-            return (float)b;
+            return b;
         }
         if (b * b >= a * a + c * c)
         {
-            return (float)a;
+            return a;
         }
 
         // Heron's formula gives the triangle area S. The height to base c is 2S/c. For example,
         // sides 3, 4 and base 5 give s=6, S=6, distance 2.4.
-        float halfC = (float)(a + b + c) * 0.5f;
+        float halfC = (a + b + c) * 0.5f;
         float S = (float)Math.Sqrt(halfC * (halfC - a) * (halfC - b) * (halfC - c));
-        return 2 * S / (float)c;
+        return 2 * S / c;
     }
 
     /// <summary>
@@ -1582,9 +1582,9 @@ public class Utils : MonoBehaviour
             return 0;
         }
 
-        float halfC = (float)(a + b + c) * 0.5f;
+        float halfC = (a + b + c) * 0.5f;
         float S = (float)Math.Sqrt(halfC * (halfC - a) * (halfC - b) * (halfC - c));
-        return 2 * S / (float)c;
+        return 2 * S / c;
     }
 
     private static float getDistanceFromPointToPoint(Vector2 point1, Vector2 point2)
