@@ -138,9 +138,9 @@ public class ApartmentMap : MonoBehaviour
           Transform wallTrans = child.Find("Wall");
           if(null != wallTrans)
           {
-            foreach (Transform renderer in wallTrans)
+            foreach (Transform wallChild in wallTrans)
             {
-              MeshFilter wallMeshFilter = renderer.GetComponent<MeshFilter>();
+              MeshFilter wallMeshFilter = wallChild.GetComponent<MeshFilter>();
               if(null != wallMeshFilter && null != wallMeshFilter.sharedMesh)
               {
                 Mesh wallMesh = wallMeshFilter.sharedMesh;
@@ -149,11 +149,11 @@ public class ApartmentMap : MonoBehaviour
                 // which only fits a flat wall along one axis.
                 MyBound bound = Utils.findMinMax(Matrix4x4.identity, wallMesh.vertices);
 
-                Vector3 normalDir = bound.max - bound.min;
-                if(normalDir.x > 0.01f && normalDir.z > 0.01f)
+                Vector3 boundSize = bound.max - bound.min;
+                if(boundSize.x > 0.01f && boundSize.z > 0.01f)
                 {
                   Debug.LogError("this wall has thickness!! it isn't a plane ??");
-                  Vector3 primaryNormal = getPrimaryTriNormal(renderer);
+                  Vector3 primaryNormal = getPrimaryTriNormal(wallChild);
 
                   // Bounds always run min-to-max on both axes, giving a "/" diagonal. If the
                   // wall's normal has x and z of the same sign the wall runs the other way, so z
@@ -167,7 +167,7 @@ public class ApartmentMap : MonoBehaviour
                   }
                 }
 
-                Matrix4x4 localToWorldMatrix = renderer.localToWorldMatrix;
+                Matrix4x4 localToWorldMatrix = wallChild.localToWorldMatrix;
                 Vector2 minPos = localToWorldMatrix.MultiplyPoint3x4(bound.min).ToVector2XZ();
                 Vector2 maxPos = localToWorldMatrix.MultiplyPoint3x4(bound.max).ToVector2XZ();
 
@@ -241,12 +241,12 @@ public class ApartmentMap : MonoBehaviour
     apartmentTrans = curApartmentTrans;
 
 
-    MyBound overallBoundery = Utils.findMinMaxRecursive(apartmentTrans, apartmentTrans.localToWorldMatrix, true, true);
+    MyBound overallBoundary = Utils.findMinMaxRecursive(apartmentTrans, apartmentTrans.localToWorldMatrix, true, true);
     // Takes the larger of max and -min per axis, the side that reaches further from the origin,
     // times 2% margin. This assumes the apartment sits around the origin; e.g. a half extent of
     // 10 m gives mapScale 1/(10.2*2) ≈ 0.049.
-    float halfX = (Mathf.Max(overallBoundery.max.x, -overallBoundery.min.x)) * 1.02f;
-    float halfZ = (Mathf.Max(overallBoundery.max.z, -overallBoundery.min.z)) * 1.02f;
+    float halfX = (Mathf.Max(overallBoundary.max.x, -overallBoundary.min.x)) * 1.02f;
+    float halfZ = (Mathf.Max(overallBoundary.max.z, -overallBoundary.min.z)) * 1.02f;
     float maxFactor = Mathf.Max(halfX, halfZ);
     mapScale = 1f / (maxFactor * 2f);
 
