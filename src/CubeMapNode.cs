@@ -7,7 +7,7 @@ public class CubeMapNode : MonoBehaviour
 	/// Collects only objects that have both a Renderer and a CubeMapNode, and appends to the
 	/// caller's list without clearing it.
 	/// </summary>
-	public static void GrabCubMapNodes (GameObject actualGameObject, List <GameObject> cubemapGOList)
+	public static void GrabCubeMapNodes (GameObject actualGameObject, List <GameObject> cubemapGOList)
 	{
 		var renders = actualGameObject.GetComponentsInChildren<Renderer>();
 		foreach (var render in renders) {

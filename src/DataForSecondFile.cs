@@ -143,7 +143,7 @@ public class DataForSecondFile : MonoBehaviour {
 
         }
         
-		CubeMapNode.GrabCubMapNodes(actualGameObject, SceneMeshLoaderBase.cubemapGOList);
+		CubeMapNode.GrabCubeMapNodes(actualGameObject, SceneMeshLoaderBase.cubemapGOList);
 	}
 	
 	void SwitchTransformAndMesh(GameObject go, System.Collections.Generic.Dictionary<string, NineSliceInfo> infoDict){

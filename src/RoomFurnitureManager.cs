@@ -416,7 +416,7 @@ public class RoomFurnitureManager : MonoBehaviour
         t1.localRotation = holder.localRotation;
         t1.localScale = holder.localScale;
         gameObject.SetActive(infoHolder.activeSelf);
-        CubeMapNode.GrabCubMapNodes(gameObject, SceneMeshLoaderBase.cubemapGOList);
+        CubeMapNode.GrabCubeMapNodes(gameObject, SceneMeshLoaderBase.cubemapGOList);
 
         return t1;
     }
