@@ -22,8 +22,7 @@ public class RelativeWallNode : MonoBehaviour
                 {
                     if (iIndex != j)
                     {
-                        GameObject obj = wallGroup[iIndex];
-                        otherWalls.Add(obj);
+                        otherWalls.Add(wallGroup[iIndex]);
                     }
                 }
 

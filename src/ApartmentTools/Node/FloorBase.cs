@@ -95,10 +95,10 @@ namespace ApartmentTools.Node
                 Mesh mesh = meshFilter.sharedMesh;
                 Matrix4x4 locToWorldMatrix = meshFilter.transform.localToWorldMatrix;
 
-                Mesh col = GetColliderMesh(meshFilter.transform);
-                if (col != null)
+                Mesh colliderMesh = GetColliderMesh(meshFilter.transform);
+                if (colliderMesh != null)
                 {
-                    mesh = col;
+                    mesh = colliderMesh;
                 }
 
                 Vector2D[] p2D = null;
@@ -179,14 +179,13 @@ namespace ApartmentTools.Node
             Vector2[] pointArray = new Vector2[pList.Count];
             pList.CopyTo(pointArray, 0);
 
-            Matrix4x4 trans = locToWorldMatrix;
             // transform vertices from local to world coordinates
             Vector2[] worldPointList = new Vector2[pList.Count];
             for (int i = 0; i < pList.Count; i++)
             {
                 // The vertex is lifted to XZ at y=0 before the world transform, so the mesh's own
                 // heights are dropped.
-                worldPointList[i] = ((trans.MultiplyPoint3x4(pointArray[i].ToVector3XZ()).ToVector2XZ())); // 1.3.0
+                worldPointList[i] = ((locToWorldMatrix.MultiplyPoint3x4(pointArray[i].ToVector3XZ()).ToVector2XZ())); // 1.3.0
             }
 
             // set member
@@ -194,8 +193,7 @@ namespace ApartmentTools.Node
 
             // The result keeps only the boundary-loop vertices, in loop order. A null mesh or an
             // empty loop leaves vec2d null.
-            int uniqueNumber = boundary.Length;
-            int count = uniqueNumber;
+            int count = boundary.Length;
             if (count > 0)
             {
                 vec2d = new Vector2D[count];
