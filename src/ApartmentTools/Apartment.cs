@@ -140,11 +140,11 @@ namespace ApartmentTools
       }
     }
 
-    bool GoodChild(Transform ceiling, string childName)
+    bool GoodChild(Transform parent, string childName)
     {
-      for (int i = 0, cnt = ceiling.childCount; i < cnt; ++i)
+      for (int i = 0, cnt = parent.childCount; i < cnt; ++i)
       {
-        Transform child = ceiling.GetChild(i);
+        Transform child = parent.GetChild(i);
         if(child.name.Equals(childName,System.StringComparison.OrdinalIgnoreCase))
         {
           return true;

@@ -61,8 +61,8 @@ namespace ApartmentTools.Node.Extension
 
             // [v1: 2014-01-26] project along the wall with specify step to get raycast start point
             // don't exceed the total length of the wall
-            float totalLength = edge.Length * edge.Length;
-            while ((lastRaycastStartPt + step * direction - wallStartPt).sqrMagnitude < totalLength)
+            float totalLengthSq = edge.Length * edge.Length;
+            while ((lastRaycastStartPt + step * direction - wallStartPt).sqrMagnitude < totalLengthSq)
             {
                 // create raycast point (XZ plane)
                 Vector3 raycastPt = (currentRaycastStartPt - raycastForwardDist * wallNormal).ToVector3XZ();

@@ -92,14 +92,14 @@ namespace ApartmentTools.Shape.Internal
                 }
                 else
                 {
-                    var next = edgeList2D[index];
+                    var prevEdge = edgeList2D[index];
                     // Only the neighbour just found is checked for a match, which is enough
                     // because equal keys sort together.
-                    if (next.IsSameEdge(edge))
+                    if (prevEdge.IsSameEdge(edge))
                     {
                         // A shared edge is counted instead of stored twice; an edge seen once
                         // stays on the outer boundary.
-                        next.AddEdgeCnt();
+                        prevEdge.AddEdgeCnt();
                     }
                     else
                     {
@@ -133,14 +133,14 @@ namespace ApartmentTools.Shape.Internal
             const int EDGE_BOUNDARY_TYPE = 1;
 
             // search boundary edge list
-            var otherEdgeList = new List<P2DInternalEdge>();
+            var boundaryEdgeList = new List<P2DInternalEdge>();
             int length = this.edgeList2D.Count;
             for (int i = 0; i < length; i++)
             {
                 var edge2D = this.edgeList2D[i];
                 if (edge2D.EdgeCnt == EDGE_BOUNDARY_TYPE)
                 {
-                    otherEdgeList.Add(edge2D);
+                    boundaryEdgeList.Add(edge2D);
                 }
             }
 
@@ -153,11 +153,11 @@ namespace ApartmentTools.Shape.Internal
             while (isModify)
             {
                 // do the following repeat
-                length = otherEdgeList.Count;
+                length = boundaryEdgeList.Count;
                 isModify = false;
                 for (int i = 0; i < length; i++)
                 {
-                    var edge2D = otherEdgeList[i];
+                    var edge2D = boundaryEdgeList[i];
 
                     if (edge2D.EdgeCnt != EDGE_BOUNDARY_TYPE)
                     {
@@ -202,7 +202,7 @@ namespace ApartmentTools.Shape.Internal
                     {
                         // Removing during the scan is fine only because the loop breaks straight
                         // after and rescans.
-                        otherEdgeList.RemoveAt(i);
+                        boundaryEdgeList.RemoveAt(i);
                         break;
                     }
                 }
@@ -210,9 +210,9 @@ namespace ApartmentTools.Shape.Internal
 
             // Leftover edges touched neither end, e.g. a second separate outline or a gap in the
             // loop.
-            if (otherEdgeList.Count > 0)
+            if (boundaryEdgeList.Count > 0)
             {
-                exceptionList.AddRange(otherEdgeList);
+                exceptionList.AddRange(boundaryEdgeList);
             }
 
             // With no boundary edge there is no loop, and the list stays empty.
