@@ -395,8 +395,8 @@ namespace ApartmentTools
         /// </summary>
         public static void DisplayCeiling(bool active, Transform apartmentExportTrans = null)
         {
-            // With the default null argument this calls an extension on null; the shown code gives
-            // no result for that case.
+            // With the default null argument the extension finds the rooms node in the scene by
+            // its path.
             Transform roomsTran = apartmentExportTrans.GetRoomsTransform();
             if (null != roomsTran)
             {
