@@ -38,8 +38,8 @@ namespace ApartmentTools.Node
         // door/window
         public Vector2 FurnRotation;//平移量
         //左右左下角的点
-        private Vector2 furnLocalLeftPoint;
-        private Vector2 furnLocalRightPoint;
+        private Vector2 furnLeftPoint;
+        private Vector2 furnRightPoint;
 
         private Matrix4x4 localToWorldMatx;//坐标变换
         public Matrix4x4 LocalToWorldMatx{
@@ -50,14 +50,14 @@ namespace ApartmentTools.Node
         //窗子/门的前两个点
         public Vector2 FurnLeftPoint
         {
-            get { return furnLocalLeftPoint; }
-            set { furnLocalLeftPoint = value; }
+            get { return furnLeftPoint; }
+            set { furnLeftPoint = value; }
         }
 
         public Vector2 FurnRightPoint
         {
-            get { return furnLocalRightPoint; }
-            set { furnLocalRightPoint = value; }
+            get { return furnRightPoint; }
+            set { furnRightPoint = value; }
         }
 
         private Vector2 furVerCenter;
