@@ -105,7 +105,7 @@ namespace Tests
             Assert.True(room.IsIntersect(across, false));
 
             Polygon2D withInner = new Polygon2D(new[] { lShape, Loop(0.5f, 0.5f, 1.5f, 0.5f, 1.5f, 1.5f) });
-            Assert.Single(withInner.BoundingVertexsList);
+            Assert.Single(withInner.BoundingVerticesList);
             Assert.Equal(20f, withInner.GetArea(), 3);
         }
 

@@ -22,7 +22,7 @@ namespace ApartmentTools.Shape
         /// tests.
         /// </summary>
         private Vector2D min, max;                      // Rough Bounding of the BoundingPolygon
-        private Vector2D[][] boundingVertexsList;
+        private Vector2D[][] boundingVerticesList;
 
         /// <summary>
         /// (KeyParameter) constructor
@@ -61,7 +61,7 @@ namespace ApartmentTools.Shape
         /// <summary>
         /// Vertices of the Polygon
         /// </summary>
-        public Vector2D[] BoundingVertexs
+        public Vector2D[] BoundingVertices
         {
             get
             {
@@ -74,11 +74,11 @@ namespace ApartmentTools.Shape
         /// <summary>
         /// List of Vertices of the Polygon
         /// </summary>
-        public Vector2D[][] BoundingVertexsList
+        public Vector2D[][] BoundingVerticesList
         {
             get
             {
-                return boundingPolygonList != null ? boundingVertexsList : null;
+                return boundingPolygonList != null ? boundingVerticesList : null;
             }
         }
 
@@ -86,17 +86,17 @@ namespace ApartmentTools.Shape
         /// Flattens all polygons into one array, so the point where one polygon ends and the next
         /// begins is lost.
         /// </summary>
-        public Vector2[] BoundingVertexsVec2
+        public Vector2[] BoundingVerticesVec2
         {
             get
             {
                 if (boundingPolygonList != null && boundingPolygonList[0] != null)
                 {
                     List<Vector2> temp = new List<Vector2>();
-                    int count = BoundingVertexsVec2List.Length;
+                    int count = BoundingVerticesVec2List.Length;
                     for (int i = 0; i < count; i++)
                     {
-                        temp.AddRange(BoundingVertexsVec2List[i]);
+                        temp.AddRange(BoundingVerticesVec2List[i]);
                     }
                     return temp.ToArray();
                 }
@@ -104,19 +104,19 @@ namespace ApartmentTools.Shape
             }
         }
 
-        public Vector2[][] BoundingVertexsVec2List
+        public Vector2[][] BoundingVerticesVec2List
         {
             get
             {
                 if (boundingPolygonList != null)
                 {
-                    Vector2[][] temp = new Vector2[boundingVertexsList.Length][];
-                    for (int i = 0; i < boundingVertexsList.Length; i++)
+                    Vector2[][] temp = new Vector2[boundingVerticesList.Length][];
+                    for (int i = 0; i < boundingVerticesList.Length; i++)
                     {
-                        temp[i] = new Vector2[boundingVertexsList[i].Length];
-                        for (int j = 0; j < boundingVertexsList[i].Length; j++)
+                        temp[i] = new Vector2[boundingVerticesList[i].Length];
+                        for (int j = 0; j < boundingVerticesList[i].Length; j++)
                         {
-                            temp[i][j] = boundingVertexsList[i][j].ToVector2();
+                            temp[i][j] = boundingVerticesList[i][j].ToVector2();
                         }
                     }
                     return temp;
@@ -152,9 +152,9 @@ namespace ApartmentTools.Shape
         /// <param name="vecList"></param>
         private void InitByVertex(Vector2D[] vecList)
         {
-            boundingVertexsList = new Vector2D[1][];
+            boundingVerticesList = new Vector2D[1][];
             // Cloned so later changes to the caller's array do not reach the stored vertex list.
-            boundingVertexsList[0] = (Vector2D[])vecList.Clone();
+            boundingVerticesList[0] = (Vector2D[])vecList.Clone();
 
             boundingPolygonList = new List<BoundingPolygon>();
             BoundingPolygon polygon = new BoundingPolygon(vecList);
@@ -226,10 +226,10 @@ namespace ApartmentTools.Shape
 
             boundingPolygonList = newPolygonList;
 
-            boundingVertexsList = new Vector2D[boundingPolygonList.Count][];
+            boundingVerticesList = new Vector2D[boundingPolygonList.Count][];
             for (int i = 0; i < boundingPolygonList.Count;i++)
             {
-                boundingVertexsList[i] = boundingPolygonList[i].Vertexes;
+                boundingVerticesList[i] = boundingPolygonList[i].Vertexes;
             }
         }
 
@@ -286,18 +286,18 @@ namespace ApartmentTools.Shape
         public Edge2D[] GetBoundingEdge()
         {
             Edge2D[] bounding = null;
-            Vector2D[] boundingVertexs = BoundingVertexs;
-            int count = boundingVertexs.Length;
+            Vector2D[] boundingVertices = BoundingVertices;
+            int count = boundingVertices.Length;
             if (count > 0)
             {
                 bounding = new Edge2D[count];
                 // Starts from the last vertex so edge 0 closes the loop: edge i runs from vertex
                 // i-1 to vertex i.
-                Vector2D prev = boundingVertexs[count - 1];
+                Vector2D prev = boundingVertices[count - 1];
                 Vector2D next;
                 for (int i = 0; i < count; i++)
                 {
-                    next = boundingVertexs[i];
+                    next = boundingVertices[i];
                     // Every edge gets the winding of the whole polygon, so the normals point the
                     // same way along the outline.
                     bounding[i] = new Edge2D(prev.ToVector2(), next.ToVector2(), Edge2DNormalDirection.Toward, loopDirection);
@@ -312,22 +312,22 @@ namespace ApartmentTools.Shape
         public Edge2D[][] GetBoundingEdges()
         {
             Edge2D[][] edges = null;
-            Vector2D[][] boundingVertexsTempList = BoundingVertexsList;
-            int polygonCount = boundingVertexsTempList.Length;
+            Vector2D[][] boundingVerticesTempList = BoundingVerticesList;
+            int polygonCount = boundingVerticesTempList.Length;
             edges = new Edge2D[polygonCount][];  
       
             for (int j = 0; j < polygonCount;j++)
             {
                 Edge2D[] bounding = null;
-                int count = boundingVertexsTempList[j].Length;
+                int count = boundingVerticesTempList[j].Length;
                 if (count > 0)
                 {
                     bounding = new Edge2D[count];
-                    Vector2D prev = boundingVertexsTempList[j][count - 1];
+                    Vector2D prev = boundingVerticesTempList[j][count - 1];
                     Vector2D next;
                     for (int i = 0; i < count; i++)
                     {
-                        next = boundingVertexsTempList[j][i];
+                        next = boundingVerticesTempList[j][i];
                         // Winding for every polygon is the one taken from the first polygon.
                         bounding[i] = new Edge2D(prev.ToVector2(), next.ToVector2(), Edge2DNormalDirection.Toward, loopDirection);
 
