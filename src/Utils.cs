@@ -118,10 +118,10 @@ public class Utils : MonoBehaviour
             string source = aList[1] as string;
 
             Transform UVParent = searchByFullPathOrAName(trans, path_texture);
-            UnityEngine.Object obj = Resources.Load(BaseTextureFolder + source);
-            if (obj != null)
+            UnityEngine.Object asset = Resources.Load(BaseTextureFolder + source);
+            if (asset != null)
             {
-                Texture new_texture = Instantiate(obj) as Texture;
+                Texture new_texture = Instantiate(asset) as Texture;
                 UVParent.GetComponent<Renderer>().material.mainTexture = new_texture;
             }
         }
