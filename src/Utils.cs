@@ -66,10 +66,10 @@ public class Utils : MonoBehaviour
                 Texture mTex = aMat.mainTexture;
                 if (null != mTex)
                 {
-                    List<string> dataListOfMconent = new List<string>();
-                    dataListOfMconent.Add(trans.name);
-                    dataListOfMconent.Add(mTex.name);
-                    dataListOfSingleMesh.Add(dataListOfMconent);
+                    List<string> dataListOfMaterial = new List<string>();
+                    dataListOfMaterial.Add(trans.name);
+                    dataListOfMaterial.Add(mTex.name);
+                    dataListOfSingleMesh.Add(dataListOfMaterial);
 
                 }
             }
@@ -118,10 +118,10 @@ public class Utils : MonoBehaviour
             string source = aList[1] as string;
 
             Transform UVParent = searchByFullPathOrAName(trans, path_texture);
-            UnityEngine.Object obj = Resources.Load(BaseTextureFolder + source);
-            if (obj != null)
+            UnityEngine.Object asset = Resources.Load(BaseTextureFolder + source);
+            if (asset != null)
             {
-                Texture new_texture = Instantiate(obj) as Texture;
+                Texture new_texture = Instantiate(asset) as Texture;
                 UVParent.GetComponent<Renderer>().material.mainTexture = new_texture;
             }
         }
@@ -467,7 +467,7 @@ public class Utils : MonoBehaviour
     public static bool closeToZero(float input)
     {
         // Tolerance is 0.001.
-        return Mathf.Abs(input) < 0.001f; ;
+        return Mathf.Abs(input) < 0.001f;
     }
 
     public static MyBound initEmptyBound()
@@ -1095,10 +1095,10 @@ public class Utils : MonoBehaviour
                 {
                     // Only the first level under a skipLocalTransform root skips its transform.
                     // Children always apply their own.
-                    var ccc = averageCenterRecursive(child, myMat, false, skipDisabled);
-                    if (ccc.HasValue)
+                    var center = averageCenterRecursive(child, myMat, false, skipDisabled);
+                    if (center.HasValue)
                     {
-                        validSumAverage = validSumAverage + ccc;
+                        validSumAverage = validSumAverage + center;
                         validCount++;
                     }
                 }
@@ -1106,10 +1106,10 @@ public class Utils : MonoBehaviour
             }
             else
             {
-                var ccc = averageCenterRecursive(child, myMat);
-                if (ccc.HasValue)
+                var center = averageCenterRecursive(child, myMat);
+                if (center.HasValue)
                 {
-                    validSumAverage = validSumAverage + ccc;
+                    validSumAverage = validSumAverage + center;
                     validCount++;
                 }
             }
@@ -1122,10 +1122,10 @@ public class Utils : MonoBehaviour
             Mesh aMesh = aMeshFilter.sharedMesh;
             if (null != aMesh)
             {
-                var ccc = averageCenter(myMat, aMesh.vertices);
-                if (ccc.HasValue)
+                var center = averageCenter(myMat, aMesh.vertices);
+                if (center.HasValue)
                 {
-                    validSumAverage = validSumAverage + ccc;
+                    validSumAverage = validSumAverage + center;
                     validCount++;
                 }
             }
@@ -1325,7 +1325,7 @@ public class Utils : MonoBehaviour
 
     }
 
-    public static void SetProxyServer(bool needFeedback = false, string host = "127.0.0.1", int port = 8888)
+    public static void SetProxyServer(bool needFeedback = false, string host = InteConstants.ProxyHost, int port = InteConstants.ProxyPort)
     {
 
         System.Net.Sockets.TcpClient tcpClient = new System.Net.Sockets.TcpClient();
@@ -1539,25 +1539,25 @@ public class Utils : MonoBehaviour
         float c = getDistanceFromPointToPoint(start, end);
         if (c <= 0.00001)
         {
-            return (float)a;
+            return a;
         }
         // If the angle at the end is obtuse or right (law of cosines), the nearest point of the
         // segment is the end itself, so the distance is b. The next check does the same for the
         // start.
         if (a * a >= b * b + c * c)
         {
-            return (float)b;
+            return b;
         }
         if (b * b >= a * a + c * c)
         {
-            return (float)a;
+            return a;
         }
 
         // Heron's formula gives the triangle area S. The height to base c is 2S/c. For example,
         // sides 3, 4 and base 5 give s=6, S=6, distance 2.4.
-        float halfC = (float)(a + b + c) * 0.5f;
+        float halfC = (a + b + c) * 0.5f;
         float S = (float)Math.Sqrt(halfC * (halfC - a) * (halfC - b) * (halfC - c));
-        return 2 * S / (float)c;
+        return 2 * S / c;
     }
 
     /// <summary>
@@ -1582,9 +1582,9 @@ public class Utils : MonoBehaviour
             return 0;
         }
 
-        float halfC = (float)(a + b + c) * 0.5f;
+        float halfC = (a + b + c) * 0.5f;
         float S = (float)Math.Sqrt(halfC * (halfC - a) * (halfC - b) * (halfC - c));
-        return 2 * S / (float)c;
+        return 2 * S / c;
     }
 
     private static float getDistanceFromPointToPoint(Vector2 point1, Vector2 point2)
@@ -1614,10 +1614,10 @@ public class Utils : MonoBehaviour
     {
         Mesh cMesh = null;
         // A MeshCollider's mesh takes priority over the MeshFilter's mesh.
-        MeshCollider aC = aTrans.GetComponent<MeshCollider>();
-        if (null != aC)
+        MeshCollider meshCollider = aTrans.GetComponent<MeshCollider>();
+        if (null != meshCollider)
         {
-            cMesh = aC.sharedMesh;
+            cMesh = meshCollider.sharedMesh;
         }
         else
         {
@@ -1646,8 +1646,8 @@ public class Utils : MonoBehaviour
         {
             // Wraps to vertex 0, so the closing edge from the last vertex back to the first is
             // tested too.
-            int startIndex = (i + 1) % cnt;
-            intersectState = judgeSegmentIntersect(polygon[i], polygon[startIndex], point_A, point_B);
+            int nextIndex = (i + 1) % cnt;
+            intersectState = judgeSegmentIntersect(polygon[i], polygon[nextIndex], point_A, point_B);
             if (intersectState)
             {
                 break;
@@ -1739,21 +1739,21 @@ public class Utils : MonoBehaviour
         int windingNumber = 0;
         for (int i = 0; i < polygon.Length; i++)
         {
-            int startIndex = (i != polygon.Length - 1) ? i + 1 : 0;
+            int nextIndex = (i != polygon.Length - 1) ? i + 1 : 0;
 
             // Winding-number test: an upward edge crossing the point's row with the point on its
             // left counts +1, and a downward edge with the point on its right counts -1. A nonzero
             // total means inside. A point lying exactly on an edge gets side 0 and is not counted.
             if (polygon[i].y <= point.y)
             {
-                if (polygon[startIndex].y > point.y && isBesideSegment(polygon[i], polygon[startIndex], point) > 0)
+                if (polygon[nextIndex].y > point.y && isBesideSegment(polygon[i], polygon[nextIndex], point) > 0)
                 {
                     windingNumber++;
                 }
             }
             else
             {
-                if (polygon[startIndex].y <= point.y && isBesideSegment(polygon[i], polygon[startIndex], point) < 0)
+                if (polygon[nextIndex].y <= point.y && isBesideSegment(polygon[i], polygon[nextIndex], point) < 0)
                 {
                     windingNumber--;
                 }

@@ -22,7 +22,7 @@ namespace ApartmentTools.Shape
         /// tests.
         /// </summary>
         private Vector2D min, max;                      // Rough Bounding of the BoundingPolygon
-        private Vector2D[][] boundingVertexsList;
+        private Vector2D[][] boundingVerticesList;
 
         /// <summary>
         /// (KeyParameter) constructor
@@ -61,7 +61,7 @@ namespace ApartmentTools.Shape
         /// <summary>
         /// Vertices of the Polygon
         /// </summary>
-        public Vector2D[] BoundingVertexs
+        public Vector2D[] BoundingVertices
         {
             get
             {
@@ -74,11 +74,11 @@ namespace ApartmentTools.Shape
         /// <summary>
         /// List of Vertices of the Polygon
         /// </summary>
-        public Vector2D[][] BoundingVertexsList
+        public Vector2D[][] BoundingVerticesList
         {
             get
             {
-                return boundingPolygonList != null ? boundingVertexsList : null;
+                return boundingPolygonList != null ? boundingVerticesList : null;
             }
         }
 
@@ -86,17 +86,17 @@ namespace ApartmentTools.Shape
         /// Flattens all polygons into one array, so the point where one polygon ends and the next
         /// begins is lost.
         /// </summary>
-        public Vector2[] BoundingVertexsVec2
+        public Vector2[] BoundingVerticesVec2
         {
             get
             {
                 if (boundingPolygonList != null && boundingPolygonList[0] != null)
                 {
                     List<Vector2> temp = new List<Vector2>();
-                    int count = BoundingVertexsVec2List.Length;
+                    int count = BoundingVerticesVec2List.Length;
                     for (int i = 0; i < count; i++)
                     {
-                        temp.AddRange(BoundingVertexsVec2List[i]);
+                        temp.AddRange(BoundingVerticesVec2List[i]);
                     }
                     return temp.ToArray();
                 }
@@ -104,19 +104,19 @@ namespace ApartmentTools.Shape
             }
         }
 
-        public Vector2[][] BoundingVertexsVec2List
+        public Vector2[][] BoundingVerticesVec2List
         {
             get
             {
                 if (boundingPolygonList != null)
                 {
-                    Vector2[][] temp = new Vector2[boundingVertexsList.Length][];
-                    for (int i = 0; i < boundingVertexsList.Length; i++)
+                    Vector2[][] temp = new Vector2[boundingVerticesList.Length][];
+                    for (int i = 0; i < boundingVerticesList.Length; i++)
                     {
-                        temp[i] = new Vector2[boundingVertexsList[i].Length];
-                        for (int j = 0; j < boundingVertexsList[i].Length; j++)
+                        temp[i] = new Vector2[boundingVerticesList[i].Length];
+                        for (int j = 0; j < boundingVerticesList[i].Length; j++)
                         {
-                            temp[i][j] = boundingVertexsList[i][j].ToVector2();
+                            temp[i][j] = boundingVerticesList[i][j].ToVector2();
                         }
                     }
                     return temp;
@@ -152,9 +152,9 @@ namespace ApartmentTools.Shape
         /// <param name="vecList"></param>
         private void InitByVertex(Vector2D[] vecList)
         {
-            boundingVertexsList = new Vector2D[1][];
+            boundingVerticesList = new Vector2D[1][];
             // Cloned so later changes to the caller's array do not reach the stored vertex list.
-            boundingVertexsList[0] = (Vector2D[])vecList.Clone();
+            boundingVerticesList[0] = (Vector2D[])vecList.Clone();
 
             boundingPolygonList = new List<BoundingPolygon>();
             BoundingPolygon polygon = new BoundingPolygon(vecList);
@@ -210,15 +210,15 @@ namespace ApartmentTools.Shape
             // removeIndex may hold the same index more than once; that only repeats the check.
             for (int i = 0; i < listCnt; i++)
             {
-                bool isAdd = false;
+                bool isRemoved = false;
                 for (int j = 0; j < removeIndex.Count; j++)
                 {
                     if (i == removeIndex[j])
                     {
-                        isAdd = true;
+                        isRemoved = true;
                     }
                 }
-                if (isAdd == false)
+                if (isRemoved == false)
                 {
                     newPolygonList.Add(boundingPolygonList[i]);
                 }
@@ -226,10 +226,10 @@ namespace ApartmentTools.Shape
 
             boundingPolygonList = newPolygonList;
 
-            boundingVertexsList = new Vector2D[boundingPolygonList.Count][];
+            boundingVerticesList = new Vector2D[boundingPolygonList.Count][];
             for (int i = 0; i < boundingPolygonList.Count;i++)
             {
-                boundingVertexsList[i] = boundingPolygonList[i].Vertexes;
+                boundingVerticesList[i] = boundingPolygonList[i].Vertexes;
             }
         }
 
@@ -239,16 +239,16 @@ namespace ApartmentTools.Shape
         public void UpdateRoughBound()
         {
             int boundingVertexCount = boundingPolygonList.Count;
-            // Holds each polygon's max and min corner, two entries per polygon, e.g. 3 polygons
+            // Holds each polygon's min and max corner, two entries per polygon, e.g. 3 polygons
             // give 6 points.
             Vector2D[] allVertices = new Vector2D[2 * boundingVertexCount];
             for (int i = 0; i < boundingVertexCount; i++)
             {
-                Vector2D polygonMax, polygonMin;
-                VectorHelper.GetVerticesMaxMinPt(boundingPolygonList[i].Vertexes, out polygonMax, out polygonMin);
+                Vector2D polygonMin, polygonMax;
+                VectorHelper.GetVerticesMaxMinPt(boundingPolygonList[i].Vertexes, out polygonMin, out polygonMax);
 
-                allVertices[2 * i] = polygonMax;
-                allVertices[2 * i + 1] = polygonMin;
+                allVertices[2 * i] = polygonMin;
+                allVertices[2 * i + 1] = polygonMax;
             }
 
             // The min and max from the per-polygon corners become the overall bounds.
@@ -260,12 +260,12 @@ namespace ApartmentTools.Shape
         /// </summary>
         public void UpdateVertexDir()
         {
-            float temp = 0f;
+            float area = 0f;
             if (boundingPolygonList != null && boundingPolygonList[0] != null)
             {
-                BoundingPolygonExtension.GetAreaSigned(boundingPolygonList[0], out temp);
+                BoundingPolygonExtension.GetAreaSigned(boundingPolygonList[0], out area);
             }
-            signedArea = temp;
+            signedArea = area;
 
             // Winding is taken from the first polygon only; a negative signed area means
             // clockwise, and zero counts as anti-clockwise.
@@ -286,18 +286,18 @@ namespace ApartmentTools.Shape
         public Edge2D[] GetBoundingEdge()
         {
             Edge2D[] bounding = null;
-            Vector2D[] boundingVertexs = BoundingVertexs;
-            int count = boundingVertexs.Length;
+            Vector2D[] boundingVertices = BoundingVertices;
+            int count = boundingVertices.Length;
             if (count > 0)
             {
                 bounding = new Edge2D[count];
                 // Starts from the last vertex so edge 0 closes the loop: edge i runs from vertex
                 // i-1 to vertex i.
-                Vector2D prev = boundingVertexs[count - 1];
+                Vector2D prev = boundingVertices[count - 1];
                 Vector2D next;
                 for (int i = 0; i < count; i++)
                 {
-                    next = boundingVertexs[i];
+                    next = boundingVertices[i];
                     // Every edge gets the winding of the whole polygon, so the normals point the
                     // same way along the outline.
                     bounding[i] = new Edge2D(prev.ToVector2(), next.ToVector2(), Edge2DNormalDirection.Toward, loopDirection);
@@ -312,22 +312,22 @@ namespace ApartmentTools.Shape
         public Edge2D[][] GetBoundingEdges()
         {
             Edge2D[][] edges = null;
-            Vector2D[][] boundingVertexsTempList = BoundingVertexsList;
-            int polygonCount = boundingVertexsTempList.Length;
+            Vector2D[][] boundingVerticesTempList = BoundingVerticesList;
+            int polygonCount = boundingVerticesTempList.Length;
             edges = new Edge2D[polygonCount][];  
       
             for (int j = 0; j < polygonCount;j++)
             {
                 Edge2D[] bounding = null;
-                int count = boundingVertexsTempList[j].Length;
+                int count = boundingVerticesTempList[j].Length;
                 if (count > 0)
                 {
                     bounding = new Edge2D[count];
-                    Vector2D prev = boundingVertexsTempList[j][count - 1];
+                    Vector2D prev = boundingVerticesTempList[j][count - 1];
                     Vector2D next;
                     for (int i = 0; i < count; i++)
                     {
-                        next = boundingVertexsTempList[j][i];
+                        next = boundingVerticesTempList[j][i];
                         // Winding for every polygon is the one taken from the first polygon.
                         bounding[i] = new Edge2D(prev.ToVector2(), next.ToVector2(), Edge2DNormalDirection.Toward, loopDirection);
 
@@ -359,21 +359,21 @@ namespace ApartmentTools.Shape
                 return false;
             }
 
-            bool flag = true;
+            bool isContained = true;
             int count = objList.Count;
-            for (int i = 0; i < count && flag != false; i++)
+            for (int i = 0; i < count && isContained != false; i++)
             {
                 if (boundingPolygonList[0].Contains(objList[i]) == ContainmentType.Contains)
                 {
-                    flag = true;
+                    isContained = true;
                 }
                 else
                 {
-                    flag = false;
+                    isContained = false;
                 }
             }
 
-            return flag;
+            return isContained;
         }
 
         public bool IsIntersect(Polygon2D obj, bool isIncludeContain)
@@ -385,14 +385,14 @@ namespace ApartmentTools.Shape
                 return false;
             }
 
-            bool flag = false;
+            bool isIntersect = false;
             int count = obj.boundingPolygonList.Count;
-            for (int j = 0; j < count && !flag; j++)
+            for (int j = 0; j < count && !isIntersect; j++)
             {
-                flag = this.IsIntersect(obj.boundingPolygonList[j], isIncludeContain);
+                isIntersect = this.IsIntersect(obj.boundingPolygonList[j], isIncludeContain);
             }
 
-            return flag;
+            return isIntersect;
         }
 
         private bool IsIntersect(BoundingPolygon obj, bool isIncludeContain)
@@ -402,13 +402,13 @@ namespace ApartmentTools.Shape
                 return false;
             }
 
-            bool flag = false;
+            bool isIntersect = false;
             int count = boundingPolygonList.Count;
-            for (int i = 0; i < count && !flag; i++)
+            for (int i = 0; i < count && !isIntersect; i++)
             {
                 if (boundingPolygonList[i].Vertexes == null || boundingPolygonList[i].Vertexes.Length < 3)
                 {
-                    flag = false;
+                    isIntersect = false;
                 }
                 else
                 {
@@ -416,17 +416,17 @@ namespace ApartmentTools.Shape
                     {
                         // Without isIncludeContain, a target lying fully inside is not counted as
                         // intersecting.
-                        flag = boundingPolygonList[i].Intersects(obj);
+                        isIntersect = boundingPolygonList[i].Intersects(obj);
                     }
                     else
                     {
                         ContainmentType temp = boundingPolygonList[i].Contains(obj);
-                        flag = (temp == ContainmentType.Contains || temp == ContainmentType.Intersects);
+                        isIntersect = (temp == ContainmentType.Contains || temp == ContainmentType.Intersects);
                     }
                 }
             }
 
-            return flag;
+            return isIntersect;
         }
 
         public bool IsIntersectCircle(ref Vector2 circleCenter, ref float circleRadius)
@@ -442,29 +442,29 @@ namespace ApartmentTools.Shape
             Vector2D minPt = center - radiusBias;
             Vector2D maxPt = center + radiusBias;
 
-            bool flag = false;
+            bool isIntersect = false;
             int count = boundingPolygonList.Count;
-            for (int i = 0; i < count && !flag; i++)
+            for (int i = 0; i < count && !isIntersect; i++)
             {
                 if (boundingPolygonList[i].Vertexes == null || boundingPolygonList[i].Vertexes.Length < 3)
                 {
-                    flag = false;
+                    isIntersect = false;
                 }
                 else
                 {
                     // pre-test intersect is available or not
                     if (!VectorHelper.CheckBoundIntersect(minPt, maxPt, min, max))
                     {
-                        flag = false;
+                        isIntersect = false;
                     }
                     else
                     {
-                        flag = boundingPolygonList[i].IntersectsCircle(ref center, ref circleRadius);
+                        isIntersect = boundingPolygonList[i].IntersectsCircle(ref center, ref circleRadius);
                     }
                 }
             }
 
-            return flag;
+            return isIntersect;
         }
 
         /// <summary>
